@@ -1,0 +1,93 @@
+using System;
+
+namespace FRStack
+{
+    /// <summary>
+    /// Process-wide startup settings held in static fields; values are not validated and stay null
+    /// until set.
+    /// </summary>
+    public sealed class startInf
+    {
+        /// <summary>
+        /// The startup source defaults to "respondTab" until a caller overrides it.
+        /// </summary>
+        static startInf()
+        {
+            SetStartupSource("respondTab");
+        }
+
+        private static string appName;
+        public static string GetAppName()
+        {
+            return appName;
+        }
+
+        public static void SetAppName(string value)
+        {
+            appName = value;
+        }
+
+        private static string appPath;
+        public static string GetAppPath()
+        {
+            return appPath;
+        }
+
+        public static void SetAppPath(string value)
+        {
+            appPath = value;
+        }
+
+        private static string configPath;
+        public static string GetConfigPath()
+        {
+            return configPath;
+        }
+
+        public static void SetConfigPath(string value)
+        {
+            configPath = value;
+        }
+
+        /// <summary>
+        /// Off by default until startup code turns it on.
+        /// </summary>
+        public static bool Hotkeys { get; set; } = false;
+
+        private static string launchArguments;
+        public static string GetLaunchArguments()
+        {
+            return launchArguments;
+        }
+
+        public static void SetLaunchArguments(string value)
+        {
+            launchArguments = value;
+        }
+
+        private static string startupSource;
+        public static string GetStartupSource()
+        {
+            return startupSource;
+        }
+
+        public static void SetStartupSource(string value)
+        {
+            startupSource = value;
+        }
+
+        /// <summary>
+        /// Null means no window state was given, as opposed to a specific state.
+        /// </summary>
+        private static System.Nullable<System.Windows.WindowState> windowState;
+        public static System.Nullable<System.Windows.WindowState> GetWindowState()
+        {
+            return windowState;
+        }
+
+        public static void SetWindowState(System.Nullable<System.Windows.WindowState> value)
+        {
+            windowState = value;
+        }
+    }
+}
