@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FRStack
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,12 @@
+// The program's own texts are kept in a hidden string table that is not part of these sources.
+// This class stands in for it: GetString returns the id itself as text
+// (id.ToString(CultureInfo.InvariantCulture)). Nothing is decoded and no text is recovered.
+using System.Globalization;
+
+internal static class StringTable
+{
+    public static string GetString(int id)
+    {
+        return id.ToString(CultureInfo.InvariantCulture);
+    }
+}
