@@ -610,9 +610,8 @@ namespace FRStack
                 {
                     SpotMenuStartChanged = true;
                 }
-                InvokeHelper.BeginInvokeIfNeeded(Dispatcher, () =>
-                {
-                });
+                PropertyChangedDispatcher dispatcher = new PropertyChangedDispatcher { Owner = this, Sender = a, PropertyArgs = e };
+                InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(dispatcher.Dispatch));
             }
         }
     }

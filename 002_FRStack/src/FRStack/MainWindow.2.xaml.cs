@@ -828,7 +828,7 @@ namespace FRStack
 					{
 						if (!isSliceActive && (e.EventType & SerialPinChange.DsrChanged) != 0)
 						{
-							Application.Current.Dispatcher.BeginInvoke(new Action(applyDsrMoxOnDispatcher));
+							Application.Current.Dispatcher.BeginInvoke(new Action(applyDsrMox));
 						}
 						else if (isSliceActive && (e.EventType & SerialPinChange.CtsChanged) != 0)
 						{

@@ -757,7 +757,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 
 		internal void Dispatch()
 		{
-			Owner.ckj(Sender, PropertyArgs.PropertyName);
+			Owner.HandleRadioEvent(Sender, PropertyArgs.PropertyName);
 		}
 	}
 
@@ -815,21 +815,6 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 	private sealed class SliceHolder
 	{
 		public Slice Slice;
-	}
-
-	private static class CallSiteCache
-	{
-		public static CallSite<Func<CallSite, object, object>> ToStringSite;
-
-		public static CallSite<Func<CallSite, Radio, object, object>> SetRadioSite;
-
-		public static CallSite<Func<CallSite, object, Slice>> GetSliceSite;
-
-		public static CallSite<Func<CallSite, object, object>> GetPropertySite;
-
-		public static CallSite<Func<CallSite, object, object>> GetValueSite;
-
-		public static CallSite<Action<CallSite, Slice, object, object>> SetSliceSite;
 	}
 
 	private sealed class GuiClientHolder

@@ -78,6 +78,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             InvokeHelper.BeginInvokeIfNeeded
             (Dispatcher, new Action(delegate
             {
+                clp(a, null);
             }
             ));
         }
