@@ -333,7 +333,7 @@ namespace FRStack
             }
             foreach (Panadapter pan in r.PanadapterList.ToList())
             {
-                clm(pan, null);
+                clm(pan);
             }
             foreach (TxBandSettings settings in r.TxBandSettingsList.ToList())
             {
@@ -343,8 +343,12 @@ namespace FRStack
             {
                 OnAmplifierAdded(r.ActiveAmplifier);
             }
-            AttachEqualizer(r.FindEqualizerByEQSelect(EqualizerSelect.RX));
-            AttachEqualizer(r.FindEqualizerByEQSelect(EqualizerSelect.TX));
+            foreach (EqualizerSelect select in new[] { EqualizerSelect.RX, EqualizerSelect.TX })
+            {
+                Equalizer equalizer = r.FindEqualizerByEQSelect(select);
+                DetachEqualizer(equalizer);
+                AttachEqualizer(equalizer);
+            }
             refreshTxpList();
             refreshMicPList();
             refreshGlobalPList();
@@ -524,7 +528,7 @@ namespace FRStack
             InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(remover.RemoveMatchingTxBand));
         }
 
-        private void clm(Panadapter pan, Waterfall fall)
+        private void clm(Panadapter pan)
         {
             pan.PropertyChanged -= OnPanadapterPropertyChanged;
             pan.PropertyChanged += OnPanadapterPropertyChanged;
