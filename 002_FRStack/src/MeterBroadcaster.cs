@@ -36,72 +36,72 @@ public sealed class MeterBroadcaster
 
         // Index 0...
         MeterItem meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.Volts);
-        meter.apo(StringTable.GetString(-648342743));
+        meter.MeterType = MeterItem.MeterTypes.Volts;
+        meter.MeterName = StringTable.GetString(-648342743);
         meter.Title = StringTable.GetString(-648342820);
         meter.Units = StringTable.GetString(-648342829);
         newmeters.Add(meter);
 
         // Index 1...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.PATemp);
-        meter.apo(StringTable.GetString(-648286388));
+        meter.MeterType = MeterItem.MeterTypes.PATemp;
+        meter.MeterName = StringTable.GetString(-648286388);
         meter.Title = StringTable.GetString(-648286338);
         meter.Units = StringTable.GetString(-648336559);
         newmeters.Add(meter);
 
         // Index 2...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.PowerFwd);
-        meter.apo(StringTable.GetString(-648342846));
+        meter.MeterType = MeterItem.MeterTypes.PowerFwd;
+        meter.MeterName = StringTable.GetString(-648342846);
         meter.Title = StringTable.GetString(-648342795);
         meter.Units = StringTable.GetString(-648342805);
         newmeters.Add(meter);
 
         // Index 3...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.PowerRev);
-        meter.apo(StringTable.GetString(-648342813));
+        meter.MeterType = MeterItem.MeterTypes.PowerRev;
+        meter.MeterName = StringTable.GetString(-648342813);
         meter.Title = StringTable.GetString(-648342890);
         meter.Units = StringTable.GetString(-648342805);
         newmeters.Add(meter);
 
         // Index 4...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.SWR);
-        meter.apo(StringTable.GetString(-648320406));
+        meter.MeterType = MeterItem.MeterTypes.SWR;
+        meter.MeterName = StringTable.GetString(-648320406);
         meter.Title = StringTable.GetString(-648320406);
         meter.Units = string.Empty;
         newmeters.Add(meter);
 
         // Index 5...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.AmpPowerFwd);
-        meter.apo(StringTable.GetString(-648342900));
+        meter.MeterType = MeterItem.MeterTypes.AmpPowerFwd;
+        meter.MeterName = StringTable.GetString(-648342900);
         meter.Title = StringTable.GetString(-648342850);
         meter.Units = StringTable.GetString(-648342805);
         newmeters.Add(meter);
 
         // Index 6...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.AmpAmp);
-        meter.apo(StringTable.GetString(-648342861));
+        meter.MeterType = MeterItem.MeterTypes.AmpAmp;
+        meter.MeterName = StringTable.GetString(-648342861);
         meter.Title = StringTable.GetString(-648342874);
         meter.Units = StringTable.GetString(-648321371);
         newmeters.Add(meter);
 
         // Index 7...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.AmpSWR);
-        meter.apo(StringTable.GetString(-648342950));
+        meter.MeterType = MeterItem.MeterTypes.AmpSWR;
+        meter.MeterName = StringTable.GetString(-648342950);
         meter.Title = StringTable.GetString(-648342964);
         meter.Units = string.Empty;
         newmeters.Add(meter);
 
         // Index 8...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.AmpTemp);
-        meter.apo(StringTable.GetString(-648286349));
+        meter.MeterType = MeterItem.MeterTypes.AmpTemp;
+        meter.MeterName = StringTable.GetString(-648286349);
         meter.Title = StringTable.GetString(-648286365);
         meter.Units = StringTable.GetString(-648336559);
         // Indexes 8 and 9 are a pair, and so are 1 and 10. The temperature handler writes the
@@ -110,24 +110,24 @@ public sealed class MeterBroadcaster
 
         // Index 9...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.AmpTemp);
-        meter.apo(StringTable.GetString(-648286443));
+        meter.MeterType = MeterItem.MeterTypes.AmpTemp;
+        meter.MeterName = StringTable.GetString(-648286443);
         meter.Title = StringTable.GetString(-648286459);
         meter.Units = StringTable.GetString(-648336528);
         newmeters.Add(meter);
 
         // Index 10...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.PATemp);
-        meter.apo(StringTable.GetString(-648286409));
+        meter.MeterType = MeterItem.MeterTypes.PATemp;
+        meter.MeterName = StringTable.GetString(-648286409);
         meter.Title = StringTable.GetString(-648286423);
         meter.Units = StringTable.GetString(-648336528);
         newmeters.Add(meter);
 
         // Ordinal 11...
         meter = new MeterItem();
-        meter.apm( MeterItem.MeterTypes.Mox);
-        meter.apo(StringTable.GetString(-648336019));
+        meter.MeterType = MeterItem.MeterTypes.Mox;
+        meter.MeterName = StringTable.GetString(-648336019);
         meter.Title = StringTable.GetString(-648336019);
         meter.Units = string.Empty;
         newmeters.Add(meter);
@@ -205,10 +205,10 @@ public sealed class MeterBroadcaster
                         Single single = ((float)(System.Math.Round(value, 1)));
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
                             single = 0;
-                            swrFilter.pl();
+                            swrFilter.ListInit();
                         }
                         else {
-                            single = swrFilter.pn(single);
+                            single = swrFilter.ListUpdate(single);
                         }
                         // An SWR of 2.5 or more raises the high flag. This is checked after
                         // smoothing, so a single spike will not set it.
@@ -240,10 +240,10 @@ public sealed class MeterBroadcaster
                         }
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
                             single = 0;
-                            reflectedFilter.pl();
+                            reflectedFilter.ListInit();
                         }
                         else {
-                            single = reflectedFilter.pn(single);
+                            single = reflectedFilter.ListUpdate(single);
                         }
                         // Reflected power of 20 or more raises the high flag. Negative readings
                         // are clamped to 0 first.
@@ -272,7 +272,7 @@ public sealed class MeterBroadcaster
                         }
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
                             single = 0;
-                            forwardFilter.pl();
+                            forwardFilter.ListInit();
                         }
                         else {
                             // Forward power is capped at 120 before smoothing, and 120 is also the
@@ -281,7 +281,7 @@ public sealed class MeterBroadcaster
                             if ((single > 120)) {
                                 single = 120;
                             }
-                            single = forwardFilter.pn(single);
+                            single = forwardFilter.ListUpdate(single);
                         }
                         meter.meterHigh = (single >= 120F);
                         meter.meterLow = false;
@@ -385,7 +385,7 @@ public sealed class MeterBroadcaster
                         // Current is rounded to whole units before smoothing. It is flagged high
                         // at 60 or more.
                         Single single = ((float)(System.Math.Round(value, 0)));
-                        single = ampCurrentFilter.pn(single);
+                        single = ampCurrentFilter.ListUpdate(single);
                         meter.meterHigh = (single >= 60F);
                         meter.meterLow = false;
                         meter.Value = string.Format(StringTable.GetString(-648342780), single);
@@ -441,10 +441,10 @@ public sealed class MeterBroadcaster
                         Single single = ((float)(System.Math.Round(dbm, 1)));
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
                             single = 0;
-                            ampSwrFilter.pl();
+                            ampSwrFilter.ListInit();
                         }
                         else {
-                            single = ampSwrFilter.pn(single);
+                            single = ampSwrFilter.ListUpdate(single);
                         }
                         meter.meterHigh = (single >= 2.5F);
                         meter.meterLow = false;
@@ -484,7 +484,7 @@ public sealed class MeterBroadcaster
                         // Outside transmit, only the filter is reset. The value stays at the 0 it
                         // was given above.
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            ampPowerFilter.pl();
+                            ampPowerFilter.ListInit();
                         }
                         else {
                             if ((value > sender.Low)) {
@@ -494,7 +494,7 @@ public sealed class MeterBroadcaster
                                             : value);
                             }
                             single = ((float)(System.Math.Round(dbm, 0)));
-                            single = ampPowerFilter.pn(single);
+                            single = ampPowerFilter.ListUpdate(single);
                         }
                         meter.meterHigh = (single >= singlemax);
                         meter.meterLow = false;
@@ -813,8 +813,8 @@ public sealed class MeterBroadcaster
     /// <summary>
     /// The station name is looked up again only when the bound client id changes. The machine name
     /// is used when there is no station. Every 10 seconds all meters are sent. In between, only
-    /// meters for which apr() is true are included, and aps(false) is called on each item that is
-    /// added. Items for which apk() is true are left out when the active amplifier has no serial
+    /// changed meters are included, and each item added is marked unchanged. Amplifier meters
+    /// (IsAmpMeterType) are left out when the active amplifier has no serial
     /// number. Returns null when nothing is included or serialization throws.
     /// </summary>
     private string SerializeMeters()
@@ -855,15 +855,15 @@ public sealed class MeterBroadcaster
             {
                 lock ((list)) {
                     foreach (MeterItem meter in list) {
-                        if ((meter.apl() == MeterItem.MeterTypes.Mox)) {
+                        if ((meter.MeterType == MeterItem.MeterTypes.Mox)) {
                             // The Mox item is refreshed from the radio on every pass, not from an
                             // event.
                             meter.Value = (fradio?.MoxRadio != true ? StringTable.GetString(-648329974) : StringTable.GetString(-648327668));
                         }
-                        if (((meter.apr() || fullUpdate) == true)) {
-                            if (!(!hasAmplifier && meter.apk())) {
-                                radioMeterInfo.meters.Add(meter.apn(), meter.Value ?? "");
-                                meter.aps(false);
+                        if (((meter.Changed || fullUpdate) == true)) {
+                            if (!(!hasAmplifier && meter.IsAmpMeterType)) {
+                                radioMeterInfo.meters.Add(meter.MeterName, meter.Value ?? "");
+                                meter.Changed = false;
                             }
                         }
                     }

@@ -14,7 +14,7 @@ public sealed class RotorConnection : ClientSession
 
     public RotorConnection(RotorSettings a)
     {
-        base.util = a;
+        _rotor = a;
     }
 
     public TcpClient GetClient()
@@ -67,7 +67,7 @@ public sealed class RotorConnection : ClientSession
     protected override bool HasClient()
     {
         bool flag;
-        if (GetClient() == null || base.util == null)
+        if (GetClient() == null || _rotor == null)
         {
             flag = false;
         }
@@ -89,13 +89,13 @@ public sealed class RotorConnection : ClientSession
     protected override bool IsActive()
     {
         bool flag;
-        if (GetClient() == null || base.util == null)
+        if (GetClient() == null || _rotor == null)
         {
             flag = false;
         }
         else
         {
-            bool flag1 = (!base.util.enabled ? false : true);
+            bool flag1 = (!_rotor.enabled ? false : true);
             flag = flag1;
         }
         return flag;
@@ -132,12 +132,12 @@ public sealed class RotorConnection : ClientSession
                             // reader quits when its socket disconnects.
                             this.StartReceiving();
                             Thread.Sleep(100);
-                            this.eachHeartBeat();
+                            this.SendPing();
                         }
                     }
                     else
                     {
-                        this.eachHeartBeat();
+                        this.SendPing();
                     }
                 }
                 catch (SocketException socketException)
@@ -150,7 +150,7 @@ public sealed class RotorConnection : ClientSession
                 }
                 // Recorded on every pass, including failed ones, so the timestamp marks monitor
                 // activity rather than a successful reply.
-                ClientSession.sinceLastHeartbeat(DateTime.Now);
+                ClientSession.SetTimeOfContact(DateTime.Now);
             }
         })
         {
@@ -232,7 +232,7 @@ public sealed class RotorConnection : ClientSession
                     }
                     catch (Exception exception)
                     {
-                        receiveExc("error on accepting fastReader commands: " + exception.Message);
+                        TraceMessage("error on accepting fastReader commands: " + exception.Message);
                     }
                 }
                 // Any exit from the read loop shuts the whole session down, which also stops the
@@ -254,18 +254,18 @@ public sealed class RotorConnection : ClientSession
     /// </summary>
     protected override void Send(string command)
     {
-        if (GetClient() == null || base.util == null)
+        if (GetClient() == null || _rotor == null)
         {
             return;
         }
-        if (!base.util.enabled)
+        if (!_rotor.enabled)
         {
             return;
         }
         string message = command + ";";
         if ((ClientSession.traceSource.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
         {
-            receiveExc("Sending to TCP server: " + message);
+            TraceMessage("Sending to TCP server: " + message);
         }
         // The shared lock keeps concurrent callers from interleaving bytes of two commands on the
         // socket.
@@ -284,7 +284,7 @@ public sealed class RotorConnection : ClientSession
                 LogSocketError("Unforseen error sending " + message + " to TCP server: " + exception.Message, SocketError.Success);
             }
         }
-        ClientSession.sinceLastHeartbeat(DateTime.Now);
+        ClientSession.SetTimeOfContact(DateTime.Now);
     }
 
     /// <summary>
@@ -294,7 +294,7 @@ public sealed class RotorConnection : ClientSession
     public override void Reconnect()
     {
         Disconnect();
-        if (base.util == null)
+        if (_rotor == null)
         {
             return;
         }
@@ -303,7 +303,7 @@ public sealed class RotorConnection : ClientSession
         {
             SetClient(tcpClient1);
             StartMonitor();
-            notifyConnectionChanged();
+            OnConnectionChanged();
         }
     }
 
@@ -313,14 +313,14 @@ public sealed class RotorConnection : ClientSession
     /// </summary>
     private TcpClient tryConnect()
     {
-        if (!base.util.enabled)
+        if (!_rotor.enabled)
         {
             return null;
         }
         int num;
         string[] strArrays;
         TcpClient tcpClient1 = null;
-        string relayServer = base.util.rotorAddr;
+        string relayServer = _rotor.rotorAddr;
 
         if (relayServer != null)
         {
@@ -419,7 +419,7 @@ public sealed class RotorConnection : ClientSession
                 TraceSource source = ClientSession.traceSource;
                 if (source != null)
                 {
-                    source.TraceEvent(TraceEventType.Information, 800, $"TCP session @ {reason} - disconnecting from {base.util.rotorAddr} with {temp.Client?.RemoteEndPoint} to {temp.Client?.LocalEndPoint}.");
+                    source.TraceEvent(TraceEventType.Information, 800, $"TCP session @ {reason} - disconnecting from {_rotor.rotorAddr} with {temp.Client?.RemoteEndPoint} to {temp.Client?.LocalEndPoint}.");
                 }
                 try
                 {
@@ -431,7 +431,7 @@ public sealed class RotorConnection : ClientSession
                 temp.Dispose();
             }
             Thread.Sleep(100);
-            notifyConnectionChanged();
+            OnConnectionChanged();
         }
     }
 }

@@ -188,25 +188,25 @@ public sealed class SerialRotorLink : ClientSession
     #region Virtual Methods
     public void LogError(string sErr)
     {
-       if ( tsRadio == null )
+       if ( traceSource == null )
           return;
-       tsRadio.TraceEvent(TraceEventType.Error, 800, sErr);
+       traceSource.TraceEvent(TraceEventType.Error, 800, sErr);
     }
     #endregion
 
-    protected override bool IsRotorEnabled()
+    protected override bool IsActive()
     {
        return ( GetSerialPort() != null && _rotor != null && _rotor.enabled );
     }
 
-    protected override bool HasPort()
+    protected override bool HasClient()
     {
        return ( GetSerialPort() == null || _rotor == null ) ? false : ( GetSerialPort() != null );
     }
 
     protected void StartWorkers()
     {
-       _keepRunning = 1;
+       _runComms = FastLoopStatus.ON;
        StartReaderThread();
 
        Thread thd = new Thread(new ThreadStart(MonitorOut));
@@ -232,7 +232,7 @@ public sealed class SerialRotorLink : ClientSession
     // Keep the rotor port alive: ping it once a second and reopen it when lost.
     private void MonitorOut()
     {
-       while ( _keepRunning != 0 )
+       while ( _runComms != FastLoopStatus.OFF )
        {
           Thread.Sleep(1000);
           SerialPort sp;
@@ -283,7 +283,7 @@ public sealed class SerialRotorLink : ClientSession
        int              cbRead;
        String           sIn;
 
-       while ( _keepRunning != 0 && GetSerialPort().IsOpen )
+       while ( _runComms != FastLoopStatus.OFF && GetSerialPort().IsOpen )
        {
           try
           {
@@ -317,7 +317,7 @@ public sealed class SerialRotorLink : ClientSession
                 Debug.Print("SerialPortMgr::_serialMonitorIn_1 Read: " + sErr + "");
                 if  (sErr.Length > 3 && sErr[3] == ';' && char.IsDigit(sErr[0]) && char.IsDigit(sErr[1]) && char.IsDigit(sErr[2]))
                 {
-                   _radioSetHeadingFromRotor(Convert.ToInt32(sErr.Substring(0, 3)));
+                   parseCommand(Convert.ToInt32(sErr.Substring(0, 3)));
                 }
              }
              else
@@ -342,7 +342,7 @@ public sealed class SerialRotorLink : ClientSession
     #region Serial Out 
 
     // Send command to the rotor on the COM port
-    protected override void WriteCommand(string sCmd)
+    protected override void Send(string sCmd)
     {
        if  (GetSerialPort() == null || _rotor == null)
        {
@@ -352,10 +352,10 @@ public sealed class SerialRotorLink : ClientSession
        if ( !_rotor.enabled ) return;
 
        string sCmdFull = sCmd + StringTable.GetString(-648323555);
-       if  ((tsRadio.Switch.Level & SourceLevels.Verbose) == (SourceLevels.Verbose))
+       if  ((traceSource.Switch.Level & SourceLevels.Verbose) == (SourceLevels.Verbose))
           TraceMessage("Rotor Tx: " + sCmdFull);
 
-       lock ( lockRotorCom )
+       lock ( sendLock )
        {
           try
           {
@@ -398,14 +398,14 @@ public sealed class SerialRotorLink : ClientSession
 
     public override void Disconnect()
     {
-       _keepRunning = 0;
+       _runComms = FastLoopStatus.OFF;
        if  (GetSerialPort() != null)
        {
           SerialPort sp = GetSerialPort();
           SetSerialPort(null);
           if  (sp != null)
           {
-             tsRadio?.TraceEvent(TraceEventType.Information, 800, "Serial Port Close " + _rotor?.rotorAddr);
+             traceSource?.TraceEvent(TraceEventType.Information, 800, "Serial Port Close " + _rotor?.rotorAddr);
              try
              {
                 sp.Close();
@@ -437,14 +437,14 @@ public sealed class SerialRotorLink : ClientSession
        try
        {
           local_port.Open();
-          tsRadio?.TraceEvent(TraceEventType.Information, 800, "Rotor port Open: " + _rotor.rotorAddr);
+          traceSource?.TraceEvent(TraceEventType.Information, 800, "Rotor port Open: " + _rotor.rotorAddr);
           Thread.Sleep(100);
        }
        catch ( Exception x )
        {
           Disconnect();
           local_port = null;
-          tsRadio?.TraceEvent(TraceEventType.Error, 800, "Error opening rotor port: " + x.Message);
+          traceSource?.TraceEvent(TraceEventType.Error, 800, "Error opening rotor port: " + x.Message);
        }
 
        return local_port;
@@ -502,7 +502,7 @@ public sealed class RotorSettings
             }
             catch (Exception x)
             {
-                ClientSession.tsRadio.TraceEvent(TraceEventType.Error, 800, "Exception in Rotor.FromString: " + x.Message);
+                ClientSession.traceSource.TraceEvent(TraceEventType.Error, 800, "Exception in Rotor.FromString: " + x.Message);
             }
 
         }
@@ -778,19 +778,10 @@ public sealed class ClientSocket : WebSocketConnection
 
 #region MeterData
 
-public sealed class MeterViewModel : INotifyPropertyChanged
+public sealed class MeterViewModel : MeterItem
 {
     #region Variable Declarations
     private FRStack.MeterMiniWindow _meterWin;
-  private MeterTypes _meterType;
-  private string _meterName;
-  private string _title;
-    private string _value = string.Empty;
-    private string _units;
-  private double _meterMax;
-  private bool _meterHigh;
-  private bool _meterLow;
-    private double _bWidth;
 
     #endregion
 
@@ -864,6 +855,33 @@ public sealed class MeterViewModel : INotifyPropertyChanged
             return amps;
         }
     }
+    #endregion
+}
+
+/// <summary>
+/// One meter (type, name, title, units, value, high/low alarms, changed flag) as MeterBroadcaster
+/// sends it; MeterViewModel adds the mini meter window's view of it.
+/// </summary>
+public class MeterItem : INotifyPropertyChanged
+{
+    #region Variable Declarations
+  private MeterTypes _meterType;
+  private string _meterName;
+  private string _title;
+    private string _value = string.Empty;
+    private string _units;
+  private double _meterMax;
+  private bool _meterHigh;
+  private bool _meterLow;
+    private double _bWidth;
+
+    #endregion
+
+    #region Properties
+    /// <summary>
+    /// Set when Value changes, cleared once the value has been sent.
+    /// </summary>
+    public bool Changed { get; set; }
 
     public bool IsAmpMeterType
     {
@@ -921,6 +939,7 @@ public sealed class MeterViewModel : INotifyPropertyChanged
         if (_value != value)
         {
            _value = value;
+           Changed = true;
            RaisePropertyChanged("MeterValue");
            RaisePropertyChanged("MeterAlert");
            RaisePropertyChanged("MeterAlert2");
@@ -965,6 +984,7 @@ public sealed class MeterViewModel : INotifyPropertyChanged
         AmpSWR = 1 << 6,
         AmpTemp = 1 << 7,
         AmpAmp = 1 << 8,
+        Mox = 1 << 9,
     }
 
     #endregion

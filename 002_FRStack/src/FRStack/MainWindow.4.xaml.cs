@@ -251,7 +251,7 @@ namespace FRStack
                 // stopped and passed to adv again after the new session is set up, so the handler
                 // follows the current session instance.
                 ClientSession.adt().adw(new EventHandler(ckz));
-                ClientSession.adt().__n955f5249bad333503ad34c4b();
+                ClientSession.adt().Disconnect();
             }
 
             // MeterBroadcaster holds no radio while the options dialog is open. It gets fradio
@@ -330,7 +330,7 @@ namespace FRStack
             if (ClientSession.adt() != null)
             {
                 ClientSession.adt().adv(new EventHandler(ckz));
-                ClientSession.adt().__n24afda530bdd45856f222553();
+                ClientSession.adt().Reconnect();
             }
         }
         #endregion
