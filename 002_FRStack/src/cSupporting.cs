@@ -11,7 +11,8 @@ internal sealed class JsonIPAddressConverter : JsonConverter
 {
     public override bool CanConvert(Type objectType)
     {
-        return objectType == typeof(IPAddress);
+        // IPAddress.Loopback and the other static addresses are a subclass on some runtimes.
+        return typeof(IPAddress).IsAssignableFrom(objectType);
     }
 
     public override void WriteJson(JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)

@@ -1,0 +1,79 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Flex.Smoothlake.FlexLib;
+using Xunit;
+
+namespace FRStack.Tests
+{
+    [Collection("radio")]
+    public class ClusterClientTests
+    {
+        [Fact]
+        public void LogsInParsesSpotsAndPublishesThoseInsideAPanadapter()
+        {
+            Radio radio = StandInRadio.Bound(out Slice a, out Slice b);
+            radio.ClearAllSpots();
+            var cluster = new TcpListener(IPAddress.Loopback, 0);
+            cluster.Start();
+            try
+            {
+                // Saved the way the Options window saves it: modes applied, digital spots excluded.
+                var config = new SpotsTelnetConfig
+                {
+                    callsign = "N0TEST",
+                    showHex = true,
+                    markFavorites = true,
+                    enabled = new[] { true, false, false, false },
+                    urls = new[] { "127.0.0.1:" + ((IPEndPoint)cluster.LocalEndpoint).Port, "", "", "" },
+                    ssids = new[] { 2, 0, 0, 0 },
+                    spotLife = 5
+                };
+                StandInRadio.SetSetting("SpotsTelnetSettings", config.ToString());
+                ClusterClient client = ClusterClient.GetInstance();
+                client.ReloadSettings();
+                client.Connect();
+
+                using (TcpClient peer = cluster.AcceptTcpClient())
+                {
+                    peer.ReceiveTimeout = 5000;
+                    var reader = new StreamReader(peer.GetStream());
+                    var writer = new StreamWriter(peer.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                    writer.Write("login: ");
+                    string Line() { string l; while ((l = reader.ReadLine()) == "") { } return l; }
+                    Assert.Equal("N0TEST-2", Line());
+                    writer.WriteLine("DX de W1AW:     14025.0  K1ABC        cw 599                         1234Z");
+                    writer.WriteLine("DX de W1AW:      7010.0  K2XYZ        cw                             1235Z");
+                    writer.WriteLine("DX de W1AW:     14074.0  K3DIG        -10 dB                         1236Z");
+                    Assert.Equal("set/nodx", Line());
+
+                    for (int i = 0; i < 50 && radio.SpotsList.Count == 0; i++)
+                    {
+                        Thread.Sleep(100);
+                        ClusterClient.PublishSpots(radio);
+                    }
+                    Thread.Sleep(300);
+                    ClusterClient.PublishSpots(radio);
+                    client.Disconnect();
+                }
+
+                // The panadapter shows 14.0-14.2 MHz: 7.010 stays out, 14.074 is in the digital segment.
+                Spot spot = Assert.Single(radio.SpotsList);
+                Assert.Equal("K1ABC", spot.Callsign);
+                Assert.Equal("W1AW", spot.SpotterCallsign);
+                Assert.Equal(14.025, spot.RXFrequency, 6);
+                Assert.Equal("cw", spot.Mode);
+                Assert.Equal("TUNE,XVTR", spot.TriggerAction);
+                Assert.Equal(300, spot.LifetimeSeconds);
+            }
+            finally
+            {
+                ClusterClient.GetInstance().Disconnect();
+                cluster.Stop();
+                radio.ClearAllSpots();
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Flex.Smoothlake.FlexLib;
+using Xunit;
+
+namespace FRStack.Tests
+{
+    /// <summary>The tests that drive the one stand-in radio run one after another.</summary>
+    [CollectionDefinition("radio")]
+    public sealed class RadioCollection { }
+
+    /// <summary>The stand-in radio connected, with slices A and B of its bound GUI client.</summary>
+    static class StandInRadio
+    {
+        public static Radio Bound(out Slice a, out Slice b)
+        {
+            API.Init();
+            Radio radio = API.RadioList[0];
+            radio.Connect();
+            GUIClient client = radio.GuiClients[0];
+            radio.BoundClientID = client.ClientID;
+            Slice[] slices = radio.SliceList.Where(s => s.ClientHandle == client.ClientHandle).OrderBy(s => s.Index).ToArray();
+            a = slices[0];
+            b = slices.Length > 1 ? slices[1] : radio.RequestSliceBlocking(a.Panadapter, 7.1, "LSB", "ANT2", false);
+            return radio;
+        }
+
+        /// <summary>Sets one of the program's (internal) user settings.</summary>
+        public static void SetSetting(string name, object value)
+        {
+            Type type = Type.GetType("FRStack.Properties.Settings, FRStack");
+            object settings = type.GetProperty("Default").GetValue(null);
+            type.GetProperty(name).SetValue(settings, value);
+        }
+
+        public static string Receive(UdpClient rx, int timeoutMs = 5000)
+        {
+            rx.Client.ReceiveTimeout = timeoutMs;
+            IPEndPoint from = null;
+            return Encoding.UTF8.GetString(rx.Receive(ref from));
+        }
+
+        public static bool NothingReceived(UdpClient rx, int waitMs = 500)
+        {
+            Thread.Sleep(waitMs);
+            return rx.Available == 0;
+        }
+
+        public static int Port(UdpClient rx) => ((IPEndPoint)rx.Client.LocalEndPoint).Port;
+    }
+}
