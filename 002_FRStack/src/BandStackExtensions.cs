@@ -64,8 +64,8 @@ public static class BandStackExtensions
 		return __return;
 	}
 	/// <summary>
-	/// Same as UpdateMruFrequency, but for the band stacks: pan width is stored as 0 and the
-	/// caller's write-protect flag is passed through.
+	/// Same as UpdateMruFrequency, but for the band stacks: the match window is 0 (the same
+	/// frequency only) and the caller's write-protect flag is passed through.
 	/// </summary>
 	public static bool                          UpdateStackFrequency
 				  (this SortedObservableCollection<BandStack> @this, BandFreqMode item, int sliceid, bool writeprotect)
