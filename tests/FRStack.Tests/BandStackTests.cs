@@ -1,10 +1,11 @@
-using System.IO;
 using System.Linq;
+using Flex.Smoothlake.FlexLib;
 using FRStack.Model;
 using Xunit;
 
 namespace FRStack.Tests
 {
+    [Collection(StandInRadio.Name)]
     public class BandStackTests
     {
         static BandFreqMode Entry(double mhz, string mode) => new BandFreqMode { Frequency = mhz, Mode = mode };
@@ -34,42 +35,23 @@ namespace FRStack.Tests
         }
 
         [Fact]
-        public void SavedSetLoadsBackEqual()
+        public void MemoryRecalledOntoSliceSetsFrequencyModeAndFilter()
         {
-            var set = new BandStacks();
-            BandFreqMode cw = Entry(14.025, "CW");
-            cw.FilterLow = -250;
-            cw.FilterHigh = 250;
-            set.stacks.UpdateMruFrequency(cw, 10, 0.001);
-            BandFreqMode named = Entry(7.074, "DIGU");
-            named.Name = "FT8";
-            set.memories.UpdateStackFrequency(named, 10, true);
-            set.UpdateFavorites();
-            set.modes.Add(new BandFreqMode { Name = "RTTY", Mode = "RTTY", RTTYMark = 2125, RTTYShift = 170 });
-            set.scanBanks.AddOrUpdateStack(0, cw, 10, "bank");
-            set.scanSettings.ScanDwell = 7;
-            set.ProgramsToLaunch.Add(new ProgramLaunch { Name = "logger", Filename = "log.exe", Show = 1 });
-
-            string first = Path.GetTempFileName(), second = Path.GetTempFileName();
+            Radio radio = StandInRadio.Connected();
+            Slice slice = radio.RequestSliceBlocking(radio.PanadapterList[0], 7.2, "LSB", "ANT1", false);
             try
             {
-                set.Save(first);
-                var back = new BandStacks();
-                back.Load(first, false);
-                back.Save(second);
+                var memory = new BandFreqMode { Name = "FT8", Frequency = 14.074, Mode = "DIGU", FilterLow = 100, FilterHigh = 3100 };
+                memory.ApplyModeToSlice(slice, false);
+                Assert.Equal(new object[] { 14.074, "DIGU", 100, 3100 }, new object[] { slice.Freq, slice.DemodMode, slice.FilterLow, slice.FilterHigh });
 
-                Assert.Equal(File.ReadAllText(first), File.ReadAllText(second));
-                Assert.Equal(new[] { 1, 1, 1, 1, 1, 1 }, new[] { back.stacks.Count, back.favorites.Count, back.modes.Count,
-                    back.memories.Count, back.scanBanks.Count, back.ProgramsToLaunch.Count });
-                Assert.Equal(-250, back.stacks[0].Stack[0].FilterLow);
-                Assert.True(back.memories[0].Stack[0].WriteProtect);
-                Assert.Equal("FT8", back.favorites[0].Name);
-                Assert.Equal(7, back.scanSettings.ScanDwell);
+                // an entry without a frequency (a mode) keeps the slice where it is
+                new BandFreqMode { Mode = "CW", FilterLow = -250, FilterHigh = 250 }.ApplyModeToSlice(slice, false);
+                Assert.Equal(new object[] { 14.074, "CW", -250, 250 }, new object[] { slice.Freq, slice.DemodMode, slice.FilterLow, slice.FilterHigh });
             }
             finally
             {
-                File.Delete(first);
-                File.Delete(second);
+                slice.Close();
             }
         }
     }

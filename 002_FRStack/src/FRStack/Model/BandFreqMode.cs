@@ -125,6 +125,11 @@ namespace FRStack.Model
             }
         }
 
+        /// <summary>
+        /// Loads the entry's RX equalizer setting into eq. The program names no band level of the
+        /// radio's equalizer, so an entry keeps only the RxEqSet/RxEqIsValid flags and there are no
+        /// levels to load.
+        /// </summary>
         public void EqualizerLoad(Equalizer eq)
         {
         }

@@ -73,7 +73,7 @@ namespace FRStack.Model
         {
             Frequency = slice.Freq;
             Mode = slice.DemodMode;
-            Band = slice.Panadapter?.Band;
+            Band = slice.Band;
             FilterLow = slice.FilterLow;
             FilterHigh = slice.FilterHigh;
             AudioPan = slice.AudioPan;
