@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FRStack.Tests
 {
-    [Collection("radio")]
+    [Collection(StandInRadio.Name)]
     public class CommandServerTests
     {
         static void Send(BinaryWriter w, string text)
@@ -40,8 +40,9 @@ namespace FRStack.Tests
         public void StatusQueriesAreAnsweredAndC1SetsSliceFrequencies()
         {
             Radio radio = StandInRadio.Bound(out Slice a, out Slice b);
-            Letter(a, "-648321371");
-            Letter(b, "-648321443");
+            string letterA = a.Letter, letterB = b.Letter;
+            Letter(a, StandInRadio.Text(-648321371));
+            Letter(b, StandInRadio.Text(-648321443));
             CommandServer server = CommandServer.GetInstance();
             server.fradio = radio;
             server.Start();
@@ -77,6 +78,8 @@ namespace FRStack.Tests
             finally
             {
                 server.Stop();
+                Letter(a, letterA);
+                Letter(b, letterB);
             }
         }
     }

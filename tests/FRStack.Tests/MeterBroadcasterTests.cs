@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FRStack.Tests
 {
-    [Collection("radio")]
+    [Collection(StandInRadio.Name)]
     public class MeterBroadcasterTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FRStack.Tests
 {
-    [Collection("radio")]
+    [Collection(StandInRadio.Name)]
     public class RadioUdpSenderTests
     {
         [Fact]

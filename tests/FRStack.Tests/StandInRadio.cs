@@ -9,18 +9,30 @@ using Xunit;
 
 namespace FRStack.Tests
 {
-    /// <summary>The tests that drive the one stand-in radio run one after another.</summary>
-    [CollectionDefinition("radio")]
-    public sealed class RadioCollection { }
-
-    /// <summary>The stand-in radio connected, with slices A and B of its bound GUI client.</summary>
-    static class StandInRadio
+    /// <summary>
+    /// The one stand-in radio of API.Init(), shared by the tests of this collection (run one at a time).
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public class StandInRadio
     {
-        public static Radio Bound(out Slice a, out Slice b)
+        public const string Name = "stand-in radio";
+
+        public static Radio Connected()
         {
             API.Init();
             Radio radio = API.RadioList[0];
             radio.Connect();
+            return radio;
+        }
+
+        /// <summary>The program's text for a StringTable id (the stand-in table gives the id).</summary>
+        public static string Text(int id) =>
+            (string)typeof(FullDuplexSettings).Assembly.GetType("StringTable").GetMethod("GetString").Invoke(null, new object[] { id });
+
+        /// <summary>The radio connected and bound to its GUI client, with that client's slices A and B.</summary>
+        public static Radio Bound(out Slice a, out Slice b)
+        {
+            Radio radio = Connected();
             GUIClient client = radio.GuiClients[0];
             radio.BoundClientID = client.ClientID;
             Slice[] slices = radio.SliceList.Where(s => s.ClientHandle == client.ClientHandle).OrderBy(s => s.Index).ToArray();
