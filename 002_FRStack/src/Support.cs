@@ -110,7 +110,7 @@ public sealed class ShortcutEntry
 
     public override string ToString()
     {
-        string text = string.Format("{0}|{1}|{2}", Order, SpotAction, Name);
+        string text = string.Format("{0}|{1}|{2}", Order, (int)SpotAction, Name);
         return text;
     }
 

@@ -319,7 +319,7 @@ namespace FRStack.OWIN
             {
                 // The function id and param are passed through unchanged, along with a fixed
                 // source tag that marks the call as coming from this interface.
-                retobj = await mw.CustomFunctionRestApi(id, StringTable.GetString(-648317087), param);
+                retobj = await mw.CustomFunctionRestApi(id, new Dictionary<string, object> { { StringTable.GetString(-648317087), param } });
             }
 
             return retobj;
