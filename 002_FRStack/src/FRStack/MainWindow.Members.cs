@@ -12,6 +12,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using Flex.Smoothlake.FlexLib;
 using Flex.UiWpfFramework;
+using FRStack.Controls;
 using FRStack.Model;
 using FRStack.OWIN;
 using FRStack.Properties;
@@ -167,7 +168,7 @@ namespace FRStack
             if (ClientSession.adt() != null)
             {
                 ClientSession.adt().adv(new EventHandler(ckz));
-                ClientSession.adt().__n24afda530bdd45856f222553();
+                ClientSession.adt().Reconnect();
             }
 
             connectSerialPort();
@@ -246,7 +247,7 @@ namespace FRStack
             if (ClientSession.adt() != null)
             {
                 ClientSession.adt().adw(new EventHandler(ckz));
-                ClientSession.adt().__n955f5249bad333503ad34c4b();
+                ClientSession.adt().Disconnect();
             }
 
             RadioHotkeyHelper.HotkeysUnload();
@@ -266,7 +267,6 @@ namespace FRStack
         /// </summary>
         private void ckm()
         {
-            RadioHotkeyHelper.HotkeysUnload();
             RadioHotkeyHelper.HotkeysLoad();
         }
 
@@ -785,6 +785,7 @@ namespace FRStack
 
             ScanStopMenuItem_Click(null, null);
             bfmt.ScanBandStack = bank;
+            bfmt.Scanning = true;
             bfmt.LastUpdate = DateTime.MinValue;
             ScanSlice = bfmt;
         }
@@ -1042,11 +1043,22 @@ namespace FRStack
                 return;
             }
 
-            var favorites = SharedModel.Instance.bandstacks.favorites;
-            if (favorites.Contains(entry))
-                favorites.Remove(entry);
+            // a favourite is a named memory: naming the entry adds it, clearing the name removes it
+            if (!string.IsNullOrEmpty(entry.Name))
+            {
+                entry.Name = null;
+            }
             else
-                favorites.Add(entry);
+            {
+                InputStringWindow dialog = new InputStringWindow(Strings.EnterName, entry.Frequency.ToString("F6", CultureInfo.InvariantCulture));
+                dialog.Owner = this;
+                if (dialog.ShowDialog() != true || string.IsNullOrEmpty(dialog.GetInputText()))
+                {
+                    return;
+                }
+                entry.Name = dialog.GetInputText();
+            }
+            SharedModel.Instance.bandstacks.UpdateFavorites();
             favoritesUpdated = true;
             SpotMenuStartChanged = true;
         }
