@@ -603,15 +603,17 @@ namespace FRStack
                 return;
             }
 
+            // with neither list chosen from the spot menu items, both are shown
+            bool both = !spotFavorites && !spotMemories;
             BandStacks stacks = SharedModel.Instance.bandstacks;
-            if (spotFavorites)
+            if (spotFavorites || both)
             {
                 foreach (BandFreqMode entry in stacks.favorites.ToList())
                 {
                     AddSpot(entry, Settings.Default.SpotFavoriteColor);
                 }
             }
-            if (spotMemories)
+            if (spotMemories || both)
             {
                 foreach (BandStack stack in stacks.memories.ToList())
                 {
