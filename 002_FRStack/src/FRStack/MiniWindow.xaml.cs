@@ -14,7 +14,7 @@ namespace FRStack
     /// <summary>
     /// Interaction logic for MiniWindow.xaml
     /// </summary>
-    public sealed partial class MiniWindow : Window
+    public partial class MiniWindow : Window
     {
 
         private bool edit;
