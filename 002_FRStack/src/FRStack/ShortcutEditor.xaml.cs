@@ -8,9 +8,10 @@ using FRStack.Properties;
 namespace FRStack
 {
     /// <summary>
-    /// Editor of the hotkey list (ShortcutEntry: order, action, name), kept in Settings.Hotkeys in
-    /// the form ShortcutEntry.ParseEntries reads ("order|action number|name", one after another).
-    /// Rows are added in the grid's last row and removed with the Delete key.
+    /// Editor of the hotkey list (ShortcutEntry: order, action, name), kept in Settings.Hotkeys as
+    /// the entries' ToString texts joined with '|', which ShortcutEntry.ParseEntries reads back. A
+    /// name written as a key ("Control + F1") makes the entry a global hotkey. Rows are added in the
+    /// grid's last row and removed with the Delete key.
     /// </summary>
     public sealed partial class ShortcutEditor : Window
     {
@@ -27,7 +28,7 @@ namespace FRStack
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             entryGrid.CommitEdit(DataGridEditingUnit.Row, true);
-            Settings.Default.Hotkeys = string.Join("|", entries.Select(x => $"{x.Order}|{(int)x.SpotAction}|{x.Name}"));
+            Settings.Default.Hotkeys = string.Join("|", entries);
             Settings.Default.Save();
             Close();
         }
