@@ -1,5 +1,4 @@
 // Namespaces that the sources name only in using lines; nothing in them is used.
-namespace FRStack.Views { }
 namespace FRStack.Utilities { }
 namespace FRStack.Filters { }
 namespace FRStackRadio { }
