@@ -263,8 +263,8 @@ public sealed class TunerController : INotifyPropertyChanged
                         _TuningTime = 0;
                         Meter AT_ON = radio.FindMeterByName("AT_ON");
                         AT_ON.DataReady += DataReady;
-                        ConfigStore.Instance.NotifyUserOfChange(radio, "Radio Antenna Tuner Activated");
-                        ConfigStore.Instance.ThisQSOCommand = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                        ConfigStore.Instance.BroadcastMessage(radio, "Radio Antenna Tuner Activated");
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
                         radio.ATUTuneStart();
                         Sleep(500);
                         // The initial 500 ms wait gives the status time to leave its prior value
@@ -293,8 +293,8 @@ public sealed class TunerController : INotifyPropertyChanged
                         _TuningTime = 0;
                         SPEAmplifier.Instance.PressTune();
                         Sleep(100);
-                        ConfigStore.Instance.NotifyUserOfChange(radio, "Radio Antenna Tuner Deactivated");
-                        ConfigStore.Instance.ThisQSOCommand = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                        ConfigStore.Instance.BroadcastMessage(radio, "Radio Antenna Tuner Deactivated");
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
                         radio.TXTuneSet(true);
                         Sleep(250);
                         // The loop ends once the amplifier's SWR reading stays the same for three
@@ -336,8 +336,8 @@ public sealed class TunerController : INotifyPropertyChanged
                 case iTuningTypes.Auto_Tuner:
                     Task.Run(() =>
                     {
-                        ConfigStore.Instance.NotifyUserOfChange(radio, "ANT2 Activated");
-                        ConfigStore.Instance.ThisQSOCommand = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                        ConfigStore.Instance.BroadcastMessage(radio, "ANT2 Activated");
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
                         radio.TXTuneSet(true);
                         Sleep(250);
                         DateTime tuneTime = DateTime.Now;

@@ -236,8 +236,8 @@ namespace FRStack
                                     // cap is restored if there is one; otherwise power is set to
                                     // the cap. For example, with a cap of 50, power 80 and a
                                     // stored 30, power becomes 30.
-                                    if (ConfigStore.agm().age > 0 && ConfigStore.agm().age < powerLimit)
-                                        fradio.RFPower = ConfigStore.agm().age;
+                                    if (ConfigStore.Instance.age > 0 && ConfigStore.Instance.age < powerLimit)
+                                        fradio.RFPower = ConfigStore.Instance.age;
                                     else
                                         fradio.RFPower = powerLimit;
                                 }
@@ -245,7 +245,7 @@ namespace FRStack
                                 {
                                     // Power within the cap is stored so it can be restored the
                                     // next time the cap is exceeded.
-                                    ConfigStore.agm().age = fradio.RFPower;
+                                    ConfigStore.Instance.age = fradio.RFPower;
                                 }
                             }
                         }
@@ -263,7 +263,7 @@ namespace FRStack
                                 {
                                     fradio.RFPower = standbyLimit;
                                 }
-                                ConfigStore.agm().agf = fradio.RFPower;
+                                ConfigStore.Instance.agf = fradio.RFPower;
                             }
                         }
                     }
@@ -584,15 +584,15 @@ namespace FRStack
             {
                 try
                 {
-                    if (ConfigStore.agm().agl == ConfigStore.tuneCommand.FRStackSetTuneOn && rr.InterlockState == InterlockState.Ready)
+                    if (ConfigStore.Instance.TuneState == ConfigStore.tuneCommand.FRStackSetTuneOn && rr.InterlockState == InterlockState.Ready)
                     {
-                        ConfigStore.agm().agl = ConfigStore.tuneCommand.TuneState0;
-                        ConfigStore.agm().ags(rr, false, "Stat trans done, not tuned");
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.TuneState0;
+                        ConfigStore.Instance.CheckSO2ROptions(rr, false, "Stat trans done, not tuned");
                     }
-                    else if (ConfigStore.agm().agl == ConfigStore.tuneCommand.InterlockStateReadyRestore && rr.InterlockState == InterlockState.Ready)
+                    else if (ConfigStore.Instance.TuneState == ConfigStore.tuneCommand.InterlockStateReadyRestore && rr.InterlockState == InterlockState.Ready)
                     {
-                        ConfigStore.agm().agl = ConfigStore.tuneCommand.FRStackSetTuneOn;
-                        ConfigStore.agm().agp(rr, string.Empty);
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                        ConfigStore.Instance.BroadcastMessage(rr, string.Empty);
 
                         rr.TXTuneSet(true);
                     }

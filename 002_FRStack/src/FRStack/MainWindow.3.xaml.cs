@@ -100,7 +100,7 @@ namespace FRStack
                 {
                     // The SO2R checks run only when SO2RMode is at its default, a PTT request is
                     // pending from source 6, and TX tune is on.
-                    if (ConfigStore.GetInstance().SO2RMode == default && radio.InterlockState == InterlockState.PTTRequested
+                    if (ConfigStore.Instance.SO2RMode == default && radio.InterlockState == InterlockState.PTTRequested
                         && radio.PTTSource == (PTTSource)6 && radio.TXTune)
                     {
 
@@ -118,7 +118,7 @@ namespace FRStack
                                     guiClient = null;
                             }
 
-                            int ret = ConfigStore.GetInstance().CheckSO2ROptions(radio, true, $"In MainWindow.Fradio_MainWindowEvent since {nameof(radio.InterlockState)} == {radio.InterlockState}");
+                            int ret = ConfigStore.Instance.CheckSO2ROptions(radio, true, $"In MainWindow.Fradio_MainWindowEvent since {nameof(radio.InterlockState)} == {radio.InterlockState}");
 
                             // The binding moves only when CheckSO2ROptions returns a positive
                             // value and a client with a nonzero handle was found.

@@ -270,8 +270,8 @@ namespace FRStack
             // recalc working bandstack
             try
             {
-                ConfigStore.agm().age = 0;
-                ConfigStore.agm().agf = 0;
+                ConfigStore.Instance.age = 0;
+                ConfigStore.Instance.agf = 0;
                 // Writing the current bandstacks out and reading the same file straight back
                 // rebuilds them under whatever settings the options dialog just changed; age and
                 // agf are zeroed first so that reload starts from zero.

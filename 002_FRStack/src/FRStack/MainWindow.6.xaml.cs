@@ -314,7 +314,7 @@ namespace FRStack
             traceMenu = AddMenuItem(mainMenu);
             statusMenu = AddMenuItem(mainMenu);
             pingMenu = AddMenuItem(mainMenu);
-            sweepMenu = AddMenuItem(mainMenu);
+            sweepMenu = AddMenuItem(mainMenu, (s, e) => new TunerWindow(fradio) { Owner = this }.Show());
             scanMenu = AddMenuItem(mainMenu);
             probeMenu = AddMenuItem(mainMenu);
             stackMenu = AddMenuItem(mainMenu);

@@ -260,7 +260,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             if (activeAmplifier != null && fradio != null && e.PropertyName == global::StringTable.GetString(-648347271))
             {
                 int RFPower = Properties.Settings.Default.PgxlRadioStandbyPower;
-                int PgxlRadioOperatePower = global::ConfigStore.agm().agf;
+                int PgxlRadioOperatePower = global::ConfigStore.Instance.agf;
 
                 if (!activeAmplifier.IsOperate && (RFPower > 0 || PgxlRadioOperatePower > 0))
                 {
@@ -281,9 +281,9 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                         fradio.RFPower = CurrentRFPower;
                     }
                 }
-                else if (activeAmplifier.IsOperate && global::ConfigStore.agm().age > 0)
+                else if (activeAmplifier.IsOperate && global::ConfigStore.Instance.age > 0)
                 {
-                    fradio.RFPower = global::ConfigStore.agm().age;
+                    fradio.RFPower = global::ConfigStore.Instance.age;
                 }
                 
             }
@@ -603,8 +603,8 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                     // Resets both amplifier power limits to 0. OnAmplifierPropertyChanged treats 0
                     // as "not set", so a later radio does not inherit this radio's limits.
-                    global::ConfigStore.agm().age = 0;
-                    global::ConfigStore.agm().agf = 0;
+                    global::ConfigStore.Instance.age = 0;
+                    global::ConfigStore.Instance.agf = 0;
                     fradio.MessageReceived -= LogMessage;
                     fradio.PropertyChanged -= OnRadioPropertyChanged;
                     fradio.MemoryAdded -= queueRadioMemoryCreation;

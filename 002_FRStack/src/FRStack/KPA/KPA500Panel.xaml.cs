@@ -32,15 +32,15 @@ namespace FRStack.KPA
             // Clicks are ignored until the helper reports a valid state.
             if (AmplifierHelper.Instance.IsValid)
             {
-                // The command sent depends on the helper's current Operate flag, not on which
-                // button was pressed.
+                // Both buttons toggle: the command sent depends on the helper's current Operate
+                // flag, not on which button was pressed.
                 if (AmplifierHelper.Instance.Operate)
                 {
-                    AmplifierHelper.Instance.SendKpaOperate();
+                    AmplifierHelper.Instance.SendKpaStandby();
                 }
                 else
                 {
-                    AmplifierHelper.Instance.SendKpaStandby();
+                    AmplifierHelper.Instance.SendKpaOperate();
                 }
             }
         }

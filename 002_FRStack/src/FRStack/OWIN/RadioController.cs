@@ -233,10 +233,10 @@ namespace FRStack.OWIN
                       // (TuneState0). The state is switched to FRStackSetTuneOn before TXTuneSet,
                       // so other instances see the claim first; the broadcast tells them which
                       // path asked. If the state is not idle, nothing changes.
-                      if (ConfigStore.GetInstance().TuneState == ConfigStore.tuneCommand.TuneState0)
+                      if (ConfigStore.Instance.TuneState == ConfigStore.tuneCommand.TuneState0)
                       {
-                        ConfigStore.GetInstance().BroadcastMessage(radio, "TUNE Request: InstanceREST");
-                        ConfigStore.GetInstance().TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                        ConfigStore.Instance.BroadcastMessage(radio, "TUNE Request: InstanceREST");
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
                         radio.TXTuneSet(true);
                         break;
                       }
@@ -260,10 +260,10 @@ namespace FRStack.OWIN
                       break;
                     try
                     {
-                      if (ConfigStore.GetInstance().TuneState == ConfigStore.tuneCommand.TuneState0)
+                      if (ConfigStore.Instance.TuneState == ConfigStore.tuneCommand.TuneState0)
                       {
-                        ConfigStore.GetInstance().BroadcastMessage(radio, "TUNE Request: MulticastREST");
-                        ConfigStore.GetInstance().TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                        ConfigStore.Instance.BroadcastMessage(radio, "TUNE Request: MulticastREST");
+                        ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
                         radio.TXTuneSet(true);
                         break;
                       }

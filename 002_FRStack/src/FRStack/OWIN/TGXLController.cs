@@ -86,11 +86,11 @@ namespace FRStack.OWIN
                 if (fradio.InterlockState == InterlockState.Transmitting)
                   break;
 
-                if (ConfigStore.GetInstance().tuneState == ConfigStore.tuneCommand.TuneState0)
+                if (ConfigStore.Instance.TuneState == ConfigStore.tuneCommand.TuneState0)
                 {
-                  ConfigStore.GetInstance().setTuneState(fradio, StringTable.GetString(-648333907));
+                  ConfigStore.Instance.BroadcastMessage(fradio, StringTable.GetString(-648333907));
                   // The tune state is marked as started by this app before the auto tune begins.
-                  ConfigStore.GetInstance().tuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
+                  ConfigStore.Instance.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn;
                   theTGXL.StartAutoTune();
                 }
               }
