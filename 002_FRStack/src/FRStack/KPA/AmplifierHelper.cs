@@ -82,7 +82,8 @@ namespace FRStack
             lock (sync)
             {
                 if (port == null) return;
-                received += port.ReadExisting();
+                if (port.BytesToRead > 0)
+                    received += port.ReadExisting();
                 int end;
                 while ((end = received.IndexOf(';')) >= 0)
                 {

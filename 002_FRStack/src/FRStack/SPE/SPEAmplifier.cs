@@ -97,7 +97,8 @@ namespace FRStack.SPE
             {
                 if (port == null) return;
                 var buf = new byte[port.BytesToRead];
-                received += Encoding.GetEncoding(28591).GetString(buf, 0, port.Read(buf, 0, buf.Length));
+                if (buf.Length > 0)
+                    received += Encoding.GetEncoding(28591).GetString(buf, 0, port.Read(buf, 0, buf.Length));
                 int i;
                 while ((i = received.IndexOf("\u00AA\u00AA\u00AA", StringComparison.Ordinal)) >= 0 && received.Length > i + 3 && received.Length >= i + 4 + received[i + 3])
                 {
