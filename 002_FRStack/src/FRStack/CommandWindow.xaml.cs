@@ -196,7 +196,7 @@ namespace FRStack
         {
             MessageDialog dialog = new MessageDialog();
             // The title is "Transmit" or "Receive" depending on isTx.
-            dialog.AlertUser(isTx ? "Transmit" : "Receive", "No slice is selected.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+            dialog.Show(isTx ? "Transmit" : "Receive", "No slice is selected.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
         }
 
         // Slice-specific frequency updates

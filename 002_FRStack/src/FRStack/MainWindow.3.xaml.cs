@@ -131,7 +131,7 @@ namespace FRStack
                         catch (Exception ex)
                         {
                             var mb = new MessageDialog();
-                            mb.ShowMB(ex.Message, "TxThresholdMet error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            mb.Show(ex.Message, "TxThresholdMet error", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
 
                     }

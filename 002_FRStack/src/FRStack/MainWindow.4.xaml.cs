@@ -197,7 +197,7 @@ namespace FRStack
             catch (Exception ex)
             {
                 MessageDialog dialog = new MessageDialog();
-                dialog.amx(ex.Message, StringTable.GetString(-648345091), MessageBoxButton.OK, MessageBoxImage.Hand);
+                dialog.Show(ex.Message, StringTable.GetString(-648345091), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
@@ -618,7 +618,7 @@ namespace FRStack
                     if (fradio == null)
                     {
                         MessageDialog dialog = new MessageDialog();
-                        dialog.amx(StringTable.GetString(-648345316), StringTable.GetString(-648345298), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        dialog.Show(StringTable.GetString(-648345316), StringTable.GetString(-648345298), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;
                     }
                     bandSettingsWindow = new TxBandSettingsWindow(txBandSettingsList);

@@ -460,7 +460,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		{
 			MessageDialog customMessageBox = new MessageDialog();
 			// Index is 0-based, so it is shown plus one to the user.
-			customMessageBox.amx(string.Format("Failed to Execute Custom Stack Function {0} ({1})\n", Owner.Index + 1, Owner.Function.menu) + Error.Message, "Custom Function Execution Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+			customMessageBox.Show(string.Format("Failed to Execute Custom Stack Function {0} ({1})\n", Owner.Index + 1, Owner.Function.menu) + Error.Message, "Custom Function Execution Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
 		}
 	}
 
@@ -477,7 +477,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		internal void ShowError()
 		{
 			MessageDialog customMessageBox = new MessageDialog();
-			customMessageBox.amx($"Failed to execute custom Timer function {Owner.csn}\n" + Error.Message, "Custom Function Execution Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+			customMessageBox.Show($"Failed to execute custom Timer function {Owner.csn}\n" + Error.Message, "Custom Function Execution Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
 		}
 	}
 

@@ -676,7 +676,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 guiClient1 = guiClients[0];
                 guiClient2 = guiClients[1];
 
-                var result = mb.amx(global::StringTable.GetString(-648318332) + guiClient1.Station
+                var result = mb.Show(global::StringTable.GetString(-648318332) + guiClient1.Station
                     + global::StringTable.GetString(-648318383) + guiClient2.Station, global::StringTable.GetString(-648318398),
                     MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
 
@@ -719,7 +719,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 {
                     guiClient1 = guiClients[0];
                     
-                    if (mb.amx(global::StringTable.GetString(-648318367) + guiClient1.Station + global::StringTable.GetString(-648318460), global::StringTable.GetString(-648318398),
+                    if (mb.Show(global::StringTable.GetString(-648318367) + guiClient1.Station + global::StringTable.GetString(-648318460), global::StringTable.GetString(-648318398),
                         MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) != System.Windows.Forms.DialogResult.OK)
                         return;
                     
@@ -749,7 +749,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         {
             global::MessageDialog mb = new global::MessageDialog();
 
-            if (mb.amx(global::StringTable.GetString(-648347527), global::StringTable.GetString(-648318398),
+            if (mb.Show(global::StringTable.GetString(-648347527), global::StringTable.GetString(-648318398),
                 MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == System.Windows.Forms.DialogResult.Yes)
             {
                 // The timer is stopped while the radio reboots, and the local state is cleared

@@ -532,7 +532,7 @@ namespace FRStack
                 {
                     MessageDialog messageWindow = new MessageDialog();
 
-                    var result_ = messageWindow.ShowMyMessageBox(StringTable.GetString(-648317478) + startInf.GetStartupSource() + StringTable.GetString(-648317495), StringTable.GetString(-648317505), MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    var result_ = messageWindow.Show(StringTable.GetString(-648317478) + startInf.GetStartupSource() + StringTable.GetString(-648317495), StringTable.GetString(-648317505), MessageBoxButton.YesNo, MessageBoxImage.Question);
 
 
                     if (result_ == System.Windows.Forms.DialogResult.Yes)
@@ -567,7 +567,7 @@ namespace FRStack
             if (err != null)
             {
                 var bb = new MessageDialog(0);
-                bb.ShowMyMessageBox(err, StringTable.GetString(-648317630), MessageBoxButton.OK, MessageBoxImage.Hand);
+                bb.Show(err, StringTable.GetString(-648317630), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
     }

@@ -387,7 +387,7 @@ namespace FRStack
         {
             MessageDialog mb = new MessageDialog();
             // The pos flag picks the message text, and every caller here passes false.
-            mb.show(pos ? "Positional Memories are not supported" : "Memory exists, cannot overwrite", "Memory Save",
+            mb.Show(pos ? "Positional Memories are not supported" : "Memory exists, cannot overwrite", "Memory Save",
             System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
         }
 

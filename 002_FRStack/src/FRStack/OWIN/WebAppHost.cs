@@ -93,7 +93,7 @@ namespace FRStack.OWIN
                 debugTraceSource.TraceEvent(TraceEventType.Error, 102, s);
 
                 var DialogStatusEntry = new MessageDialog(0);
-                DialogStatusEntry.ShowDialog(s, "FRStack REST API", MessageBoxButton.OK, MessageBoxImage.Warning);
+                DialogStatusEntry.Show(s, "FRStack REST API", MessageBoxButton.OK, MessageBoxImage.Warning);
                     
             }
         }
