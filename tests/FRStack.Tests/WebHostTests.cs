@@ -35,42 +35,46 @@ namespace FRStack.Tests
         [Fact]
         public async Task GetReachesAControllerAsTextAndTheAllowListRefusesOtherCallers()
         {
-            Radio radio = StandInRadio.Bound(out Slice a, out Slice b);
-            a.Active = true;
+            Radio radio = StandInRadio.Connected();
+            radio.RequestTNF(14.1, 0);
+            radio.RequestTNF(14.2, 0);
+            TNF removed = radio.TNFList[radio.TNFList.Count - 2], kept = radio.TNFList[radio.TNFList.Count - 1];
+            string remove = $"/api/TNF/{StandInRadio.Text(-648334050)}?param="; // the hidden "remove notch" id
             WebAppHost.GlobalRadio = radio;
             try
             {
                 using (Start(out int port))
                 using (var http = new HttpClient())
                 {
-                    var reply = await http.GetAsync($"http://127.0.0.1:{port}/api/ActiveSlice/FREQ?param=14074000");
+                    var reply = await http.GetAsync($"http://127.0.0.1:{port}{remove}{removed.ID}");
                     Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
                     Assert.Equal("text/plain", reply.Content.Headers.ContentType.MediaType);
-                    Assert.Equal("14.074", await reply.Content.ReadAsStringAsync());
-                    Assert.Equal(14.074, a.Freq, 6);
+                    Assert.Equal(StandInRadio.Text(-648336622), await reply.Content.ReadAsStringAsync());
+                    Assert.DoesNotContain(removed, radio.TNFList);
 
                     // the same command from 127.0.0.2, which is not on the list
                     using (var tcp = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
                     {
                         tcp.Connect(IPAddress.Loopback, port);
                         var stream = tcp.GetStream();
-                        var request = Encoding.ASCII.GetBytes($"GET /api/ActiveSlice/FREQ?param=7074000 HTTP/1.1\r\nHost: 127.0.0.1:{port}\r\nConnection: close\r\n\r\n");
+                        var request = Encoding.ASCII.GetBytes($"GET {remove}{kept.ID} HTTP/1.1\r\nHost: 127.0.0.1:{port}\r\nConnection: close\r\n\r\n");
                         stream.Write(request, 0, request.Length);
                         Assert.StartsWith("HTTP/1.1 500", new StreamReader(stream).ReadLine());
                     }
-                    Assert.Equal(14.074, a.Freq, 6);
+                    Assert.Contains(kept, radio.TNFList);
                 }
             }
             finally
             {
                 WebAppHost.GlobalRadio = null;
+                kept.Close();
             }
         }
 
         [Fact]
         public async Task WebSocketClientReceivesTheMeters()
         {
-            Radio radio = StandInRadio.Bound(out Slice a, out Slice b);
+            Radio radio = StandInRadio.Bound(out _, out _);
             MeterBroadcaster broadcaster = MeterBroadcaster.Instance();
             broadcaster.Reset();
             broadcaster.fradio = radio;
