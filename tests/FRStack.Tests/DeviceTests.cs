@@ -56,6 +56,22 @@ namespace FRStack.Tests
         }
 
         [Fact]
+        public void TuneClaimedByOneUserIsRefusedToAnother()
+        {
+            var store = ConfigStore.Instance;
+            Assert.Equal(1, store.CheckSO2ROptions(null, true, "other client asks to tune"));
+            store.TuneState = ConfigStore.tuneCommand.FRStackSetTuneOn; // claimed as the REST tune does
+            try
+            {
+                Assert.Equal(0, store.CheckSO2ROptions(null, true, "other client asks to tune"));
+            }
+            finally
+            {
+                store.TuneState = ConfigStore.tuneCommand.TuneState0;
+            }
+        }
+
+        [Fact]
         public void SteppIrFollowsTheTransmitSliceUntilTheStatusMatches()
         {
             using (var pair = new PtyPair())

@@ -197,7 +197,7 @@ namespace FRStack
             catch (Exception ex)
             {
                 MessageDialog dialog = new MessageDialog();
-                dialog.amx(ex.Message, StringTable.GetString(-648345091), MessageBoxButton.OK, MessageBoxImage.Hand);
+                dialog.Show(ex.Message, StringTable.GetString(-648345091), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
@@ -251,7 +251,7 @@ namespace FRStack
                 // stopped and passed to adv again after the new session is set up, so the handler
                 // follows the current session instance.
                 ClientSession.adt().adw(new EventHandler(ckz));
-                ClientSession.adt().__n955f5249bad333503ad34c4b();
+                ClientSession.adt().Disconnect();
             }
 
             // MeterBroadcaster holds no radio while the options dialog is open. It gets fradio
@@ -330,7 +330,7 @@ namespace FRStack
             if (ClientSession.adt() != null)
             {
                 ClientSession.adt().adv(new EventHandler(ckz));
-                ClientSession.adt().__n24afda530bdd45856f222553();
+                ClientSession.adt().Reconnect();
             }
         }
         #endregion
@@ -618,7 +618,7 @@ namespace FRStack
                     if (fradio == null)
                     {
                         MessageDialog dialog = new MessageDialog();
-                        dialog.amx(StringTable.GetString(-648345316), StringTable.GetString(-648345298), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        dialog.Show(StringTable.GetString(-648345316), StringTable.GetString(-648345298), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;
                     }
                     bandSettingsWindow = new TxBandSettingsWindow(txBandSettingsList);
