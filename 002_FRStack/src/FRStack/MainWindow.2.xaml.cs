@@ -522,7 +522,7 @@ namespace FRStack
 						if (!string.IsNullOrEmpty(pl.Filename))
 						{
 							// Already running programs are not launched a second time.
-							if (pl.IsRunning() == false)
+							if (pl.IsProgramRunning() == false)
 							{
 								pl.Launch();
 							}

@@ -265,7 +265,7 @@ namespace FRStack
 
             // This runs after the modal dialog returns, so it sees the settings as the user left
             // them.
-            FRButtonInfo.dkx();
+            FRButtonInfo.LoadButtonStyles();
 
             // recalc working bandstack
             try

@@ -477,7 +477,7 @@ namespace FRStack
 
             SliceMeter = new ConcurrentDictionary<int, float>();
 
-            FRButtonInfo.InitRadioFunctionDefs();
+            FRButtonInfo.LoadButtonStyles();
 
             var gclientsComparison = Comparer<GUIClient>.Create((a, b) => a.Station.CompareTo(b.Station));
 

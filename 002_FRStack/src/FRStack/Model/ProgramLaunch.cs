@@ -235,5 +235,14 @@ namespace FRStack.Model
         {
             return new WindowsPrincipal( WindowsIdentity.GetCurrent() ).IsInRole( WindowsBuiltInRole.Administrator );
         }
+
+        /// <summary>
+        /// False while this program runs as administrator: the programs it launches would then
+        /// run with administrator rights too.
+        /// </summary>
+        public static bool CanLaunchPrograms()
+        {
+            return !IsAdministrator();
+        }
     }
 }
