@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Flex.Smoothlake.FlexLib;
+using FRStack.Plots;
+using OxyPlot;
+using OxyPlot.Series;
+using Xunit;
+
+namespace FRStack.Tests
+{
+    public class MeterPlotsTests
+    {
+        static double LastY(PlotModel model, string title) =>
+            ((List<PlotDateItem>)model.Series.OfType<LineSeries>().Single(s => s.Title == title).ItemsSource).Last().Y;
+
+        // As PlotWindow does it: both models built, the radio handed on, one plot tick while the
+        // radio transmits; then the PDF export PlotWindow uses (PNG and SVG go through WPF there).
+        [Fact]
+        public void MeterReadingsArePlottedAndThePlotExportsToPdf()
+        {
+            API.Init();
+            var radio = API.RadioList[0];
+            radio.Connect();
+            using (var mp = new MeterPlots())
+            {
+                var radioModel = mp.RadioMeterPlots(false);
+                var ampModel = mp.AmpMeterPlots();
+                mp.fradio = radio;
+                Assert.Equal(radio.Nickname + " - Connected", radioModel.Title);
+                Assert.Equal(radio.ActiveAmplifier.Model + " - Connected", ampModel.Title);
+
+                radio.MoxRadio = true;
+                var now = mp.updatePlotX();
+                mp.RadioPlotValues(now);
+                mp.AmpPlotValues(now);
+                radio.MoxRadio = false;
+
+                Assert.True(LastY(radioModel, "Pwr") > 0);
+                Assert.Equal(13.8, LastY(radioModel, "Volt"), 3);
+                Assert.True(LastY(ampModel, "Pwr") > 0);
+
+                var pdf = new MemoryStream();
+                OxyPlot.SkiaSharp.PdfExporter.Export(radioModel, pdf, 800, 450);
+                Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf.ToArray(), 0, 4));
+            }
+        }
+    }
+}
