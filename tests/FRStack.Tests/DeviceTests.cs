@@ -8,6 +8,7 @@ using Xunit;
 
 namespace FRStack.Tests
 {
+    [Collection(StandInRadio.Name)]
     public class DeviceTests
     {
         static void Setting(string name, object value) =>

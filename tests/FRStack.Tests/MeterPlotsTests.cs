@@ -10,6 +10,7 @@ using Xunit;
 
 namespace FRStack.Tests
 {
+    [Collection(StandInRadio.Name)]
     public class MeterPlotsTests
     {
         static double LastY(PlotModel model, string title) =>
