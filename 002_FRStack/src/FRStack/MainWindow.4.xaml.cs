@@ -197,7 +197,7 @@ namespace FRStack
             catch (Exception ex)
             {
                 MessageDialog dialog = new MessageDialog();
-                dialog.amx(ex.Message, StringTable.GetString(-648345091), MessageBoxButton.OK, MessageBoxImage.Hand);
+                dialog.Show(ex.Message, StringTable.GetString(-648345091), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
@@ -265,13 +265,13 @@ namespace FRStack
 
             // This runs after the modal dialog returns, so it sees the settings as the user left
             // them.
-            FRButtonInfo.dkx();
+            FRButtonInfo.LoadButtonStyles();
 
             // recalc working bandstack
             try
             {
-                ConfigStore.agm().age = 0;
-                ConfigStore.agm().agf = 0;
+                ConfigStore.Instance.age = 0;
+                ConfigStore.Instance.agf = 0;
                 // Writing the current bandstacks out and reading the same file straight back
                 // rebuilds them under whatever settings the options dialog just changed; age and
                 // agf are zeroed first so that reload starts from zero.
@@ -618,7 +618,7 @@ namespace FRStack
                     if (fradio == null)
                     {
                         MessageDialog dialog = new MessageDialog();
-                        dialog.amx(StringTable.GetString(-648345316), StringTable.GetString(-648345298), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        dialog.Show(StringTable.GetString(-648345316), StringTable.GetString(-648345298), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         return;
                     }
                     bandSettingsWindow = new TxBandSettingsWindow(txBandSettingsList);

@@ -261,7 +261,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             if (activeAmplifier != null && fradio != null && e.PropertyName == global::StringTable.GetString(-648347271))
             {
                 int RFPower = Properties.Settings.Default.PgxlRadioStandbyPower;
-                int PgxlRadioOperatePower = global::ConfigStore.agm().agf;
+                int PgxlRadioOperatePower = global::ConfigStore.Instance.agf;
 
                 if (!activeAmplifier.IsOperate && (RFPower > 0 || PgxlRadioOperatePower > 0))
                 {
@@ -282,9 +282,9 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                         fradio.RFPower = CurrentRFPower;
                     }
                 }
-                else if (activeAmplifier.IsOperate && global::ConfigStore.agm().age > 0)
+                else if (activeAmplifier.IsOperate && global::ConfigStore.Instance.age > 0)
                 {
-                    fradio.RFPower = global::ConfigStore.agm().age;
+                    fradio.RFPower = global::ConfigStore.Instance.age;
                 }
                 
             }
@@ -604,8 +604,8 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                     // Resets both amplifier power limits to 0. OnAmplifierPropertyChanged treats 0
                     // as "not set", so a later radio does not inherit this radio's limits.
-                    global::ConfigStore.agm().age = 0;
-                    global::ConfigStore.agm().agf = 0;
+                    global::ConfigStore.Instance.age = 0;
+                    global::ConfigStore.Instance.agf = 0;
                     fradio.MessageReceived -= LogMessage;
                     fradio.PropertyChanged -= OnRadioPropertyChanged;
                     fradio.MemoryAdded -= queueRadioMemoryCreation;
@@ -677,7 +677,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 guiClient1 = guiClients[0];
                 guiClient2 = guiClients[1];
 
-                var result = mb.amx(global::StringTable.GetString(-648318332) + guiClient1.Station
+                var result = mb.Show(global::StringTable.GetString(-648318332) + guiClient1.Station
                     + global::StringTable.GetString(-648318383) + guiClient2.Station, global::StringTable.GetString(-648318398),
                     MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
 
@@ -720,7 +720,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 {
                     guiClient1 = guiClients[0];
                     
-                    if (mb.amx(global::StringTable.GetString(-648318367) + guiClient1.Station + global::StringTable.GetString(-648318460), global::StringTable.GetString(-648318398),
+                    if (mb.Show(global::StringTable.GetString(-648318367) + guiClient1.Station + global::StringTable.GetString(-648318460), global::StringTable.GetString(-648318398),
                         MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) != System.Windows.Forms.DialogResult.OK)
                         return;
                     
@@ -750,7 +750,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         {
             global::MessageDialog mb = new global::MessageDialog();
 
-            if (mb.amx(global::StringTable.GetString(-648347527), global::StringTable.GetString(-648318398),
+            if (mb.Show(global::StringTable.GetString(-648347527), global::StringTable.GetString(-648318398),
                 MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == System.Windows.Forms.DialogResult.Yes)
             {
                 // The timer is stopped while the radio reboots, and the local state is cleared
