@@ -28,6 +28,9 @@ namespace FRStack.Tests
                 MeterBroadcaster broadcaster = MeterBroadcaster.Instance();
                 broadcaster.Reset();
                 broadcaster.fradio = radio;
+                // The broadcaster is one for the process: an earlier test may have had its full update.
+                typeof(MeterBroadcaster).GetField("nextFullUpdate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(broadcaster, DateTime.MinValue);
                 try
                 {
                     // The stand-in reports its meters when it starts transmitting.
