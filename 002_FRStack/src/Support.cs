@@ -838,7 +838,7 @@ public sealed class MeterViewModel : MeterItem
                 else
                     FRStack.Properties.Settings.Default.MiniMeters &= ~(int)MeterType;
 
-                RaisePropertyChanged("MeterOn");
+                RaisePropertyChanged("IsVisible");
                 RaisePropertyChanged("MeterShow");
             }
 
@@ -926,7 +926,7 @@ public class MeterItem : INotifyPropertyChanged
         if (value != _units)
         {
            _units = value;
-           RaisePropertyChanged("MeterUnits");
+           RaisePropertyChanged("Units");
         }
      }
   }
@@ -940,7 +940,7 @@ public class MeterItem : INotifyPropertyChanged
         {
            _value = value;
            Changed = true;
-           RaisePropertyChanged("MeterValue");
+           RaisePropertyChanged("Value");
            RaisePropertyChanged("MeterAlert");
            RaisePropertyChanged("MeterAlert2");
            RaisePropertyChanged("MeterSuccess");

@@ -114,7 +114,7 @@ namespace FRStack.OWIN
                   break;
               }
               break;
-            case "SetBypass":
+            case "SETBYPASS":
               switch (getParam(param))
               {
                 case 1:
@@ -138,7 +138,7 @@ namespace FRStack.OWIN
         {
 			  switch(id.ToUpper())
 			  {
-              case "Instance":
+              case "INSTANCE":
                   return theTGXL;
               case "CONNECT":
               case "DISCONNECT":
@@ -146,7 +146,7 @@ namespace FRStack.OWIN
           retstr = theTGXL.Nickname;
 				break;
 			  	case var _ when id.ToUpper() == StringTable.GetString(-648318757):
-			  	case "SetBypass":
+			  	case "SETBYPASS":
 					retstr = theTGXL.Bypass ? "SetBypass" : StringTable.GetString(-648318757);
 			  		break;
 			  }

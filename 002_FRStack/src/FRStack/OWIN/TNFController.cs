@@ -80,12 +80,12 @@ namespace FRStack.OWIN
     {
       switch(id.ToUpper())
       {
-        case "Instance":
+        case "INSTANCE":
         {
           return fradio.TNFList;
         }
 
-        case "Create":
+        case "CREATE":
         {
           if (!string.IsNullOrEmpty(param))
           {
