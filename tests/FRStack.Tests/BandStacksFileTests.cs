@@ -38,7 +38,8 @@ namespace FRStack.Tests
                     back.memories.Count, back.scanBanks.Count, back.ProgramsToLaunch.Count });
                 Assert.Equal(-250, back.stacks[0].Stack[0].FilterLow);
                 Assert.True(back.memories[0].Stack[0].WriteProtect);
-                Assert.Equal("FT8", back.favorites[0].Name);
+                // a favourite is the named memory itself, so naming/unnaming it acts on the memory
+                Assert.Same(back.memories[0].Stack[0], back.favorites[0]);
                 Assert.Equal(7, back.scanSettings.ScanDwell);
             }
             finally

@@ -44,13 +44,13 @@ namespace FRStack.Model
                 loaded = (BandStacks)new XmlSerializer(typeof(BandStacks)).Deserialize(file);
 
             Refill(stacks, loaded.stacks);
-            Refill(favorites, loaded.favorites);
             Refill(modes, loaded.modes);
             Refill(memories, loaded.memories);
             Refill(scanBanks, loaded.scanBanks);
             Refill(ProgramsToLaunch, loaded.ProgramsToLaunch);
             scanSettings = loaded.scanSettings ?? new ScanSettings();
-            ClearMemoryLabelCache();
+            // the file's favourites are copies; rebuilt, they are the memory entries themselves
+            UpdateFavorites();
         }
 
         private static void Refill<T>(ICollection<T> target, IEnumerable<T> items)
