@@ -89,15 +89,16 @@ namespace FRStack.Model
         }
 
         /// <summary>
-        /// The name of the first named favourite, memory or scan-bank entry on this frequency, or
-        /// null; looked up in a cache that ClearMemoryLabelCache drops after the lists change.
+        /// The name of the first named memory or scan-bank entry on this frequency (favourites are
+        /// the named memories), or null; looked up in a cache that ClearMemoryLabelCache drops
+        /// after the lists change.
         /// </summary>
         public string FindMemoryLabel(double frequency)
         {
             if (memoryLabels == null)
             {
                 Dictionary<double, string> labels = new Dictionary<double, string>();
-                List<BandFreqMode> entries = new List<BandFreqMode>(favorites);
+                List<BandFreqMode> entries = new List<BandFreqMode>();
                 foreach (BandStack stack in memories)
                     entries.AddRange(stack.Stack);
                 foreach (BandStack stack in scanBanks)
