@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Flex.Smoothlake.FlexLib;
 using FRStack.Plots;
 using OxyPlot;
 using OxyPlot.Series;
@@ -21,9 +20,7 @@ namespace FRStack.Tests
         [Fact]
         public void MeterReadingsArePlottedAndThePlotExportsToPdf()
         {
-            API.Init();
-            var radio = API.RadioList[0];
-            radio.Connect();
+            var radio = StandInRadio.Connected();
             using (var mp = new MeterPlots())
             {
                 var radioModel = mp.RadioMeterPlots(false);
