@@ -10,7 +10,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 
 namespace Flex.Smoothlake.FlexLib
 {
@@ -74,7 +73,6 @@ namespace Flex.Smoothlake.FlexLib
         public string Nickname { get; }
         public string Serial { get; }
         public string Callsign { get; } = "N0CALL";
-        [JsonIgnore]
         public IPAddress IP { get; } = IPAddress.Loopback;
         // Firmware 4.0.0.0: new enough for every firmware check the project makes.
         public ulong Version { get; } = 0x0004000000000000UL;

@@ -2,7 +2,6 @@
 // call sites. A receiver slice of the stand-in radio: its settings are kept in memory and each change
 // raises PropertyChanged with the property's name.
 using System;
-using Newtonsoft.Json;
 
 namespace Flex.Smoothlake.FlexLib
 {
@@ -33,9 +32,7 @@ namespace Flex.Smoothlake.FlexLib
             TuneStep = source?.TuneStep ?? 100;
         }
 
-        [JsonIgnore]
         public Radio Radio { get; }
-        [JsonIgnore]
         public Panadapter Panadapter { get; }
         public int Index { get; }
         public string Letter { get; }
