@@ -9,7 +9,6 @@ using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Dispatcher;
 using System.Web.Http.Hosting;
-using System.Web.Http.Routing;
 using Microsoft.Owin;
 
 namespace Microsoft.Owin
@@ -51,14 +50,13 @@ namespace Owin
     // The request context controllers see; AllowIP reads the OWIN context from its Request property.
     internal sealed class OwinHttpRequestContext : HttpRequestContext
     {
-        public OwinHttpRequestContext(IOwinContext context, HttpRequestMessage request, HttpConfiguration config, bool isLocal)
+        public OwinHttpRequestContext(IOwinContext context, HttpConfiguration config, bool isLocal)
         {
             Request = context;
             Configuration = config;
             IsLocal = isLocal;
             IncludeErrorDetail = config.IncludeErrorDetailPolicy == IncludeErrorDetailPolicy.Always
                 || (config.IncludeErrorDetailPolicy != IncludeErrorDetailPolicy.Never && isLocal);
-            Url = new UrlHelper(request);
             VirtualPathRoot = "/";
         }
 
@@ -69,15 +67,14 @@ namespace Owin
     {
         public static IAppBuilder UseWebApi(this IAppBuilder builder, HttpConfiguration configuration)
         {
-            // On Mono, testing a type whose fields name a missing assembly (WPF) throws TypeLoadException
-            // and would fail every request; such a type is no controller.
-            if (Type.GetType("Mono.Runtime") != null)
-                configuration.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(t =>
-                {
-                    try { return t.IsClass && t.IsVisible && !t.IsAbstract && typeof(IHttpController).IsAssignableFrom(t)
-                            && t.Name.Length > 10 && t.Name.EndsWith("Controller", StringComparison.OrdinalIgnoreCase); }
-                    catch (TypeLoadException) { return false; }
-                }));
+            // Web API's own controller test, except that a type which cannot be loaded (on Mono, one whose
+            // fields name WPF) is no controller instead of failing every request.
+            configuration.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(t =>
+            {
+                try { return t.IsClass && t.IsVisible && !t.IsAbstract && typeof(IHttpController).IsAssignableFrom(t)
+                        && t.Name.Length > 10 && t.Name.EndsWith("Controller", StringComparison.OrdinalIgnoreCase); }
+                catch (TypeLoadException) { return false; }
+            }));
             var invoker = new HttpMessageInvoker(new HttpServer(configuration), true);
             return builder.Use(async (ctx, next) =>
             {
@@ -92,7 +89,7 @@ namespace Owin
                         if (!msg.Headers.TryAddWithoutValidation(name, values))
                             msg.Content.Headers.TryAddWithoutValidation(name, values);
                     }
-                    msg.SetRequestContext(new OwinHttpRequestContext(ctx, msg, configuration, req.IsLocal));
+                    msg.SetRequestContext(new OwinHttpRequestContext(ctx, configuration, req.IsLocal));
                     using (var resp = await invoker.SendAsync(msg, CancellationToken.None))
                     {
                         // As the Web API OWIN adapter does: no route matched, so the next step may take it.

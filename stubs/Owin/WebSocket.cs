@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using CommonServiceLocator;
 using Microsoft.Owin;
 using Owin.WebSocket;
 
@@ -21,7 +20,7 @@ namespace Owin.WebSocket
         readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
         System.Net.WebSockets.WebSocket socket;
 
-        protected WebSocketConnection(int maxMessageSize = 65536) { this.maxMessageSize = maxMessageSize; }
+        protected WebSocketConnection(int maxMessageSize) { this.maxMessageSize = maxMessageSize; }
 
         public virtual Task OnMessageReceived(ArraySegment<byte> message, WebSocketMessageType type) => Task.CompletedTask;
         public virtual void OnOpen() { }
@@ -76,7 +75,7 @@ namespace Owin.WebSocket.Extensions
 {
     public static class OwinExtension
     {
-        public static void MapWebSocketRoute<T>(this IAppBuilder app, string route, IServiceLocator serviceLocator = null)
+        public static void MapWebSocketRoute<T>(this IAppBuilder app, string route)
             where T : WebSocketConnection
         {
             app.Use(async (ctx, next) =>
@@ -88,7 +87,7 @@ namespace Owin.WebSocket.Extensions
                     await next();
                     return;
                 }
-                var connection = serviceLocator != null ? serviceLocator.GetInstance<T>() : Activator.CreateInstance<T>();
+                var connection = Activator.CreateInstance<T>();
                 if (!connection.AuthenticateRequest(ctx.Request))
                     ((OwinContext)ctx).Answer(HttpStatusCode.Unauthorized);
                 else if (http.Request.IsWebSocketRequest)
