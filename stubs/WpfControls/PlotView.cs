@@ -1,11 +1,10 @@
 // Stand-in for the OxyPlot.Wpf control library, which no registry here serves: a plain PlotView that
-// draws its OxyPlot.Core PlotModel on a Canvas (through CanvasRenderContext) and hands mouse input to
-// its controller, with only the members that FRStack uses.
+// draws its OxyPlot.Core PlotModel on a Canvas (through CanvasRenderContext), with only the members that
+// FRStack uses.
 using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -23,12 +22,10 @@ namespace OxyPlot.Wpf
             typeof(IPlotController), typeof(PlotView));
 
         readonly Canvas canvas = new Canvas { ClipToBounds = true };
-        IPlotController defaultController;
 
         public PlotView()
         {
             AddVisualChild(canvas);
-            Focusable = true;
         }
 
         public PlotModel Model { get => (PlotModel)GetValue(ModelProperty); set => SetValue(ModelProperty, value); }
@@ -36,7 +33,7 @@ namespace OxyPlot.Wpf
 
         public PlotModel ActualModel => Model;
         Model IView.ActualModel => Model;
-        public IController ActualController => Controller ?? (defaultController = defaultController ?? new PlotController());
+        public IController ActualController => Controller;
         public OxyRect ClientArea => new OxyRect(0, 0, ActualWidth, ActualHeight);
 
         protected override int VisualChildrenCount => 1;
@@ -105,46 +102,12 @@ namespace OxyPlot.Wpf
             return target;
         }
 
+        // IPlotView members that only a mouse controller calls; this view takes no mouse input.
         public void HideTracker() { }
         public void ShowTracker(TrackerHitResult trackerHitResult) { }
         public void HideZoomRectangle() { }
         public void ShowZoomRectangle(OxyRect rectangle) { }
         public void SetCursorType(CursorType cursorType) { }
-        public void SetClipboardText(string text) => Clipboard.SetText(text);
-
-        static OxyModifierKeys Keys() =>
-            (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) ? OxyModifierKeys.Shift : 0) |
-            (Keyboard.Modifiers.HasFlag(ModifierKeys.Control) ? OxyModifierKeys.Control : 0) |
-            (Keyboard.Modifiers.HasFlag(ModifierKeys.Alt) ? OxyModifierKeys.Alt : 0);
-
-        ScreenPoint At(MouseEventArgs e) { var p = e.GetPosition(this); return new ScreenPoint(p.X, p.Y); }
-
-        protected override void OnMouseDown(MouseButtonEventArgs e)
-        {
-            base.OnMouseDown(e);
-            Focus();
-            CaptureMouse();
-            e.Handled = ActualController.HandleMouseDown(this, new OxyMouseDownEventArgs
-            { ChangedButton = (OxyMouseButton)((int)e.ChangedButton + 1), ClickCount = e.ClickCount, Position = At(e), ModifierKeys = Keys() });
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            base.OnMouseMove(e);
-            e.Handled = ActualController.HandleMouseMove(this, new OxyMouseEventArgs { Position = At(e), ModifierKeys = Keys() });
-        }
-
-        protected override void OnMouseUp(MouseButtonEventArgs e)
-        {
-            base.OnMouseUp(e);
-            ReleaseMouseCapture();
-            e.Handled = ActualController.HandleMouseUp(this, new OxyMouseEventArgs { Position = At(e), ModifierKeys = Keys() });
-        }
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            e.Handled = ActualController.HandleMouseWheel(this, new OxyMouseWheelEventArgs { Delta = e.Delta, Position = At(e), ModifierKeys = Keys() });
-        }
+        public void SetClipboardText(string text) { }
     }
 }
