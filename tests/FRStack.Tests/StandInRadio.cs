@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -26,8 +25,7 @@ namespace FRStack.Tests
         }
 
         /// <summary>The program's text for a StringTable id (the stand-in table gives the id).</summary>
-        public static string Text(int id) =>
-            (string)typeof(FullDuplexSettings).Assembly.GetType("StringTable").GetMethod("GetString").Invoke(null, new object[] { id });
+        public static string Text(int id) => StringTable.GetString(id);
 
         /// <summary>The radio connected and bound to its GUI client, with that client's slices A and B.</summary>
         public static Radio Bound(out Slice a, out Slice b)
@@ -44,9 +42,7 @@ namespace FRStack.Tests
         /// <summary>Sets one of the program's (internal) user settings.</summary>
         public static void SetSetting(string name, object value)
         {
-            Type type = Type.GetType("FRStack.Properties.Settings, FRStack");
-            object settings = type.GetProperty("Default").GetValue(null);
-            type.GetProperty(name).SetValue(settings, value);
+            FRStack.Properties.Settings.Default[name] = value;
         }
 
         public static string Receive(UdpClient rx, int timeoutMs = 5000)
