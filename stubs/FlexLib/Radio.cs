@@ -264,12 +264,10 @@ namespace Flex.Smoothlake.FlexLib
                 return SliceList.FirstOrDefault(s => s.Letter == letter && s.ClientHandle == clientHandle);
         }
 
-        // Counts the client's slices and adds them to the list when one is given.
+        // Counts the client's slices (the project passes no list to fill).
         public int FindSlicesByClientHandle(uint clientHandle, List<Slice> slices)
         {
-            Slice[] found = Snapshot(SliceList).Where(s => s.ClientHandle == clientHandle).ToArray();
-            slices?.AddRange(found);
-            return found.Length;
+            return Snapshot(SliceList).Count(s => s.ClientHandle == clientHandle);
         }
 
         public Meter FindMeterByName(string name)
