@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Microsoft.Owin;
@@ -45,18 +44,8 @@ namespace Microsoft.Owin.Hosting
                 .Invoke(Activator.CreateInstance<TStartup>(), new object[] { app });
 
             var listener = new HttpListener();
-            bool mono = Type.GetType("Mono.Runtime") != null;
             foreach (var url in options.Urls)
-            {
-                // Mono's HttpListener refuses an http and an https prefix on the same port.
-                if (mono && url.StartsWith("https:", StringComparison.OrdinalIgnoreCase)
-                    && options.Urls.Any(u => u.StartsWith("http:", StringComparison.OrdinalIgnoreCase) && Port(u) == Port(url)))
-                {
-                    trace.WriteLine("Skipping " + url + ": Mono cannot serve http and https on the same port " + Port(url));
-                    continue;
-                }
                 listener.Prefixes.Add(url);
-            }
             listener.Start();
             Task.Run(async () =>
             {
@@ -69,14 +58,6 @@ namespace Microsoft.Owin.Hosting
                 }
             });
             return listener;
-        }
-
-        static int Port(string url)
-        {
-            var authority = url.Substring(url.IndexOf("://", StringComparison.Ordinal) + 3).Split('/')[0];
-            int colon = authority.LastIndexOf(':');
-            return colon >= 0 && !authority.EndsWith("]") ? int.Parse(authority.Substring(colon + 1))
-                : url.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? 443 : 80;
         }
 
         static async Task Handle(OwinContext ctx, List<Func<IOwinContext, Func<Task>, Task>> steps, TextWriter trace)
