@@ -91,7 +91,8 @@ namespace Owin.WebSocket.Extensions
                 if (!connection.AuthenticateRequest(ctx.Request))
                     ((OwinContext)ctx).Answer(HttpStatusCode.Unauthorized);
                 else if (http.Request.IsWebSocketRequest)
-                    await connection.Run((await http.AcceptWebSocketAsync(null)).WebSocket);
+                    using (var ws = (await http.AcceptWebSocketAsync(null)).WebSocket)
+                        await connection.Run(ws);
                 else if (string.Equals(http.Request.Headers["Upgrade"], "websocket", StringComparison.OrdinalIgnoreCase))
                     await MonoUpgrade(http, connection);
                 else
