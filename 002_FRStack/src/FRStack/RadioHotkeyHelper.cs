@@ -297,8 +297,9 @@ namespace FRStack
         }
 
         /// <summary>
-        /// -1 widens and -2 narrows the slice's panadapter by half, 0 opens it fully, 9999 resets it
-        /// (zooms off, full width, centred on the slice), 1-1000 sets the width in kHz.
+        /// -1 widens and -2 narrows the slice's panadapter by half; the other values work as the
+        /// slice menu's bandwidth items (Slice_PanBandwidthMenuItemClick): zooms off, auto-centre,
+        /// 0 the narrowest, 9999 the widest, 1-1000 the width in kHz.
         /// </summary>
         public static void PanBandwidth(int width, Slice s)
         {
@@ -310,14 +311,15 @@ namespace FRStack
             {
                 case -1: bw = pan.Bandwidth * 2; break;
                 case -2: bw = pan.Bandwidth / 2; break;
-                case 0: bw = pan.MaxBandwidth; break;
-                case 9999:
-                    pan.IsBandZoomOn = false;
-                    pan.IsSegmentZoomOn = false;
-                    pan.CenterFreq = s.Freq;
-                    bw = pan.MaxBandwidth;
-                    break;
+                case 0: bw = pan.MinBandwidth; break;
+                case 9999: bw = pan.MaxBandwidth; break;
                 default: bw = width / 1000.0; break;
+            }
+            if (width >= 0)
+            {
+                pan.IsSegmentZoomOn = false;
+                pan.IsBandZoomOn = false;
+                pan.AutoCenter = true;
             }
             pan.Bandwidth = Math.Max(pan.MinBandwidth, Math.Min(pan.MaxBandwidth, bw));
         }
