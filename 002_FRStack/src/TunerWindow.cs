@@ -6,8 +6,8 @@ using Flex.Smoothlake.FlexLib;
 
 /// <summary>
 /// Window of the multi-band tune sweep (TunerController): tick the bands, pick the tuner, Start.
-/// Each step the controller finishes (StepStatus while not tuning) starts the next one; Cancel
-/// stops after the current one.
+/// Each step the controller finishes (StepStatus while not tuning) starts the next one; Cancel (or
+/// closing the window) stops after the current one.
 /// </summary>
 public sealed class TunerWindow : Window
 {
@@ -42,6 +42,7 @@ public sealed class TunerWindow : Window
             log.ItemsSource = tuner.StatusLog.ToArray();
             if (!tuner.Tuning) tuner.BeginTuneOperation(radio);
         };
+        Closed += (s, e) => tuner.Cancelled = true;
 
         Title = "Tune sweep";
         Width = 420;
