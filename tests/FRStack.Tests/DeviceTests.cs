@@ -1,7 +1,5 @@
-using System.Configuration;
 using System.Text;
 using System.Threading;
-using Flex.Smoothlake.FlexLib;
 using FRStack.SPE;
 using FRStack.STEPPIR;
 using Xunit;
@@ -11,16 +9,13 @@ namespace FRStack.Tests
     [Collection(StandInRadio.Name)]
     public class DeviceTests
     {
-        static void Setting(string name, object value) =>
-            ((SettingsBase)typeof(ConfigStore).Assembly.GetType("FRStack.Properties.Settings").GetProperty("Default").GetValue(null))[name] = value;
-
         [Fact]
         public void SpeStatusPollReadsAFrameInPiecesAndOperateSendsItsKey()
         {
             using (var pair = new PtyPair())
             using (var far = pair.OpenFar())
             {
-                Setting("SPEComPort", pair.Near);
+                StandInRadio.SetSetting("SPEComPort", pair.Near);
                 SPEAmplifier.OpenAmp();
                 try
                 {
@@ -52,6 +47,7 @@ namespace FRStack.Tests
                 finally
                 {
                     SPEAmplifier.CloseAmp();
+                    StandInRadio.SetSetting("SPEComPort", string.Empty);
                 }
             }
         }
@@ -80,14 +76,11 @@ namespace FRStack.Tests
             {
                 var config = new SteppIR.SteppIrConfig();
                 config.setPortName(pair.Near);
-                Setting("SteppIRComPort", SteppIR.MakeConfig(config));
+                StandInRadio.SetSetting("SteppIRComPort", SteppIR.MakeConfig(config));
                 SteppIR.LoadConfig();
                 try
                 {
-                    API.Init();
-                    var radio = API.RadioList[0];
-                    radio.Connect();
-                    var slice = radio.TransmitSlice;
+                    var slice = StandInRadio.Connected().TransmitSlice;
                     slice.Freq = 14.2;
 
                     SteppIR.CheckSlice(slice);
@@ -105,6 +98,7 @@ namespace FRStack.Tests
                 finally
                 {
                     SteppIR.CloseSIR();
+                    StandInRadio.SetSetting("SteppIRComPort", string.Empty);
                 }
             }
         }
