@@ -1,14 +1,10 @@
-using System;
-using System.IO;
-using System.Reflection;
 using System.Windows;
 
 namespace FRStack
 {
     /// <summary>
-    /// The start: command line into startInf, the licence-agreement gate, the trace sources, then
-    /// the main window. Command line: FRStack.exe [radio name or serial] [/port:N] [/stack:FILE]
-    /// [/hotkeys] [/min|/max].
+    /// The start: command line into startInf, the licence-agreement gate, then the main window.
+    /// Command line: FRStack.exe [radio name or serial] [/port:N] [/stack:FILE] [/hotkeys] [/min|/max].
     /// </summary>
     public partial class App : Application
     {
@@ -20,10 +16,6 @@ namespace FRStack
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
             string radioName = null;
-            Assembly assembly = Assembly.GetExecutingAssembly();
-            startInf.SetAppName(assembly.GetName().Name);
-            startInf.SetAppPath(Path.GetDirectoryName(assembly.Location));
-            startInf.SetLaunchArguments(string.Join(" ", e.Args));
             foreach (string arg in e.Args)
             {
                 string lower = arg.ToLowerInvariant();
@@ -51,8 +43,6 @@ namespace FRStack
                     return;
                 }
             }
-
-            TraceManager.GetInstance();
 
             MainWindow window = new MainWindow();
             window.initRadioName = radioName;
