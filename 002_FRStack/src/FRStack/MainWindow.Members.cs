@@ -162,7 +162,7 @@ namespace FRStack
 
             WebAppHost.StartWebServer();
             CommandServer.GetInstance().Start();
-            ClusterClient.ConnectIfEnabled();
+            ClusterClient.GetInstance().Connect();
 
             ClientSession.aec();
             if (ClientSession.adt() != null)
@@ -197,7 +197,6 @@ namespace FRStack
         /// </summary>
         private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
-            isClosing = true;
             StopPollTimer();
 
             int state = Settings.Default.MainWinState & 15;
@@ -235,10 +234,8 @@ namespace FRStack
 
         private void MainWindow_Closed(object sender, EventArgs e)
         {
-            if (fradio != null)
-            {
-                DisconnectRadio();
-            }
+            // also closes the SteppIR link
+            DisconnectRadio();
 
             WebAppHost.StopWebServer();
             CommandServer.GetInstance().Stop();
@@ -253,7 +250,6 @@ namespace FRStack
             RadioHotkeyHelper.HotkeysUnload();
             closeSerialPort();
             SPEAmplifier.CloseAmp();
-            SteppIR.CloseSIR();
             if (AmplifierHelper.Instance.IsValid)
             {
                 AmplifierHelper.ClosePort();
@@ -354,7 +350,6 @@ namespace FRStack
             refreshGlobalPList();
             refreshRadioMemory();
 
-            MeterBroadcaster.Instance().fradio = r;
             if (IsCmdWindow) commandWindow.fradio = r;
             if (IsPlotWindow) plotWindow.fradio = r;
             if (IsMeterWindow) meterMiniWindow.fradio = r;
@@ -368,8 +363,6 @@ namespace FRStack
                 SPEAmplifier.OpenAmp();
             }
             SteppIR.LoadConfig();
-            FullDuplexSettings.LoadFromSettings();
-            RadioUdpSender.GetInstance().ReloadSettings();
 
             InitializeRadioFunctions();
             ckp(nameof(HasFunctionItems));
@@ -532,10 +525,6 @@ namespace FRStack
         {
             pan.PropertyChanged -= OnPanadapterPropertyChanged;
             pan.PropertyChanged += OnPanadapterPropertyChanged;
-            if (pan.RFGainHigh == 0)
-            {
-                pan.GetRFGainInfo();
-            }
         }
 
         private void cll(Panadapter pan)
@@ -708,13 +697,12 @@ namespace FRStack
         }
 
         /// <summary>
-        /// Reconnects the cluster client with the current settings.
+        /// Reconnects the cluster client with the current settings (ReloadSettings disconnects it).
         /// </summary>
         private void SpotContextMenuItemB_Click(object sender, RoutedEventArgs e)
         {
-            ClusterClient.GetInstance().Disconnect();
             ClusterClient.GetInstance().ReloadSettings();
-            ClusterClient.ConnectIfEnabled();
+            ClusterClient.GetInstance().Connect();
         }
 
         #endregion
@@ -1353,13 +1341,12 @@ namespace FRStack
                 return;
             }
 
-            StopPollTimer();
+            // the poll tick connects it, as a radio named on the command line
             if (fradio != null)
             {
                 DisconnectRadio();
             }
-            clk(radio);
-            StartPollTimer();
+            initRadioName = radio.Serial;
         }
 
         #endregion
