@@ -10,7 +10,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 
 namespace Flex.Smoothlake.FlexLib
 {
@@ -74,7 +73,6 @@ namespace Flex.Smoothlake.FlexLib
         public string Nickname { get; }
         public string Serial { get; }
         public string Callsign { get; } = "N0CALL";
-        [JsonIgnore]
         public IPAddress IP { get; } = IPAddress.Loopback;
         // Firmware 4.0.0.0: new enough for every firmware check the project makes.
         public ulong Version { get; } = 0x0004000000000000UL;
@@ -266,12 +264,10 @@ namespace Flex.Smoothlake.FlexLib
                 return SliceList.FirstOrDefault(s => s.Letter == letter && s.ClientHandle == clientHandle);
         }
 
-        // Counts the client's slices and adds them to the list when one is given.
+        // Counts the client's slices (the project passes no list to fill).
         public int FindSlicesByClientHandle(uint clientHandle, List<Slice> slices)
         {
-            Slice[] found = Snapshot(SliceList).Where(s => s.ClientHandle == clientHandle).ToArray();
-            slices?.AddRange(found);
-            return found.Length;
+            return Snapshot(SliceList).Count(s => s.ClientHandle == clientHandle);
         }
 
         public Meter FindMeterByName(string name)
