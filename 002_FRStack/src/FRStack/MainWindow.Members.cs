@@ -837,7 +837,7 @@ namespace FRStack
                 return;
             }
 
-            SharedModel.Instance.bandstacks.scanBanks.AddOrUpdateStack(Convert.ToInt32(item.CommandParameter), bfmt, bfmt.Index, null);
+            SharedModel.Instance.bandstacks.scanBanks.AddOrUpdateStack(Convert.ToInt32(item.CommandParameter), bfmt, Settings.Default.MaxBandMemory, null);
             SharedModel.Instance.bandstacks.ClearMemoryLabelCache();
             favoritesUpdated = true;
         }
@@ -858,7 +858,7 @@ namespace FRStack
             int slot = Convert.ToInt32(item.CommandParameter);
             foreach (BandFreqMode entry in bank.Stack.ToList())
             {
-                banks.AddOrUpdateStack(slot, entry, 0, bank.Desc);
+                banks.AddOrUpdateStack(slot, entry, Settings.Default.MaxBandMemory, bank.Desc);
             }
             banks.Remove(bank);
             SharedModel.Instance.bandstacks.ClearMemoryLabelCache();
@@ -1144,7 +1144,7 @@ namespace FRStack
         }
 
         /// <summary>
-        /// Band tab: tunes the active slice to the newest entry of its band's MRU stack.
+        /// Band tab: tunes the active slice to the first (lowest) entry of its band's MRU stack.
         /// </summary>
         private void BandMenuItemC_Click(object sender, RoutedEventArgs e)
         {
