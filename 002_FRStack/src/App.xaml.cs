@@ -33,6 +33,9 @@ namespace FRStack
                     radioName = arg;
             }
 
+            // the constructor recovers and upgrades the settings before the gate reads them
+            MainWindow window = new MainWindow();
+
             // Cancel in the licence window shuts the program down itself
             if (!LicenseWindow.IsLicenseAccepted())
             {
@@ -42,9 +45,9 @@ namespace FRStack
                     Shutdown(-1);
                     return;
                 }
+                FRStack.Properties.Settings.Default.Save();
             }
 
-            MainWindow window = new MainWindow();
             window.initRadioName = radioName;
             if (startInf.GetWindowState() is WindowState state)
             {

@@ -24,6 +24,7 @@ public sealed class CommandServer
     Thread m_objThread = null;  // Host Thread
     object lockCommwithPython = new object();
     private ManualResetEvent m_exitThread = new ManualResetEvent(true);
+    readonly System.Collections.Generic.List<TcpClient> m_clients = new System.Collections.Generic.List<TcpClient>();  // connected clients, closed by Stop
 
 
     /// <summary>
@@ -95,6 +96,13 @@ public sealed class CommandServer
 
             this.m_objThread = null;
         }
+
+        // A client thread blocks in a read; closing its connection ends it, so the process can exit.
+        lock (m_clients)
+        {
+            m_clients.ForEach(c => c.Close());
+            m_clients.Clear();
+        }
     }
 
     // Listen (Background thread)
@@ -115,6 +123,7 @@ public sealed class CommandServer
 
                 if (objClient != null)
                 {
+                    lock (m_clients) m_clients.Add(objClient);
                     Thread objThread = new Thread(new ParameterizedThreadStart(ClientThread));  // Create a thread to handle this client
                     objThread.Start(objClient);
                 }

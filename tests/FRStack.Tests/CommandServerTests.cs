@@ -36,6 +36,31 @@ namespace FRStack.Tests
         static void Letter(Slice slice, string letter) =>
             typeof(Slice).GetField("<Letter>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(slice, letter);
 
+        static TcpClient Connect()
+        {
+            var tcp = new TcpClient();
+            for (int i = 0; !tcp.Connected; i++)
+            {
+                try { tcp.Connect("127.0.0.1", 7809); }
+                catch (SocketException) when (i < 50) { Thread.Sleep(100); }
+            }
+            tcp.ReceiveTimeout = 5000;
+            return tcp;
+        }
+
+        [Fact]
+        public void StopClosesConnectedClients()
+        {
+            CommandServer server = CommandServer.GetInstance();
+            server.Start();
+            using (var tcp = Connect())
+            {
+                Thread.Sleep(200);
+                server.Stop();
+                Assert.Equal(0, tcp.GetStream().Read(new byte[4], 0, 4));
+            }
+        }
+
         [Fact]
         public void StatusQueriesAreAnsweredAndC1SetsSliceFrequencies()
         {
@@ -48,14 +73,8 @@ namespace FRStack.Tests
             server.Start();
             try
             {
-                using (var tcp = new TcpClient())
+                using (var tcp = Connect())
                 {
-                    for (int i = 0; !tcp.Connected; i++)
-                    {
-                        try { tcp.Connect("127.0.0.1", 7809); }
-                        catch (SocketException) when (i < 50) { Thread.Sleep(100); }
-                    }
-                    tcp.ReceiveTimeout = 5000;
                     var w = new BinaryWriter(tcp.GetStream());
                     var r = new BinaryReader(tcp.GetStream());
 
