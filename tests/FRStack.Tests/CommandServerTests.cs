@@ -81,12 +81,12 @@ namespace FRStack.Tests
                     Send(w, "status *\tRFGAIN\tMODE\tAGC-T");
                     var status = Read(r);
                     // "STATUS *" itself is an unknown query ("0"); the frequency format is a hidden string.
-                    Assert.Equal("0" + "-648322452,-648322452" + "LSB,USB,CW,DIGL,DIGU,AM,SAM,FM,NFM,DFM,RTTY"
+                    Assert.Equal("0" + "S648322452,S648322452" + "LSB,USB,CW,DIGL,DIGU,AM,SAM,FM,NFM,DFM,RTTY"
                         + "[0, 'Off'],[2, 'Low'],[3, 'Medium'],[4, 'High']", status.text);
 
                     Send(w, "C1 SLC 1 FREQ 14074000 0");
                     var ack = Read(r);
-                    Assert.Equal("-648322443", ack.text);
+                    Assert.Equal("S648322443", ack.text);
                     Assert.Equal(status.seq + 1, ack.seq);
                     Send(w, "C1 SLC 1 FREQ 0 7074000");
                     Read(r);

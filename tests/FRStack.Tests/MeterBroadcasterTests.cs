@@ -44,10 +44,10 @@ namespace FRStack.Tests
                     // Meter names and number formats are hidden strings.
                     var meters = (JObject)info["meters"];
                     Assert.Equal(12, meters.Count);
-                    Assert.Equal("-648342766", (string)meters["-648342743"]); // volts
-                    Assert.Equal("-648342676", (string)meters["-648342846"]); // forward power
-                    Assert.Equal("", (string)meters["-648342900"]);           // amplifier power: no reading
-                    Assert.Equal("-648327668", (string)meters["-648336019"]); // MOX on
+                    Assert.Equal("S648342766", (string)meters["S648342743"]); // volts
+                    Assert.Equal("S648342676", (string)meters["S648342846"]); // forward power
+                    Assert.Equal("", (string)meters["S648342900"]);           // amplifier power: no reading
+                    Assert.Equal("S648327668", (string)meters["S648336019"]); // MOX on
 
                     MeterBroadcaster.PublishMeters();
                     Assert.True(StandInRadio.NothingReceived(rx));
@@ -55,9 +55,9 @@ namespace FRStack.Tests
                     radio.MoxRadio = false;
                     MeterBroadcaster.PublishMeters();
                     meters = (JObject)JObject.Parse(StandInRadio.Receive(rx))["meters"];
-                    Assert.Equal(new[] { "-648320406", "-648336019" }, meters.Properties().Select(p => p.Name).OrderBy(n => n));
-                    Assert.Equal("", (string)meters["-648320406"]);           // SWR below 1 is blank
-                    Assert.Equal("-648329974", (string)meters["-648336019"]); // MOX off
+                    Assert.Equal(new[] { "S648320406", "S648336019" }, meters.Properties().Select(p => p.Name).OrderBy(n => n));
+                    Assert.Equal("", (string)meters["S648320406"]);           // SWR below 1 is blank
+                    Assert.Equal("S648329974", (string)meters["S648336019"]); // MOX off
                 }
                 finally
                 {

@@ -30,7 +30,7 @@ namespace FRStack.Tests
                 {
                     RadioUdpSender.UpdateSlice(a);
                     // The texts are hidden strings; the TX-slice marker says the bound client has two slices.
-                    Assert.Equal("-648287114-648285268-648285361-648285336 M=True-648285477", StandInRadio.Receive(rx));
+                    Assert.Equal("S648287114S648285268S648285361S648285336 M=TrueS648285477", StandInRadio.Receive(rx));
 
                     RadioUdpSender.UpdateSlice(a);
                     Assert.True(StandInRadio.NothingReceived(rx));

@@ -100,7 +100,7 @@ namespace FRStack.Tests
                     } while (!part.EndOfMessage);
                     JObject info = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, count));
                     Assert.Equal(radio.Callsign, (string)info["callsign"]);
-                    Assert.Equal("-648327668", (string)info["meters"]["-648336019"]); // MOX on (hidden texts)
+                    Assert.Equal("S648327668", (string)info["meters"]["S648336019"]); // MOX on (hidden texts)
                 }
             }
             finally
