@@ -653,9 +653,9 @@ namespace FRStack
 
 
             var header = mItem.Header.ToString();
-            // The slice number is read from a single character near the end of the header, so the
-            // header format built in the submenu handler and this offset must change together.
-            var lastChar = header.Length - 2;
+            // The slice number is read from the header's last character, so the header format
+            // built in the submenu handler and this offset must change together.
+            var lastChar = header.Length - 1;
             int iTargetSlice = header[lastChar] - '0';
             var iSourceSlice = bfmt.Index;
 
@@ -704,9 +704,9 @@ namespace FRStack
         {
             var mItem = sender as System.Windows.Controls.MenuItem;
             var header = mItem.Header.ToString();
-            // The slice number is read from a single character near the end of the header, so the
-            // header format built in the submenu handler and this offset must change together.
-            var lastChar = header.Length - 2;
+            // The slice number is read from the header's last character, so the header format
+            // built in the submenu handler and this offset must change together.
+            var lastChar = header.Length - 1;
             int iTargetSlice = header[lastChar] - '0';
             BandFreqModeTime bandtime = mItem.DataContext as BandFreqModeTime;
 

@@ -376,7 +376,7 @@ namespace FRStack
 
             regionMenu = AddMenuItem(mainMenu);
             shortcutMenu = AddMenuItem(mainMenu);
-            windowMenu = AddMenuItem(mainMenu);
+            windowMenu = AddMenuItem(mainMenu, CommandWindowMenuItem_Click);
             panelMenu = AddMenuItem(mainMenu, SendRadioCommandMenuItem_Click);
             paneMenu = AddMenuItem(mainMenu, SendRadioCommandMenuItem_Click);
             tabMenu = AddMenuItem(mainMenu, SendRadioCommandMenuItem_Click);
@@ -389,7 +389,7 @@ namespace FRStack
             toolbarMenu = AddMenuItem(mainMenu, RadioMuteAllSlicesMenuItem_Click);
             statusbarMenu = AddMenuItem(mainMenu);
             dockMenu = AddMenuItem(mainMenu);
-            floatMenu = AddMenuItem(mainMenu);
+            floatMenu = AddMenuItem(mainMenu, MiniWindowMenuItem_Click);
             pinMenu = AddMenuItem(mainMenu);
             pinMenu.SubmenuOpened += AmplifierMenuOpening;
             snapMenu = AddMenuItem(mainMenu);
@@ -566,6 +566,9 @@ namespace FRStack
             AddTab(memoryGrid);
 
             spePanel = new SPEPanel();
+            spePanel.OffClick += SPEClosePort_Click;
+            spePanel.OnClick += SPEOpenPort_Click;
+            spePanel.TuneClick += SPEAmpTune_Click;
             AddTab(spePanel);
             #endregion
         }

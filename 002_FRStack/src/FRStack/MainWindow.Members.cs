@@ -1388,22 +1388,22 @@ namespace FRStack
             }
 
             bandScroller.Content = NewList(stacks.stacks, Group(
-                Entry(StackFreqButton_Click, StackFreqButton_KeyDown, () => NewMenu(NewItem(MRUBandRemove_Click), NewItem(RadioSaveMenuItem_Click))),
-                () => NewMenu(NewItem(MRUStackDeleteMenuItem_Click))));
+                Entry(StackFreqButton_Click, StackFreqButton_KeyDown, () => NewMenu(NewItem("Remove", MRUBandRemove_Click), NewItem("Save to Radio Memory", RadioSaveMenuItem_Click))),
+                () => NewMenu(NewItem("Delete", MRUStackDeleteMenuItem_Click))));
 
             modeScroller.Content = NewList(stacks.modes, Entry(StackFreqButton_Click, null, null));
 
             StackPanel memoryPanel = new StackPanel();
             memoryPanel.Children.Add(NewList(stacks.favorites, Entry(MemoryStackFreqButton_Click, null,
-                () => NewMenu(NewItem(FavoriteMenuItem_Click), NewItem(RadioSaveMenuItem_Click)))));
+                () => NewMenu(NewItem("Favorite", FavoriteMenuItem_Click), NewItem("Save to Radio Memory", RadioSaveMenuItem_Click)))));
             memoryPanel.Children.Add(NewList(stacks.memories, Group(
-                Entry(MemoryStackFreqButton_Click, MemoryStackFreqButton_KeyDown, () => NewMenu(NewItem(FavoriteMenuItem_Click),
-                    NewSubmenu(MemoryLinkToMenuItem_SubmenuOpened), NewSubmenu(MemoryMicLinkToMenuItem_SubmenuOpened),
-                    NewItem(RadioSaveMenuItem_Click), NewItem(MemoryButtonDelete_Click))),
-                () => NewMenu(NewItem(MemoryRemoveMenuItem_Click)))));
+                Entry(MemoryStackFreqButton_Click, MemoryStackFreqButton_KeyDown, () => NewMenu(NewItem("Favorite", FavoriteMenuItem_Click),
+                    NewSubmenu("Link To", MemoryLinkToMenuItem_SubmenuOpened), NewSubmenu("Mic Link To", MemoryMicLinkToMenuItem_SubmenuOpened),
+                    NewItem("Save to Radio Memory", RadioSaveMenuItem_Click), NewItem("Delete", MemoryButtonDelete_Click))),
+                () => NewMenu(NewItem("Remove", MemoryRemoveMenuItem_Click)))));
             memoryPanel.Children.Add(NewList(stacks.scanBanks, Group(
                 Entry(MemoryStackFreqButton_Click, null, null),
-                () => NewMenu(NewSubmenu(ScanBankMoveToMenuItem_SubmenuOpened), NewItem(ScanBankRemoveMenuItem_Click)))));
+                () => NewMenu(NewSubmenu("Move To", ScanBankMoveToMenuItem_SubmenuOpened), NewItem("Remove", ScanBankRemoveMenuItem_Click)))));
             memoryScroller.Content = memoryPanel;
 
             sliceScroller.Content = NewList(WorkingFreqs, SliceEntry());
@@ -1418,9 +1418,9 @@ namespace FRStack
             return new ItemsControl { ItemsSource = source, ItemTemplate = new DataTemplate { VisualTree = item } };
         }
 
-        private static MenuItem NewItem(RoutedEventHandler click, object parameter = null)
+        private static MenuItem NewItem(string header, RoutedEventHandler click, object parameter = null)
         {
-            MenuItem item = new MenuItem { CommandParameter = parameter };
+            MenuItem item = new MenuItem { Header = header, CommandParameter = parameter };
             item.Click += click;
             return item;
         }
@@ -1428,9 +1428,9 @@ namespace FRStack
         /// <summary>
         /// A submenu that is filled when it opens and emptied again when it closes.
         /// </summary>
-        private MenuItem NewSubmenu(RoutedEventHandler opened)
+        private MenuItem NewSubmenu(string header, RoutedEventHandler opened)
         {
-            MenuItem item = new MenuItem();
+            MenuItem item = new MenuItem { Header = header };
             item.Items.Add(new MenuItem());
             item.SubmenuOpened += opened;
             item.SubmenuClosed += ResetSubmenu_SubmenuOpened;
@@ -1508,7 +1508,7 @@ namespace FRStack
             button.AddHandler(ButtonBase.ClickEvent, select);
             WithMenu(button, () =>
             {
-                MenuItem item = NewItem(delete);
+                MenuItem item = NewItem("Delete", delete);
                 item.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                 return NewMenu(item);
             });
@@ -1547,21 +1547,35 @@ namespace FRStack
 
         private ContextMenu SliceMenu()
         {
+            // SliceContextMenu_Opened finds the named items (names from the string table), enables
+            // them and fills the submenus; the zoom submenu holds band zoom, then segment zoom.
+            MenuItem zoom = Named(-648346252, new MenuItem { Header = "Zoom" });
+            zoom.Items.Add(NewItem("Band Zoom", SlicePanBandZoom_Click));
+            zoom.Items.Add(NewItem("Segment Zoom", SlicePanSegmentZoom_Click));
             ContextMenu menu = NewMenu(
-                NewItem(SliceMuteMenuItem_Click), NewItem(SliceMuteOtherMenuItem_Click), NewItem(SliceEnableTxMenuItem_Click),
-                NewItem(SliceLockMenuItem_Click), NewItem(SliceWNBMenuItem_Click), NewItem(SliceNBMenuItem_Click),
-                NewItem(SliceNRMenuItem_Click), NewItem(SliceANFMenuItem_Click), NewItem(SliceAPFMenuItem_Click),
-                NewItem(SliceLoopAMenuItem_Click), NewItem(SliceLoopBMenuItem_Click), NewItem(SliceDivMenuItem_Click),
-                NewItem(SliceReverseMenuItem_Click),
-                NewSubmenu(SwapSliceMenuItem_SubmenuOpened), NewSubmenu(CopyToSliceMenuItem_SubmenuOpened),
-                NewSubmenu(BandSubmenu_SubmenuOpened), NewSubmenu(ScanBanksMenuItem_SubmenuOpened),
-                NewSubmenu(ScanBankSlotsMenuItem_SubmenuOpened),
-                NewItem(SliceSaveMemoryMenuItem_Click), NewItem(RadioSaveMenuItem_Click),
-                NewItem(SplitSliceMenuItem_Click), NewItem(SliceCloseMenuItem_Click), NewItem(ClosePanMenuItem_Click),
-                NewItem(SlicePanCenter_Click), NewItem(SlicePanBandZoom_Click), NewItem(SlicePanSegmentZoom_Click),
-                NewItem(Slice_PanBandwidthMenuItemClick, 0), NewItem(Slice_PanBandwidthMenuItemClick, 9999));
+                NewItem("Mute", SliceMuteMenuItem_Click), NewItem("Mute Others", SliceMuteOtherMenuItem_Click), NewItem("Transmit", SliceEnableTxMenuItem_Click),
+                NewItem("Lock", SliceLockMenuItem_Click), NewItem("WNB", SliceWNBMenuItem_Click), NewItem("NB", SliceNBMenuItem_Click),
+                NewItem("NR", SliceNRMenuItem_Click), NewItem("ANF", SliceANFMenuItem_Click), NewItem("APF", SliceAPFMenuItem_Click),
+                NewItem("Loop A", SliceLoopAMenuItem_Click), NewItem("Loop B", SliceLoopBMenuItem_Click),
+                Named(-648346124, NewItem("Diversity", SliceDivMenuItem_Click)), NewItem("Reverse", SliceReverseMenuItem_Click),
+                Named(-648346573, new MenuItem { Header = "Mode" }), Named(-648344613, new MenuItem { Header = "Tune Step" }),
+                Named(-648346615, new MenuItem { Header = "Filter" }), Named(-648346394, new MenuItem { Header = "RX Antenna" }),
+                Named(-648346435, new MenuItem { Header = "TX Antenna" }), Named(-648346559, new MenuItem { Header = "RF Gain" }),
+                Named(-648346333, NewSubmenu("Swap With", SwapSliceMenuItem_SubmenuOpened)), Named(-648346309, NewSubmenu("Copy To", CopyToSliceMenuItem_SubmenuOpened)),
+                NewSubmenu("Band", BandSubmenu_SubmenuOpened), NewSubmenu("Scan Bank", ScanBanksMenuItem_SubmenuOpened),
+                NewSubmenu("Store to Scan Bank Slot", ScanBankSlotsMenuItem_SubmenuOpened),
+                NewItem("Save to Memory", SliceSaveMemoryMenuItem_Click), NewItem("Save to Radio Memory", RadioSaveMenuItem_Click),
+                Named(-648346348, NewItem("Split", SplitSliceMenuItem_Click)), Named(-648346429, NewItem("Close Slice", SliceCloseMenuItem_Click)),
+                Named(-648346287, NewItem("Close Panadapter", ClosePanMenuItem_Click)), Named(-648346233, NewItem("Center", SlicePanCenter_Click)), zoom,
+                Named(-648346211, NewItem("Min Bandwidth", Slice_PanBandwidthMenuItemClick, 0)), Named(-648346193, NewItem("Max Bandwidth", Slice_PanBandwidthMenuItemClick, 9999)));
             menu.Opened += SliceContextMenu_Opened;
             return menu;
+        }
+
+        private static MenuItem Named(int nameId, MenuItem item)
+        {
+            item.Name = StringTable.GetString(nameId);
+            return item;
         }
 
         #endregion

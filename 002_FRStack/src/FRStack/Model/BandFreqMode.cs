@@ -98,6 +98,11 @@ namespace FRStack.Model
         [XmlAttribute] public bool WriteProtect { get => writeProtect; set => Set(ref writeProtect, value); }
 
         /// <summary>
+        /// The button text: the name when there is one, else frequency and mode.
+        /// </summary>
+        public override string ToString() => string.IsNullOrEmpty(Name) ? Frequency.ToString() + " " + Mode : Name.Trim();
+
+        /// <summary>
         /// Copies every stored property of source (all read/write properties of this class).
         /// </summary>
         public void Copy(BandFreqMode source)
