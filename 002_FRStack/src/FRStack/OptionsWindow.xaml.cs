@@ -132,13 +132,14 @@ namespace FRStack
         {
             get
             {
-                // Entry 0, "None", serves as the default pin in LoadStyles, and the save writes
-                // the pin by its position in this list.
+                // connectSerialPort's line/polarity names. Entry 0 (DSR input, active high cleared,
+                // its default) serves as the default pin in LoadStyles, and the save writes the pin
+                // by its position in this list.
                 var pins = new List<string>();
-                pins.Add("None");
-                pins.Add("CTS");
-                pins.Add("RTS");
-                pins.Add("RING");
+                pins.Add("RTS_CTS_High");
+                pins.Add("RTS_CTS_Low");
+                pins.Add("LowHigh");
+                pins.Add("HighLow");
                 return pins.ToArray();
             }
         }
@@ -219,20 +220,20 @@ namespace FRStack
                 var useTx = false;
                 var whichPin = ComPortPins[0];
                 var moxStr = Properties.Settings.Default.MoxDsr;
-                var bothStr = "initialize";
+                var bothStr = "0";
                 if (string.IsNullOrEmpty(moxStr))
                 {
                     moxStr = ComPorts[0];
                 }
                 else
                 {
-                    // The stored value is pipe-separated: port|Set Tx or Set Rx|pin|data. Missing
+                    // The stored value is connectSerialPort's port|mode|polarity|delay. Missing
                     // trailing fields keep the defaults set above, so a value holding only a port
-                    // name loads as Set Rx, pin "None", data "initialize".
+                    // name loads as Set Rx, pin ComPortPins[0], delay "0".
                     var items = moxStr.Split('|');
                     if (items.Length >= 2)
                     {
-                        var wantTx = items[1] == "Set Tx";
+                        var wantTx = items[1] == StringTable.GetString(-648317772);
                         if (wantTx)
                         {
                             useTx = true;
@@ -463,28 +464,28 @@ namespace FRStack
                 {
                     if (MoxDsrThirdCombo.SelectedIndex == 0)
                     {
-                        dsrStr += "|Set Tx";
+                        dsrStr += "|" + StringTable.GetString(-648317772);
                     }
                     else
                     {
                         dsrStr += "|Set Rx";
                     }
 
-                    // The pin is written by its position in ComPortPins (0 None, 1 CTS, 2 RTS, 3
-                    // RING), and any other index falls to the default case.
+                    // The pin is written as its ComPortPins name, found by its position, and any
+                    // other index falls to the default case.
                     switch (MoxDsrSecondCombo.SelectedIndex)
                     {
                         case 3:
-                            dsrStr += "|150cnt";
+                            dsrStr += "|HighLow";
                             break;
                         case 2:
-                            dsrStr += "|75cnt";
+                            dsrStr += "|LowHigh";
                             break;
                         case 1:
-                            dsrStr += "|SSB";
+                            dsrStr += "|RTS_CTS_Low";
                             break;
                         default:
-                            dsrStr += "|CW";
+                            dsrStr += "|RTS_CTS_High";
                             break;
                     }
 
@@ -495,7 +496,7 @@ namespace FRStack
                     }
                     else
                     {
-                        dsrStr += "|initialize";
+                        dsrStr += "|0";
                     }
                 }
 
