@@ -95,5 +95,12 @@ namespace FRStack.Tests
             foreach (Slice s in radio.SliceList)
                 s.Mute = false;
         }
+
+        [Fact]
+        public void EveryActionTheShortcutEditorOffersIsBound()
+        {
+            foreach (ActionList act in Enum.GetValues(typeof(ActionList)))
+                Assert.True(act == ActionList.None || RadioHotkeyHelper.ActBind(act) != null, act.ToString());
+        }
     }
 }

@@ -68,6 +68,7 @@ namespace FRStack
                 OnPropertyChanged("GuiConnected");
                 OnPropertyChanged("cwxobj");
                 OnPropertyChanged("Functions");
+                OnPropertyChanged("Macros");
             }
 
         }

@@ -159,6 +159,7 @@ namespace FRStack
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             initMeterArrays();
+            bandEdgeSound = new System.Media.SoundPlayer(typeof(MainWindow).Assembly.GetManifestResourceStream("FRStack.BandEdge.wav"));
 
             WebAppHost.StartWebServer();
             CommandServer.GetInstance().Start();
@@ -1370,6 +1371,20 @@ namespace FRStack
             ((MenuItem)modeScroller.ContextMenu.Items[0]).ItemsSource = stacks.modes;
             profileMenu.ItemsSource = GlobalPList;
             fontMenu.IsCheckable = true;
+            CheckItem(muteMenu, this, "MeterLevelMute");
+            CheckItem(volumeMenu, this, "MeterLevelMuteDax");
+            CheckItem(regionMenu, Settings.Default, "BandEdge");
+
+            // each slice's level-mute threshold, through the stacks object (Load replaces the scan
+            // settings), over the meter bars' -150..0 range
+            initMeterArrays();
+            for (int i = 0; i < meterSliders.Length; i++)
+            {
+                meterSliders[i].Minimum = -150;
+                meterSliders[i].Maximum = 0;
+                meterSliders[i].SetBinding(RangeBase.ValueProperty, new Binding("scanSettings.SignalLevel" + (i == 0 ? "" : (i + 1).ToString(CultureInfo.InvariantCulture)))
+                    { Source = stacks, Mode = BindingMode.TwoWay });
+            }
 
             // scan dwell 1-4 s, resume 1-4 s, the three scan modes, then stop, the radio list and
             // the custom functions
@@ -1411,6 +1426,12 @@ namespace FRStack
             antennaScroller.Content = NewList(TXPList, ProfileEntry(TxProfileButton_Click, DeleteTxProfileMenuItem_Click));
             ampScroller.Content = NewList(MicPList, ProfileEntry(MicProfileButton_Click, onDeleteMicProfileClick));
             tunerScroller.Content = NewList(GlobalPList, ProfileEntry(onSelectGlobalProfile, onDeleteGlobalProfileClick));
+        }
+
+        private static void CheckItem(MenuItem item, object source, string path)
+        {
+            item.IsCheckable = true;
+            item.SetBinding(MenuItem.IsCheckedProperty, new Binding(path) { Source = source, Mode = BindingMode.TwoWay });
         }
 
         private static ItemsControl NewList(System.Collections.IEnumerable source, FrameworkElementFactory item)

@@ -268,10 +268,10 @@ namespace FRStack
 
         public void CustomFunctionHotkey(int idx)
         {
-            // idx must be at least 1, and idx equal to Items.Length passes this test.
+            // idx is 1-based: 1 runs the first item, Items.Length the last.
             if(CustomRadioFunctions != null && CustomRadioFunctions.Items.Length >= idx && idx > 0)
             { 
-                Task.Run(async () => await CustomRadioFunctions.Execute(CustomRadioFunctions.Items[idx]));
+                Task.Run(async () => await CustomRadioFunctions.Execute(CustomRadioFunctions.Items[idx - 1]));
             }
         }
 

@@ -44,7 +44,11 @@ namespace FRStack
         SPEWINDOW,
         CWXWINDOW,
         TXBANDWINDOW,
-        SPOTSMENU
+        SPOTSMENU,
+        CWXMACRO1, CWXMACRO2, CWXMACRO3, CWXMACRO4, CWXMACRO5, CWXMACRO6,
+        CWXMACRO7, CWXMACRO8, CWXMACRO9, CWXMACRO10, CWXMACRO11, CWXMACRO12,
+        CUSTOMFUNCTION1, CUSTOMFUNCTION2, CUSTOMFUNCTION3, CUSTOMFUNCTION4, CUSTOMFUNCTION5, CUSTOMFUNCTION6,
+        CUSTOMFUNCTION7, CUSTOMFUNCTION8, CUSTOMFUNCTION9, CUSTOMFUNCTION10, CUSTOMFUNCTION11, CUSTOMFUNCTION12
     }
 
     /// <summary>
@@ -96,6 +100,8 @@ namespace FRStack
                 case ActionList.CWXWINDOW: return () => CwxWindowToggle();
                 case ActionList.TXBANDWINDOW: return () => TxBandWindowToggle();
                 case ActionList.SPOTSMENU: return () => SpotsMenuToggle();
+                case var _ when act >= ActionList.CWXMACRO1 && act <= ActionList.CWXMACRO12: return () => CwxMacro(act - ActionList.CWXMACRO1 + 1);
+                case var _ when act >= ActionList.CUSTOMFUNCTION1 && act <= ActionList.CUSTOMFUNCTION12: return () => CustomFunction(act - ActionList.CUSTOMFUNCTION1 + 1);
                 default: return null;
             }
         }
@@ -401,6 +407,8 @@ namespace FRStack
         public static Task CwxWindowToggle() => OnMainWindow(mw => mw.CwxWindowMenuItem_Click(null, null));
         public static Task TxBandWindowToggle() => OnMainWindow(mw => mw.TxBandWindowMenuItem_Click(null, null));
         public static Task SpotsMenuToggle() => OnMainWindow(mw => mw.HasSpotMenu = !mw.HasSpotMenu);
+        public static Task CwxMacro(int idx) => OnMainWindow(mw => mw.ActiveCXW(idx));
+        public static Task CustomFunction(int idx) => OnMainWindow(mw => mw.CustomFunctionHotkey(idx));
 
         /// <summary>Binds the GUI client with that id, as the client chooser does.</summary>
         public static Task ClientChanged(string clientId) => OnMainWindow(mw =>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -10,7 +11,7 @@ namespace FRStack.Model
     /// banks), the scan settings and the programs to launch. Load fills the same collection
     /// instances, so views bound to them stay bound.
     /// </summary>
-    public sealed class BandStacks
+    public sealed class BandStacks : INotifyPropertyChanged
     {
         private readonly WorkspaceSnapshot<SortedObservableCollection<BandStackMRU>, SortedObservableCollection<BandFreqMode>,
             SortedObservableCollection<BandFreqMode>, SortedObservableCollection<BandStack>, SortedObservableCollection<BandStack>> saved =
@@ -27,6 +28,7 @@ namespace FRStack.Model
         public SortedObservableCollection<BandStack> memories => saved.memories;
         public SortedObservableCollection<BandStack> scanBanks => saved.scanbanks;
         public ScanSettings scanSettings { get; set; } = new ScanSettings();
+        public event PropertyChangedEventHandler PropertyChanged;
         public SortedObservableCollection<ProgramLaunch> ProgramsToLaunch { get; } = new SortedObservableCollection<ProgramLaunch>();
 
         /// <summary>
@@ -49,6 +51,7 @@ namespace FRStack.Model
             Refill(scanBanks, loaded.scanBanks);
             Refill(ProgramsToLaunch, loaded.ProgramsToLaunch);
             scanSettings = loaded.scanSettings ?? new ScanSettings();
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(scanSettings)));
             // the file's favourites are copies; rebuilt, they are the memory entries themselves
             UpdateFavorites();
         }
