@@ -1396,6 +1396,16 @@ namespace FRStack
                 option.CommandParameter = value;
                 option.Header = k < 8 ? value.ToString(CultureInfo.InvariantCulture) : ((ScanSettings.ScanModes)value).ToString();
             }
+            // filter sharpness: voice, CW, digital, each level 3 down to 0, the texts
+            // SetFilterSharpnessMenuItem_Click compares
+            int[] sharpnessIds = { -648345369, -648345443, -648345453, -648345463, -648345409, -648345419, -648345429, -648345439, -648345513, -648345523, -648345533, -648345479 };
+            MenuItem[] sharpnessItems = { syncMenu, cloudMenu, remoteMenu, localMenu, toolMenu, optionMenu, settingMenu, advancedMenu, legacyMenu, betaMenu, unitsMenu, metricMenu };
+            for (int k = 0; k < sharpnessItems.Length; k++)
+            {
+                sharpnessItems[k].CommandParameter = StringTable.GetString(sharpnessIds[k]);
+                sharpnessItems[k].Header = (3 - k % 4).ToString(CultureInfo.InvariantCulture);
+            }
+
             // a child makes each of these a submenu, so that SubmenuOpened fills it
             foreach (MenuItem submenu in new[] { serialMenu, importMenu, pinMenu, snapMenu, (MenuItem)mainMenu.Items[first + 12], (MenuItem)mainMenu.Items[first + 13] })
             {
@@ -1410,7 +1420,7 @@ namespace FRStack
 
             StackPanel memoryPanel = new StackPanel();
             memoryPanel.Children.Add(NewList(stacks.favorites, Entry(MemoryStackFreqButton_Click, null,
-                () => NewMenu(NewItem("Favorite", FavoriteMenuItem_Click), NewItem("Save to Radio Memory", RadioSaveMenuItem_Click)))));
+                () => NewMenu(NewItem("Favorite", FavoriteMenuItem_Click), NewItem("Save to Radio Memory", RadioSaveMenuItem_Click)), true)));
             memoryPanel.Children.Add(NewList(stacks.memories, Group(
                 Entry(MemoryStackFreqButton_Click, MemoryStackFreqButton_KeyDown, () => NewMenu(NewItem("Favorite", FavoriteMenuItem_Click),
                     NewSubmenu("Link To", MemoryLinkToMenuItem_SubmenuOpened), NewSubmenu("Mic Link To", MemoryMicLinkToMenuItem_SubmenuOpened),
@@ -1489,12 +1499,14 @@ namespace FRStack
         }
 
         /// <summary>
-        /// A button for one stored entry.
+        /// A button for one stored entry, in the button styles of FRButtonInfo as they are when it
+        /// loads (the lists are refilled after Options, so their buttons load again).
         /// </summary>
-        private static FrameworkElementFactory Entry(RoutedEventHandler click, KeyEventHandler keyDown, Func<ContextMenu> menu)
+        private static FrameworkElementFactory Entry(RoutedEventHandler click, KeyEventHandler keyDown, Func<ContextMenu> menu, bool favorite = false)
         {
             FrameworkElementFactory button = new FrameworkElementFactory(typeof(Button));
             button.SetBinding(ContentControl.ContentProperty, new Binding("."));
+            button.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler((s, a) => ApplyButtonStyle((Button)s, favorite)));
             button.AddHandler(ButtonBase.ClickEvent, click);
             if (keyDown != null)
             {
@@ -1502,6 +1514,23 @@ namespace FRStack
             }
             WithMenu(button, menu);
             return button;
+        }
+
+        /// <summary>
+        /// Font size and fore brush of the button style (or the favourite style), the back brush by
+        /// the entry's mode.
+        /// </summary>
+        private static void ApplyButtonStyle(Button button, bool favorite)
+        {
+            string mode = (button.DataContext as BandFreqMode)?.Mode;
+            button.FontSize = favorite ? FRButtonInfo.FavoriteFontSize : FRButtonInfo.ButtonFontSize;
+            button.Foreground = favorite ? FRButtonInfo.FavoriteForeBrush : FRButtonInfo.ButtonForeBrush;
+            button.Background = favorite ? FRButtonInfo.FavoriteBackBrush
+                : mode == "USB" || mode == "LSB" ? FRButtonInfo.ButtonSsbBackBrush
+                : mode == "CW" || mode == "CWL" ? FRButtonInfo.ButtonCwBackBrush
+                : mode == "FDV" ? FRButtonInfo.ButtonDvBackBrush
+                : mode == "DIGU" || mode == "DIGL" || mode == "RTTY" ? FRButtonInfo.ButtonDigBackBrush
+                : FRButtonInfo.ButtonBackBrush;
         }
 
         /// <summary>
