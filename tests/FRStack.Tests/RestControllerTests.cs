@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using Flex.Smoothlake.FlexLib;
 using FRStack.OWIN;
 using Microsoft.Owin.Hosting;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace FRStack.Tests
@@ -75,6 +76,12 @@ namespace FRStack.Tests
                 other.Close();
                 radio.BoundClientID = bound;
             }
+        }
+
+        [Fact]
+        public void RadioInfoWithNoAcceptHeaderIsJson()
+        {
+            Assert.Equal(radio.Serial, (string)JObject.Parse(Get("api/Radio/RADIOINFO"))["SERIAL"]);
         }
 
         [Fact]

@@ -32,6 +32,13 @@ namespace FRStack.OWIN
 
         public override Task WriteToStreamAsync(Type type, object value, Stream writeStream, HttpContent content, TransportContext transportContext)
         {
+            // The controllers declare object, so the formatter is chosen before the value is known:
+            // a reply that is not a string is handed on here as JSON.
+            if (value != null && !(value is string))
+            {
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                return new JsonMediaTypeFormatter().WriteToStreamAsync(type, value, writeStream, content, transportContext);
+            }
             var bytes = SelectCharacterEncoding(content?.Headers).GetBytes(value?.ToString() ?? string.Empty);
             return writeStream.WriteAsync(bytes, 0, bytes.Length);
         }
