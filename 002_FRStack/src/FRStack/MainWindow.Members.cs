@@ -1335,7 +1335,12 @@ namespace FRStack
 
         private void RadioChooseMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Radio radio = (sender as MenuItem)?.Tag as Radio;
+            ChooseRadio((sender as MenuItem)?.Tag as Radio);
+        }
+
+        // also the radio chooser's Connect
+        internal void ChooseRadio(Radio radio)
+        {
             if (radio == null || radio == fradio)
             {
                 return;

@@ -6,7 +6,8 @@ namespace FRStack
 {
     /// <summary>
     /// Radio chooser: lists the radios found on the network (API.RadioList). Connect hands the
-    /// chosen radio's serial to the main window, whose poll tick connects it and closes this window.
+    /// chosen radio to the main window (as its Radio submenu does), whose poll tick connects it and
+    /// closes this window.
     /// </summary>
     public sealed partial class RadiosWindow : Window
     {
@@ -31,10 +32,7 @@ namespace FRStack
 
         private void ConnectButton_Click(object sender, RoutedEventArgs e)
         {
-            if (radioList.SelectedItem is Radio radio)
-            {
-                MainWindow.Instance.initRadioName = radio.Serial;
-            }
+            MainWindow.Instance.ChooseRadio(radioList.SelectedItem as Radio);
         }
     }
 }
