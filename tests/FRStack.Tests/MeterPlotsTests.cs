@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using FRStack.Plots;
 using OxyPlot;
+using OxyPlot.Axes;
 using OxyPlot.Series;
 using Xunit;
 
@@ -42,6 +43,21 @@ namespace FRStack.Tests
                 var pdf = new MemoryStream();
                 OxyPlot.SkiaSharp.PdfExporter.Export(radioModel, pdf, 800, 450);
                 Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf.ToArray(), 0, 4));
+            }
+        }
+
+        // Sample data pulls the window end back to this minute, so the next tick slides the time axes.
+        [Fact]
+        public void RadioTimeAxisSlidesWithTheAmplifiers()
+        {
+            using (var mp = new MeterPlots())
+            {
+                var radioAxis = mp.RadioMeterPlots(true).Axes.OfType<DateTimeAxis>().Single();
+                var ampAxis = mp.AmpMeterPlots().Axes.OfType<DateTimeAxis>().Single();
+                double end = radioAxis.Maximum;
+                mp.updatePlotX();
+                Assert.True(radioAxis.Maximum > end);
+                Assert.Equal(ampAxis.Maximum, radioAxis.Maximum);
             }
         }
     }

@@ -174,7 +174,8 @@ namespace FRStack.Plots
 		/// Slides the time window once the clock passes maxTimeValue. The new end is the next whole
 		/// minute, the view spans minutesSpan minutes, and the user may pan back 60 minutes. At
 		/// 14:07:30 the end becomes 14:08:00, the view runs 14:03 to 14:08, and the pan limit is
-		/// 13:08. Only ampXAxis is moved here. The returned time is the X for this tick's points.
+		/// 13:08. The amplifier and radio time axes both move here. The returned time is the X for
+		/// this tick's points.
 		/// </summary>
 		public DateTime updatePlotX()
 		{
@@ -187,14 +188,17 @@ namespace FRStack.Plots
 				// This is compared before the bounds change. If the visible maximum still equals
 				// the set maximum, the user has not panned or zoomed away, so the view is reset to
 				// follow the new window. Otherwise the user's view is left alone.
-				bool doReset = ampXAxis.ActualMaximum == ampXAxis.Maximum;
+				foreach (var xAxis in new[] { ampXAxis, radioXAxis })
+				{
+					bool doReset = xAxis.ActualMaximum == xAxis.Maximum;
 
-				ampXAxis.Minimum = DateTimeAxis.ToDouble(maxTimeValue.AddMinutes(-minutesSpan));
-				ampXAxis.Maximum = DateTimeAxis.ToDouble(maxTimeValue);
-				ampXAxis.AbsoluteMinimum = DateTimeAxis.ToDouble(maxTimeValue.AddMinutes(-60));
-				ampXAxis.AbsoluteMaximum = ampXAxis.Maximum;
-				if (doReset)
-					ampXAxis.Reset();
+					xAxis.Minimum = DateTimeAxis.ToDouble(maxTimeValue.AddMinutes(-minutesSpan));
+					xAxis.Maximum = DateTimeAxis.ToDouble(maxTimeValue);
+					xAxis.AbsoluteMinimum = DateTimeAxis.ToDouble(maxTimeValue.AddMinutes(-60));
+					xAxis.AbsoluteMaximum = xAxis.Maximum;
+					if (doReset)
+						xAxis.Reset();
+				}
 			}
 
 			return now;
