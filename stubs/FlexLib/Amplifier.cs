@@ -40,12 +40,14 @@ namespace Flex.Smoothlake.FlexLib
             return meters.FirstOrDefault(m => m.Name == name);
         }
 
-        // Forward power in watts; the power meters read dBm.
+        // Forward power in watts; the power meters read dBm, the SWR meters the return loss in dB
+        // (forward over reflected power; the load sends back 1% of it: 20 dB, SWR 1.2).
         internal void Report(float forward, bool transmitting)
         {
             float dbm = forward > 0 ? (float)(10 * Math.Log10(forward) + 30) : 0f;
+            float reflected = forward / 100;
             foreach (Meter m in meters)
-                m.Report(m.Units == MeterUnits.Dbm ? dbm : m.Name.EndsWith("SWR") ? (transmitting ? 1f : 0f) : 0f);
+                m.Report(m.Units == MeterUnits.Dbm ? dbm : m.Name.EndsWith("SWR") ? (transmitting && forward > 0 ? (float)(10 * Math.Log10(forward / reflected)) : 0f) : 0f);
         }
     }
 }

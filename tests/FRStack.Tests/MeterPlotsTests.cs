@@ -39,6 +39,7 @@ namespace FRStack.Tests
                 Assert.True(LastY(radioModel, "Pwr") > 0);
                 Assert.True(LastY(radioModel, "Volt") > 0);
                 Assert.True(LastY(ampModel, "Pwr") > 0);
+                Assert.InRange(LastY(ampModel, "SWR"), 1, 1.5); // read as a return loss
 
                 var pdf = new MemoryStream();
                 OxyPlot.SkiaSharp.PdfExporter.Export(radioModel, pdf, 800, 450);
