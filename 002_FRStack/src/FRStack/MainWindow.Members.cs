@@ -189,6 +189,7 @@ namespace FRStack
             ckp(nameof(HasFunctionItems));
 
             StartPollTimer();
+            UpdateSettings.Start();
         }
 
         /// <summary>
