@@ -164,6 +164,7 @@ public sealed class CommandServer
             {
                 // Any read or write failure, including the client disconnecting mid-frame, ends
                 // this client's thread.
+                lock (m_clients) m_clients.Remove(client);
                 return;
             }
 

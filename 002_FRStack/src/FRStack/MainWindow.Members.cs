@@ -158,7 +158,6 @@ namespace FRStack
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            initMeterArrays();
             bandEdgeSound = new System.Media.SoundPlayer(typeof(MainWindow).Assembly.GetManifestResourceStream("FRStack.BandEdge.wav"));
 
             WebAppHost.StartWebServer();
