@@ -143,13 +143,14 @@ public sealed class CommandServer
     {
         TcpClient client = objClient as TcpClient;
         // Each client has its own thread, but the shared lock means only one command from any
-        // client is handled at a time.
+        // client is handled at a time. The lock is taken only once the client has sent data (or
+        // closed), so an idle client does not hold it while its read waits.
         while (!m_exitThread.WaitOne(20))
         {
             try
             {
                 var stream = client.GetStream();
-                if (stream.CanRead)
+                if (stream.CanRead && client.Client.Poll(0, SelectMode.SelectRead))
                 {
                     lock (lockCommwithPython)
                     {

@@ -62,6 +62,29 @@ namespace FRStack.Tests
         }
 
         [Fact]
+        public void AnIdleClientDoesNotHoldUpAnother()
+        {
+            CommandServer server = CommandServer.GetInstance();
+            server.fradio = StandInRadio.Connected();
+            server.Start();
+            try
+            {
+                using (var idle = Connect())
+                using (var tcp = Connect())
+                {
+                    Thread.Sleep(200);
+                    // A reply frame arrives (the read times out otherwise).
+                    Send(new BinaryWriter(tcp.GetStream()), "status *\tMODE");
+                    Read(new BinaryReader(tcp.GetStream()));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void StatusQueriesAreAnsweredAndC1SetsSliceFrequencies()
         {
             Radio radio = StandInRadio.Bound(out Slice a, out Slice b);
