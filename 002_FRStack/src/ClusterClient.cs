@@ -17,6 +17,7 @@ public sealed class ClusterClient
     private SpotStore _spotStore;
     System.Collections.Generic.Dictionary<string, Spot2> _spots = new System.Collections.Generic.Dictionary<string, Spot2>();
     private Byte _clientsEnabled=0;
+    private int _keepAliveRun;  // the run number of the keep-alive loop that may go on
 
     private static DateTime _lastKeepAliveSent;
     public static Object SyncRoot;
@@ -254,7 +255,7 @@ public sealed class ClusterClient
 
     private bool IsAnyServerEnabled()
     {
-        if (GetConnections() == null || _settings == null || _settings.enabled == null || string.IsNullOrEmpty(_settings.callsign))
+        if (_settings == null || _settings.enabled == null || string.IsNullOrEmpty(_settings.callsign))
             return false;
 
         return _settings.enabled[0] || _settings.enabled[1] || _settings.enabled[2] || _settings.enabled[3];
@@ -387,7 +388,7 @@ public sealed class ClusterClient
             IsBackground = true,
             Priority = ThreadPriority.Normal
         };
-        listenThread.Start(0);
+        listenThread.Start(++_keepAliveRun);
     }
 
     private void ConnectionStartup(int index)
@@ -410,13 +411,14 @@ public sealed class ClusterClient
     /// <summary>
     /// Background loop that wakes every 2 s. Once 300 s have passed since the last send on any
     /// link, it sends a blank line on each live link and tries to reconnect each empty slot. Every
-    /// send resets the timer, so with regular traffic no keep-alive is sent.
+    /// send resets the timer, so with regular traffic no keep-alive is sent. A loop whose run
+    /// number is no longer the latest (Connect was called again while it slept) leaves.
     /// </summary>
     private static void StartListenLoop(object o)
     {
         DateTime lastLoop;
 
-        while (GetInstance()._clientsEnabled != 0)
+        while (GetInstance()._clientsEnabled != 0 && (int)o == GetInstance()._keepAliveRun)
         {
             Thread.Sleep(2000);
             lastLoop = DateTime.Now;
@@ -659,11 +661,12 @@ public sealed class ClusterClient
         for (var index = 0; index < _settings.urls.Length; index++)
         {
             clients[index] = SetupTcpChannel(index);
-            // Only links that are actually connected get an output queue. If no link opens,
-            // connections stay null and no thread is started.
+            // Every slot gets an output queue, also one whose server is down now and is
+            // reconnected later by the keep-alive loop. If no link opens, connections stay null
+            // and no thread is started.
+            GetOutputQueues().Add(index, new ConcurrentQueue<string>());
             if (clients[index] != null && clients[index].Connected)
             {
-                GetOutputQueues().Add(index, new ConcurrentQueue<string>());
                 nb++;
             }
         }
@@ -962,12 +965,11 @@ public sealed class ClusterClient
         if (line.StartsWith("DX de", StringComparison.InvariantCulture))
         {
             // Groups: 1 spotter, 2 frequency, 3 spotted call, 4 comment, 6 optional "Z". Group 5,
-            // the four-digit time, is not passed on. Count is 7 because group 0 is the whole
-            // match.
+            // the four-digit time, is not passed on. A line that does not match is no spot.
             var regEx = new Regex(@"DX\s+de\s+(\S+):\s+(\d+\.?\d+)\s+(\S+)\s+(.+)?(\d{4})(Z?)");
             Match match = regEx.Match(line);
 
-            if (match.Groups.Count == 7)
+            if (match.Success)
             {
                 Spot2 spotData = new Spot2(match.Groups[1].Value, match.Groups[3].Value, match.Groups[2].Value, match.Groups[4].Value, match.Groups[6].Value);
 
