@@ -47,12 +47,12 @@ namespace Owin
         IAppBuilder Use(Func<IOwinContext, Func<Task>, Task> step);
     }
 
-    // The request context controllers see; AllowIP reads the OWIN context from its Request property.
+    // The request context controllers see; as the adapter's, its Request property is the request message.
     internal sealed class OwinHttpRequestContext : HttpRequestContext
     {
-        public OwinHttpRequestContext(IOwinContext context, HttpConfiguration config, bool isLocal)
+        public OwinHttpRequestContext(HttpRequestMessage request, HttpConfiguration config, bool isLocal)
         {
-            Request = context;
+            Request = request;
             Configuration = config;
             IsLocal = isLocal;
             IncludeErrorDetail = config.IncludeErrorDetailPolicy == IncludeErrorDetailPolicy.Always
@@ -60,7 +60,7 @@ namespace Owin
             VirtualPathRoot = "/";
         }
 
-        public IOwinContext Request { get; }
+        public HttpRequestMessage Request { get; }
     }
 
     public static class WebApiAppBuilderExtensions
@@ -89,7 +89,8 @@ namespace Owin
                         if (!msg.Headers.TryAddWithoutValidation(name, values))
                             msg.Content.Headers.TryAddWithoutValidation(name, values);
                     }
-                    msg.SetRequestContext(new OwinHttpRequestContext(ctx, configuration, req.IsLocal));
+                    msg.Properties[OwinHttpRequestMessageExtensions.OwinContextKey] = ctx;
+                    msg.SetRequestContext(new OwinHttpRequestContext(msg, configuration, req.IsLocal));
                     using (var resp = await invoker.SendAsync(msg, CancellationToken.None))
                     {
                         // As the Web API OWIN adapter does: no route matched, so the next step may take it.
@@ -115,5 +116,17 @@ namespace Owin
                 }
             });
         }
+    }
+}
+
+namespace System.Net.Http
+{
+    // As the Web API OWIN adapter's: the OWIN context a request message came in with.
+    public static class OwinHttpRequestMessageExtensions
+    {
+        internal const string OwinContextKey = "MS_OwinContext";
+
+        public static IOwinContext GetOwinContext(this HttpRequestMessage request) =>
+            request.Properties.TryGetValue(OwinContextKey, out object context) ? context as IOwinContext : null;
     }
 }

@@ -52,6 +52,11 @@ namespace FRStack.Tests
             Assert.True(radio.MoxRadio);
             radio.MoxRadio = false;
 
+            // Status with no param reads the radio's MOX state.
+            radio.MoxRadio = true;
+            Assert.Equal(StandInRadio.Text(-648320662), Get("api/Radio/MOXRADIO"));
+            radio.MoxRadio = false;
+
             radio.RFPower = 50;
             Assert.Equal("≈55", Get("api/Radio/TXRFPOWER?param=UP"));
             Assert.Equal(55, radio.RFPower);
@@ -70,6 +75,9 @@ namespace FRStack.Tests
                 Assert.Equal("USB", Get($"api/ActiveSlice/MODE?param=USB&letter={other.Letter}"));
                 Assert.Equal("USB", other.DemodMode);
                 Assert.Equal("Bad Request", Get("api/ActiveSlice/NOSUCH"));
+                other.Mute = false;
+                Assert.Equal("ON", Get($"api/ActiveSlice/MUTEM?param={other.Index}"));
+                Assert.True(other.Mute);
             }
             finally
             {

@@ -976,10 +976,6 @@ namespace FRStack.OWIN
                         catch
                         {
                         }
-                        // This break leaves the switch before retVal is set whenever param is
-                        // given, so the caller gets an empty reply even though muteRet was
-                        // computed.
-                        break;
                     }
                     retVal = retFunc(id, param, s?.Letter, muteRet ?? string.Empty);
                     break;

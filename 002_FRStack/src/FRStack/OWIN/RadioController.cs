@@ -59,9 +59,9 @@ namespace FRStack.OWIN
           case "RADIOENUMS":
             return new RadioEnumInfo(radio);
           case "MOXRADIO":
-            // The reply is built from moxOn, not read back from radio. With no param it stays
-            // false and reports the off text.
-            bool moxOn = false;
+            // The reply is built from moxOn. With no param it is the radio's MOX state, so a
+            // status request reports what the radio does.
+            bool moxOn = string.IsNullOrEmpty(param) && radio.MoxRadio;
             if (!string.IsNullOrEmpty(param))
             {
               if (string.Compare(param, StringTable.GetString(-648337250), true) == 0)

@@ -141,7 +141,7 @@ namespace FRStack.OWIN
                 var _IpList = WebAllowIpList.Split(',').ToList();
                 var prop = ctx.GetType().GetProperty("Request", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty);
                 if (prop == null) return false;
-                var request = prop.GetValue(ctx) as Microsoft.Owin.IOwinContext;
+                var request = (prop.GetValue(ctx) as HttpRequestMessage)?.GetOwinContext();
                 string ip = request?.Request?.RemoteIpAddress;
                 if (ip == null) return false;
                 // Ipv6 parsing
