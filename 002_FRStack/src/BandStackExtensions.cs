@@ -332,11 +332,12 @@ public static class BandStackExtensions
 					slotObject.DiversityOn      = false;
 				}
 
-				// For DSTAR, CWU, CWL and FDV, the FM branch runs instead of the noise, offset,
+				// For DSTAR, FM, NFM, DFM and FDV, the FM branch runs instead of the noise, offset,
 				// RIT/XIT and AGC block.
 				bool                            runflag                     = string.Compare(@this.Mode, "DSTAR", ignoreCase: true) is 0 ||
-																			  string.Compare(@this.Mode,  "CWU", ignoreCase: true) is 0 ||
-																			  string.Compare(@this.Mode,  "CWL", ignoreCase: true) is 0 ||
+																			  string.Compare(@this.Mode,   "FM", ignoreCase: true) is 0 ||
+																			  string.Compare(@this.Mode,  "NFM", ignoreCase: true) is 0 ||
+																			  string.Compare(@this.Mode,  "DFM", ignoreCase: true) is 0 ||
 																			  string.Compare(@this.Mode,  "FDV", ignoreCase: true) is 0;
 
 				// A stored frequency of 0 or less keeps the slice's current frequency.
@@ -355,7 +356,7 @@ public static class BandStackExtensions
 				if (@this.RxEqSet && @this.RxEqIsValid)
 				{
 					/// find the extant eq by type.
-					Equalizer                   slotrxq                     = slotObject.Radio.FindEqualizerByEQSelect(EqualizerSelect.TX);
+					Equalizer                   slotrxq                     = slotObject.Radio.FindEqualizerByEQSelect(EqualizerSelect.RX);
 					@this.EqualizerLoad         (slotrxq);
 				}
 

@@ -976,8 +976,9 @@ public sealed class RadioFilterViewModel : FRStack.Model.BandFreqMode
         try
         {
             // Contains("CW") covers CW, CWL and CWU. For CWL and CWU the table holds only
-            // zero-width entries, so a width of 0 to 2 Hz would match index 0.
-            if (Mode == "FM SDV" || Mode.Contains("CW") || Mode == "LSB" || Mode == "USB")
+            // zero-width entries, so a width of 0 to 2 Hz would match index 0. SAM and AM
+            // presets are shifted by an offset when applied, so they match on width too.
+            if (Mode == "FM SDV" || Mode.Contains("CW") || Mode == "LSB" || Mode == "USB" || Mode == "SAM" || Mode == "AM")
             {
                 int filterW = Math.Abs(FilterHigh - FilterLow);
                 PresetFilterIndex = Array.FindIndex(rxModeFilter, delegate (FilterPreset item)
@@ -1111,6 +1112,7 @@ public sealed class RadioFilterViewModel : FRStack.Model.BandFreqMode
                 Filter8Str = rxFilterCW[8].Name;
                 break;
             case "SAM":
+            case "USB":
                 Filter0Str = rxFilterDigU[0].Name;
                 Filter1Str = rxFilterDigU[1].Name;
                 Filter2Str = rxFilterDigU[2].Name;

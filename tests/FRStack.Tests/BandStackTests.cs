@@ -48,6 +48,10 @@ namespace FRStack.Tests
                 // an entry without a frequency (a mode) keeps the slice where it is
                 new BandFreqMode { Mode = "CW", FilterLow = -250, FilterHigh = 250 }.ApplyModeToSlice(slice, false);
                 Assert.Equal(new object[] { 14.074, "CW", -250, 250 }, new object[] { slice.Freq, slice.DemodMode, slice.FilterLow, slice.FilterHigh });
+
+                // an FM entry brings its squelch and repeater offset
+                new BandFreqMode { Frequency = 146.94, Mode = "FM", SquelchOn = true, SquelchLevel = 40, RepeaterOffsetDirection = "Down" }.ApplyModeToSlice(slice, false);
+                Assert.Equal(new object[] { 40, FMTXOffsetDirection.Down }, new object[] { slice.SquelchLevel, slice.RepeaterOffsetDirection });
             }
             finally
             {
