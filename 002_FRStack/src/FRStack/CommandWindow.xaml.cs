@@ -331,8 +331,9 @@ namespace FRStack
                             // before the step is added.
                             int val = (int)(q.Freq * 1e6) + scale;
 
-                            // quantize slice frequency
-                            val += (scale < 0 ? 1 : -1) * (val % c);
+                            // quantize slice frequency: a step up rounds down to the grid, a step
+                            // down rounds up to it, so each lands on the next grid point.
+                            val += scale < 0 ? (c - val % c) % c : -(val % c);
 
                             // copy back into slice
                             q.Freq = val / 1e6;

@@ -414,7 +414,7 @@ namespace FRStack
                                         wf.LastUpdate = DateTime.Now;
                                     }
                                     updateSliceMeter(cxt, index);
-                                    if (cxt.IsTransmitSlice && (string.IsNullOrEmpty(fradio.BoundClientID) || cxt.ClientHandle == cl2?.ClientHandle))
+                                    if (cxt.IsTransmitSlice && (string.IsNullOrEmpty(fradio.BoundClientID) || fradio.BoundClientID == cl2?.ClientID))
                                     {
                                         // Bit 1 of ModeSetsDax turns DAX on for DIGU/DIGL, and bit
                                         // 2 turns it off for other modes. Only the transmit slice

@@ -147,7 +147,7 @@ namespace FRStack
 					MenuItem tgm = new MenuItem();
 					tgm.Tag = tgxl;
 					tgm.Header = $"TunerGenius {tgxl.SerialNumber}" +
-						$" [{tgxl.Nickname}";
+						$" [{tgxl.Nickname}]";
 					// if the tunergenius isn't connected, it's nearly useless so just give the menu item
 					// a reconnect item
 					if (!tgxl.Connected)
@@ -426,6 +426,9 @@ namespace FRStack
 					}
 				}
 			}
+			// No ready slice has the favorite's index (closed or not ready yet): nothing to set.
+			if (selectedSlice == null)
+				return;
 
 			cm.Items.Clear();
 			int tbsid = Convert.ToInt32(cm.CommandParameter);

@@ -65,12 +65,9 @@ namespace FRStack
 			{
 				//A '-' sign can be used as either an operator or a unary minus sign. It causes issues when 
 				//it's the first char in value to be replaced.
-				//Enclosed in () to separate it as a UnaryMinus sign.
-				stringValue = OPERATOR_PARENTHESES_LEFT + stringValue + OPERATOR_PARENTHESES_RIGHT;
+				//Written as (0-value), so the minus is a binary operator with its own operand.
+				stringValue = OPERATOR_PARENTHESES_LEFT + "0" + stringValue + OPERATOR_PARENTHESES_RIGHT;
 			}
-			// Replace is case-sensitive, so only upper-case B is substituted; this runs before the
-			// prefix checks below, which ignore case.
-			stringFormula = stringFormula.Replace( "B", stringValue );
 
 			if( stringFormula.StartsWith( "BOOL:", true, null ) )
 			{
@@ -80,7 +77,7 @@ namespace FRStack
 			else if( stringFormula.StartsWith( "!BOOL:", true, null ) )
 			{
 				AsNull = true;
-				stringFormula = stringFormula.Substring( 8 );
+				stringFormula = stringFormula.Substring( 6 );
 			}
 			else if( stringFormula.StartsWith( "INT:", true, null ) )
 			{
@@ -90,8 +87,11 @@ namespace FRStack
 			else if( stringFormula.StartsWith( "POS:", true, null ) )
 			{
 				AsPos = true;
-				stringFormula = stringFormula.Substring( 5 );
+				stringFormula = stringFormula.Substring( 4 );
 			}
+			// Replace is case-sensitive, so only upper-case B is substituted; this runs after the
+			// prefix checks above, which ignore case, so the B of "BOOL:" is not replaced.
+			stringFormula = stringFormula.Replace( "B", stringValue );
 
 			var  operands = new List<double>();
 			// Operands are collected left to right; every token between operator characters must

@@ -41,7 +41,7 @@ namespace FRStack
       DataContext = this;
 
       // Use the position saved from previous run if available.
-      if (!string.IsNullOrEmpty(Properties.Settings.Default.MeterWndPosition) && !Properties.Settings.Default.MainPosition.StartsWith("INVALID"))
+      if (!string.IsNullOrEmpty(Properties.Settings.Default.MeterWndPosition) && !Properties.Settings.Default.MeterWndPosition.StartsWith("INVALID"))
       {
         string[] point = Properties.Settings.Default.MeterWndPosition.Split(',');
         // Only an exact "x,y" pair is applied; any other stored text leaves the default position.
@@ -696,7 +696,7 @@ namespace FRStack
 
     private void Meter_Loaded(object sender, RoutedEventArgs e)
     {
-      if (!string.IsNullOrEmpty(Properties.Settings.Default.MeterWndPosition) && Properties.Settings.Default.MeterWndPosition.StartsWith("INVALID"))
+      if (!string.IsNullOrEmpty(Properties.Settings.Default.MeterWndPosition) && !Properties.Settings.Default.MeterWndPosition.StartsWith("INVALID"))
       {
         WindowPlacement.SetPlacement(this, Properties.Settings.Default.MeterWndPosition);
       }

@@ -57,10 +57,9 @@ namespace FRStack.Controls
         {
             string v = (string)value;
 
-            if (CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ".")
-            {
-                v = v.Replace(',', '.');
-            }
+            // Convert groups the digits with the culture's separator, so a comma is read as a dot
+            // whatever the culture.
+            v = v.Replace(',', '.');
 
             char decimalSeparator = '.';
             string s = ".";

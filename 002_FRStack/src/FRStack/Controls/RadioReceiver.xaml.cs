@@ -314,6 +314,9 @@ namespace FRStack.Controls
 
             switch (_dragMode)
             {
+                case DragMode.None:
+                    // Only hovering: the filter is left as it is.
+                    return;
                 case DragMode.AdjustFilterHighCut:
                     if (r.Mode == "CW" || r.Mode == "CWL") return;
                     // The int cast truncates toward zero, so fractional pixel deltas lose part of

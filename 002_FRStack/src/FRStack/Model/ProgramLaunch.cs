@@ -129,14 +129,17 @@ namespace FRStack.Model
                 {
                     _process = value;
                     // Exited arrives on a worker thread, so the release is marshalled to the UI
-                    // dispatcher. It passes false because the program is already gone.
+                    // dispatcher. It passes false because the program is already gone. A handler of
+                    // a process that has since been replaced releases nothing.
                     _process.Exited += ( sender, e ) =>
                     {
                         if( System.Threading.Thread.CurrentThread == MainWindow.Instance.Dispatcher.Thread )
-                            ReleaseProcess( false );
+                        {
+                            if( sender == _process ) ReleaseProcess( false );
+                        }
                         else
                         {
-                            Application.Current.Dispatcher.BeginInvoke( new Action( () => ReleaseProcess( false ) ) );
+                            Application.Current.Dispatcher.BeginInvoke( new Action( () => { if( sender == _process ) ReleaseProcess( false ); } ) );
                         }
                     };
                     // Exited only fires once this is set. A failure here is ignored.
