@@ -54,9 +54,9 @@ public sealed class TraceManager
         // to the same event source name.
         EventLogTraceListener eventLogTracelistener = string.IsNullOrEmpty(ConfigurationManager.AppSettings["PortEventLogListenerUtilityLogs"]) || ConfigurationManager.AppSettings["PortEventLogListenerUtilityLogs"] == "OFF" ? null : new EventLogTraceListener("DAX Club N1MM TCP Client Open Port");
         SourceLevels warning = SourceLevels.Warning;
-        // An unparsable or missing level makes TryParse set the level to its default, Off, not
-        // Warning, so that source logs nothing.
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelUtilityLogs"], true, out warning);
+        // An unparsable or missing level leaves the source at Warning (a failed TryParse sets Off,
+        // so Warning is put back).
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelUtilityLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetCoreTrace(new TraceSource("DAXCLUB.COM", warning));
 
         // Each source with a file setting gets its own TextWriterTraceListener; two settings
@@ -76,10 +76,8 @@ public sealed class TraceManager
             GetCoreTrace().Listeners.Add(consoleTracelistener);
         }
 
-        // Reset before every parse because a failed TryParse on the previous source left the
-        // variable at Off.
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelMessageLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelMessageLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetNetworkTrace(new TraceSource("DAXClub.TcpMessage", warning));
 
         if (ConfigurationManager.AppSettings["portOpenFileListenerMessageLogs"] != null)
@@ -98,7 +96,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetProtocolTrace(new TraceSource("DaxClub.SliceData", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerArchiveLogs"] != null)
@@ -117,7 +115,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveToOneLine"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveToOneLine"], true, out warning)) warning = SourceLevels.Warning;
         SetRadioTrace(new TraceSource("DAXClub.SliceDataOneLine", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerArchiveOneLine"] != null)
@@ -140,7 +138,7 @@ public sealed class TraceManager
         Radio.flexlibLog = GetRadioTrace();
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp1SettingsLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp1SettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetSliceTrace(new TraceSource("DAXClub.PowerAmp1Settings", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPowerAmp1SettingsLogs"] != null)
@@ -159,7 +157,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp2SettingsLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp2SettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetPanadapterTrace(new TraceSource("DAXClub.PowerAmp2Settings", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPowerAmp2SettingsLogs"] != null)
@@ -178,7 +176,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelGateSettingsLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelGateSettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetWaterfallTrace(new TraceSource("DAXClub.GateStatus", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerGateSettingsLogs"] != null)
@@ -197,7 +195,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelHardwareSettingsLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelHardwareSettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetAudioTrace(new TraceSource("DAXClub.HardwareSettings", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerHardwareSettingsLogs"] != null)
@@ -216,7 +214,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollingLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollingLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetMeterTrace(new TraceSource("DAXClub.Polling", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPollingLogs"] != null)
@@ -235,7 +233,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelVerboseLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelVerboseLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetClientTrace(new TraceSource("DAXClub.Verbose", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerVerboseLogs"] != null)
@@ -254,7 +252,7 @@ public sealed class TraceManager
         }
 
         warning = SourceLevels.Warning;
-        Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollerLogs"], true, out warning);
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollerLogs"], true, out warning)) warning = SourceLevels.Warning;
         SetApiTrace(new TraceSource("DAXClub.Poller", warning));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPollerLogs"] != null)

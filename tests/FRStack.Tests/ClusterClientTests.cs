@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -72,6 +73,8 @@ namespace FRStack.Tests
                 Assert.Equal(300, spot.LifetimeSeconds);
                 // A "DX de" line that is no spot is shown as an unknown line.
                 Assert.Contains("> DX de W1AW: no spot here", shown);
+                // No trace level is configured here: the client's log still takes warnings.
+                Assert.Equal(SourceLevels.Warning, TraceManager.GetInstance().GetAudioTrace().Switch.Level);
             }
             finally
             {
