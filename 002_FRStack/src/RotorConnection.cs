@@ -11,6 +11,7 @@ using System.Threading;
 public sealed class RotorConnection : ClientSession
 {
     private TcpClient _tcpClient;
+    private Thread _monitorThread;  // the one monitor that may run; an older one leaves
 
     public RotorConnection(RotorSettings a)
     {
@@ -111,9 +112,10 @@ public sealed class RotorConnection : ClientSession
         StartReceiving();
         Thread _workerThread = new Thread(() =>
         {
-            // The loop ends only when closeSocket sets _runComms to OFF; a failed reconnect just
-            // waits for the next one-second tick.
-            while (_runComms != FastLoopStatus.OFF)
+            // The loop ends when closeSocket sets _runComms to OFF, or when a newer monitor took
+            // over (a reconnect within the one-second sleep); a failed reconnect just waits for
+            // the next one-second tick.
+            while (_runComms != FastLoopStatus.OFF && _monitorThread == Thread.CurrentThread)
             {
                 Thread.Sleep(1000);
                 try
@@ -158,6 +160,7 @@ public sealed class RotorConnection : ClientSession
         };
         _workerThread.IsBackground = true;
         _workerThread.Priority = ThreadPriority.Normal;
+        _monitorThread = _workerThread;
         _workerThread.Start();
     }
 
@@ -175,7 +178,7 @@ public sealed class RotorConnection : ClientSession
                 string text = null;
                 // Captures the socket once, so a later SetClient does not switch this thread to a
                 // different connection.
-                Socket client = _tcpClient.Client;
+                Socket client = tcpClient1.Client;
                 tcpData = new byte[1];
                 int num1 = 0;
                 while (_runComms != FastLoopStatus.OFF && client.Connected)
@@ -356,6 +359,7 @@ public sealed class RotorConnection : ClientSession
             }
             catch (SocketException socketException)
             {
+                tcpClient2.Close();
                 tcpClient1 = null;
                 TraceSource traceSource1 = ClientSession.traceSource;
                 if (traceSource1 != null)
@@ -363,11 +367,11 @@ public sealed class RotorConnection : ClientSession
                     traceSource1.TraceEvent(TraceEventType.Error, 800, "Cannot connect - lost radio or N1MM: " + socketException.Message);
                 }
                 bool num1;
-                // Compares HResult with the Winsock codes 10050 to 10054, the same band
+                // Compares the Winsock error code with 10050 to 10054, the same band
                 // LogSocketError tests through the SocketError enum.
-                if (socketException.HResult >= 10050)
+                if (socketException.ErrorCode >= 10050)
                 {
-                    num1 = (socketException.HResult > 10054 ? false : true);
+                    num1 = (socketException.ErrorCode > 10054 ? false : true);
                 }
                 else
                 {
@@ -380,6 +384,7 @@ public sealed class RotorConnection : ClientSession
             }
             catch (Exception exception)
             {
+                tcpClient2.Close();
                 tcpClient1 = null;
                 TraceSource traceSource2 = ClientSession.traceSource;
                 if (traceSource2 != null)

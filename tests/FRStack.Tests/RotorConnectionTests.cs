@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -10,13 +11,20 @@ namespace FRStack.Tests
 {
     public class RotorConnectionTests
     {
-        [Fact]
-        public void HeartbeatQueryGoesOutWithSemicolonAndReplyGivesHeading()
+        static readonly string json = Path.Combine(Path.GetDirectoryName(typeof(ClientSession).Assembly.Location), "rotor.json");
+
+        static TcpListener Rotor()
         {
             var rotor = new TcpListener(IPAddress.Loopback, 0);
             rotor.Start();
-            string json = Path.Combine(Path.GetDirectoryName(typeof(ClientSession).Assembly.Location), "rotor.json");
             File.WriteAllText(json, "{\"enabled\":true,\"rotorAddr\":\"127.0.0.1:" + ((IPEndPoint)rotor.LocalEndpoint).Port + "\"}");
+            return rotor;
+        }
+
+        [Fact]
+        public void HeartbeatQueryGoesOutWithSemicolonAndReplyGivesHeading()
+        {
+            var rotor = Rotor();
             int changes = 0;
             try
             {
@@ -40,6 +48,41 @@ namespace FRStack.Tests
                     rotor.Stop();
                     session.Disconnect();
                     Assert.Equal(2, changes);
+                }
+            }
+            finally
+            {
+                ClientSession.adt()?.Disconnect();
+                File.Delete(json);
+                rotor.Stop();
+            }
+        }
+
+        [Fact]
+        public void AReconnectLeavesOneHeartbeat()
+        {
+            var rotor = Rotor();
+            try
+            {
+                ClientSession.aec();
+                ClientSession session = ClientSession.adt();
+                session.Reconnect();
+                using (TcpClient first = rotor.AcceptTcpClient())
+                {
+                    session.Reconnect();
+                    using (TcpClient peer = rotor.AcceptTcpClient())
+                    {
+                        // one heartbeat a second: three or four in 3.5 s, not one per monitor started
+                        peer.ReceiveTimeout = 200;
+                        var received = new StringBuilder();
+                        var buffer = new byte[64];
+                        for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 3500; )
+                        {
+                            try { received.Append(Encoding.UTF8.GetString(buffer, 0, peer.GetStream().Read(buffer, 0, buffer.Length))); }
+                            catch (IOException) { }
+                        }
+                        Assert.InRange(received.ToString().Split(';').Length - 1, 2, 4);
+                    }
                 }
             }
             finally
