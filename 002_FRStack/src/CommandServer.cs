@@ -313,17 +313,19 @@ public sealed class CommandServer
                     // The first two runs of digits are taken as slice A and slice B frequencies in
                     // hertz and converted to megahertz, e.g. 14074000 becomes 14.074.
                     var match = Regex.Match(commStrings, @"(\d+)\s+(\d+)");
-                    if (!match.Success) return;
-                    double aFreq = long.Parse(match.Groups[1].Value) / 1000000.0;
-                    double bFreq = long.Parse(match.Groups[2].Value) / 1000000.0;
-                    
-                    // A zero value leaves that slice's frequency unchanged, so the client can
-                    // retune one slice by sending 0 for the other.
-                    if ((slcA != null) && aFreq > 0) slcA.Freq = aFreq;
-                    if ((slcB != null) && bFreq > 0) slcB.Freq = bFreq;
+                    if (match.Success)
+                    {
+                        double aFreq = long.Parse(match.Groups[1].Value) / 1000000.0;
+                        double bFreq = long.Parse(match.Groups[2].Value) / 1000000.0;
+
+                        // A zero value leaves that slice's frequency unchanged, so the client can
+                        // retune one slice by sending 0 for the other.
+                        if ((slcA != null) && aFreq > 0) slcA.Freq = aFreq;
+                        if ((slcB != null) && bFreq > 0) slcB.Freq = bFreq;
+                    }
 
                 }
-                else if (commStrings.Contains("DISPLAY PAN 0x40000000 WATERFALL 0x42000000"))
+                else if (commStrings.Contains("DISPLAY PAN 0X40000000 WATERFALL 0X42000000"))
                 {
 
                     ToggleSliceFeature(commStrings, slcA, slcB);
@@ -332,21 +334,28 @@ public sealed class CommandServer
                 else if (commStrings.Contains("SLC 1 RX_ANT_LIST"))
                 {
                     var match = Regex.Match(commStrings, @"(\d+)\s+(\d+)");
-                    if (!match.Success) return;
-                    double hz = long.Parse(match.Groups[1].Value) / 1000000.0;
-
-                    if (slcA != null && hz > 0)
+                    if (match.Success)
                     {
-                        slcA.Freq = hz;
+                        double hz = long.Parse(match.Groups[1].Value) / 1000000.0;
+
+                        if (slcA != null && hz > 0)
+                        {
+                            slcA.Freq = hz;
+                        }
                     }
                 }
 
                 // Every C1 command gets the same fixed acknowledgement, including ones that
-                // matched no branch or failed to parse later in this method; the early returns
-                // above skip it.
+                // matched no branch or carried no frequencies.
                 objWriter.Write(Packet.SequencedResponse(StringTable.GetString(-648322443)).ToBuffer());
 
 
+            }
+            else
+            {
+                // A command of neither family gets an empty reply, so the client is not left
+                // waiting for a response frame.
+                objWriter.Write(Packet.SequencedResponse(string.Empty).ToBuffer());
             }
         }
 

@@ -115,6 +115,12 @@ namespace FRStack.Tests
                     Read(r);
                     Assert.Equal(14.074, a.Freq, 6);
                     Assert.Equal(7.074, b.Freq, 6);
+
+                    // a C1 command without frequencies is still acknowledged; other text gets an empty reply
+                    Send(w, "C1 SLC 1 FREQ");
+                    Assert.Equal("S648322443", Read(r).text);
+                    Send(w, "HELLO");
+                    Assert.Equal(string.Empty, Read(r).text);
                 }
             }
             finally
