@@ -72,6 +72,13 @@ namespace FRStack.Tests
             {
                 Assert.StartsWith("14.074", Get("api/ActiveSlice/FREQ?param=14.074"));
                 Assert.Equal(14.074, radio.ActiveSlice.Freq);
+                // keypad entry with a decimal point
+                foreach (string key in new[] { "B", "7", ".", "1", "5", "E" })
+                    Get($"api/ActiveSlice/FREQE?param={key}");
+                Assert.Equal(7.15, radio.ActiveSlice.Freq);
+                Assert.Equal("EXT1", Get("api/ActiveSlice/BW?param=EXT1"));
+                Assert.Equal("EXT1", radio.ActiveSlice.Panadapter.Band);
+                Assert.Equal("EXT12", Get("api/ActiveSlice/BW?param=EXT12"));
                 Assert.Equal("USB", Get($"api/ActiveSlice/MODE?param=USB&letter={other.Letter}"));
                 Assert.Equal("USB", other.DemodMode);
                 Assert.Equal("Bad Request", Get("api/ActiveSlice/NOSUCH"));

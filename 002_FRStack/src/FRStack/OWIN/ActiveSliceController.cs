@@ -316,10 +316,9 @@ namespace FRStack.OWIN
                                         // appends just "1".
                                         FreqEntry += param[0].ToString();
                                     }
-                                    // The buffer is wiped as soon as it contains a '.'. As
-                                    // written, a decimal point can never survive to "E", so only
-                                    // whole-MHz entries can be applied.
-                                    if (FreqEntry.IndexOf(".") >= 0)
+                                    // The buffer is wiped when it gets a second '.', which no
+                                    // frequency has; one decimal point is kept for "E".
+                                    if (FreqEntry.IndexOf(".") != FreqEntry.LastIndexOf("."))
                                     {
                                         FreqEntry = string.Empty;
                                     }
@@ -2025,19 +2024,18 @@ namespace FRStack.OWIN
                     {
                         string sParam = param.ToUpper();
 
-                        // Extended bands: with more than four characters, the number starts at
-                        // position 4 ("EXT12" gives 12); otherwise it starts at position 1, which
-                        // throws for "EXT1" because it reads "XT1". A throw here is not caught.
+                        // Extended bands: the number follows "EXT" ("EXT1" gives 1, "EXT12" gives
+                        // 12). A throw here is not caught.
                         if (sParam.StartsWith("EX"))
                         {
                             int exNum = 0;
                             if (sParam.Length > 4)
                             {
-                                exNum = Int32.Parse(sParam.Substring(4));
+                                exNum = Int32.Parse(sParam.Substring(3));
                             }
                             else
                             {
-                                exNum = Int32.Parse(sParam.Substring(1));
+                                exNum = Int32.Parse(sParam.Substring(3));
                             }
                             s.Panadapter.Band = $"EXT{exNum}";
                         }
@@ -2075,11 +2073,11 @@ namespace FRStack.OWIN
                         int exNum = 0;
                         if (sCmd.Length > 4)
                         {
-                            exNum = Int32.Parse(sCmd.Substring(4));
+                            exNum = Int32.Parse(sCmd.Substring(3));
                         }
                         else
                         {
-                            exNum = Int32.Parse(sCmd.Substring(1));
+                            exNum = Int32.Parse(sCmd.Substring(3));
                         }
                         sCmd = $"EXT{exNum}";
                     }
