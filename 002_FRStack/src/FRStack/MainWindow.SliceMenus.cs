@@ -554,8 +554,8 @@ namespace FRStack
             TextBlock text = button.Content as TextBlock;
             string profile = text.Text;
             // A leading '*' on the label is removed before the profile name is compared. An empty
-            // label would throw here.
-            if (profile != null && profile[0] == '*')
+            // label is skipped below.
+            if (!string.IsNullOrEmpty(profile) && profile[0] == '*')
                 profile = profile.Substring(1);
             // The profile is set only when the name differs, compared case-insensitively, so the
             // radio gets no redundant change.
@@ -585,8 +585,8 @@ namespace FRStack
             TextBlock text = button.Content as TextBlock;
             string profile = text.Text;
             // A leading '*' on the label is removed before the profile name is compared. An empty
-            // label would throw here.
-            if (profile != null && profile[0] == '*')
+            // label is skipped below.
+            if (!string.IsNullOrEmpty(profile) && profile[0] == '*')
                 profile = profile.Substring(1);
             if (!string.IsNullOrEmpty(profile) &&
                 (string.IsNullOrEmpty(fradio.ProfileMICSelection) || string.Compare(fradio.ProfileMICSelection, profile, true) != 0))

@@ -849,6 +849,10 @@ namespace FRStack
         {
             // Create buttonStyles and display the preview button
             ButtonStyle = new StyleConfig();
+            ButtonSsbStyle = new StyleConfig();
+            ButtonCwStyle = new StyleConfig();
+            ButtonDigStyle = new StyleConfig();
+            ButtonDvStyle = new StyleConfig();
             FontSizeBox.Text = ButtonStyle.FontSize.ToString();
             ButtonForeColorPicker.SelectedColor = ButtonStyle.ForeColor;
             ButtonBackColorPicker.SelectedColor = ButtonStyle.BackColor;
@@ -989,8 +993,9 @@ namespace FRStack
         private void OnUdpCountLostFocus(object sender, RoutedEventArgs e)
         {
             // Counts below 2 or above 20 are replaced with fixed strings from the string table.
-            // Text that is not a number makes Convert.ToInt32 throw here.
-            var count = Convert.ToInt32(UdpCountBox.Text);
+            // An empty box counts as 0; other text that is not a number makes Convert.ToInt32
+            // throw here.
+            var count = string.IsNullOrEmpty(UdpCountBox.Text) ? 0 : Convert.ToInt32(UdpCountBox.Text);
             if (count < 2)
             {
                 UdpCountBox.Text = StringTable.GetString(-648327716);

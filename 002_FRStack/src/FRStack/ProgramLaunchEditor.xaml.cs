@@ -118,7 +118,7 @@ namespace FRStack
             ProgramLaunch target = programList.SelectedItem as ProgramLaunch;
 
             // The list is detached while the target's fields change and attached again afterwards,
-            // so it shows the copied values.
+            // so it shows the copied values; the target is selected again, as detaching drops it.
             programList.ItemsSource = null;
 
             if (source != null && target != null)
@@ -133,6 +133,7 @@ namespace FRStack
             }
 
             programList.ItemsSource = SharedModel.Instance.bandstacks.ProgramsToLaunch;
+            programList.SelectedItem = target;
         }
 
         void Save(object sender, RoutedEventArgs e)
@@ -181,7 +182,9 @@ namespace FRStack
                 if (string.Compare(p.Name, PLItem.Name, true) == 0)
                 {
                     // The list is attached again before the error is shown. A same-name entry
-                    // removed above is not put back in this case.
+                    // removed above is put back, so the failed save loses nothing.
+                    if (selectedPL != null && !SharedModel.Instance.bandstacks.ProgramsToLaunch.Contains(selectedPL))
+                        SharedModel.Instance.bandstacks.ProgramsToLaunch.Add(selectedPL);
                     programList.ItemsSource = SharedModel.Instance.bandstacks.ProgramsToLaunch;
                     MessageDialog msg = new MessageDialog();
                     msg.Show(String.Format("A Program Launch with this name `{0}` already exists.", PLItem.Name), "Save", MessageBoxButton.OK, MessageBoxImage.Error);

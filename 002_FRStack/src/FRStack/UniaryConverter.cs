@@ -41,7 +41,7 @@ namespace FRStack
 
                 if (ifEnumAsDouble)
                 {
-                    test = test.Substring(4);
+                    test = test.Substring(7);
                 }
             }
             
@@ -85,9 +85,10 @@ namespace FRStack
             {                
                 double value1 = GetBinaryResult(tests[0]);
                 double value2 = GetBinaryResult(tests[1]);
-                // The comparison character is the one right after the left operand, e.g. "3+2<10"
-                // gives left "3+2" of length 3, so test[3] is '<'.
-                char test2 = test[tests[0].Length];
+                // The comparison character is the one right after the left operand in the
+                // space-free condition, e.g. "3+2<10" gives left "3+2" of length 3, so s1[0][3]
+                // is '<'.
+                char test2 = s1[0][tests[0].Length];
                 switch (test2)
                 {
                     case '<':
@@ -201,7 +202,7 @@ namespace FRStack
 
                     // The next token must be the number already stored at row+1, which keeps the
                     // text and the parsed list in step; otherwise it throws FormatException.
-                    if (bnumbers.Count > row + 1 && (double.Parse(nextToken) == bnumbers[row + 1] || nextToken == "-"))
+                    if (bnumbers.Count > row + 1 && (nextToken == "-" || double.Parse(nextToken) == bnumbers[row + 1]))
                     {
                         switch (token)
                         {

@@ -144,7 +144,8 @@ namespace FRStack.Controls
             if (DataContext == null) return;
             RadioFilterViewModel r = DataContext as RadioFilterViewModel;
 
-            int settingChecked = int.Parse(chk.Name.Substring(12));
+            // The preset is the box's place among the six.
+            int settingChecked = Array.IndexOf(new[] { ModeCheckOne, ModeCheckTwo, ModeCheckThree, ModeCheckFour, ModeCheckFive, ModeCheckSix }, chk);
             r.ApplyPresetFilter(settingChecked);
         }
 
@@ -180,23 +181,23 @@ namespace FRStack.Controls
             string settingChecked = chk.Name;
             switch (settingChecked)
             {
-                case "chkPlus":
+                case nameof(OffsetPlusCheck):
                     OffsetPlusCheck.IsChecked = true;
                     OffsetMinusCheck.IsChecked = false;
                     OffsetNoneCheck.IsChecked = false;
-                    r.RepeaterOffsetDirection = FMTXOffsetDirection.Down.ToString();
+                    r.RepeaterOffsetDirection = FMTXOffsetDirection.Up.ToString();
                     break;
-                case "chkMinus":
+                case nameof(OffsetMinusCheck):
                     OffsetPlusCheck.IsChecked = false;
                     OffsetMinusCheck.IsChecked = true;
                     OffsetNoneCheck.IsChecked = false;
-                    r.RepeaterOffsetDirection = FMTXOffsetDirection.Simplex.ToString();
+                    r.RepeaterOffsetDirection = FMTXOffsetDirection.Down.ToString();
                     break;
-                case "chkSimplex":
+                case nameof(OffsetNoneCheck):
                     OffsetPlusCheck.IsChecked = false;
                     OffsetMinusCheck.IsChecked = false;
                     OffsetNoneCheck.IsChecked = true;
-                    r.RepeaterOffsetDirection = FMTXOffsetDirection.Up.ToString();
+                    r.RepeaterOffsetDirection = FMTXOffsetDirection.Simplex.ToString();
                     break;
             }
         }
@@ -663,17 +664,17 @@ namespace FRStack.Controls
             FMTXOffsetDirection sw = offsetDirection;
             switch (sw)
             {
-                case FMTXOffsetDirection.Down:
+                case FMTXOffsetDirection.Up:
                     OffsetPlusCheck.IsChecked = true;
                     OffsetMinusCheck.IsChecked = false;
                     OffsetNoneCheck.IsChecked = false;
                     break;
-                case FMTXOffsetDirection.Simplex:
+                case FMTXOffsetDirection.Down:
                     OffsetPlusCheck.IsChecked = false;
                     OffsetMinusCheck.IsChecked = true;
                     OffsetNoneCheck.IsChecked = false;
                     break;
-                case FMTXOffsetDirection.Up:
+                case FMTXOffsetDirection.Simplex:
                     OffsetPlusCheck.IsChecked = false;
                     OffsetMinusCheck.IsChecked = false;
                     OffsetNoneCheck.IsChecked = true;
