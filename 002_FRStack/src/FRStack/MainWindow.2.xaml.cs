@@ -741,19 +741,19 @@ namespace FRStack
 						// instead of DSR (DTR driven high); isSpotsVisible is the active level of
 						// that line.
 						case "LowHigh":
-							isSliceActive = true;
+							isSliceActive = false;
 							isSpotsVisible = true;
 							break;
 						case "HighLow":
-							isSliceActive = true;
+							isSliceActive = false;
 							isSpotsVisible = false;
 							break;
 						case "RTS_CTS_Low":
-							isSliceActive = false;
+							isSliceActive = true;
 							isSpotsVisible = true;
 							break;
 						case "RTS_CTS_High":
-							isSliceActive = false;
+							isSliceActive = true;
 							isSpotsVisible = false;
 							break;
 					}

@@ -754,11 +754,10 @@ namespace FRStack
                     // other case nothing changes, yet the method still returns true.
                     if (iTargets.Count() == 1 && iSources.Count() == 1)
                     {
-                        // The slice at iSourceSlice receives the settings read from the slice at
-                        // iTargetSlice; the local names follow the call order, not the direction
-                        // of the copy.
-                        TargetSlice = iSources.First();
-                        Slice CurrTarget = iTargets.First();
+                        // The slice at iTargetSlice receives the settings read from the slice at
+                        // iSourceSlice (CurrTarget is the slice copied from).
+                        TargetSlice = iTargets.First();
+                        Slice CurrTarget = iSources.First();
 
                         if (!TargetSlice.IsReady || !CurrTarget.IsReady)
                             return false;

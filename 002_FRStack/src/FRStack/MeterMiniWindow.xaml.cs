@@ -451,7 +451,7 @@ namespace FRStack
             // even when 194 °F is shown.
             f = TempUnitInF ? (db * 9 / 5) + 32 : db;
             meter.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
-            meter.Value = "" + String.Format("{0:F.0}", f);
+            meter.Value = "" + String.Format("{0:F1}", f);
 
           }
         }
@@ -474,7 +474,7 @@ namespace FRStack
             meter.meterLow = (db <= 12);
             // The scale is 0 to 20 V, so 13.8 V gives 13.8/20 × 110 ≈ 75.9.
             meter.BarWidth = ((db / Math.Max(20, db)) * (BarMaxWidth - 10));
-            meter.Value = "" + String.Format("{0:F.0}", db);
+            meter.Value = "" + String.Format("{0:F1}", db);
           }
         }
       }
@@ -497,7 +497,7 @@ namespace FRStack
             meter1.meterLow = (db <= 0);
             var f = TempUnitInF ? (db * 9 / 5) + 32 : db;
             meter1.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
-            meter1.Value = "" + String.Format("{0:F.0}", f);
+            meter1.Value = "" + String.Format("{0:F1}", f);
           }
         }
       }

@@ -132,9 +132,9 @@ namespace FRStack
         {
             get
             {
-                // connectSerialPort's line/polarity names. Entry 0 (DSR input, active high cleared,
-                // its default) serves as the default pin in LoadStyles, and the save writes the pin
-                // by its position in this list.
+                // connectSerialPort's line/polarity names (RTS_CTS_* the CTS input, the others
+                // DSR). Entry 0 serves as the default pin in LoadStyles, and the save writes the
+                // pin by its position in this list.
                 var pins = new List<string>();
                 pins.Add("RTS_CTS_High");
                 pins.Add("RTS_CTS_Low");
