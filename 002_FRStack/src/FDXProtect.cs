@@ -484,6 +484,7 @@ public sealed class FullDuplexSettings
 								}
 							}
 						}
+						SwitchedOrTurnedOffByMe = true;
 					}
 				}
 			}

@@ -549,7 +549,7 @@ public sealed class MeterBroadcaster
 
     private void OnAmplifierRemoved(Amplifier sender)
     {
-        SetActiveAmplifier(sender);
+        SetActiveAmplifier(null);
     }
 
     private void OnAmplifierAdded(Amplifier sender)
@@ -754,7 +754,8 @@ public sealed class MeterBroadcaster
                 }
                 catch (System.Exception e) {
                     trace?.TraceEvent(TraceEventType.Error, 700, String.Format(StringTable.GetString(-648286578), i, e.Message));
-                    // A failed entry is left null in the array, which the send loops skip.
+                    // A failed entry is closed and left null in the array, which the send loops skip.
+                    clients[i].Close();
                     clients[i] = null;
                 }
             }

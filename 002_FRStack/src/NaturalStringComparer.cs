@@ -37,9 +37,8 @@ internal sealed class NaturalStringComparer : IComparer<string>
     /// <returns>1 if first name greater, -1 if first name is lesser and 0 if equal</returns>
     public int Compare(string? x, string? y)
     {
-        // Trim returns a new string and the result is discarded, so x keeps its surrounding
-        // whitespace.
-        x?.Trim();
+        // Surrounding whitespace of x is dropped.
+        x = x?.Trim();
 
         int intX, intY = 0;
 

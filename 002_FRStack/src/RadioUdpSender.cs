@@ -170,6 +170,7 @@ public sealed class RadioUdpSender
                 {
                     log?.TraceEvent(TraceEventType.Error, 600, String.Format("Unable to open UDP datagram for destination index {0} ==> {1}", i, ex.Message));
                     // Clearing the slot keeps a client that never connected out of the send loops.
+                    this.Clients[i].Close();
                     this.Clients[i] = null;
                 }
             }

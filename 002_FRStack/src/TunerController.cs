@@ -114,14 +114,13 @@ public sealed class TunerController : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// The setter raises "TuningButtonEnabled" rather than "Tuning", so bindings on Tuning itself
-    /// are not refreshed.
+    /// The setter raises "Tuning", so bindings on Tuning are refreshed.
     /// </summary>
     private bool _Tuning;
     public bool Tuning
     {
         get { return _Tuning; }
-        set { _Tuning = value; NotifyPropertyChanged("TuningButtonEnabled"); }
+        set { _Tuning = value; NotifyPropertyChanged("Tuning"); }
     }
 
     /// <summary>

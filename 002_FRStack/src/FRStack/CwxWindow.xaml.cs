@@ -440,6 +440,10 @@ namespace FRStack
                 {
                     bkgTextBoxToSend.Text = temp.Substring(0, pos);
                 }
+                else
+                {
+                    bkgTextBoxToSend.Text = string.Empty;
+                }
             }
         }
 

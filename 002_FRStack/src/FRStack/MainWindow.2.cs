@@ -367,7 +367,7 @@ namespace FRStack
                                         // actually moved since the last tick.
                                         if (wf.Frequency != cxt.Freq && BandEdgeMonitor.Instance.afx(wf.Index, wf.Frequency, cxt.Freq))
                                         {
-                                            bandEdgeSound.PlaySync();
+                                            bandEdgeSound.Play();
                                         }
                                     }
 

@@ -416,7 +416,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 			else
 			{
 				SourceLevels level = mainLog.Switch.Level;
-				bool flag = level >= SourceLevels.Information;
+				bool flag = (level & SourceLevels.Information) == SourceLevels.Information;
 				num = flag;
 			}
 			bool flag2 = num;

@@ -153,7 +153,7 @@ namespace FRStack
                 {
                     foreach (var i in CustomRadioFunctions.Items)
                     {
-                        if (!i.hidden)
+                        if (i != null && !i.hidden)
                         {
                             res = true;
                             break;
@@ -250,7 +250,7 @@ namespace FRStack
                 {
                     // Menu names are compared without regard to case. When names repeat, the first
                     // match wins.
-                    f = CustomRadioFunctions.Items.FirstOrDefault(a => a.menu.Equals(idxOrName, StringComparison.InvariantCultureIgnoreCase));
+                    f = CustomRadioFunctions.Items.FirstOrDefault(a => a != null && a.menu.Equals(idxOrName, StringComparison.InvariantCultureIgnoreCase));
 
                     if(f == null)
                     {

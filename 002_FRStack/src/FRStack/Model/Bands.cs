@@ -349,7 +349,7 @@ namespace FRStack.Model
 				UpperEdge = new Edge
 				{
 					Name = string.Empty,
-					Frequency = 18.0679999
+					Frequency = 18.067999
 				}
 			};
 			array[21] = new BandDefinition

@@ -1044,7 +1044,7 @@ namespace FRStack.Plots
 		/// </summary>
 		public void UpdateTempUnits()
 		{
-			(ampTemp.ItemsSource as List<PlotDateItem>)?.Clear();
+			(ampTemp?.ItemsSource as List<PlotDateItem>)?.Clear();
 			(radioTemp.ItemsSource as List<PlotDateItem>)?.Clear();
 
 			var min = useF ? CtoF(0) : 0;
@@ -1073,6 +1073,8 @@ namespace FRStack.Plots
 			{
 				if (disposing)
 				{
+					// Unhooks the radio's and the amplifier's meter handlers.
+					fradio = null;
 					radioModel = null;
 					radioPower = null;
 					radioPowerRef = null;
