@@ -8,8 +8,7 @@ namespace FRStack.Tests
         static RadioFilterViewModel Preset(string mode)
         {
             var preset = new RadioFilterViewModel { Mode = mode, DIGUOffset = 1500, DIGLOffset = 1500 };
-            preset.LoadFromRadio(null, null);
-            preset.LoadFilterNames(mode);
+            preset.LoadFromRadio(null, null);  // also loads the mode's button labels
             return preset;
         }
 
