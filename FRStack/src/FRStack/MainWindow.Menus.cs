@@ -17,9 +17,7 @@ namespace FRStack
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Shapes;
-    using UiWpfFramework;
     using Flex.Smoothlake.FlexLib;
-    using FRStackRadio;
     using System.ComponentModel;
     using System.Windows.Automation.Peers;
     using System.Windows.Automation;

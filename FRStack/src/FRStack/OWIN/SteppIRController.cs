@@ -4,11 +4,9 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Web.Http;
 using Flex.Smoothlake.FlexLib;
-using FRStack.Utilities;
 using System.Windows;
 using System.Web.WebSockets;
 using System.Diagnostics;
-using AuthorizationServer.Models;
 using System.Globalization;
 using FRStack.STEPPIR;
 

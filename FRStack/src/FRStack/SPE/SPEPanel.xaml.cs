@@ -1,4 +1,3 @@
-using FRStack.Filters;
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
