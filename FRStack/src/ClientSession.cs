@@ -31,15 +31,15 @@ public abstract class ClientSession
     public int Heading { get; private set; } = -1;
 
     /// <summary>
-    /// The current rotor session, or null before aec.
+    /// The current rotor session, or null before CreateCurrent.
     /// </summary>
-    public static ClientSession adt() => current;
+    public static ClientSession GetCurrent() => current;
 
     /// <summary>
     /// Makes a new current session from the rotor settings (rotor.json): a serial link when
     /// rotorAddr names a serial port (COMn, /dev/...), else a TCP link to host[:port].
     /// </summary>
-    public static void aec()
+    public static void CreateCurrent()
     {
         RotorSettings rotor = RotorSettings.LoadSettings(null);
         string addr = rotor.rotorAddr ?? string.Empty;
@@ -50,10 +50,10 @@ public abstract class ClientSession
     }
 
     /// <summary>Adds a handler for the link going up or down.</summary>
-    public void adv(EventHandler handler) => connectionChanged += handler;
+    public void AddConnectionChanged(EventHandler handler) => connectionChanged += handler;
 
-    /// <summary>Removes a handler added with adv.</summary>
-    public void adw(EventHandler handler) => connectionChanged -= handler;
+    /// <summary>Removes a handler added with AddConnectionChanged.</summary>
+    public void RemoveConnectionChanged(EventHandler handler) => connectionChanged -= handler;
 
     protected void OnConnectionChanged() => connectionChanged?.Invoke(this, EventArgs.Empty);
 

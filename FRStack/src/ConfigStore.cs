@@ -21,10 +21,10 @@ public sealed class ConfigStore
     public tuneCommand TuneState { get; set; }
 
     /// <summary>Last RF power kept below the PGXL operate cap (0 = none).</summary>
-    public int age;
+    public int OperateRFPower;
 
     /// <summary>RF power held while the PGXL is in standby (0 = none).</summary>
-    public int agf;
+    public int StandbyRFPower;
 
     /// <summary>0 (the only mode): follow the client that asks to tune.</summary>
     public int SO2RMode;

@@ -12,11 +12,6 @@ internal static class DialogDepth
 
     public static void SetDepth(int value) => depth = value;
 
-    // MainWindow calls the same pair under these names.
-    public static int abf() => GetDepth();
-
-    public static void abg(int value) => SetDepth(value);
-
     /// <summary>True while any WPF window of this thread is shown with ShowDialog.</summary>
     public static bool IsModalActive() => ComponentDispatcher.IsThreadModal;
 }

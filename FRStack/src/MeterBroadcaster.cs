@@ -27,7 +27,7 @@ public sealed class MeterBroadcaster
     private MeterBroadcaster()
     {
 
-        settings = BroadcastSettings.qf( FRStack.Properties.Settings.Default.UDPMeterSettings);
+        settings = BroadcastSettings.getInstance( FRStack.Properties.Settings.Default.UDPMeterSettings);
 
 
         // The position of each item is its identity for the handlers. Inserting or reordering
@@ -662,7 +662,7 @@ public sealed class MeterBroadcaster
     {
         settings = null;
         CloseSockets();
-        settings = BroadcastSettings.qf( FRStack.Properties.Settings.Default.UDPMeterSettings);
+        settings = BroadcastSettings.getInstance( FRStack.Properties.Settings.Default.UDPMeterSettings);
     }
 
     /// <summary>
@@ -701,9 +701,9 @@ public sealed class MeterBroadcaster
 
         String data = null;
 
-        // Meter info goes out over UDP only when settings.qe is set. WebSocket clients receive it
+        // Meter info goes out over UDP only when settings.pollDirection is set. WebSocket clients receive it
         // regardless of that setting.
-        if (MeterBroadcaster.Instance().UdpClients != null && MeterBroadcaster.Instance().settings.qe) {
+        if (MeterBroadcaster.Instance().UdpClients != null && MeterBroadcaster.Instance().settings.pollDirection) {
             data = MeterBroadcaster.Instance().SerializeMeterInfo(sMeterInfo);
             MeterBroadcaster.Instance().SendPayload(data);
         }
@@ -719,7 +719,7 @@ public sealed class MeterBroadcaster
     }
 
     /// <summary>
-    /// Nothing is opened when the settings, or the first entry of qb, are missing or false. An
+    /// Nothing is opened when the settings, or the first entry of enabledMeter, are missing or false. An
     /// entry is used only if its address is not IPAddress.None, it is enabled, and its port is
     /// positive. UdpClients is assigned only when at least one socket connected, so a complete
     /// failure leaves it null and the next publish tries again.
@@ -727,23 +727,23 @@ public sealed class MeterBroadcaster
     public void OpenSockets()
     {
 
-        if ((settings == null || settings.qb == null || settings.qb[0] == false)) {
+        if ((settings == null || settings.enabledMeter == null || settings.enabledMeter[0] == false)) {
             return;
         }
 
         CloseSockets();
 
-        UdpClient[] clients = new UdpClient[settings.qc.Length];
+        UdpClient[] clients = new UdpClient[settings.networkAddress.Length];
         int active = 0;
 
-        for (int i = 0; i < settings.qc.Length; i++) {
-            IPAddress ip = settings.qc[i];
+        for (int i = 0; i < settings.networkAddress.Length; i++) {
+            IPAddress ip = settings.networkAddress[i];
 
-            if ((ip != IPAddress.None) && settings.qb[i] && settings.qd[i] > 0) {
+            if ((ip != IPAddress.None) && settings.enabledMeter[i] && settings.networkPort[i] > 0) {
                 clients[i] = new UdpClient();
                 clients[i].EnableBroadcast = true;
 
-                IPEndPoint ipep = new IPEndPoint(ip, settings.qd[i]);
+                IPEndPoint ipep = new IPEndPoint(ip, settings.networkPort[i]);
 
                 try {
                     clients[i].Connect(ipep);
@@ -893,7 +893,7 @@ public sealed class MeterBroadcaster
     public void SendPayload(System.String cat)
     {
 
-        if ((UdpClients == null || settings.qe == false)) {
+        if ((UdpClients == null || settings.pollDirection == false)) {
             return;
         }
         try {

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Smooths meter readings: a moving average over the last n readings in which each older reading
-/// weighs alpha times the next newer one (alpha 1, n 0 passes each reading through). pl/pn/pj are
-/// the same operations and value under the names the meter plots use.
+/// weighs alpha times the next newer one (alpha 1, n 0 passes each reading through).
 /// </summary>
 public sealed class SmoothFilter
 {
@@ -19,7 +18,7 @@ public sealed class SmoothFilter
     }
 
     /// <summary>Current smoothed value.</summary>
-    public double pj => value;
+    public double Value => value;
 
     /// <summary>Forgets all readings.</summary>
     public void ListInit()
@@ -45,8 +44,4 @@ public sealed class SmoothFilter
         value = sum / weights;
         return (float)value;
     }
-
-    public void pl() => ListInit();
-
-    public float pn(float reading) => ListUpdate(reading);
 }

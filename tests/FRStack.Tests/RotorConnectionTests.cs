@@ -28,10 +28,10 @@ namespace FRStack.Tests
             int changes = 0;
             try
             {
-                ClientSession.aec();
-                ClientSession session = ClientSession.adt();
+                ClientSession.CreateCurrent();
+                ClientSession session = ClientSession.GetCurrent();
                 Assert.IsType<RotorConnection>(session);
-                session.adv((s, e) => changes++);
+                session.AddConnectionChanged((s, e) => changes++);
                 session.Reconnect();
                 Assert.Equal(1, changes);
 
@@ -52,7 +52,7 @@ namespace FRStack.Tests
             }
             finally
             {
-                ClientSession.adt()?.Disconnect();
+                ClientSession.GetCurrent()?.Disconnect();
                 File.Delete(json);
                 rotor.Stop();
             }
@@ -64,8 +64,8 @@ namespace FRStack.Tests
             var rotor = Rotor();
             try
             {
-                ClientSession.aec();
-                ClientSession session = ClientSession.adt();
+                ClientSession.CreateCurrent();
+                ClientSession session = ClientSession.GetCurrent();
                 session.Reconnect();
                 using (TcpClient first = rotor.AcceptTcpClient())
                 {
@@ -87,7 +87,7 @@ namespace FRStack.Tests
             }
             finally
             {
-                ClientSession.adt()?.Disconnect();
+                ClientSession.GetCurrent()?.Disconnect();
                 File.Delete(json);
                 rotor.Stop();
             }

@@ -4,20 +4,20 @@ using FRStack.Model;
 namespace FRStack
 {
     /// <summary>
-    /// Band-edge alarm of the poll tick: afx tells when a slice's move crossed from one band of
-    /// Bands.US_Bands into another. After an alarm, afs holds a one-second hold-off (null = none) so
+    /// Band-edge alarm of the poll tick: CrossesBandEdge tells when a slice's move crossed from one band of
+    /// Bands.US_Bands into another. After an alarm, HoldOff holds a one-second hold-off (null = none) so
     /// that several slices or quick moves give one sound.
     /// </summary>
     public sealed class BandEdgeMonitor
     {
         public static BandEdgeMonitor Instance { get; } = new BandEdgeMonitor();
 
-        public Timer afs;
+        public Timer HoldOff;
 
-        public bool afx(int index, double oldFreq, double newFreq)
+        public bool CrossesBandEdge(int index, double oldFreq, double newFreq)
         {
             if (Bands.US_Bands.FindBandByFrequency(oldFreq) == Bands.US_Bands.FindBandByFrequency(newFreq)) return false;
-            afs = new Timer(_ => afs = null, null, 1000, Timeout.Infinite);
+            HoldOff = new Timer(_ => HoldOff = null, null, 1000, Timeout.Infinite);
             return true;
         }
     }

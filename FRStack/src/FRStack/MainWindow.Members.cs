@@ -164,11 +164,11 @@ namespace FRStack
             CommandServer.GetInstance().Start();
             ClusterClient.GetInstance().Connect();
 
-            ClientSession.aec();
-            if (ClientSession.adt() != null)
+            ClientSession.CreateCurrent();
+            if (ClientSession.GetCurrent() != null)
             {
-                ClientSession.adt().adv(new EventHandler(ckz));
-                ClientSession.adt().Reconnect();
+                ClientSession.GetCurrent().AddConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().Reconnect();
             }
 
             connectSerialPort();
@@ -242,10 +242,10 @@ namespace FRStack
             CommandServer.GetInstance().Stop();
             ClusterClient.GetInstance().Disconnect();
 
-            if (ClientSession.adt() != null)
+            if (ClientSession.GetCurrent() != null)
             {
-                ClientSession.adt().adw(new EventHandler(ckz));
-                ClientSession.adt().Disconnect();
+                ClientSession.GetCurrent().RemoveConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().Disconnect();
             }
 
             RadioHotkeyHelper.HotkeysUnload();

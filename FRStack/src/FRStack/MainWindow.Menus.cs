@@ -37,10 +37,10 @@ namespace FRStack
             openDialog.DefaultExt = StringTable.GetString(-648344998);
             openDialog.InitialDirectory = documentsFolder;
             openDialog.Filter = StringTable.GetString(-648345013);
-            // Every abg(abf() + 1) before a dialog is matched by abg(abf() - 1) once it closes,
+            // Every SetDepth(GetDepth() + 1) before a dialog is matched by SetDepth(GetDepth() - 1) once it closes,
             // whichever way the user closes it. Any new early return between the two would leave
             // the value one too high.
-            DialogDepth.abg(DialogDepth.abf() + 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() + 1);
             if (openDialog.ShowDialog() ?? false)
             {
                 // The backup sits in the bandstack folder. It lets a failed load put back exactly
@@ -73,7 +73,7 @@ namespace FRStack
                 // has been loaded.
                 ckp(StringTable.GetString(-648317728));
             }
-            DialogDepth.abg(DialogDepth.abf() - 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() - 1);
         }
 
         /// <summary>
@@ -88,12 +88,12 @@ namespace FRStack
             saveDialog.InitialDirectory = documentsFolder;
             saveDialog.AddExtension = true;
             saveDialog.Filter = StringTable.GetString(-648345013);
-            DialogDepth.abg(DialogDepth.abf() + 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() + 1);
             if (saveDialog.ShowDialog() ?? false)
             {
                 SharedModel.Instance.bandstacks.Save(saveDialog.FileName);
             }
-            DialogDepth.abg(DialogDepth.abf() - 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() - 1);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace FRStack
                 firstHelpWindow.Closing += OnFirstHelpWindowClosing;
                 // For modeless help windows the depth is raised here and lowered in the matching
                 // Closing handler, not after Show, because Show returns at once.
-                DialogDepth.abg(DialogDepth.abf() + 1);
+                DialogDepth.SetDepth(DialogDepth.GetDepth() + 1);
                 firstHelpWindow.Show();
             }
         }
@@ -137,7 +137,7 @@ namespace FRStack
                 helpWindowSecondary.Top = Top + 100;
                 helpWindowSecondary.Left = Left + 100;
                 helpWindowSecondary.Closing += OnSecondHelpWindowClosing;
-                DialogDepth.abg(DialogDepth.abf() + 1);
+                DialogDepth.SetDepth(DialogDepth.GetDepth() + 1);
                 helpWindowSecondary.Show();
             }
         }
@@ -158,7 +158,7 @@ namespace FRStack
                 helpWindowTertiary.Top = Top + 100;
                 helpWindowTertiary.Left = Left + 100;
                 helpWindowTertiary.Closing += OnThirdHelpWindowClosing;
-                DialogDepth.abg(DialogDepth.abf() + 1);
+                DialogDepth.SetDepth(DialogDepth.GetDepth() + 1);
                 helpWindowTertiary.Show();
             }
         }
@@ -167,17 +167,17 @@ namespace FRStack
         {
             // Closing is the only place the depth goes back down and the field is cleared for this
             // window. Both happen whether the window is closed from the menu or by the user.
-            DialogDepth.abg(DialogDepth.abf() - 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() - 1);
             firstHelpWindow = null;
         }
         void OnSecondHelpWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            DialogDepth.abg(DialogDepth.abf() - 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() - 1);
             helpWindowSecondary = null;
         }
         void OnThirdHelpWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            DialogDepth.abg(DialogDepth.abf() - 1);
+            DialogDepth.SetDepth(DialogDepth.GetDepth() - 1);
             helpWindowTertiary = null;
         }
 
@@ -243,13 +243,13 @@ namespace FRStack
             RadioUdpSender.GetInstance().CloseClients();
 
             ClusterClient.GetInstance().Disconnect();
-            if (ClientSession.adt() != null)
+            if (ClientSession.GetCurrent() != null)
             {
-                // This pairs with the adv call below. ckz is passed to adw before the session is
-                // stopped and passed to adv again after the new session is set up, so the handler
+                // This pairs with the AddConnectionChanged call below. ckz is passed to RemoveConnectionChanged before the session is
+                // stopped and passed to AddConnectionChanged again after the new session is set up, so the handler
                 // follows the current session instance.
-                ClientSession.adt().adw(new EventHandler(ckz));
-                ClientSession.adt().Disconnect();
+                ClientSession.GetCurrent().RemoveConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().Disconnect();
             }
 
             // MeterBroadcaster holds no radio while the options dialog is open. It gets fradio
@@ -268,11 +268,11 @@ namespace FRStack
             // recalc working bandstack
             try
             {
-                ConfigStore.Instance.age = 0;
-                ConfigStore.Instance.agf = 0;
+                ConfigStore.Instance.OperateRFPower = 0;
+                ConfigStore.Instance.StandbyRFPower = 0;
                 // Writing the current bandstacks out and reading the same file straight back
-                // rebuilds them under whatever settings the options dialog just changed; age and
-                // agf are zeroed first so that reload starts from zero.
+                // rebuilds them under whatever settings the options dialog just changed; OperateRFPower and
+                // StandbyRFPower are zeroed first so that reload starts from zero.
                 SharedModel.Instance.bandstacks.Save(bandstackpath);
                 SharedModel.Instance.bandstacks.Load(bandstackpath, true);
                 // WorkingFreqs is shared with other code that takes WorkingFreqsLock, so it is
@@ -322,13 +322,13 @@ namespace FRStack
             ClusterClient.GetInstance().ReloadSettings();
             ClusterClient.GetInstance().Connect();
 
-            // The session is rebuilt with aec before adt() is read again, so the handler and the
+            // The session is rebuilt with CreateCurrent before GetCurrent() is read again, so the handler and the
             // start call go to the new instance and not the one stopped above.
-            ClientSession.aec();
-            if (ClientSession.adt() != null)
+            ClientSession.CreateCurrent();
+            if (ClientSession.GetCurrent() != null)
             {
-                ClientSession.adt().adv(new EventHandler(ckz));
-                ClientSession.adt().Reconnect();
+                ClientSession.GetCurrent().AddConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().Reconnect();
             }
         }
         #endregion

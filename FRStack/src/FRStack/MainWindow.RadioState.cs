@@ -236,8 +236,8 @@ namespace FRStack
                                     // cap is restored if there is one; otherwise power is set to
                                     // the cap. For example, with a cap of 50, power 80 and a
                                     // stored 30, power becomes 30.
-                                    if (ConfigStore.Instance.age > 0 && ConfigStore.Instance.age < powerLimit)
-                                        fradio.RFPower = ConfigStore.Instance.age;
+                                    if (ConfigStore.Instance.OperateRFPower > 0 && ConfigStore.Instance.OperateRFPower < powerLimit)
+                                        fradio.RFPower = ConfigStore.Instance.OperateRFPower;
                                     else
                                         fradio.RFPower = powerLimit;
                                 }
@@ -245,7 +245,7 @@ namespace FRStack
                                 {
                                     // Power within the cap is stored so it can be restored the
                                     // next time the cap is exceeded.
-                                    ConfigStore.Instance.age = fradio.RFPower;
+                                    ConfigStore.Instance.OperateRFPower = fradio.RFPower;
                                 }
                             }
                         }
@@ -263,7 +263,7 @@ namespace FRStack
                                 {
                                     fradio.RFPower = standbyLimit;
                                 }
-                                ConfigStore.Instance.agf = fradio.RFPower;
+                                ConfigStore.Instance.StandbyRFPower = fradio.RFPower;
                             }
                         }
                     }
@@ -361,11 +361,11 @@ namespace FRStack
                                     // the MRU save below. cfrq is true on a frequency move larger
                                     // than MRUMatchDelta and only restarts that 15-second wait.
                                     bool ctmr = (DateTime.Now - wf.LastUpdate).TotalSeconds > 15;
-                                    if (bandEdgeSound != null && Settings.Default.BandEdge && BandEdgeMonitor.Instance.afs == null)
+                                    if (bandEdgeSound != null && Settings.Default.BandEdge && BandEdgeMonitor.Instance.HoldOff == null)
                                     {
                                         // The band-edge sound is played only when the frequency
                                         // actually moved since the last tick.
-                                        if (wf.Frequency != cxt.Freq && BandEdgeMonitor.Instance.afx(wf.Index, wf.Frequency, cxt.Freq))
+                                        if (wf.Frequency != cxt.Freq && BandEdgeMonitor.Instance.CrossesBandEdge(wf.Index, wf.Frequency, cxt.Freq))
                                         {
                                             bandEdgeSound.Play();
                                         }
@@ -509,7 +509,7 @@ namespace FRStack
                     if (pollCounter == 0)
                     {
                         SPEAmplifier.Instance?.GetStatus(); // Get SPE status
-                        AmplifierHelper.Instance?.kz();
+                        AmplifierHelper.Instance?.PollStatus();
                     }
 
                     FullDuplexSettings.Instance.ApplyFullDuplexRouting(fradio);
@@ -537,7 +537,7 @@ namespace FRStack
                         SPEAmplifier.Instance?.GetStatus(); // Get SPE status
 
 
-                        AmplifierHelper.Instance?.kz();
+                        AmplifierHelper.Instance?.PollStatus();
                     }
                 }
             }

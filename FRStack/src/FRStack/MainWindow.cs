@@ -251,17 +251,17 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
         /// <summary>
         /// Acts only on the one property name read from the string table. In standby, the radio
-        /// power is capped by the operate maximum (agf) when that is set and lower than the standby
-        /// power, otherwise raised to the standby power. For example, with standby 50 and agf 0, a
+        /// power is capped by StandbyRFPower when that is set and lower than the standby
+        /// power, otherwise raised to the standby power. For example, with standby 50 and StandbyRFPower 0, a
         /// current power of 20 becomes 50 and a current power of 80 stays 80. With standby 50 and
-        /// agf 30, the power becomes 30. In operate with age &gt; 0, the power is set to age.
+        /// StandbyRFPower 30, the power becomes 30. In operate with OperateRFPower &gt; 0, the power is set to OperateRFPower.
         /// </summary>
         private void OnAmplifierPropertyChanged(Object a, PropertyChangedEventArgs e)
         {
             if (activeAmplifier != null && fradio != null && e.PropertyName == global::StringTable.GetString(-648347271))
             {
                 int RFPower = Properties.Settings.Default.PgxlRadioStandbyPower;
-                int PgxlRadioOperatePower = global::ConfigStore.Instance.agf;
+                int PgxlRadioOperatePower = global::ConfigStore.Instance.StandbyRFPower;
 
                 if (!activeAmplifier.IsOperate && (RFPower > 0 || PgxlRadioOperatePower > 0))
                 {
@@ -282,9 +282,9 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                         fradio.RFPower = CurrentRFPower;
                     }
                 }
-                else if (activeAmplifier.IsOperate && global::ConfigStore.Instance.age > 0)
+                else if (activeAmplifier.IsOperate && global::ConfigStore.Instance.OperateRFPower > 0)
                 {
-                    fradio.RFPower = global::ConfigStore.Instance.age;
+                    fradio.RFPower = global::ConfigStore.Instance.OperateRFPower;
                 }
                 
             }
@@ -604,8 +604,8 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                     // Resets both amplifier power limits to 0. OnAmplifierPropertyChanged treats 0
                     // as "not set", so a later radio does not inherit this radio's limits.
-                    global::ConfigStore.Instance.age = 0;
-                    global::ConfigStore.Instance.agf = 0;
+                    global::ConfigStore.Instance.OperateRFPower = 0;
+                    global::ConfigStore.Instance.StandbyRFPower = 0;
                     fradio.MessageReceived -= LogMessage;
                     fradio.PropertyChanged -= OnRadioPropertyChanged;
                     fradio.MemoryAdded -= queueRadioMemoryCreation;

@@ -35,9 +35,6 @@ namespace FRStack
             return style;
         }
 
-        // FRButtonInfo reads the settings under this name.
-        public static StyleConfig ada(string setting) => Lookup(setting);
-
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", FontSize, ForeColor, BackColor);

@@ -8,7 +8,7 @@ namespace FRStack
     /// Serial link to the KPA500 amplifier, 38400 baud 8N1. Commands and replies are ASCII,
     /// "^" + name + value + ";": ^RVM; asks the firmware version (reply ^RVM...;), ^OS1; operate,
     /// ^OS0; standby, ^OS; asks the state (reply ^OS1; or ^OS0;).
-    /// No setting names the port: CheckPort looks for the one that answers ^RVM;. kz, called every
+    /// No setting names the port: CheckPort looks for the one that answers ^RVM;. PollStatus, called every
     /// second by the poll tick, takes the replies that have arrived and asks the state again.
     /// </summary>
     public sealed class AmplifierHelper : INotifyPropertyChanged
@@ -59,7 +59,7 @@ namespace FRStack
                 p.Open();
                 amp.port = p;
             }
-            amp.kz();
+            amp.PollStatus();
         }
 
         public static void ClosePort()
@@ -76,7 +76,7 @@ namespace FRStack
             amp.PropertyChanged?.Invoke(amp, new PropertyChangedEventArgs(string.Empty));
         }
 
-        public void kz()
+        public void PollStatus()
         {
             bool wasValid = IsValid, wasOperate = Operate;
             lock (sync)

@@ -58,23 +58,23 @@ namespace FRStack.Model
         /// </summary>
         public static void LoadButtonStyles()
         {
-            StyleConfig ce = StyleConfig.ada( Properties.Settings.Default.ButtonStyle );
+            StyleConfig ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonStyle );
             ButtonFontSize = ce.FontSize;
             ButtonForeBrush = new SolidColorBrush( ce.ForeColor );
             ButtonBackBrush = new SolidColorBrush( ce.BackColor );
 
             // The per-mode styles supply only their back colour. Font size and fore colour for
             // every mode button come from ButtonStyle above.
-            ce = StyleConfig.ada( Properties.Settings.Default.ButtonSsbStyle );
+            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonSsbStyle );
             ButtonSsbBackBrush = new SolidColorBrush( ce.BackColor );
 
-            ce = StyleConfig.ada( Properties.Settings.Default.ButtonCwStyle );
+            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonCwStyle );
             ButtonCwBackBrush = new SolidColorBrush( ce.BackColor );
 
-            ce = StyleConfig.ada( Properties.Settings.Default.ButtonDvStyle );
+            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonDvStyle );
             ButtonDvBackBrush = new SolidColorBrush( ce.BackColor );
 
-            ce = StyleConfig.ada( Properties.Settings.Default.ButtonDigStyle );
+            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonDigStyle );
             ButtonDigBackBrush = new SolidColorBrush( ce.BackColor );
 
             // The scan-skip colour is fixed and is not read from any saved style.
@@ -82,7 +82,7 @@ namespace FRStack.Model
 
             // Favorite buttons take their own font size and fore colour, independent of
             // ButtonStyle.
-            ce = StyleConfig.ada( Properties.Settings.Default.FavoriteStyle );
+            ce = StyleConfig.Lookup( Properties.Settings.Default.FavoriteStyle );
             FavoriteFontSize = ce.FontSize;
             FavoriteForeBrush = new SolidColorBrush( ce.ForeColor );
             FavoriteBackBrush = new SolidColorBrush( ce.BackColor );

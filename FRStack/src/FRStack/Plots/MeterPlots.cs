@@ -211,19 +211,19 @@ namespace FRStack.Plots
 
 			// Each filter is read under the same lock its data-ready handler takes.
 			lock (fwdpowerhold)
-				fwdpwr = fwdpowerhold.pj;
+				fwdpwr = fwdpowerhold.Value;
 
 			lock (refpowerhold)
-				refpwr = refpowerhold.pj;
+				refpwr = refpowerhold.Value;
 
 			lock (swrhold)
-				swr = swrhold.pj;
+				swr = swrhold.Value;
 
 			lock (temphold)
-				temp = temphold.pj;
+				temp = temphold.Value;
 
 			lock (volthold)
-				volt = volthold.pj;
+				volt = volthold.Value;
 
 			if (fwdpwr < 0)
 				fwdpwr = 0;
@@ -509,7 +509,7 @@ namespace FRStack.Plots
 				lock (swrhold)
 				{
 					// The interlock state is checked on every reading. A reading taken while not
-					// transmitting goes to pl() instead of pn().
+					// transmitting goes to ListInit() instead of ListUpdate().
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
 						data = 0f;
@@ -518,10 +518,10 @@ namespace FRStack.Plots
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
 						d2 = 0;
-						swrhold.pl();
+						swrhold.ListInit();
 					}
 					else
-						d2 = swrhold.pn(d2);
+						d2 = swrhold.ListUpdate(d2);
 				}
 			}
 		}
@@ -540,10 +540,10 @@ namespace FRStack.Plots
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
 						f = 0;
-						refpowerhold.pl();
+						refpowerhold.ListInit();
 					}
 					else
-						f = refpowerhold.pn(f);
+						f = refpowerhold.ListUpdate(f);
 				}
 			}
 		}
@@ -560,10 +560,10 @@ namespace FRStack.Plots
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
 						fr = 0;
-						fwdpowerhold.pl();
+						fwdpowerhold.ListInit();
 					}
 					else
-						fr = fwdpowerhold.pn(fr);
+						fr = fwdpowerhold.ListUpdate(fr);
 				}
 			}
 		}
@@ -578,7 +578,7 @@ namespace FRStack.Plots
 					// in force at that time. Temperature is recorded whether or not the radio is
 					// transmitting.
 					var fdeg = useF ? (float)CtoF(data) : data;
-					temphold.pn(fdeg);
+					temphold.ListUpdate(fdeg);
 				}
 			}
 		}
@@ -597,7 +597,7 @@ namespace FRStack.Plots
 			{
 				lock (volthold)
 				{
-					volthold.pn(data);
+					volthold.ListUpdate(data);
 				}
 			}
 		}
@@ -642,16 +642,16 @@ namespace FRStack.Plots
 			double power=0, swr=0, temp=0, amp=0;
 
 			lock (ampPowerHold)
-				power = ampPowerHold.pj;
+				power = ampPowerHold.Value;
 
 			lock (ampSwrHold)
-				swr = ampSwrHold.pj;
+				swr = ampSwrHold.Value;
 
 			lock (ampTempHold)
-				temp = ampTempHold.pj;
+				temp = ampTempHold.Value;
 
 			lock (ampAmpHold)
-				amp = ampAmpHold.pj;
+				amp = ampAmpHold.Value;
 
 			if (power < 0)
 				power = 0;
@@ -957,10 +957,10 @@ namespace FRStack.Plots
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
 						dr = 0;
-						ampPowerHold.pl();
+						ampPowerHold.ListInit();
 					}
 					else
-						dr = ampPowerHold.pn(dr);
+						dr = ampPowerHold.ListUpdate(dr);
 				}
 			}
 		}
@@ -979,10 +979,10 @@ namespace FRStack.Plots
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
 						dr = 0;
-						ampSwrHold.pl();
+						ampSwrHold.ListInit();
 					}
 					else
-						dr = ampSwrHold.pn(dr);
+						dr = ampSwrHold.ListUpdate(dr);
 				}
 			}
 		}
@@ -1017,7 +1017,7 @@ namespace FRStack.Plots
 				lock (ampTempHold)
 				{
 					var fdeg = useF ? (float)CtoF(data) : data;
-					ampTempHold.pn(fdeg);
+					ampTempHold.ListUpdate(fdeg);
 				}
 			}
 		}
@@ -1031,7 +1031,7 @@ namespace FRStack.Plots
 					// Current is rounded to whole units. Like temperature and voltage, it is
 					// recorded whether or not the radio is transmitting.
 					var f = (float)Math.Round(data, 0);
-					ampAmpHold.pn(f);
+					ampAmpHold.ListUpdate(f);
 				}
 			}
 		}
