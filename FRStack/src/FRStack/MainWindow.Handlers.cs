@@ -424,7 +424,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 			{
 				MainWindow.mainLog.TraceEvent(TraceEventType.Information, 501, "Smart Monitor: Selected client " + Client.Station);
 			}
-			Owner.clp(Client, null);
+			Owner.AddGuiClient(Client, null);
 		}
 	}
 
@@ -440,9 +440,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		{
 		}
 
-		internal void Invoke2()
+		internal void Invoke()
 		{
-			Owner.cjo(Panadapter, PropertyArgs);
+			Owner.RefreshPanadapterSlices(Panadapter, PropertyArgs);
 		}
 	}
 
@@ -477,7 +477,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		internal void ShowError()
 		{
 			MessageDialog customMessageBox = new MessageDialog();
-			customMessageBox.Show($"Failed to execute custom Timer function {Owner.csn}\n" + Error.Message, "Custom Function Execution Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
+			customMessageBox.Show($"Failed to execute custom Timer function {Owner.FunctionName}\n" + Error.Message, "Custom Function Execution Failure", MessageBoxButton.OK, MessageBoxImage.Hand);
 		}
 	}
 
@@ -544,8 +544,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		internal void ApplySlice()
 		{
 			Owner.RemoveSliceFreqs(Slice);
-			Owner.cjm();
-			Owner.ckp("Main event loop is stalled or the pseudo-monitor failed. Preventing ref cascade events");
+			Owner.RebuildSliceMatrix();
+			Owner.NotifyPropertyChanged("Main event loop is stalled or the pseudo-monitor failed. Preventing ref cascade events");
 		}
 	}
 
@@ -722,15 +722,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		{
 			try
 			{
-				gk closure = new gk();
-				closure.cxh = this;
-				closure.cxg = await ((Func<object[], Task<object>>)Function.rfunct)(new object[] { StringTable.GetString(-648316970) });
+				FunctionResultClosure closure = new FunctionResultClosure();
+				closure.Owner = this;
+				closure.Result = await ((Func<object[], Task<object>>)Function.rfunct)(new object[] { StringTable.GetString(-648316970) });
 				// Only a non-empty string counts as output. null and other result types are
 				// ignored.
-				bool hasText = closure.cxg is string && !string.IsNullOrEmpty(closure.cxg as string);
+				bool hasText = closure.Result is string && !string.IsNullOrEmpty(closure.Result as string);
 				if (hasText)
 				{
-					InvokeHelper.BeginInvokeIfNeeded(Owner.Dispatcher, new Action(closure.cxi));
+					InvokeHelper.BeginInvokeIfNeeded(Owner.Dispatcher, new Action(closure.ShowResult));
 				}
 			}
 			catch (Exception ex)
@@ -786,7 +786,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 	{
 		public int Index;
 
-		public gg Owner;
+		public BandMenuClosure Owner;
 
 		public BandStackSelector()
 		{
@@ -804,7 +804,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 				bool flag = num == Index;
 				if (flag)
 				{
-					Owner.cwr.cxj.SetFreqButtonClick(mode, Owner.cwr.cxj.fradio.ActiveSlice.Index);
+					Owner.Outer.Window.SetFreqButtonClick(mode, Owner.Outer.Window.fradio.ActiveSlice.Index);
 					break;
 				}
 				num++;

@@ -56,8 +56,6 @@ namespace FRStack
 
         public void NotifyPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
 
-        private void ckp(string name) => NotifyPropertyChanged(name);
-
         /// <summary>
         /// The connected radio (held in connectedRadio); null when disconnected. The REST host and
         /// the command server follow it.
@@ -76,8 +74,8 @@ namespace FRStack
 
         public bool fradioON
         {
-            get => (bool)GetValue(fradioON_6567Property);
-            set => SetValue(fradioON_6567Property, value);
+            get => (bool)GetValue(fradioONProperty);
+            set => SetValue(fradioONProperty, value);
         }
 
         /// <summary>
@@ -167,7 +165,7 @@ namespace FRStack
             ClientSession.CreateCurrent();
             if (ClientSession.GetCurrent() != null)
             {
-                ClientSession.GetCurrent().AddConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().AddConnectionChanged(new EventHandler(OnRotorConnectionChanged));
                 ClientSession.GetCurrent().Reconnect();
             }
 
@@ -175,7 +173,7 @@ namespace FRStack
 
             if (Settings.Default.EnableHotkeys || startInf.Hotkeys)
             {
-                ckm();
+                ReloadHotkeys();
             }
 
             try
@@ -186,7 +184,7 @@ namespace FRStack
             {
                 mainLog?.TraceEvent(TraceEventType.Error, 500, "Custom functions not loaded: " + ex.Message);
             }
-            ckp(nameof(HasFunctionItems));
+            NotifyPropertyChanged(nameof(HasFunctionItems));
 
             StartPollTimer();
             UpdateSettings.Start();
@@ -244,7 +242,7 @@ namespace FRStack
 
             if (ClientSession.GetCurrent() != null)
             {
-                ClientSession.GetCurrent().RemoveConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().RemoveConnectionChanged(new EventHandler(OnRotorConnectionChanged));
                 ClientSession.GetCurrent().Disconnect();
             }
 
@@ -262,12 +260,12 @@ namespace FRStack
         /// <summary>
         /// Re-registers the hotkeys (after the shortcut editor, or at start when enabled).
         /// </summary>
-        private void ckm()
+        private void ReloadHotkeys()
         {
             RadioHotkeyHelper.HotkeysLoad();
         }
 
-        private void ckz(object sender, EventArgs e)
+        private void OnRotorConnectionChanged(object sender, EventArgs e)
         {
             mainLog?.TraceEvent(TraceEventType.Information, 501, "Rotor connection changed");
         }
@@ -281,7 +279,7 @@ namespace FRStack
         /// slices, panadapters and TX band settings it already has, and hands the radio to the
         /// servers, windows and devices.
         /// </summary>
-        private void clk(Radio r)
+        private void ConnectRadio(Radio r)
         {
             if (r == null)
             {
@@ -305,10 +303,10 @@ namespace FRStack
             fradio = r;
             isConfigured = false;
 
-            r.TxBandSettingsAdded += clo;
-            r.TxBandSettingsRemoved += cln;
-            r.PanadapterAdded += clm;
-            r.PanadapterRemoved += cll;
+            r.TxBandSettingsAdded += OnTxBandSettingsAdded;
+            r.TxBandSettingsRemoved += OnTxBandSettingsRemoved;
+            r.PanadapterAdded += OnPanadapterAdded;
+            r.PanadapterRemoved += OnPanadapterRemoved;
             r.GUIClientUpdated += OnGuiClientUpdated;
             r.GUIClientAdded += OnGuiClientAdded;
             r.GUIClientRemoved += OnGuiClientRemoved;
@@ -322,7 +320,7 @@ namespace FRStack
 
             foreach (GUIClient client in r.GuiClients.ToList())
             {
-                clp(client, null);
+                AddGuiClient(client, null);
             }
             foreach (Slice slice in r.SliceList.ToList())
             {
@@ -330,11 +328,11 @@ namespace FRStack
             }
             foreach (Panadapter pan in r.PanadapterList.ToList())
             {
-                clm(pan);
+                OnPanadapterAdded(pan);
             }
             foreach (TxBandSettings settings in r.TxBandSettingsList.ToList())
             {
-                clo(settings);
+                OnTxBandSettingsAdded(settings);
             }
             if (r.ActiveAmplifier != null)
             {
@@ -366,19 +364,19 @@ namespace FRStack
             SteppIR.LoadConfig();
 
             InitializeRadioFunctions();
-            ckp(nameof(HasFunctionItems));
+            NotifyPropertyChanged(nameof(HasFunctionItems));
 
             SpotMenuStartChanged = true;
             Title = StringTable.GetString(-648347436) + " - " + r.Nickname;
             mainLog?.TraceEvent(TraceEventType.Information, 501, "Connected to " + r.Nickname + " " + r.Serial);
-            ckp(StringTable.GetString(-648347144));
+            NotifyPropertyChanged(StringTable.GetString(-648347144));
         }
 
         /// <summary>
         /// Takes a GUI client station into the list and selects it when nothing is selected yet or
         /// when it is the station last bound.
         /// </summary>
-        private void clp(GUIClient client, object unused)
+        private void AddGuiClient(GUIClient client, object unused)
         {
             if (fradio == null || client == null || string.IsNullOrEmpty(client.Station) ||
                 string.Compare(client.Station, StringTable.GetString(-648347180), true) == 0)
@@ -421,10 +419,10 @@ namespace FRStack
             {
                 foreach (GUIClient client in fradio.GuiClients.ToList())
                 {
-                    clp(client, null);
+                    AddGuiClient(client, null);
                 }
             }
-            ckp(name);
+            NotifyPropertyChanged(name);
         }
 
         /// <summary>
@@ -441,7 +439,7 @@ namespace FRStack
         /// Rebuilds the A/B slice pairs used by SliceSyncHandler: row 0 holds the A slices, row 1 the
         /// B slices, one column per client.
         /// </summary>
-        private void cjm()
+        private void RebuildSliceMatrix()
         {
             Radio radio = fradio;
             lock (sliceLock)
@@ -473,7 +471,7 @@ namespace FRStack
         /// <summary>
         /// Slice property change: hands the new value to SliceSyncHandler for the partner slice.
         /// </summary>
-        private void cjp(object sender, PropertyChangedEventArgs e)
+        private void OnSliceSyncPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             Slice slice = sender as Slice;
             if (slice == null || e.PropertyName == null || !ClientRadioSliceSync)
@@ -495,12 +493,12 @@ namespace FRStack
             handler.Apply();
         }
 
-        private void crp()
+        private void ClearActiveSlice()
         {
             SetActiveSlice(-1);
         }
 
-        private void clo(TxBandSettings settings)
+        private void OnTxBandSettingsAdded(TxBandSettings settings)
         {
             InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(() =>
             {
@@ -514,7 +512,7 @@ namespace FRStack
             }));
         }
 
-        private void cln(TxBandSettings settings)
+        private void OnTxBandSettingsRemoved(TxBandSettings settings)
         {
             TxBandRemover remover = new TxBandRemover();
             remover.Owner = this;
@@ -522,13 +520,13 @@ namespace FRStack
             InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(remover.RemoveMatchingTxBand));
         }
 
-        private void clm(Panadapter pan)
+        private void OnPanadapterAdded(Panadapter pan)
         {
             pan.PropertyChanged -= OnPanadapterPropertyChanged;
             pan.PropertyChanged += OnPanadapterPropertyChanged;
         }
 
-        private void cll(Panadapter pan)
+        private void OnPanadapterRemoved(Panadapter pan)
         {
             pan.PropertyChanged -= OnPanadapterPropertyChanged;
         }
@@ -539,13 +537,13 @@ namespace FRStack
             handler.Owner = this;
             handler.Panadapter = sender as Panadapter;
             handler.PropertyArgs = e;
-            InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(handler.Invoke2));
+            InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(handler.Invoke));
         }
 
         /// <summary>
         /// A panadapter change (band, bandwidth, gain) refreshes the rows of the slices on it.
         /// </summary>
-        private void cjo(Panadapter pan, PropertyChangedEventArgs e)
+        private void RefreshPanadapterSlices(Panadapter pan, PropertyChangedEventArgs e)
         {
             Radio radio = fradio;
             if (radio == null || pan == null)
@@ -568,7 +566,7 @@ namespace FRStack
 
         private void SmartLinkWan_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            ckp(e.PropertyName);
+            NotifyPropertyChanged(e.PropertyName);
         }
 
         #endregion
@@ -715,11 +713,11 @@ namespace FRStack
         /// signal is above the slice's level) runs, then tunes to the next entry of the scan bank.
         /// PauseHold holds while a signal is present; PauseStop ends the scan on a signal.
         /// </summary>
-        private void ciz(BandFreqModeTime wf, Slice slice, ref bool ctmr, ref bool cfrq)
+        private void ScanStep(BandFreqModeTime wf, Slice slice, ref bool mruTimedOut, ref bool freqMoved)
         {
             // scanned frequencies are not saved to the MRU stacks
-            ctmr = false;
-            cfrq = false;
+            mruTimedOut = false;
+            freqMoved = false;
 
             ScanSettings settings = SharedModel.Instance.bandstacks.scanSettings;
             var entries = wf.ScanBandStack.Stack;
@@ -1182,7 +1180,7 @@ namespace FRStack
 
             BandStackSelector selector = new BandStackSelector();
             selector.Index = index;
-            selector.Owner = new gg { cwr = new gh { cxj = this } };
+            selector.Owner = new BandMenuClosure { Outer = new WindowClosure { Window = this } };
             selector.SelectBand();
         }
 
@@ -1301,7 +1299,7 @@ namespace FRStack
         {
             Settings.Default.EnableHotkeys = !Settings.Default.EnableHotkeys;
             if (Settings.Default.EnableHotkeys)
-                ckm();
+                ReloadHotkeys();
             else
                 RadioHotkeyHelper.HotkeysUnload();
             hotkeyMenu.IsChecked = Settings.Default.EnableHotkeys;
@@ -1648,34 +1646,34 @@ namespace FRStack
             public object Value;
         }
 
-        private sealed class gh
+        private sealed class WindowClosure
         {
-            public MainWindow cxj;
+            public MainWindow Window;
         }
 
-        private sealed class gg
+        private sealed class BandMenuClosure
         {
-            public gh cwr;
+            public WindowClosure Outer;
         }
 
-        private sealed class gk
+        private sealed class FunctionResultClosure
         {
-            public RadioFunctionClosure cxh;
+            public RadioFunctionClosure Owner;
 
-            public object cxg;
+            public object Result;
 
             /// <summary>
             /// Shows the function's text result.
             /// </summary>
-            internal void cxi()
+            internal void ShowResult()
             {
-                new MessageDialog().Show(cxg as string, cxh.Function.menu, MessageBoxButton.OK, MessageBoxImage.Information);
+                new MessageDialog().Show(Result as string, Owner.Function.menu, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
         private sealed class HotkeyInvoker
         {
-            public string csn;
+            public string FunctionName;
         }
 
         #endregion

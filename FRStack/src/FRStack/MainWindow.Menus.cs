@@ -71,7 +71,7 @@ namespace FRStack
                 }
                 // This runs on both success and failure, after either the new file or the backup
                 // has been loaded.
-                ckp(StringTable.GetString(-648317728));
+                NotifyPropertyChanged(StringTable.GetString(-648317728));
             }
             DialogDepth.SetDepth(DialogDepth.GetDepth() - 1);
         }
@@ -245,17 +245,17 @@ namespace FRStack
             ClusterClient.GetInstance().Disconnect();
             if (ClientSession.GetCurrent() != null)
             {
-                // This pairs with the AddConnectionChanged call below. ckz is passed to RemoveConnectionChanged before the session is
+                // This pairs with the AddConnectionChanged call below. OnRotorConnectionChanged is passed to RemoveConnectionChanged before the session is
                 // stopped and passed to AddConnectionChanged again after the new session is set up, so the handler
                 // follows the current session instance.
-                ClientSession.GetCurrent().RemoveConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().RemoveConnectionChanged(new EventHandler(OnRotorConnectionChanged));
                 ClientSession.GetCurrent().Disconnect();
             }
 
             // MeterBroadcaster holds no radio while the options dialog is open. It gets fradio
             // back below only when a radio is present.
             MeterBroadcaster.Instance().fradio = null;
-            ckp(StringTable.GetString(-648347144));
+            NotifyPropertyChanged(StringTable.GetString(-648347144));
 
             OptionsWindow optionsWindow = new OptionsWindow();
             optionsWindow.Owner = this;
@@ -285,7 +285,7 @@ namespace FRStack
                 refreshTxpList();
                 refreshMicPList();
                 refreshGlobalPList();
-                ckp(StringTable.GetString(-648317728));
+                NotifyPropertyChanged(StringTable.GetString(-648317728));
             }
             catch
             {
@@ -327,7 +327,7 @@ namespace FRStack
             ClientSession.CreateCurrent();
             if (ClientSession.GetCurrent() != null)
             {
-                ClientSession.GetCurrent().AddConnectionChanged(new EventHandler(ckz));
+                ClientSession.GetCurrent().AddConnectionChanged(new EventHandler(OnRotorConnectionChanged));
                 ClientSession.GetCurrent().Reconnect();
             }
         }
@@ -350,13 +350,13 @@ namespace FRStack
                     {
                         WindowState = WindowState.Normal;
                     }
-                    ckp(StringTable.GetString(-648345116));
+                    NotifyPropertyChanged(StringTable.GetString(-648345116));
                 };
                 mainMiniWindow.Show();
                 // The main window is minimized only after the mini window is shown, so the app
                 // always has a visible window.
                 WindowState = WindowState.Minimized;
-                ckp(StringTable.GetString(-648345116));
+                NotifyPropertyChanged(StringTable.GetString(-648345116));
             }
             else
             {
@@ -392,7 +392,7 @@ namespace FRStack
             {
                 WindowState = WindowState.Minimized;
             }
-            ckp(StringTable.GetString(-648345199));
+            NotifyPropertyChanged(StringTable.GetString(-648345199));
         }
 
         //
@@ -408,7 +408,7 @@ namespace FRStack
             {
                 WindowState = WindowState.Normal;
             }
-            ckp(StringTable.GetString(-648345199));
+            NotifyPropertyChanged(StringTable.GetString(-648345199));
         }
 
         //
@@ -439,7 +439,7 @@ namespace FRStack
             meterMiniWindow.fradio = fradio;
             meterMiniWindow.Closed += OnMeterWindowClosed;
             meterMiniWindow.Show();
-            ckp(StringTable.GetString(-648345155));
+            NotifyPropertyChanged(StringTable.GetString(-648345155));
         }
 
         //
@@ -448,7 +448,7 @@ namespace FRStack
         void OnMeterWindowClosed(object sender, EventArgs e)
         {
             meterMiniWindow = null;
-            ckp(StringTable.GetString(-648345155));
+            NotifyPropertyChanged(StringTable.GetString(-648345155));
         }
 
 
@@ -477,10 +477,10 @@ namespace FRStack
             plotWindow.Closed += (object sender, EventArgs e) =>
             {
                 plotWindow = null;
-                ckp(StringTable.GetString(-648345175));
+                NotifyPropertyChanged(StringTable.GetString(-648345175));
             };
             plotWindow.Show();
-            ckp(StringTable.GetString(-648345175));
+            NotifyPropertyChanged(StringTable.GetString(-648345175));
         }
 
 
@@ -510,13 +510,13 @@ namespace FRStack
             speWindow = new SpeWindow();
             speWindow.Closed += OnSpeWindowClosed;
             speWindow.Show();
-            ckp(StringTable.GetString(-648345258));
+            NotifyPropertyChanged(StringTable.GetString(-648345258));
         }
 
         void OnSpeWindowClosed(object sender, EventArgs e)
         {
             speWindow = null;
-            ckp(StringTable.GetString(-648345258));
+            NotifyPropertyChanged(StringTable.GetString(-648345258));
         }
 
         //
@@ -544,13 +544,13 @@ namespace FRStack
             kpaWindow = new KpaWindow();
             kpaWindow.Closed += OnKpaWindowClosed;
             kpaWindow.Show();
-            ckp(StringTable.GetString(-648345276));
+            NotifyPropertyChanged(StringTable.GetString(-648345276));
         }
 
         void OnKpaWindowClosed(object sender, EventArgs e)
         {
             kpaWindow = null;
-            ckp(StringTable.GetString(-648345276));
+            NotifyPropertyChanged(StringTable.GetString(-648345276));
         }
         /// <summary>
         /// Opens STEPPIR Window
@@ -578,10 +578,10 @@ namespace FRStack
             steppIrWindow.Closed += (object sender, EventArgs e) =>
             {
                 steppIrWindow = null;
-                ckp(StringTable.GetString(-648345230));
+                NotifyPropertyChanged(StringTable.GetString(-648345230));
             };
             steppIrWindow.Show();
-            ckp(StringTable.GetString(-648345230));
+            NotifyPropertyChanged(StringTable.GetString(-648345230));
         }
 
         #region tx band
@@ -623,7 +623,7 @@ namespace FRStack
                     bandSettingsWindow.mainWindow = this;
                     bandSettingsWindow.Closed += OnTxBandWindowClosed;
                     bandSettingsWindow.Show();
-                    ckp(StringTable.GetString(-648345312));
+                    NotifyPropertyChanged(StringTable.GetString(-648345312));
                 }
                 else
                 {
@@ -646,7 +646,7 @@ namespace FRStack
         void OnTxBandWindowClosed(object sender, EventArgs e)
         {
             bandSettingsWindow = null;
-            ckp(StringTable.GetString(-648345312));
+            NotifyPropertyChanged(StringTable.GetString(-648345312));
         }
 
         #endregion
@@ -674,13 +674,13 @@ namespace FRStack
             cwxWindow.fradio = fradio;
             cwxWindow.Closed += OnCwxWindowClosed;
             cwxWindow.Show();
-            ckp(StringTable.GetString(-648345397));
+            NotifyPropertyChanged(StringTable.GetString(-648345397));
         }
 
         void OnCwxWindowClosed(object sender, EventArgs e)
         {
             cwxWindow = null;
-            ckp(StringTable.GetString(-648345397));
+            NotifyPropertyChanged(StringTable.GetString(-648345397));
         }
 
         #region command window
@@ -709,13 +709,13 @@ namespace FRStack
             commandWindow.WorkingFreqs = WorkingFreqs;
             commandWindow.Closed += OnCommandWindowClosed;
             commandWindow.Show();
-            ckp(StringTable.GetString(-648345351));
+            NotifyPropertyChanged(StringTable.GetString(-648345351));
         }
 
         void OnCommandWindowClosed(object sender, EventArgs e)
         {
             commandWindow = null;
-            ckp(StringTable.GetString(-648345351));
+            NotifyPropertyChanged(StringTable.GetString(-648345351));
         }
 
         #endregion
@@ -724,7 +724,7 @@ namespace FRStack
 
         void ShortcutEditorMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            // Hotkeys are unloaded while the editor is open. They are loaded again with ckm on
+            // Hotkeys are unloaded while the editor is open. They are loaded again with ReloadHotkeys on
             // close, and only when EnableHotkeys is set.
             RadioHotkeyHelper.HotkeysUnload();
 
@@ -738,7 +738,7 @@ namespace FRStack
         {
             if (Settings.Default.EnableHotkeys)
             {
-                ckm();
+                ReloadHotkeys();
             }
         }
 

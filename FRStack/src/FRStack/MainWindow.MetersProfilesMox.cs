@@ -27,13 +27,13 @@ namespace FRStack
 		{
 			get
 			{
-				if (bandNames == null)
-					bandNames = new SortedObservableCollection<string>(new NaturalStringComparer());
-				return bandNames;
+				if (txpList == null)
+					txpList = new SortedObservableCollection<string>(new NaturalStringComparer());
+				return txpList;
 			}
 			set
 			{
-				bandNames = value;
+				txpList = value;
 				NotifyPropertyChanged("TXPList");
 			}
 		}
@@ -57,13 +57,13 @@ namespace FRStack
 		{
 			get
 			{
-				if (antennaNames == null)
-					antennaNames = new SortedObservableCollection<string>(new NaturalStringComparer());
-				return antennaNames;
+				if (globalPList == null)
+					globalPList = new SortedObservableCollection<string>(new NaturalStringComparer());
+				return globalPList;
 			}
 			set
 			{
-				antennaNames = value;
+				globalPList = value;
 				NotifyPropertyChanged("GlobalPList");
 			}
 		}
@@ -179,17 +179,17 @@ namespace FRStack
 
 		public bool MeterLevelMute
 		{
-			get => isPortOpen;
+			get => meterLevelMute;
 			set
 			{
-				if (isPortOpen != value)
+				if (meterLevelMute != value)
 				{
-					isPortOpen = value;
+					meterLevelMute = value;
 					NotifyPropertyChanged("MeterLevelMute");
 					NotifyPropertyChanged("ShowScanLevel");
 					// Turning level-mute off unmutes the active slice so it is not left silent;
 					// other slices keep their current mute state.
-					if (isPortOpen == false)
+					if (meterLevelMute == false)
 					{
 						int index = GetActiveSliceIndex(uint.MaxValue);
 						if (index >= 0)
@@ -203,7 +203,7 @@ namespace FRStack
 			}
 		}
 
-		public bool MeterLevelMuteDax { get => isInitialized; set { if (isInitialized != value) { isInitialized = value; NotifyPropertyChanged("MeterLevelMuteDax"); } } }
+		public bool MeterLevelMuteDax { get => meterLevelMuteDax; set { if (meterLevelMuteDax != value) { meterLevelMuteDax = value; NotifyPropertyChanged("MeterLevelMuteDax"); } } }
 
 		private void initMeterArrays()
 		{
@@ -276,19 +276,19 @@ namespace FRStack
 				muting = ME;
 				// A frequency change restarts the hold timer for this slice, so the slice is left
 				// as is on the first tick after retuning.
-				if (meterSamples[sliceID] != sl.Freq)
+				if (sliceFreqs[sliceID] != sl.Freq)
 				{
-					meterSamples[sliceID] = sl.Freq;
-					tickTimestamps[sliceID] = DateTime.Now;
+					sliceFreqs[sliceID] = sl.Freq;
+					sliceHoldStart[sliceID] = DateTime.Now;
 				}
 				else if (!sl.Mute && mute.Value)
 				{
 					// don't unmute if we just did in the last 2 seconds
-					if ((DateTime.Now - tickTimestamps[sliceID]).TotalSeconds < 2)
+					if ((DateTime.Now - sliceHoldStart[sliceID]).TotalSeconds < 2)
 						mute = null;
 				}
 				else if (!mute.Value)
-					tickTimestamps[sliceID] = DateTime.Now;
+					sliceHoldStart[sliceID] = DateTime.Now;
 				if (mute.HasValue && sl.Mute != mute.Value)
                 {
 					// The mute decision is applied only when mute-enable is set for this slice;
@@ -484,19 +484,19 @@ namespace FRStack
 		public void GlobalProfileLaunchProgram(string profileName)
 		{
 			mainLog?.TraceEvent(TraceEventType.Information, 500, "GlobalProfileLaunchProgram name:" + profileName +
-				" oldname:" + bandStatusText);
+				" oldname:" + launchedGlobalProfile);
 			// Selecting the same profile again (ignoring case) leaves launched programs alone.
-			if (string.Compare(bandStatusText, profileName, true) == 0)
+			if (string.Compare(launchedGlobalProfile, profileName, true) == 0)
 				return;
 			// Programs tied to the previous profile are closed before those of the new profile
 			// start; a failure on one is reported and the loop continues.
-			if (!string.IsNullOrEmpty(bandStatusText))
+			if (!string.IsNullOrEmpty(launchedGlobalProfile))
 			{
 				foreach (ProgramLaunch pl in SharedModel.Instance.bandstacks.ProgramsToLaunch)
 				{
 					if (string.IsNullOrEmpty(pl.GlobalProfile))
 						continue;
-					if (string.Compare(pl.GlobalProfile, bandStatusText, true) == 0)
+					if (string.Compare(pl.GlobalProfile, launchedGlobalProfile, true) == 0)
 					{
 						try
 						{
@@ -510,7 +510,7 @@ namespace FRStack
 					}
 				}
 			}
-			bandStatusText = profileName;
+			launchedGlobalProfile = profileName;
 			foreach (ProgramLaunch pl in SharedModel.Instance.bandstacks.ProgramsToLaunch)
 			{
 				if (string.IsNullOrEmpty(pl.GlobalProfile))
@@ -553,7 +553,7 @@ namespace FRStack
 			}
 			// Clearing the remembered profile makes the next GlobalProfileLaunchProgram call
 			// launch programs even for the same name.
-			bandStatusText = string.Empty;
+			launchedGlobalProfile = string.Empty;
 		}
 
 		private void onSaveGlobalProfileClick(object sender, RoutedEventArgs e)
@@ -718,8 +718,8 @@ namespace FRStack
 			closeSerialPort();
 			try
 			{
-				isSliceActive = false;
-				isSpotsVisible = false;
+				moxUsesCts = false;
+				moxActiveLevel = false;
 
 				var valSerialPeripheralInterface = FRStack.Properties.Settings.Default.MoxDsr;
 				// Setting format is "port|mode|polarity|delay"; missing fields keep the defaults
@@ -729,44 +729,44 @@ namespace FRStack
 				if (g.Length >= 2)
 				{
 					if (g[1] == StringTable.GetString(-648317772))
-						isRadioConnected = true;
+						moxToggleMode = true;
 					else
-						isRadioConnected = false;
+						moxToggleMode = false;
 				}
 				if (g.Length >= 3)
 				{
 					switch (g[2])
 					{
-						// isSliceActive selects the CTS line (RTS driven high as its source)
-						// instead of DSR (DTR driven high); isSpotsVisible is the active level of
+						// moxUsesCts selects the CTS line (RTS driven high as its source)
+						// instead of DSR (DTR driven high); moxActiveLevel is the active level of
 						// that line.
 						case "LowHigh":
-							isSliceActive = false;
-							isSpotsVisible = true;
+							moxUsesCts = false;
+							moxActiveLevel = true;
 							break;
 						case "HighLow":
-							isSliceActive = false;
-							isSpotsVisible = false;
+							moxUsesCts = false;
+							moxActiveLevel = false;
 							break;
 						case "RTS_CTS_Low":
-							isSliceActive = true;
-							isSpotsVisible = true;
+							moxUsesCts = true;
+							moxActiveLevel = true;
 							break;
 						case "RTS_CTS_High":
-							isSliceActive = true;
-							isSpotsVisible = false;
+							moxUsesCts = true;
+							moxActiveLevel = false;
 							break;
 					}
 				}
 				if (g.Length == 4)
-					currentIndex = int.Parse(g[3]);
+					moxReleaseDelay = int.Parse(g[3]);
 				if (g.Length > 0 && !string.IsNullOrEmpty(g[0]))
 				{
 					port = new SerialPort();
 					port.PortName = g[0];
 					port.BaudRate = 9600;
 					port.Handshake = Handshake.None;
-					if (!isSliceActive)
+					if (!moxUsesCts)
 					{
 						port.DtrEnable = true;
 						port.RtsEnable = false;
@@ -782,7 +782,7 @@ namespace FRStack
 					// level; otherwise the port is refused and closed so the radio is not keyed
 					// the moment monitoring starts. Note && binds tighter than ||, so each half
 					// tests its own line.
-					if (isSliceActive && port.CtsHolding == isSpotsVisible || !isSliceActive && port.DsrHolding == isSpotsVisible)
+					if (moxUsesCts && port.CtsHolding == moxActiveLevel || !moxUsesCts && port.DsrHolding == moxActiveLevel)
 					{
 						new MessageDialog().Show(StringTable.GetString(-648317843),
 							StringTable.GetString(-648315916),
@@ -815,22 +815,22 @@ namespace FRStack
 					// UI thread.
 					if (Thread.CurrentThread == Dispatcher.Thread)
 					{
-						if (!isSliceActive && (e.EventType & SerialPinChange.DsrChanged) != 0)
+						if (!moxUsesCts && (e.EventType & SerialPinChange.DsrChanged) != 0)
 						{
 							applyDsrMox();
 						}
-						else if(isSliceActive && (e.EventType & SerialPinChange.CtsChanged) != 0)
+						else if(moxUsesCts && (e.EventType & SerialPinChange.CtsChanged) != 0)
 						{
 							applyCtsMox();
 						}
 					}
 					else
 					{
-						if (!isSliceActive && (e.EventType & SerialPinChange.DsrChanged) != 0)
+						if (!moxUsesCts && (e.EventType & SerialPinChange.DsrChanged) != 0)
 						{
 							Application.Current.Dispatcher.BeginInvoke(new Action(applyDsrMox));
 						}
-						else if (isSliceActive && (e.EventType & SerialPinChange.CtsChanged) != 0)
+						else if (moxUsesCts && (e.EventType & SerialPinChange.CtsChanged) != 0)
 						{
 							Application.Current.Dispatcher.BeginInvoke(new Action(() => { applyCtsMox(); }));
 						}
@@ -854,7 +854,7 @@ namespace FRStack
 				int count;
 				if (fradio != null && fradio.Connected)
 				{
-					bool filtMap = isSpotsVisible;
+					bool expectedLevel = moxActiveLevel;
 					// Debounce: the line must read the same value on 3 consecutive 10 ms samples;
 					// any change flips the expected level and restarts the count, so a clean edge
 					// costs at least 30 ms and a bouncing line keeps the loop running until it
@@ -862,13 +862,13 @@ namespace FRStack
 					for (count = 3; count > 0; )
 					{
 						Thread.Sleep(10);
-						if (filtMap == serialPort.DsrHolding)
+						if (expectedLevel == serialPort.DsrHolding)
 						{
 							count--;
 						}
 						else
 						{
-							filtMap = !filtMap;
+							expectedLevel = !expectedLevel;
 							count = 3;
 						}
 					}
@@ -876,52 +876,52 @@ namespace FRStack
 					// When the configured mode string matches, each debounced edge into the active
 					// level toggles MOX; otherwise MOX follows the line level directly, inverted
 					// when the active level is low.
-					if (isRadioConnected)
+					if (moxToggleMode)
 					{
-						if (serialPort.DsrHolding == isSpotsVisible)
+						if (serialPort.DsrHolding == moxActiveLevel)
 						{
 							bool v = fradio.MoxRadio == false;
-							// currentIndex is a release delay in milliseconds: keying on (v true)
-							// is applied at once, and only dropping MOX waits currentIndex ms
+							// moxReleaseDelay is a release delay in milliseconds: keying on (v true)
+							// is applied at once, and only dropping MOX waits moxReleaseDelay ms
 							// first; 0 disables the wait.
-							if (currentIndex == 0 || v == true)
+							if (moxReleaseDelay == 0 || v == true)
 							{
 								fradio.MoxRadio = v;
 							}
 							else
 							{
-								Thread.Sleep(currentIndex);
+								Thread.Sleep(moxReleaseDelay);
 								fradio.MoxRadio = v;
 							}
 						}
 					}
 					else
 					{
-						if (!isSpotsVisible && !serialPort.DsrHolding != fradio.MoxRadio)
+						if (!moxActiveLevel && !serialPort.DsrHolding != fradio.MoxRadio)
 						{
 							bool v = serialPort.DsrHolding == false;
-							if (currentIndex == 0 || v == true)
+							if (moxReleaseDelay == 0 || v == true)
 							{
 								fradio.MoxRadio = v;
 							}
 							else
 							{
-								Thread.Sleep(currentIndex);
+								Thread.Sleep(moxReleaseDelay);
 								fradio.MoxRadio = v;
 							}
 						}
 						else
 						{
-							if (isSpotsVisible && serialPort.DsrHolding != fradio.MoxRadio)
+							if (moxActiveLevel && serialPort.DsrHolding != fradio.MoxRadio)
 							{
 								var v = serialPort.DsrHolding == true;
-								if (currentIndex == 0 || v == true)
+								if (moxReleaseDelay == 0 || v == true)
 								{
 									fradio.MoxRadio = v;
 								}
 								else
 								{
-									Thread.Sleep(currentIndex);
+									Thread.Sleep(moxReleaseDelay);
 									fradio.MoxRadio = v;
 								}
 							}
@@ -948,68 +948,68 @@ namespace FRStack
 				if (fradio != null && fradio.Connected)
 				{
 					// Same 3-sample, 10 ms debounce as the DSR path, applied to CTS.
-					bool filtMap = isSpotsVisible;
+					bool expectedLevel = moxActiveLevel;
 					for (count = 3; count > 0; )
 					{
 						Thread.Sleep(10);
-						if (filtMap == serialPort.CtsHolding)
+						if (expectedLevel == serialPort.CtsHolding)
 						{
 							count--;
 						}
 						else
 						{
-							filtMap = !filtMap;
+							expectedLevel = !expectedLevel;
 							count = 3;
 						}
 					}
 
 					// Toggle mode and follow mode behave as in applyDsrMox, with CTS as the input
 					// line.
-					if (isRadioConnected)
+					if (moxToggleMode)
 					{
-						if (serialPort.CtsHolding == isSpotsVisible)
+						if (serialPort.CtsHolding == moxActiveLevel)
 						{
 							bool v = fradio.MoxRadio == false;
-							// Only unkeying is delayed by currentIndex ms; keying is never
+							// Only unkeying is delayed by moxReleaseDelay ms; keying is never
 							// delayed.
-							if (currentIndex == 0 || v == true)
+							if (moxReleaseDelay == 0 || v == true)
 							{
 								fradio.MoxRadio = v;
 							}
 							else
 							{
-								Thread.Sleep(currentIndex);
+								Thread.Sleep(moxReleaseDelay);
 								fradio.MoxRadio = v;
 							}
 						}
 					}
 					else
 					{
-						if (!isSpotsVisible && !serialPort.CtsHolding != fradio.MoxRadio)
+						if (!moxActiveLevel && !serialPort.CtsHolding != fradio.MoxRadio)
 						{
 							bool v = serialPort.CtsHolding == false;
-							if (currentIndex == 0 || v == true)
+							if (moxReleaseDelay == 0 || v == true)
 							{
 								fradio.MoxRadio = v;
 							}
 							else
 							{
-								Thread.Sleep(currentIndex);
+								Thread.Sleep(moxReleaseDelay);
 								fradio.MoxRadio = v;
 							}
 						}
 						else
 						{
-							if (isSpotsVisible && serialPort.CtsHolding != fradio.MoxRadio)
+							if (moxActiveLevel && serialPort.CtsHolding != fradio.MoxRadio)
 							{
 								var v = serialPort.CtsHolding == true;
-								if (currentIndex == 0 || v == true)
+								if (moxReleaseDelay == 0 || v == true)
 								{
 									fradio.MoxRadio = v;
 								}
 								else
 								{
-									Thread.Sleep(currentIndex);
+									Thread.Sleep(moxReleaseDelay);
 									fradio.MoxRadio = v;
 								}
 							}

@@ -105,12 +105,12 @@ namespace FRStack
                     if (r != null)
                     {
                         // The timer is stopped during the connect so a second tick cannot start
-                        // another connect while clk runs.
+                        // another connect while ConnectRadio runs.
                         StopPollTimer();
                         if (smartLinkWan?.RadioChooser?.IsVisible == true) smartLinkWan.RadioChooser.Hide();
                         if (radiosWindow?.IsVisible == true) radiosWindow.Close();
 
-                        clk(r);
+                        ConnectRadio(r);
 
                         StartPollTimer();
 
@@ -305,32 +305,32 @@ namespace FRStack
                                 mainLog?.TraceEvent(TraceEventType.Warning, 500, "fradio.SliceList Count Changed !!");
                                 break;
                             }
-                            var cxt = fradio.SliceList[i];
+                            var slice = fradio.SliceList[i];
 
                             // Slices that are not ready, have no frequency, or have an index
                             // outside 0–7 are skipped. This keeps every array indexed by slice
                             // inside its eight entries.
-                            if (!cxt.IsReady ||
-                                cxt.Freq <= 0 ||
-                                cxt.Index < 0 || cxt.Index >= usedPannedoptimizers.Length)
+                            if (!slice.IsReady ||
+                                slice.Freq <= 0 ||
+                                slice.Index < 0 || slice.Index >= usedPannedoptimizers.Length)
                             {
                                 i--;
                                 continue;
                             }
 
-                            usedPannedoptimizers[cxt.Index] = true;
+                            usedPannedoptimizers[slice.Index] = true;
 
                             BandFreqModeTime wf = null;
                             // lock workingfreqs during update
                             lock (WorkingFreqsLock)
                             {
-                                var wfs = WorkingFreqs.Where(x => x.Index == cxt.Index).ToList();
+                                var wfs = WorkingFreqs.Where(x => x.Index == slice.Index).ToList();
                                 if (wfs.Count == 0)
                                 {
                                     GUIClient cl = null;
-                                    if (cxt.ClientHandle != 0)
+                                    if (slice.ClientHandle != 0)
                                     {
-                                        cl = fradio.FindGUIClientByClientHandle(cxt.ClientHandle);
+                                        cl = fradio.FindGUIClientByClientHandle(slice.ClientHandle);
                                     }
                                     // A new tracking entry is created only when the slice's client
                                     // has a station name, or when the firmware is older than
@@ -338,11 +338,11 @@ namespace FRStack
                                     if (cl != null && !string.IsNullOrEmpty(cl.Station) || fradio.Version < FirmwareRequiredVersion.RequiredVersion3)
                                     {
                                         wf = new BandFreqModeTime();
-                                        wf.CopySliceInfo(cxt);
+                                        wf.CopySliceInfo(slice);
                                         wf.LastUpdate = DateTime.Now;
-                                        wf.Index = cxt.Index;
-                                        wf.Letter = cxt.Letter;
-                                        wf.ClientHandle = cxt.ClientHandle;
+                                        wf.Index = slice.Index;
+                                        wf.Letter = slice.Letter;
+                                        wf.ClientHandle = slice.ClientHandle;
                                         wf.ClientID = cl?.ClientID ?? string.Empty;
                                         wf.ClientName = cl?.Station ?? string.Empty;
                                         WorkingFreqs.Add(wf);
@@ -356,16 +356,16 @@ namespace FRStack
 
 
                                     // If frequency is changed by other client, save info to MRU
-                                    bool cfrq = Math.Abs(cxt.Freq - wf.Frequency) > Settings.Default.MRUMatchDelta;
-                                    // ctmr is true after 15 seconds without an update and triggers
-                                    // the MRU save below. cfrq is true on a frequency move larger
+                                    bool freqMoved = Math.Abs(slice.Freq - wf.Frequency) > Settings.Default.MRUMatchDelta;
+                                    // mruTimedOut is true after 15 seconds without an update and triggers
+                                    // the MRU save below. freqMoved is true on a frequency move larger
                                     // than MRUMatchDelta and only restarts that 15-second wait.
-                                    bool ctmr = (DateTime.Now - wf.LastUpdate).TotalSeconds > 15;
+                                    bool mruTimedOut = (DateTime.Now - wf.LastUpdate).TotalSeconds > 15;
                                     if (bandEdgeSound != null && Settings.Default.BandEdge && BandEdgeMonitor.Instance.HoldOff == null)
                                     {
                                         // The band-edge sound is played only when the frequency
                                         // actually moved since the last tick.
-                                        if (wf.Frequency != cxt.Freq && BandEdgeMonitor.Instance.CrossesBandEdge(wf.Index, wf.Frequency, cxt.Freq))
+                                        if (wf.Frequency != slice.Freq && BandEdgeMonitor.Instance.CrossesBandEdge(wf.Index, wf.Frequency, slice.Freq))
                                         {
                                             bandEdgeSound.Play();
                                         }
@@ -379,47 +379,47 @@ namespace FRStack
                                         // transmitting.
                                         if (fradio.InterlockState == InterlockState.Transmitting)
                                         {
-                                            if (cxt.IsTransmitSlice)
+                                            if (slice.IsTransmitSlice)
                                             {
                                                 wf.ScanReset();
                                                 ScanSlice = null;
-                                                if (cxt.Mute) cxt.Mute = false;
+                                                if (slice.Mute) slice.Mute = false;
                                             }
                                         }
                                         else
                                         {
                                             if (wf.ScanBandStack != null)
-                                                ciz(wf, cxt, ref ctmr, ref cfrq);
+                                                ScanStep(wf, slice, ref mruTimedOut, ref freqMoved);
                                         }
                                     }
 
                                     // update stored info
-                                    wf.CopySliceInfo(cxt);
-                                    wf.Letter = cxt.Letter;
-                                    wf.ClientHandle = cxt.ClientHandle;
-                                    GUIClient cl2 = fradio.FindGUIClientByClientHandle(cxt.ClientHandle);
+                                    wf.CopySliceInfo(slice);
+                                    wf.Letter = slice.Letter;
+                                    wf.ClientHandle = slice.ClientHandle;
+                                    GUIClient cl2 = fradio.FindGUIClientByClientHandle(slice.ClientHandle);
                                     wf.ClientID = cl2?.ClientID ?? string.Empty;
                                     // An unresolved client is shown as "<unknown>". A newly
                                     // created entry uses an empty string instead.
                                     wf.ClientName = cl2?.Station ?? "<unknown>";
-                                    if (ctmr)
+                                    if (mruTimedOut)
                                     {
                                         // Save to MRU if needed
-                                        if (!wf.Scanning && !cxt.DiversityChild)
+                                        if (!wf.Scanning && !slice.DiversityChild)
                                             BandStackExtensions.UpdateMruFrequency(SharedModel.Instance.bandstacks.stacks, wf, Settings.Default.MaxBandFreq, Settings.Default.MRUMatchDelta);
                                         wf.LastUpdate = DateTime.Now;
                                     }
-                                    else if (cfrq)
+                                    else if (freqMoved)
                                     {
                                         wf.LastUpdate = DateTime.Now;
                                     }
-                                    updateSliceMeter(cxt, index);
-                                    if (cxt.IsTransmitSlice && (string.IsNullOrEmpty(fradio.BoundClientID) || fradio.BoundClientID == cl2?.ClientID))
+                                    updateSliceMeter(slice, index);
+                                    if (slice.IsTransmitSlice && (string.IsNullOrEmpty(fradio.BoundClientID) || fradio.BoundClientID == cl2?.ClientID))
                                     {
                                         // Bit 1 of ModeSetsDax turns DAX on for DIGU/DIGL, and bit
                                         // 2 turns it off for other modes. Only the transmit slice
                                         // of the bound client drives this.
-                                        if (cxt.DemodMode == "DIGU" || cxt.DemodMode == "DIGL")
+                                        if (slice.DemodMode == "DIGU" || slice.DemodMode == "DIGL")
                                         {
                                             if (!fradio.DAXOn && (Settings.Default.ModeSetsDax & 1) != 0) fradio.DAXOn = true;
                                         }
@@ -444,15 +444,15 @@ namespace FRStack
                             // BoundClientID is known to be non-empty at this point.
                             if (fradio.BoundClientID == wf?.ClientID)
                             {
-                                SteppIR.CheckSlice(cxt);
+                                SteppIR.CheckSlice(slice);
 
                             }
 
-                            RadioUdpSender.UpdateSlice(cxt);
+                            RadioUdpSender.UpdateSlice(slice);
 
                             if (mainLog?.Switch.Level.HasFlag(SourceLevels.Verbose) == true)
                             {
-                                mainLog.TraceEvent(TraceEventType.Verbose, 501, $"Processed Slice {cxt.Index}{cxt.Letter} {cxt.Freq}MHz");
+                                mainLog.TraceEvent(TraceEventType.Verbose, 501, $"Processed Slice {slice.Index}{slice.Letter} {slice.Freq}MHz");
                             }
 
                             i--;

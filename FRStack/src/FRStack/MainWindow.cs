@@ -78,7 +78,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             InvokeHelper.BeginInvokeIfNeeded
             (Dispatcher, new Action(delegate
             {
-                clp(a, null);
+                AddGuiClient(a, null);
             }
             ));
         }
@@ -134,11 +134,11 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 }
             }
 
-            ckp(global::StringTable.GetString(-648347144));
+            NotifyPropertyChanged(global::StringTable.GetString(-648347144));
         }
 
         /// <summary>
-        /// Unsubscribing and then calling ckp for the RX or TX equalizer lets bound views refresh
+        /// Unsubscribing and then calling NotifyPropertyChanged for the RX or TX equalizer lets bound views refresh
         /// after a detach as well.
         /// </summary>
         private void DetachEqualizer(Equalizer a)
@@ -149,12 +149,12 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                 if (a.EQ_select == EqualizerSelect.RX)
                 {
-                    ckp(global::StringTable.GetString(-648346638));
+                    NotifyPropertyChanged(global::StringTable.GetString(-648346638));
                 }
 
                 if (a.EQ_select == EqualizerSelect.TX)
                 {
-                    ckp(global::StringTable.GetString(-648346684));
+                    NotifyPropertyChanged(global::StringTable.GetString(-648346684));
                 }
             }
         }
@@ -167,12 +167,12 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                 if (a.EQ_select == EqualizerSelect.RX)
                 {
-                    ckp(global::StringTable.GetString(-648346638));
+                    NotifyPropertyChanged(global::StringTable.GetString(-648346638));
                 }
 
                 if (a.EQ_select == EqualizerSelect.TX)
                 {
-                    ckp(global::StringTable.GetString(-648346684));
+                    NotifyPropertyChanged(global::StringTable.GetString(-648346684));
                 }
             }
         }
@@ -185,12 +185,12 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             {
                 if (equalizer.EQ_select == EqualizerSelect.RX)
                 {
-                    ckp(global::StringTable.GetString(-648346638));
+                    NotifyPropertyChanged(global::StringTable.GetString(-648346638));
                 }
 
                 if (equalizer.EQ_select == EqualizerSelect.TX)
                 {
-                    ckp(global::StringTable.GetString(-648346684));
+                    NotifyPropertyChanged(global::StringTable.GetString(-648346684));
                 }
             }
         }
@@ -306,7 +306,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             state.Slice = a;
 
             state.Slice.SMeterDataReady2 -= OnSMeterDataReady;
-            state.Slice.PropertyChanged -= cjp;
+            state.Slice.PropertyChanged -= OnSliceSyncPropertyChanged;
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(state.ApplySlice));
         }
@@ -322,11 +322,11 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 a.Panadapter.GetRFGainInfo();
             }
 
-            cjm();
+            RebuildSliceMatrix();
 
-            a.PropertyChanged += cjp;
+            a.PropertyChanged += OnSliceSyncPropertyChanged;
 
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(crp));
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(ClearActiveSlice));
         }
 
         /// <summary>
@@ -586,10 +586,10 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                     DeinitSpots();
 
-                    fradio.TxBandSettingsAdded -= clo;
-                    fradio.TxBandSettingsRemoved -= cln;
-                    fradio.PanadapterAdded -= clm;
-                    fradio.PanadapterRemoved -= cll;
+                    fradio.TxBandSettingsAdded -= OnTxBandSettingsAdded;
+                    fradio.TxBandSettingsRemoved -= OnTxBandSettingsRemoved;
+                    fradio.PanadapterAdded -= OnPanadapterAdded;
+                    fradio.PanadapterRemoved -= OnPanadapterRemoved;
                     fradio.GUIClientUpdated -= OnGuiClientUpdated;
                     fradio.GUIClientAdded -= OnGuiClientAdded;
                     fradio.GUIClientRemoved -= OnGuiClientRemoved;
@@ -653,7 +653,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 mainLog.TraceEvent(TraceEventType.Information, 501, global::StringTable.GetString(-648347415) + Title);
                 
             SteppIR.CloseSIR();
-            ckp(global::StringTable.GetString(-648347144));
+            NotifyPropertyChanged(global::StringTable.GetString(-648347144));
         }
 
         private void OnAutoConnectMenuOpened(object sender, RoutedEventArgs e)

@@ -31,7 +31,7 @@ namespace FRStack
         public static readonly DependencyProperty controlClientNameProp =
             DependencyProperty.Register(StringTable.GetString(-648319871), typeof(string), typeof(MainWindow));
 
-        public static readonly DependencyProperty fradioON_6567Property =
+        public static readonly DependencyProperty fradioONProperty =
             DependencyProperty.Register(StringTable.GetString(-648317599), typeof(bool), typeof(MainWindow));
         public static readonly DependencyProperty fradioON_67Property =
             DependencyProperty.Register(StringTable.GetString(-648317683), typeof(bool), typeof(MainWindow));
@@ -52,12 +52,12 @@ namespace FRStack
         private bool isShrunk;
         private System.Windows.Size? lastSize = null;
         private DispatcherTimer refreshTimer;
-        private DateTime[] tickTimestamps =
+        private DateTime[] sliceHoldStart =
         {
             DateTime.Now, DateTime.Now, DateTime.Now, DateTime.Now,
             DateTime.Now, DateTime.Now, DateTime.Now, DateTime.Now
         };
-        private double[] meterSamples = new double[8];
+        private double[] sliceFreqs = new double[8];
 
         public ConcurrentDictionary<int, float> SliceMeter;
 
@@ -66,18 +66,18 @@ namespace FRStack
         private Grid[] meterGrids;
         private Slider[] meterSliders;
 
-        private bool isPortOpen;
-        private bool isInitialized;
+        private bool meterLevelMute;
+        private bool meterLevelMuteDax;
         private SerialPort serialPort;
-        private bool isRadioConnected;
-        private bool isSliceActive;
-        private bool isSpotsVisible;
-        private int currentIndex;
+        private bool moxToggleMode;
+        private bool moxUsesCts;
+        private bool moxActiveLevel;
+        private int moxReleaseDelay;
 
-        private SortedObservableCollection<string> bandNames;
+        private SortedObservableCollection<string> txpList;
         private SortedObservableCollection<string> micPList;
-        private SortedObservableCollection<string> antennaNames;
-        private string bandStatusText = string.Empty;
+        private SortedObservableCollection<string> globalPList;
+        private string launchedGlobalProfile = string.Empty;
         private SortedObservableCollection<Memory> memories;
         private BandFreqModeTime currentBandFreqModeTime;
 
