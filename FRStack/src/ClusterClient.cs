@@ -15,7 +15,7 @@ public sealed class ClusterClient
     private TcpClient[] _clients;
     private SpotsTelnetConfig _settings;
     private SpotStore _spotStore;
-    System.Collections.Generic.Dictionary<string, Spot2> _spots = new System.Collections.Generic.Dictionary<string, Spot2>();
+    System.Collections.Generic.Dictionary<string, ClusterSpot> _spots = new System.Collections.Generic.Dictionary<string, ClusterSpot>();
     private Byte _clientsEnabled=0;
     private int _keepAliveRun;  // the run number of the keep-alive loop that may go on
 
@@ -142,9 +142,9 @@ public sealed class ClusterClient
     /// Drops spots older than 30 minutes, then returns everything left and empties the store, so
     /// each spot is returned only once.
     /// </summary>
-    public Spot2[] FlushSpots()
+    public ClusterSpot[] FlushSpots()
     {
-        Spot2[] spots = null;
+        ClusterSpot[] spots = null;
         DateTime maxSpotTime = DateTime.UtcNow.AddMinutes(-30);
 
         lock (_spots)
@@ -152,7 +152,7 @@ public sealed class ClusterClient
             string[] keys = _spots.Keys.ToArray();
             foreach (string key in keys)
             {
-                Spot2 data = _spots[key];
+                ClusterSpot data = _spots[key];
                 if (data.GetTimestamp() < maxSpotTime)
                 {
                     _spots.Remove(key);
@@ -170,19 +170,19 @@ public sealed class ClusterClient
     /// included, are returned and removed. Spots outside the range stay for another panadapter or a
     /// later call. For example, with pruneMin = 10, a spot received 11 minutes ago is discarded.
     /// </summary>
-    public Spot2[] TakeSpotsInRange(double freqMin, double freqMax)
+    public ClusterSpot[] TakeSpotsInRange(double freqMin, double freqMax)
     {
-        Spot2[] spots = null;
+        ClusterSpot[] spots = null;
 
         DateTime maxSpotTime = DateTime.UtcNow.AddMinutes(-_settings.pruneMin);
 
         lock (_spots)
         {
             string[] keys = _spots.Keys.ToArray();
-            List<Spot2> datas = new List<Spot2>();
+            List<ClusterSpot> datas = new List<ClusterSpot>();
             foreach (string key in keys)
             {
-                Spot2 data = _spots[key];
+                ClusterSpot data = _spots[key];
                 if (data.GetTimestamp() < maxSpotTime)
                 {
                     _spots.Remove(key);
@@ -263,7 +263,7 @@ public sealed class ClusterClient
 
     public static void PublishSpots(Radio radio)
     {
-        Spot2[] datas;
+        ClusterSpot[] datas;
 
         if (GetInstance().GetConnections() == null || radio == null || !radio.Connected)
             return;
@@ -284,7 +284,7 @@ public sealed class ClusterClient
             if (datas == null || datas.Length == 0)
                 continue;
 
-            foreach (Spot2 spot in datas)
+            foreach (ClusterSpot spot in datas)
             {
                 bool bSpotExist = false;
                 // The radio-side key is the upper-case callsign, "_", and the frequency, compared
@@ -930,7 +930,7 @@ public sealed class ClusterClient
     }
 
     // Permet de mettre a jour ou ajouter un spot dans la liste des spots recus
-    private void ManageSpotReceived(Spot2 data)
+    private void ManageSpotReceived(ClusterSpot data)
     {
         lock (_spots)
         {
@@ -971,7 +971,7 @@ public sealed class ClusterClient
 
             if (match.Success)
             {
-                Spot2 spotData = new Spot2(match.Groups[1].Value, match.Groups[3].Value, match.Groups[2].Value, match.Groups[4].Value, match.Groups[6].Value);
+                ClusterSpot spotData = new ClusterSpot(match.Groups[1].Value, match.Groups[3].Value, match.Groups[2].Value, match.Groups[4].Value, match.Groups[6].Value);
 
                 // A spot is stored only if it passes both filters. Each filter applies only when
                 // its exclude setting is on.
@@ -1009,7 +1009,7 @@ public sealed class ClusterClient
 
             if (match.Groups.Count == 6)
             {
-                Spot2 spotData = new Spot2(match.Groups[5].Value, match.Groups[2].Value, match.Groups[1].Value, match.Groups[4].Value, match.Groups[3].Value, null);
+                ClusterSpot spotData = new ClusterSpot(match.Groups[5].Value, match.Groups[2].Value, match.Groups[1].Value, match.Groups[4].Value, match.Groups[3].Value, null);
 
                 if (!_settings.excludeDigital
                         || !spotData.GetIsDigital())
@@ -1047,7 +1047,7 @@ public sealed class ClusterClient
                     string comment = match.Groups[4].Value;
                     string time = DateTime.UtcNow.ToString("HHmm") + match.Groups[3].Value;
 
-                    Spot2 spotData = new Spot2(spotter, call, freq, comment, time, null);
+                    ClusterSpot spotData = new ClusterSpot(spotter, call, freq, comment, time, null);
 
                     if (!_settings.excludeDigital
                         || !spotData.GetIsDigital())

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using Flex.Util;
 
-public sealed class Spot2
+public sealed class ClusterSpot
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string                  spotter             = default;
@@ -29,7 +29,7 @@ public sealed class Spot2
     /// The frequency arrives in kHz and is stored in MHz, so "14074.0" becomes 14.074. If parsing
     /// fails, the frequency stays 0 and the mode is looked up at 0.
     /// </summary>
-    public Spot2(string spotterName, string spotCallsign, string spotFrequency, string spotComment, string spotSource)
+    public ClusterSpot(string spotterName, string spotCallsign, string spotFrequency, string spotComment, string spotSource)
     {
         SetSpotter(spotterName);
         SetCallsign(spotCallsign);
@@ -60,7 +60,7 @@ public sealed class Spot2
         {
         }
     }
-    public Spot2(string spotterName, string spotCallsign, string spotFrequency, string spotComment, string spotTime, string spotSource)
+    public ClusterSpot(string spotterName, string spotCallsign, string spotFrequency, string spotComment, string spotTime, string spotSource)
     {
         SetSpotter(spotterName);
         SetCallsign(spotCallsign);
