@@ -25,10 +25,10 @@ namespace FRStack.Model
 			// example, entry 0 ends at 0.135699 and entry 1 starts at 0.1357. An inserted or
 			// resized band must keep this 1 Hz step on both sides, or a frequency could fall
 			// between two bands or inside two of them.
-			BandDefinition[] array = new BandDefinition[48];
+			BandDefinition[] bands = new BandDefinition[48];
 			// The array index and SortOrder are equal for every entry. Keep the two in step when
 			// inserting a band, because either one may be used to order the table.
-			array[0] = new BandDefinition
+			bands[0] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340176),
 				SortOrder = 0,
@@ -45,7 +45,7 @@ namespace FRStack.Model
 			};
 			// The interior edges of a band are inclusive. A frequency of exactly 0.1378 belongs to
 			// this entry, and 0.137801 belongs to the next one.
-			array[1] = new BandDefinition
+			bands[1] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648343938),
 				SortOrder = 1,
@@ -60,7 +60,7 @@ namespace FRStack.Model
 					Frequency = 0.1378
 				}
 			};
-			array[2] = new BandDefinition
+			bands[2] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340187),
 				SortOrder = 2,
@@ -75,7 +75,7 @@ namespace FRStack.Model
 					Frequency = 0.299999
 				}
 			};
-			array[3] = new BandDefinition
+			bands[3] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340262),
 				SortOrder = 3,
@@ -90,7 +90,7 @@ namespace FRStack.Model
 					Frequency = 0.471999
 				}
 			};
-			array[4] = new BandDefinition
+			bands[4] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340273),
 				SortOrder = 4,
@@ -105,7 +105,7 @@ namespace FRStack.Model
 					Frequency = 0.479
 				}
 			};
-			array[5] = new BandDefinition
+			bands[5] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340284),
 				SortOrder = 5,
@@ -123,7 +123,7 @@ namespace FRStack.Model
 			// Entries whose edges carry labels are the bands with named limits. The entries
 			// between them, which have empty edge names, only fill the space up to the next
 			// labelled band.
-			array[6] = new BandDefinition
+			bands[6] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340231),
 				SortOrder = 6,
@@ -138,7 +138,7 @@ namespace FRStack.Model
 					Frequency = 1.604999
 				}
 			};
-			array[7] = new BandDefinition
+			bands[7] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340335),
 				SortOrder = 7,
@@ -155,7 +155,7 @@ namespace FRStack.Model
 			};
 			// Here the labelled band's upper edge is a round 2.0. The filler band after it
 			// therefore starts at 2.000001, not at 2.0.
-			array[8] = new BandDefinition
+			bands[8] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340346),
 				SortOrder = 8,
@@ -172,7 +172,7 @@ namespace FRStack.Model
 			};
 			// Filler bands end one 1 Hz step below the next band's round lower edge. Here that
 			// gives 2.999999, so that 3.0 belongs only to entry 10.
-			array[9] = new BandDefinition
+			bands[9] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340391),
 				SortOrder = 9,
@@ -187,7 +187,7 @@ namespace FRStack.Model
 					Frequency = 2.999999
 				}
 			};
-			array[10] = new BandDefinition
+			bands[10] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340402),
 				SortOrder = 10,
@@ -202,7 +202,7 @@ namespace FRStack.Model
 					Frequency = 3.499999
 				}
 			};
-			array[11] = new BandDefinition
+			bands[11] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340413),
 				SortOrder = 11,
@@ -217,7 +217,7 @@ namespace FRStack.Model
 					Frequency = 4.0
 				}
 			};
-			array[12] = new BandDefinition
+			bands[12] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340456),
 				SortOrder = 12,
@@ -232,7 +232,7 @@ namespace FRStack.Model
 					Frequency = 5.329999
 				}
 			};
-			array[13] = new BandDefinition
+			bands[13] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340467),
 				SortOrder = 13,
@@ -247,7 +247,7 @@ namespace FRStack.Model
 					Frequency = 5.405
 				}
 			};
-			array[14] = new BandDefinition
+			bands[14] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648340446),
 				SortOrder = 14,
@@ -262,7 +262,7 @@ namespace FRStack.Model
 					Frequency = 6.999999
 				}
 			};
-			array[15] = new BandDefinition
+			bands[15] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338473),
 				SortOrder = 15,
@@ -277,7 +277,7 @@ namespace FRStack.Model
 					Frequency = 7.3
 				}
 			};
-			array[16] = new BandDefinition
+			bands[16] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338452),
 				SortOrder = 16,
@@ -292,7 +292,7 @@ namespace FRStack.Model
 					Frequency = 10.099999
 				}
 			};
-			array[17] = new BandDefinition
+			bands[17] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338463),
 				SortOrder = 17,
@@ -307,7 +307,7 @@ namespace FRStack.Model
 					Frequency = 10.15
 				}
 			};
-			array[18] = new BandDefinition
+			bands[18] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338506),
 				SortOrder = 18,
@@ -322,7 +322,7 @@ namespace FRStack.Model
 					Frequency = 13.999999
 				}
 			};
-			array[19] = new BandDefinition
+			bands[19] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338517),
 				SortOrder = 19,
@@ -337,7 +337,7 @@ namespace FRStack.Model
 					Frequency = 14.35
 				}
 			};
-			array[20] = new BandDefinition
+			bands[20] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338624),
 				SortOrder = 20,
@@ -352,7 +352,7 @@ namespace FRStack.Model
 					Frequency = 18.067999
 				}
 			};
-			array[21] = new BandDefinition
+			bands[21] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338571),
 				SortOrder = 21,
@@ -367,7 +367,7 @@ namespace FRStack.Model
 					Frequency = 18.168
 				}
 			};
-			array[22] = new BandDefinition
+			bands[22] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338678),
 				SortOrder = 22,
@@ -382,7 +382,7 @@ namespace FRStack.Model
 					Frequency = 20.999999
 				}
 			};
-			array[23] = new BandDefinition
+			bands[23] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338625),
 				SortOrder = 23,
@@ -397,7 +397,7 @@ namespace FRStack.Model
 					Frequency = 21.45
 				}
 			};
-			array[24] = new BandDefinition
+			bands[24] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338732),
 				SortOrder = 24,
@@ -412,7 +412,7 @@ namespace FRStack.Model
 					Frequency = 24.889999
 				}
 			};
-			array[25] = new BandDefinition
+			bands[25] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338743),
 				SortOrder = 25,
@@ -427,7 +427,7 @@ namespace FRStack.Model
 					Frequency = 24.99
 				}
 			};
-			array[26] = new BandDefinition
+			bands[26] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338786),
 				SortOrder = 26,
@@ -442,7 +442,7 @@ namespace FRStack.Model
 					Frequency = 27.999999
 				}
 			};
-			array[27] = new BandDefinition
+			bands[27] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338797),
 				SortOrder = 27,
@@ -457,7 +457,7 @@ namespace FRStack.Model
 					Frequency = 29.7
 				}
 			};
-			array[28] = new BandDefinition
+			bands[28] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338776),
 				SortOrder = 28,
@@ -472,7 +472,7 @@ namespace FRStack.Model
 					Frequency = 29.999999
 				}
 			};
-			array[29] = new BandDefinition
+			bands[29] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338852),
 				SortOrder = 29,
@@ -487,7 +487,7 @@ namespace FRStack.Model
 					Frequency = 49.999999
 				}
 			};
-			array[30] = new BandDefinition
+			bands[30] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338864),
 				SortOrder = 30,
@@ -502,7 +502,7 @@ namespace FRStack.Model
 					Frequency = 54.0
 				}
 			};
-			array[31] = new BandDefinition
+			bands[31] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338841),
 				SortOrder = 31,
@@ -517,7 +517,7 @@ namespace FRStack.Model
 					Frequency = 87.999999
 				}
 			};
-			array[32] = new BandDefinition
+			bands[32] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338917),
 				SortOrder = 32,
@@ -532,7 +532,7 @@ namespace FRStack.Model
 					Frequency = 108.0
 				}
 			};
-			array[33] = new BandDefinition
+			bands[33] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338893),
 				SortOrder = 33,
@@ -547,7 +547,7 @@ namespace FRStack.Model
 					Frequency = 143.999999
 				}
 			};
-			array[34] = new BandDefinition
+			bands[34] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338905),
 				SortOrder = 34,
@@ -562,7 +562,7 @@ namespace FRStack.Model
 					Frequency = 148.0
 				}
 			};
-			array[35] = new BandDefinition
+			bands[35] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338946),
 				SortOrder = 35,
@@ -577,7 +577,7 @@ namespace FRStack.Model
 					Frequency = 221.999999
 				}
 			};
-			array[36] = new BandDefinition
+			bands[36] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648338958),
 				SortOrder = 36,
@@ -592,7 +592,7 @@ namespace FRStack.Model
 					Frequency = 225.0
 				}
 			};
-			array[37] = new BandDefinition
+			bands[37] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339070),
 				SortOrder = 37,
@@ -607,7 +607,7 @@ namespace FRStack.Model
 					Frequency = 299.999999
 				}
 			};
-			array[38] = new BandDefinition
+			bands[38] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339018),
 				SortOrder = 38,
@@ -622,7 +622,7 @@ namespace FRStack.Model
 					Frequency = 419.999999
 				}
 			};
-			array[39] = new BandDefinition
+			bands[39] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339030),
 				SortOrder = 39,
@@ -637,7 +637,7 @@ namespace FRStack.Model
 					Frequency = 450.0
 				}
 			};
-			array[40] = new BandDefinition
+			bands[40] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339076),
 				SortOrder = 40,
@@ -652,7 +652,7 @@ namespace FRStack.Model
 					Frequency = 901.999999
 				}
 			};
-			array[41] = new BandDefinition
+			bands[41] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339088),
 				SortOrder = 41,
@@ -667,7 +667,7 @@ namespace FRStack.Model
 					Frequency = 928.0
 				}
 			};
-			array[42] = new BandDefinition
+			bands[42] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339198),
 				SortOrder = 42,
@@ -682,7 +682,7 @@ namespace FRStack.Model
 					Frequency = 1239.999999
 				}
 			};
-			array[43] = new BandDefinition
+			bands[43] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339146),
 				SortOrder = 43,
@@ -697,7 +697,7 @@ namespace FRStack.Model
 					Frequency = 1300.0
 				}
 			};
-			array[44] = new BandDefinition
+			bands[44] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339256),
 				SortOrder = 44,
@@ -712,7 +712,7 @@ namespace FRStack.Model
 					Frequency = 2999.999999
 				}
 			};
-			array[45] = new BandDefinition
+			bands[45] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339204),
 				SortOrder = 45,
@@ -727,7 +727,7 @@ namespace FRStack.Model
 					Frequency = 29999.999999
 				}
 			};
-			array[46] = new BandDefinition
+			bands[46] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339215),
 				SortOrder = 46,
@@ -744,7 +744,7 @@ namespace FRStack.Model
 			};
 			// This is the last entry. Its upper edge of 3E+06 is the top of the whole table, and
 			// no band follows it. A frequency above this value matches no entry.
-			array[47] = new BandDefinition
+			bands[47] = new BandDefinition
 			{
 				Name = StringTable.GetString(-648339226),
 				SortOrder = 47,
@@ -761,7 +761,7 @@ namespace FRStack.Model
 			};
 			// The table is assigned through the property rather than straight to the field. Any
 			// logic later added to the setter will then also apply to this initial table.
-			US_Bands = array;
+			US_Bands = bands;
 		}
 
 		/// <summary>
