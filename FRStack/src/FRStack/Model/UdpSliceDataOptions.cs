@@ -21,25 +21,25 @@ namespace FRStack.Model
         {
             // The list must exist before the Add calls, which go through the property.
             Options = new List<string>();
-			Options.Add(global::StringTable.GetString(-648336549));
-			Options.Add(global::StringTable.GetString(-648329974));
-			Options.Add(global::StringTable.GetString(-648327668));
-			Options.Add(global::StringTable.GetString(-648327716));
-			Options.Add(global::StringTable.GetString(-648327744));
-			Options.Add(global::StringTable.GetString(-648327708));
-			Options.Add(global::StringTable.GetString(-648327800));
-			Options.Add(global::StringTable.GetString(-648327764));
-			Options.Add(global::StringTable.GetString(-648327856));
-			Options.Add(global::StringTable.GetString(-648321371));
-			Options.Add(global::StringTable.GetString(-648318070));
-			Options.Add(global::StringTable.GetString(-648321443));
-			Options.Add(global::StringTable.GetString(-648336559));
-			Options.Add(global::StringTable.GetString(-648336567));
-			Options.Add(global::StringTable.GetString(-648336576));
-			Options.Add(global::StringTable.GetString(-648336520));
-			Options.Add(global::StringTable.GetString(-648336528));
-			Options.Add(global::StringTable.GetString(-648316593));
-			Options.Add(global::StringTable.GetString(-648336536));
+			Options.Add(StringTable.GetString(-648336549));
+			Options.Add(StringTable.GetString(-648329974));
+			Options.Add(StringTable.GetString(-648327668));
+			Options.Add(StringTable.GetString(-648327716));
+			Options.Add(StringTable.GetString(-648327744));
+			Options.Add(StringTable.GetString(-648327708));
+			Options.Add(StringTable.GetString(-648327800));
+			Options.Add(StringTable.GetString(-648327764));
+			Options.Add(StringTable.GetString(-648327856));
+			Options.Add(StringTable.GetString(-648321371));
+			Options.Add(StringTable.GetString(-648318070));
+			Options.Add(StringTable.GetString(-648321443));
+			Options.Add(StringTable.GetString(-648336559));
+			Options.Add(StringTable.GetString(-648336567));
+			Options.Add(StringTable.GetString(-648336576));
+			Options.Add(StringTable.GetString(-648336520));
+			Options.Add(StringTable.GetString(-648336528));
+			Options.Add(StringTable.GetString(-648316593));
+			Options.Add(StringTable.GetString(-648336536));
         }
 
         public static List<string> Options

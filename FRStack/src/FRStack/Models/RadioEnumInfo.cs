@@ -8,9 +8,9 @@ namespace FRStack.Models
     {
         private Radio fradio;
 
-        public RadioEnumInfo(Radio rr)
+        public RadioEnumInfo(Radio radio)
         {
-            fradio = rr;
+            fradio = radio;
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace FRStack.Models
         /// <summary>
         /// Fixed choices that do not depend on the radio; a new array is built on each read.
         /// </summary>
-        public string[] TXANTLIST => new string[] { global::StringTable.GetString(-648327480), global::StringTable.GetString(-648327427), global::StringTable.GetString(-648327449), global::StringTable.GetString(-648327524) };
+        public string[] TXANTLIST => new string[] { StringTable.GetString(-648327480), StringTable.GetString(-648327427), StringTable.GetString(-648327449), StringTable.GetString(-648327524) };
         public string[] MICINPUTLIST => fradio?.MicInputList.ToArray();
         public string[] MICPROFILELIST => fradio?.ProfileMICList.ToArray();
         public string[] GLOBALPROFILELIST => fradio?.ProfileGlobalList.ToArray();

@@ -7,9 +7,9 @@ namespace FRStack.Models
     {
         private Radio fradio;
 
-        public RadioInfo(Radio rr)
+        public RadioInfo(Radio radio)
         {
-            fradio = rr;
+            fradio = radio;
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace FRStack.Models
         public string TRANSMITSLICE => fradio?.TransmitSlice?.Letter;
         public int? SLICESREMAINING => fradio?.SlicesRemaining;
         public int? PANADAPTERSREMAINING => fradio?.PanadaptersRemaining;
-        public string[] CLIENTS => fradio?.GuiClients.Select(a => a.Station).ToArray();
+        public string[] CLIENTS => fradio?.GuiClients.Select(client => client.Station).ToArray();
         public int? RFPOWER => fradio?.RFPower;
         public int? TUNEPOWER => fradio?.TunePower;
         public string MICINPUT => fradio?.MicInput;

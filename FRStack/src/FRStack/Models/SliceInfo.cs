@@ -6,9 +6,9 @@ namespace FRStack.Models
     {
         private Slice fslice;
 
-        public SliceInfo(Slice ss)
+        public SliceInfo(Slice slice)
         {
-            fslice = ss;
+            fslice = slice;
         }
 
         /// <summary>
