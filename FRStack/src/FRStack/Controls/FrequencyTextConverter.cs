@@ -66,7 +66,7 @@ namespace FRStack.Controls
             if (!v.Contains(decimalSeparator))
             {
                 // Value likely contains no decimal
-                if (!double.TryParse(v, out double ant))
+                if (!double.TryParse(v, out double frequency))
                 {
                     // Text that is not a number yields 0.
                     return 0;
@@ -77,30 +77,30 @@ namespace FRStack.Controls
                     // as kHz ("14074" is 14.074).
                     if (v.Length < 4)
                     {
-                        return ant; // We have less than GHz so assume MHz
+                        return frequency; // We have less than GHz so assume MHz
                     }
                     else
                     {
-                        return ant * 0.001; // We have KHz so we  have to convert to MHz
+                        return frequency * 0.001; // We have KHz so we  have to convert to MHz
                     }
                 }
             }
             else // Must contain at least one decimal
             {
-                int num = 0;
+                int separatorCount = 0;
                 for (int i = 0; i < v.Length; i++)
                 {
                     if (v[i] == decimalSeparator)
                     {
-                        num++;
+                        separatorCount++;
                     }
                 };
                 // A single dot means the text is already in MHz, as in "14.074".
-                if (num <= 1)
+                if (separatorCount <= 1)
                 {
-                    if (StringHelper.TryParseDouble(v, out double ant))
+                    if (StringHelper.TryParseDouble(v, out double frequency))
                     {
-                        return ant;
+                        return frequency;
                     }
                     else
                     {
