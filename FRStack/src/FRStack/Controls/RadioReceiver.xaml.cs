@@ -178,8 +178,7 @@ namespace FRStack.Controls
             if (DataContext == null) return;
             RadioFilterViewModel r = DataContext as RadioFilterViewModel;
 
-            string settingChecked = chk.Name;
-            switch (settingChecked)
+            switch (chk.Name)
             {
                 case nameof(OffsetPlusCheck):
                     OffsetPlusCheck.IsChecked = true;
@@ -311,7 +310,7 @@ namespace FRStack.Controls
 
             // True when the vertical movement dominates. In the mid zone this changes the width
             // symmetrically instead of shifting the passband.
-            bool isMoreHorizontal = Math.Abs(totalDeltaY) > Math.Abs(totalDeltax);
+            bool isMoreVertical = Math.Abs(totalDeltaY) > Math.Abs(totalDeltax);
 
             switch (_dragMode)
             {
@@ -329,7 +328,7 @@ namespace FRStack.Controls
                     newFilterLow += (int)(totalDeltax * step);
                     break;
                 case DragMode.AdjustFilterMid:
-                    if (isMoreHorizontal)
+                    if (isMoreVertical)
                     {
                         // Dragging down 2 pixels at 10 Hz per pixel raises the low edge by 20 and
                         // lowers the high edge by 20, narrowing the filter by 40 Hz.
@@ -661,8 +660,7 @@ namespace FRStack.Controls
         // Handles binding side-effects for FMTXOffsetDirection
         private void UpdateFMTXOffsetDirection(FMTXOffsetDirection offsetDirection)
         {
-            FMTXOffsetDirection sw = offsetDirection;
-            switch (sw)
+            switch (offsetDirection)
             {
                 case FMTXOffsetDirection.Up:
                     OffsetPlusCheck.IsChecked = true;
