@@ -39,9 +39,9 @@ namespace FRStack.Model
         public ProgramLaunch()
         {}
 
-        public ProgramLaunch( ProgramLaunch v )
+        public ProgramLaunch( ProgramLaunch source )
         {
-            CopyFrom( v );
+            CopyFrom( source );
         }
 
         [XmlIgnore]
@@ -217,16 +217,16 @@ namespace FRStack.Model
         /// Filename or Arguments. Flags and Show are always copied. The tracked process is never
         /// copied.
         /// </summary>
-        public ProgramLaunch CopyFrom( ProgramLaunch v )
+        public ProgramLaunch CopyFrom( ProgramLaunch source )
         {
-            if( !string.IsNullOrEmpty( v.Name ) ) Name = v.Name;
-            if( !string.IsNullOrEmpty( v.GlobalProfile ) ) GlobalProfile = v.GlobalProfile;
-            Show = v.Show;
-            IsMenu = v.IsMenu;
-            CloseOnProfileChange = v.CloseOnProfileChange;
-            IsRunningCheck = v.IsRunningCheck;
-            if( !string.IsNullOrEmpty( v.Filename ) ) Filename = v.Filename;
-            if( !string.IsNullOrEmpty( v.Arguments ) ) Arguments = v.Arguments;
+            if( !string.IsNullOrEmpty( source.Name ) ) Name = source.Name;
+            if( !string.IsNullOrEmpty( source.GlobalProfile ) ) GlobalProfile = source.GlobalProfile;
+            Show = source.Show;
+            IsMenu = source.IsMenu;
+            CloseOnProfileChange = source.CloseOnProfileChange;
+            IsRunningCheck = source.IsRunningCheck;
+            if( !string.IsNullOrEmpty( source.Filename ) ) Filename = source.Filename;
+            if( !string.IsNullOrEmpty( source.Arguments ) ) Arguments = source.Arguments;
             return this;
         }
 
