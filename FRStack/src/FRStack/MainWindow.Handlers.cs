@@ -26,18 +26,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		{
 			lock (Owner.sliceLock)
 			{
-				bool num = !Owner.ClientRadioSliceSync;
-				if (num)
+				if (!Owner.ClientRadioSliceSync)
 				{
 					return;
 				}
 				// Once a controlling client is recorded, changes from slices owned by any other
 				// client are ignored. Zero means no client has control yet.
-				bool flag = Owner.controlClientHandle != 0;
-				if (flag)
+				if (Owner.controlClientHandle != 0)
 				{
-					uint controlClientHandle = Owner.controlClientHandle;
-					if (controlClientHandle != Slice.ClientHandle)
+					if (Owner.controlClientHandle != Slice.ClientHandle)
 					{
 						return;
 					}
@@ -45,41 +42,35 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 				// Only slices A and B are paired. The letter maps to a row, with 'A' giving 0 and
 				// 'B' giving 1. Any later letter returns here. Slice.Letter must be non-empty.
 				char letter = Slice.Letter[0];
-				bool flag2 = letter > 'B';
-				if (flag2)
+				if (letter > 'B')
 				{
 					return;
 				}
-				int num2 = (int)(letter - 65);
+				int row = letter - 'A';
 				// Both columns of the row must be filled, otherwise there is no partner to update.
-				bool flag3 = Owner.sliceMatrix[num2, 0] == null || Owner.sliceMatrix[num2, 1] == null;
-				if (flag3)
+				if (Owner.sliceMatrix[row, 0] == null || Owner.sliceMatrix[row, 1] == null)
 				{
 					return;
 				}
 				Slice slice = null;
-				Slice slice2 = Owner.sliceMatrix[num2, 0];
+				Slice first = Owner.sliceMatrix[row, 0];
 				// The partner is whichever column does not hold the changed slice. If both columns
 				// hold the same slice, slice stays null and nothing is copied.
-				bool flag4 = (object)slice2 != Slice;
-				if (flag4)
+				if ((object)first != Slice)
 				{
-					slice = slice2;
+					slice = first;
 				}
 				else
 				{
-					Slice slice3 = Owner.sliceMatrix[num2, 1];
-					bool flag5 = (object)slice3 != Slice;
-					if (flag5)
+					Slice second = Owner.sliceMatrix[row, 1];
+					if ((object)second != Slice)
 					{
-						slice = slice3;
+						slice = second;
 					}
 				}
-				bool flag6 = (object)slice == null;
-				if (!flag6)
+				if ((object)slice != null)
 				{
-					bool flag7 = PropertyArgs.PropertyName == "DemodMode";
-					if (flag7)
+					if (PropertyArgs.PropertyName == "DemodMode")
 					{
 						// Each handled property claims control for this slice's client and stamps
 						// the sync time before writing to the partner.
@@ -88,55 +79,47 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 						slice.DemodMode = Convert.ToString(Value);
 						// After a mode change the filter is copied too, because changing mode on
 						// the partner may leave it with its own filter edges.
-						bool flag8 = Slice.FilterLow != slice.FilterLow || Slice.FilterHigh != slice.FilterHigh;
-						if (flag8)
+						if (Slice.FilterLow != slice.FilterLow || Slice.FilterHigh != slice.FilterHigh)
 						{
 							slice.UpdateFilter(Slice.FilterLow, Slice.FilterHigh);
 						}
 						return;
 					}
-					bool flag9 = PropertyArgs.PropertyName == "FilterLow";
-					if (flag9)
+					if (PropertyArgs.PropertyName == "FilterLow")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
-						int num3 = Convert.ToInt32(Value);
-						bool flag10 = slice.FilterLow != num3;
-						if (flag10)
+						int filterLow = Convert.ToInt32(Value);
+						if (slice.FilterLow != filterLow)
 						{
 							// UpdateFilter takes both edges, so the unchanged edge is taken from
 							// the source slice.
-							slice.UpdateFilter(num3, Slice.FilterHigh);
+							slice.UpdateFilter(filterLow, Slice.FilterHigh);
 						}
 						return;
 					}
-					bool flag11 = PropertyArgs.PropertyName == "FilterHigh";
-					if (flag11)
+					if (PropertyArgs.PropertyName == "FilterHigh")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
-						int num4 = Convert.ToInt32(Value);
-						bool flag12 = slice.FilterHigh != num4;
-						if (flag12)
+						int filterHigh = Convert.ToInt32(Value);
+						if (slice.FilterHigh != filterHigh)
 						{
-							slice.UpdateFilter(Slice.FilterLow, num4);
+							slice.UpdateFilter(Slice.FilterLow, filterHigh);
 						}
 						return;
 					}
-					bool flag13 = PropertyArgs.PropertyName == StringTable.GetString(-648319260);
-					if (flag13)
+					if (PropertyArgs.PropertyName == StringTable.GetString(-648319260))
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						// Mode and filter are aligned before the frequency is set, so the partner
 						// tunes with matching settings.
-						bool flag14 = Slice.DemodMode != slice.DemodMode;
-						if (flag14)
+						if (Slice.DemodMode != slice.DemodMode)
 						{
 							slice.DemodMode = Slice.DemodMode;
 						}
-						bool flag15 = Slice.FilterLow != slice.FilterLow || Slice.FilterHigh != slice.FilterHigh;
-						if (flag15)
+						if (Slice.FilterLow != slice.FilterLow || Slice.FilterHigh != slice.FilterHigh)
 						{
 							slice.UpdateFilter(Slice.FilterLow, Slice.FilterHigh);
 						}
@@ -145,112 +128,98 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 						slice.Freq = Convert.ToDouble(Value, NumberFormatInfo.InvariantInfo);
 						return;
 					}
-					bool flag16 = PropertyArgs.PropertyName == "RITFreq";
-					if (flag16)
+					if (PropertyArgs.PropertyName == "RITFreq")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.RITFreq = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag17 = PropertyArgs.PropertyName == "RITOn";
-					if (flag17)
+					if (PropertyArgs.PropertyName == "RITOn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.RITOn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag18 = PropertyArgs.PropertyName == "XITFreq";
-					if (flag18)
+					if (PropertyArgs.PropertyName == "XITFreq")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.XITFreq = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag19 = PropertyArgs.PropertyName == "XITOn";
-					if (flag19)
+					if (PropertyArgs.PropertyName == "XITOn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.XITOn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag20 = PropertyArgs.PropertyName == "ANFLevel";
-					if (flag20)
+					if (PropertyArgs.PropertyName == "ANFLevel")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.ANFLevel = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag21 = PropertyArgs.PropertyName == "ANFOn";
-					if (flag21)
+					if (PropertyArgs.PropertyName == "ANFOn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.ANFOn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag22 = PropertyArgs.PropertyName == "NBLevel";
-					if (flag22)
+					if (PropertyArgs.PropertyName == "NBLevel")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.NBLevel = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag23 = PropertyArgs.PropertyName == "NBOn";
-					if (flag23)
+					if (PropertyArgs.PropertyName == "NBOn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.NBOn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag24 = PropertyArgs.PropertyName == "NRLevel";
-					if (flag24)
+					if (PropertyArgs.PropertyName == "NRLevel")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.NRLevel = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag25 = PropertyArgs.PropertyName == "NROn";
-					if (flag25)
+					if (PropertyArgs.PropertyName == "NROn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.NROn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag26 = PropertyArgs.PropertyName == "WNBLevel";
-					if (flag26)
+					if (PropertyArgs.PropertyName == "WNBLevel")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.WNBLevel = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag27 = PropertyArgs.PropertyName == "WNBOn";
-					if (flag27)
+					if (PropertyArgs.PropertyName == "WNBOn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.WNBOn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag28 = PropertyArgs.PropertyName == "AGCThreshold";
-					if (flag28)
+					if (PropertyArgs.PropertyName == "AGCThreshold")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.AGCThreshold = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag29 = PropertyArgs.PropertyName == "AGCMode";
-					if (flag29)
+					if (PropertyArgs.PropertyName == "AGCMode")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
@@ -258,128 +227,112 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 						slice.AGCMode = (AGCMode)Convert.ToInt32(Value);
 						return;
 					}
-					bool flag30 = PropertyArgs.PropertyName == "IsTransmitSlice";
-					if (flag30)
+					if (PropertyArgs.PropertyName == "IsTransmitSlice")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.IsTransmitSlice = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag31 = PropertyArgs.PropertyName == "TXAnt";
-					if (flag31)
+					if (PropertyArgs.PropertyName == "TXAnt")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.TXAnt = Convert.ToString(Value);
 						return;
 					}
-					bool flag32 = PropertyArgs.PropertyName == "RXAnt";
-					if (flag32)
+					if (PropertyArgs.PropertyName == "RXAnt")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.RXAnt = Convert.ToString(Value);
 						return;
 					}
-					bool flag33 = PropertyArgs.PropertyName == "FMDeviation";
-					if (flag33)
+					if (PropertyArgs.PropertyName == "FMDeviation")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.FMDeviation = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag34 = PropertyArgs.PropertyName == "FMRepeaterOffsetFreq";
-					if (flag34)
+					if (PropertyArgs.PropertyName == "FMRepeaterOffsetFreq")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.FMRepeaterOffsetFreq = Convert.ToDouble(Value, NumberFormatInfo.InvariantInfo);
 						return;
 					}
-					bool flag35 = PropertyArgs.PropertyName == "FMToneValue";
-					if (flag35)
+					if (PropertyArgs.PropertyName == "FMToneValue")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.FMToneValue = Convert.ToString(Value);
 						return;
 					}
-					bool flag36 = PropertyArgs.PropertyName == "FMTX1750";
-					if (flag36)
+					if (PropertyArgs.PropertyName == "FMTX1750")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.FMTX1750 = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag37 = PropertyArgs.PropertyName == "RepeaterOffsetDirection";
-					if (flag37)
+					if (PropertyArgs.PropertyName == "RepeaterOffsetDirection")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.RepeaterOffsetDirection = (FMTXOffsetDirection)Convert.ToInt32(Value);
 						return;
 					}
-					bool flag38 = PropertyArgs.PropertyName == "TXOffsetFreq";
-					if (flag38)
+					if (PropertyArgs.PropertyName == "TXOffsetFreq")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.TXOffsetFreq = Convert.ToDouble(Value, NumberFormatInfo.InvariantInfo);
 						return;
 					}
-					bool flag39 = PropertyArgs.PropertyName == "ToneMode";
-					if (flag39)
+					if (PropertyArgs.PropertyName == "ToneMode")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.ToneMode = (FMToneMode)Convert.ToInt32(Value);
 						return;
 					}
-					bool flag40 = PropertyArgs.PropertyName == "SquelchOn";
-					if (flag40)
+					if (PropertyArgs.PropertyName == "SquelchOn")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.SquelchOn = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag41 = PropertyArgs.PropertyName == "SquelchLevel";
-					if (flag41)
+					if (PropertyArgs.PropertyName == "SquelchLevel")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.SquelchLevel = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag42 = PropertyArgs.PropertyName == "RTTYMark";
-					if (flag42)
+					if (PropertyArgs.PropertyName == "RTTYMark")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.RTTYMark = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag43 = PropertyArgs.PropertyName == "RTTYShift";
-					if (flag43)
+					if (PropertyArgs.PropertyName == "RTTYShift")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.RTTYShift = Convert.ToInt32(Value);
 						return;
 					}
-					bool flag44 = PropertyArgs.PropertyName == "LoopA";
-					if (flag44)
+					if (PropertyArgs.PropertyName == "LoopA")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
 						slice.LoopA = Convert.ToBoolean(Value);
 						return;
 					}
-					bool flag45 = PropertyArgs.PropertyName == "LoopB";
-					if (flag45)
+					if (PropertyArgs.PropertyName == "LoopB")
 					{
 						Owner.controlClientHandle = Slice.ClientHandle;
 						Owner.lastUtcSync = DateTime.UtcNow;
@@ -408,19 +361,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		internal void Handle()
 		{
 			TraceSource mainLog = MainWindow.mainLog;
-			bool num;
-			if (mainLog == null)
-			{
-				num = false;
-			}
-			else
-			{
-				SourceLevels level = mainLog.Switch.Level;
-				bool flag = (level & SourceLevels.Information) == SourceLevels.Information;
-				num = flag;
-			}
-			bool flag2 = num;
-			if (flag2)
+			if (mainLog != null && (mainLog.Switch.Level & SourceLevels.Information) == SourceLevels.Information)
 			{
 				MainWindow.mainLog.TraceEvent(TraceEventType.Information, 501, "Smart Monitor: Selected client " + Client.Station);
 			}
@@ -503,13 +444,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 				TxBandSettings txBandSettings = null;
 				try
 				{
-					bool flag = Owner.txBandSettingsList.Count > 0;
-					if (flag)
+					if (Owner.txBandSettingsList.Count > 0)
 					{
 						txBandSettings = Owner.txBandSettingsList.Where(MatchesBandId).FirstOrDefault();
 					}
-					bool flag2 = txBandSettings != null;
-					if (flag2)
+					if (txBandSettings != null)
 					{
 						Owner.txBandSettingsList.Remove(txBandSettings);
 					}
@@ -520,10 +459,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 			}
 		}
 
-		internal bool MatchesBandId(TxBandSettings a)
+		internal bool MatchesBandId(TxBandSettings settings)
 		{
-			bool flag = a.BandId == BandSettings.BandId;
-			return flag;
+			return settings.BandId == BandSettings.BandId;
 		}
 	}
 
@@ -622,7 +560,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 							if (parsed && Window.CustomRadioFunctions.Items.Length >= FunctionIndex && FunctionIndex > 0)
 							{
 								Item = Window.CustomRadioFunctions.Items[FunctionIndex - 1];
-								awaiter = ((Func<object[], Task<object>>)Item.rfunct)(new object[] { "FuncTrigger", Argument }).GetAwaiter();
+								awaiter = Item.rfunct(new object[] { "FuncTrigger", Argument }).GetAwaiter();
 								awaitState = 0;
 							}
 							else if (Window.CustomRadioFunctions.Items.Length != 0)
@@ -637,7 +575,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 									NormalizedName = Regex.Replace(CurrentItem.menu, "[^0-9a-zA-Z]+", string.Empty);
 									if (string.Compare(NormalizedName, FunctionName, ignoreCase: true) == 0)
 									{
-										awaiter = ((Func<object[], Task<object>>)CurrentItem.rfunct)(new object[] { "FuncTrigger", Argument }).GetAwaiter();
+										awaiter = CurrentItem.rfunct(new object[] { "FuncTrigger", Argument }).GetAwaiter();
 										awaitState = 1;
 										break;
 									}
@@ -724,7 +662,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 			{
 				FunctionResultClosure closure = new FunctionResultClosure();
 				closure.Owner = this;
-				closure.Result = await ((Func<object[], Task<object>>)Function.rfunct)(new object[] { StringTable.GetString(-648316970) });
+				closure.Result = await Function.rfunct(new object[] { StringTable.GetString(-648316970) });
 				// Only a non-empty string counts as output. null and other result types are
 				// ignored.
 				bool hasText = closure.Result is string && !string.IsNullOrEmpty(closure.Result as string);
@@ -771,14 +709,14 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		{
 		}
 
-		internal bool MatchesBandId(TxBandSettings a)
+		internal bool MatchesBandId(TxBandSettings settings)
 		{
-			return a.BandId == BandId;
+			return settings.BandId == BandId;
 		}
 
-		internal bool MatchesXvtrName(Xvtr a)
+		internal bool MatchesXvtrName(Xvtr xvtr)
 		{
-			return a.Name == Name;
+			return xvtr.Name == Name;
 		}
 	}
 
@@ -798,16 +736,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable, I
 		/// </summary>
 		internal void SelectBand()
 		{
-			int num = 0;
+			int position = 0;
 			foreach (BandFreqMode mode in SharedModel.Instance.bandstacks.modes)
 			{
-				bool flag = num == Index;
-				if (flag)
+				if (position == Index)
 				{
 					Owner.Outer.Window.SetFreqButtonClick(mode, Owner.Outer.Window.fradio.ActiveSlice.Index);
 					break;
 				}
-				num++;
+				position++;
 			}
 		}
 	}
