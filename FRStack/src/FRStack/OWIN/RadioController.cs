@@ -47,7 +47,7 @@ namespace FRStack.OWIN
       if (!WebAppHost.AllowIP(RequestContext))
         throw new System.UnauthorizedAccessException();
       // With no connected radio every id falls through to the empty reply at the end.
-      Radio radio = WebAppHost.GlobalRadio as Radio;
+      Radio radio = WebAppHost.GlobalRadio;
       if (radio != null && !string.IsNullOrEmpty(id))
       {
         // Matching on id is case-insensitive. The null guard here is redundant after the check
@@ -73,8 +73,7 @@ namespace FRStack.OWIN
                 radio.MoxRadio = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     moxOn = false;
@@ -103,8 +102,7 @@ namespace FRStack.OWIN
                 radio.DAXOn = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.DAXOn = false;
@@ -128,8 +126,7 @@ namespace FRStack.OWIN
                 radio.TXInhibit = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.TXInhibit = false;
@@ -153,8 +150,7 @@ namespace FRStack.OWIN
                 radio.ACCOn = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.ACCOn = false;
@@ -178,8 +174,7 @@ namespace FRStack.OWIN
                 radio.BinauralRX = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.BinauralRX = false;
@@ -200,14 +195,14 @@ namespace FRStack.OWIN
           case "TX":
             if (!string.IsNullOrEmpty(param))
             {
-              int num = 0;
+              int tuneRequest = 0;
               if (string.Compare(param, StringTable.GetString(-648337250), true) == 0)
-                num = 1;
+                tuneRequest = 1;
               else if (string.Compare(param, StringTable.GetString(-648337259), true) == 0)
-                num = 0;
+                tuneRequest = 0;
               else
-                num = Convert.ToInt32(param);
-              switch (num)
+                tuneRequest = Convert.ToInt32(param);
+              switch (tuneRequest)
               {
                 case 0:
                   // Stopping is done only while tuning is active, so a repeated 0 causes no extra
@@ -244,10 +239,9 @@ namespace FRStack.OWIN
                     }
                     catch (Exception ex)
                     {
-                      Exception qsyErr = ex;
                       // A failure while claiming the tune state returns 400 with the exception
                       // text instead of a state reply.
-                      return BadRequest(qsyErr.Message);
+                      return BadRequest(ex.Message);
                     }
                   }
                   break;
@@ -271,8 +265,7 @@ namespace FRStack.OWIN
                     }
                     catch (Exception ex)
                     {
-                      Exception qsyErr = ex;
-                      return BadRequest(qsyErr.Message);
+                      return BadRequest(ex.Message);
                     }
                   }
                   else
@@ -298,8 +291,7 @@ namespace FRStack.OWIN
                 radio.TXMonitor = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.TXMonitor = false;
@@ -319,8 +311,7 @@ namespace FRStack.OWIN
             {
               // Level commands upper-case param, so up and dwn work in any case. The VOX, CW and
               // CWX level commands below do not, and need exact "UP" and "DWN".
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   // UP and DWN step by 10 and align to multiples of 10 (see boundNumber). No upper
@@ -333,18 +324,18 @@ namespace FRStack.OWIN
                 default:
                   // A signed or listed step (1, 2, 5, 10, 20, 25, 50) moves the value on a grid of
                   // that step's size. Only other numbers in 0..100 are taken as absolute.
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TXCWMonitorGain = boundNumber(radio.TXCWMonitorGain, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TXCWMonitorGain = boundNumber(radio.TXCWMonitorGain, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
+                  int value = RangeCheck(0, 100, param);
                   // A negative result is RangeCheck's sentinel, meaning the input was not parsed
                   // or was out of range; the setting is left unchanged.
-                  if (num >= 0)
+                  if (value >= 0)
                   {
-                    radio.TXCWMonitorGain = num;
+                    radio.TXCWMonitorGain = value;
                     break;
                   }
                   break;
@@ -356,8 +347,7 @@ namespace FRStack.OWIN
           case "TXCWMONITORPAN":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.TXCWMonitorPan = boundNumber(radio.TXCWMonitorPan, 10, 10);
@@ -366,16 +356,16 @@ namespace FRStack.OWIN
                   radio.TXCWMonitorPan = boundNumber(radio.TXCWMonitorPan, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TXCWMonitorPan = boundNumber(radio.TXCWMonitorPan, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TXCWMonitorPan = boundNumber(radio.TXCWMonitorPan, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.TXCWMonitorPan = num;
+                    radio.TXCWMonitorPan = value;
                     break;
                   }
                   break;
@@ -385,8 +375,7 @@ namespace FRStack.OWIN
           case "TXSBMONITORGAIN":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.TXSBMonitorGain = boundNumber(radio.TXSBMonitorGain, 10, 10);
@@ -395,16 +384,16 @@ namespace FRStack.OWIN
                   radio.TXSBMonitorGain = boundNumber(radio.TXSBMonitorGain, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TXSBMonitorGain = boundNumber(radio.TXSBMonitorGain, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TXSBMonitorGain = boundNumber(radio.TXSBMonitorGain, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.TXSBMonitorGain = num;
+                    radio.TXSBMonitorGain = value;
                     break;
                   }
                   break;
@@ -414,8 +403,7 @@ namespace FRStack.OWIN
           case "TXSBMONITORPAN":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.TXSBMonitorPan = boundNumber(radio.TXSBMonitorPan, 10, 10);
@@ -424,16 +412,16 @@ namespace FRStack.OWIN
                   radio.TXSBMonitorPan = boundNumber(radio.TXSBMonitorPan, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TXSBMonitorPan = boundNumber(radio.TXSBMonitorPan, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TXSBMonitorPan = boundNumber(radio.TXSBMonitorPan, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.TXSBMonitorPan = num;
+                    radio.TXSBMonitorPan = value;
                     break;
                   }
                   break;
@@ -443,8 +431,7 @@ namespace FRStack.OWIN
           case "TXRFPOWER":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   // Power levels step by 5 instead of 10.
@@ -454,16 +441,16 @@ namespace FRStack.OWIN
                   radio.RFPower = boundNumber(radio.RFPower, -5, 5);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.RFPower = boundNumber(radio.RFPower, nullable.Value, Math.Abs(nullable.Value));
+                    radio.RFPower = boundNumber(radio.RFPower, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.RFPower = num;
+                    radio.RFPower = value;
                     break;
                   }
                   break;
@@ -473,8 +460,7 @@ namespace FRStack.OWIN
           case "TXTUNEPOWER":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.TunePower = boundNumber(radio.TunePower, 5, 5);
@@ -483,16 +469,16 @@ namespace FRStack.OWIN
                   radio.TunePower = boundNumber(radio.TunePower, -5, 5);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TunePower = boundNumber(radio.TunePower, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TunePower = boundNumber(radio.TunePower, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.TunePower = num;
+                    radio.TunePower = value;
                     break;
                   }
                   break;
@@ -502,8 +488,7 @@ namespace FRStack.OWIN
           case "TXAMCARRIERLEVEL":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.AMCarrierLevel = boundNumber(radio.AMCarrierLevel, 5, 5);
@@ -512,16 +497,16 @@ namespace FRStack.OWIN
                   radio.AMCarrierLevel = boundNumber(radio.AMCarrierLevel, -5, 5);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.AMCarrierLevel = boundNumber(radio.AMCarrierLevel, nullable.Value, Math.Abs(nullable.Value));
+                    radio.AMCarrierLevel = boundNumber(radio.AMCarrierLevel, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.AMCarrierLevel = num;
+                    radio.AMCarrierLevel = value;
                     break;
                   }
                   break;
@@ -541,8 +526,7 @@ namespace FRStack.OWIN
                   radio.ActiveAmplifier.IsOperate = false;
                 else
                 {
-                  int index = Convert.ToInt32(param);
-                  switch (index)
+                  switch (Convert.ToInt32(param))
                   {
                     case 0:
                       radio.ActiveAmplifier.IsOperate = false;
@@ -564,8 +548,7 @@ namespace FRStack.OWIN
           case "MICINPUT":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   // For the mic input, UP selects the previous entry and DWN the next one.
@@ -590,8 +573,7 @@ namespace FRStack.OWIN
           case "MICLEVEL":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.MicLevel = boundNumber(radio.MicLevel, 5, 5);
@@ -600,16 +582,16 @@ namespace FRStack.OWIN
                   radio.MicLevel = boundNumber(radio.MicLevel, -5, 5);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.MicLevel = boundNumber(radio.MicLevel, nullable.Value, Math.Abs(nullable.Value));
+                    radio.MicLevel = boundNumber(radio.MicLevel, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.MicLevel = num;
+                    radio.MicLevel = value;
                     break;
                   }
                   break;
@@ -625,8 +607,7 @@ namespace FRStack.OWIN
                 radio.MicBias = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.MicBias = false;
@@ -650,8 +631,7 @@ namespace FRStack.OWIN
                 radio.MicBoost = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.MicBoost = false;
@@ -675,8 +655,7 @@ namespace FRStack.OWIN
                 radio.MetInRX = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.MetInRX = false;
@@ -700,8 +679,7 @@ namespace FRStack.OWIN
                 radio.CompanderOn = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.CompanderOn = false;
@@ -719,8 +697,7 @@ namespace FRStack.OWIN
           case "CPDRLEVEL":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.CompanderLevel = boundNumber(radio.CompanderLevel, 5, 5);
@@ -729,16 +706,16 @@ namespace FRStack.OWIN
                   radio.CompanderLevel = boundNumber(radio.CompanderLevel, -5, 5);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.CompanderLevel = boundNumber(radio.CompanderLevel, nullable.Value, Math.Abs(nullable.Value));
+                    radio.CompanderLevel = boundNumber(radio.CompanderLevel, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.CompanderLevel = num;
+                    radio.CompanderLevel = value;
                     break;
                   }
                   break;
@@ -748,8 +725,7 @@ namespace FRStack.OWIN
           case "LINEOUTGAIN":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.LineoutGain = boundNumber(radio.LineoutGain, 10, 10);
@@ -758,16 +734,16 @@ namespace FRStack.OWIN
                   radio.LineoutGain = boundNumber(radio.LineoutGain, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.LineoutGain = boundNumber(radio.LineoutGain, nullable.Value, Math.Abs(nullable.Value));
+                    radio.LineoutGain = boundNumber(radio.LineoutGain, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.LineoutGain = num;
+                    radio.LineoutGain = value;
                     break;
                   }
                   break;
@@ -783,8 +759,7 @@ namespace FRStack.OWIN
                 radio.LineoutMute = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.LineoutMute = false;
@@ -802,8 +777,7 @@ namespace FRStack.OWIN
           case "HEADPHONEGAIN":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.HeadphoneGain = boundNumber(radio.HeadphoneGain, 10, 10);
@@ -812,16 +786,16 @@ namespace FRStack.OWIN
                   radio.HeadphoneGain = boundNumber(radio.HeadphoneGain, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.HeadphoneGain = boundNumber(radio.HeadphoneGain, nullable.Value, Math.Abs(nullable.Value));
+                    radio.HeadphoneGain = boundNumber(radio.HeadphoneGain, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.HeadphoneGain = num;
+                    radio.HeadphoneGain = value;
                     break;
                   }
                   break;
@@ -837,8 +811,7 @@ namespace FRStack.OWIN
                 radio.HeadphoneMute = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.HeadphoneMute = false;
@@ -862,8 +835,7 @@ namespace FRStack.OWIN
                 radio.FullDuplexEnabled = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.FullDuplexEnabled = false;
@@ -896,8 +868,7 @@ namespace FRStack.OWIN
                 radio.SimpleVOXEnable = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.SimpleVOXEnable = false;
@@ -917,8 +888,7 @@ namespace FRStack.OWIN
             {
               // No ToUpper here, so only exact "UP" and "DWN" step; "up" falls to IncrementCheck
               // and RangeCheck and is ignored.
-              string str = param;
-              switch (str)
+              switch (param)
               {
                 case "UP":
                   radio.SimpleVOXLevel = boundNumber(radio.SimpleVOXLevel, 10, 10);
@@ -927,16 +897,16 @@ namespace FRStack.OWIN
                   radio.SimpleVOXLevel = boundNumber(radio.SimpleVOXLevel, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.SimpleVOXLevel = boundNumber(radio.SimpleVOXLevel, nullable.Value, Math.Abs(nullable.Value));
+                    radio.SimpleVOXLevel = boundNumber(radio.SimpleVOXLevel, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.SimpleVOXLevel = num;
+                    radio.SimpleVOXLevel = value;
                     break;
                   }
                   break;
@@ -946,8 +916,7 @@ namespace FRStack.OWIN
           case "VOXDELAY":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param;
-              switch (str)
+              switch (param)
               {
                 case "UP":
                   radio.SimpleVOXDelay = boundNumber(radio.SimpleVOXDelay, 10, 10);
@@ -956,16 +925,16 @@ namespace FRStack.OWIN
                   radio.SimpleVOXDelay = boundNumber(radio.SimpleVOXDelay, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.SimpleVOXDelay = boundNumber(radio.SimpleVOXDelay, nullable.Value, Math.Abs(nullable.Value));
+                    radio.SimpleVOXDelay = boundNumber(radio.SimpleVOXDelay, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 100, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 100, param);
+                  if (value >= 0)
                   {
-                    radio.SimpleVOXDelay = num;
+                    radio.SimpleVOXDelay = value;
                     break;
                   }
                   break;
@@ -975,8 +944,7 @@ namespace FRStack.OWIN
           case "CWPITCH":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param;
-              switch (str)
+              switch (param)
               {
                 case "UP":
                   radio.CWPitch = boundNumber(radio.CWPitch, 10, 10);
@@ -985,18 +953,18 @@ namespace FRStack.OWIN
                   radio.CWPitch = boundNumber(radio.CWPitch, -10, 10);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.CWPitch = boundNumber(radio.CWPitch, nullable.Value, Math.Abs(nullable.Value));
+                    radio.CWPitch = boundNumber(radio.CWPitch, step.Value, Math.Abs(step.Value));
                     break;
                   }
                   // CW pitch accepts 100..6000 as absolute. Listed step sizes below 100, such as
                   // 50, are treated as relative moves even without a sign.
-                  int num = RangeCheck(100, 6000, param);
-                  if (num >= 0)
+                  int value = RangeCheck(100, 6000, param);
+                  if (value >= 0)
                   {
-                    radio.CWPitch = num;
+                    radio.CWPitch = value;
                     break;
                   }
                   break;
@@ -1006,8 +974,7 @@ namespace FRStack.OWIN
           case "CWSPEED":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param;
-              switch (str)
+              switch (param)
               {
                 case "UP":
                   radio.CWSpeed = boundNumber(radio.CWSpeed, 5, 5);
@@ -1016,17 +983,17 @@ namespace FRStack.OWIN
                   radio.CWSpeed = boundNumber(radio.CWSpeed, -5, 5);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.CWSpeed = boundNumber(radio.CWSpeed, nullable.Value, Math.Abs(nullable.Value));
+                    radio.CWSpeed = boundNumber(radio.CWSpeed, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(5, 100, param);
+                  int value = RangeCheck(5, 100, param);
                   // The sentinel for low 5 is 4, so this test must stay >= 5 rather than >= 0.
-                  if (num >= 5)
+                  if (value >= 5)
                   {
-                    radio.CWSpeed = num;
+                    radio.CWSpeed = value;
                     break;
                   }
                   break;
@@ -1036,8 +1003,7 @@ namespace FRStack.OWIN
           case "CWDELAY":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param;
-              switch (str)
+              switch (param)
               {
                 case "UP":
                   // CW delay steps and aligns on 50, with absolute values taken in 0..2000.
@@ -1047,16 +1013,16 @@ namespace FRStack.OWIN
                   radio.CWDelay = boundNumber(radio.CWDelay, -50, 50);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.CWDelay = boundNumber(radio.CWDelay, nullable.Value, Math.Abs(nullable.Value));
+                    radio.CWDelay = boundNumber(radio.CWDelay, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 2000, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 2000, param);
+                  if (value >= 0)
                   {
-                    radio.CWDelay = num;
+                    radio.CWDelay = value;
                     break;
                   }
                   break;
@@ -1072,8 +1038,7 @@ namespace FRStack.OWIN
                 radio.CWBreakIn = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.CWBreakIn = false;
@@ -1097,8 +1062,7 @@ namespace FRStack.OWIN
                 radio.CWSidetone = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.CWSidetone = false;
@@ -1122,8 +1086,7 @@ namespace FRStack.OWIN
                 radio.CWIambicModeA = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.CWIambicModeA = false;
@@ -1147,8 +1110,7 @@ namespace FRStack.OWIN
                 radio.CWIambicModeB = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.CWIambicModeB = false;
@@ -1172,8 +1134,7 @@ namespace FRStack.OWIN
                 radio.CWSwapPaddles = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.CWSwapPaddles = false;
@@ -1193,8 +1154,7 @@ namespace FRStack.OWIN
             {
               // SLICE: UP activates the previous slice, ADD and DEL add or remove a receiver, and
               // any other non-empty value activates the next slice.
-              string greql = param.ToUpper();
-              switch (greql)
+              switch (param.ToUpper())
               {
                 case "UP":
                   RadioHotkeyHelper.HotkeySActivatePrev();
@@ -1236,34 +1196,33 @@ namespace FRStack.OWIN
               return guiClientList.Select(client => client.Station).ToList().ToArray();
             break;
           case "ACTIVECLIENT":
-            string str1 = string.Empty;
+            string ownerStation = string.Empty;
             try
             {
               // Switching needs more than one GUI client and an active slice. Otherwise only the
               // current owner is reported.
               if (!string.IsNullOrEmpty(param) && radio.GuiClients.Count > 1 && radio.ActiveSlice != null)
               {
-                string str2 = null;
-                string str3 = null;
-                string upper = param.ToUpper();
+                string clientId = null;
+                string clientStation = null;
                 // The keyword picks the client listed just before the one owning the active slice.
                 // The loop keeps the last client seen before the owner.
-                if (upper == StringTable.GetString(-648337387))
+                if (param.ToUpper() == StringTable.GetString(-648337387))
                 {
                   foreach (GUIClient guiClient in radio.GuiClients)
                   {
                     if (guiClient.ClientHandle == radio.ActiveSlice.ClientHandle)
                       break;
-                    str2 = guiClient.ClientID;
-                    str3 = guiClient.Station;
+                    clientId = guiClient.ClientID;
+                    clientStation = guiClient.Station;
                   }
                   // If the owner is first in the list, nothing was recorded, so the second client
                   // (index 1) is used; the Count > 1 check above keeps that index valid.
-                  if (str2 == null)
+                  if (clientId == null)
                   {
                     GUIClient guiClient = radio.GuiClients[1];
-                    str2 = guiClient.ClientID;
-                    str3 = guiClient.Station;
+                    clientId = guiClient.ClientID;
+                    clientStation = guiClient.Station;
                   }
                 }
                 else
@@ -1277,20 +1236,20 @@ namespace FRStack.OWIN
                     {
                       if (radio.ActiveSlice.ClientHandle != guiClient.ClientHandle)
                       {
-                        str2 = guiClient.ClientID;
-                        str3 = guiClient.Station;
+                        clientId = guiClient.ClientID;
+                        clientStation = guiClient.Station;
                         break;
                       }
                       break;
                     }
                   }
                 }
-                if (str2 != null)
+                if (clientId != null)
                 {
                   // Only after a successful switch does the reply carry the chosen station.
                   // Otherwise execution goes on to report the current owner.
-                  await RadioHotkeyHelper.ClientChanged(str2);
-                  return retFunc(id, param, str3 ?? string.Empty);
+                  await RadioHotkeyHelper.ClientChanged(clientId);
+                  return retFunc(id, param, clientStation ?? string.Empty);
                 }
               }
               Slice activeSlice = radio.ActiveSlice;
@@ -1299,133 +1258,130 @@ namespace FRStack.OWIN
               {
                 GUIClient clientByClientHandle = radio.FindGUIClientByClientHandle(activeSlice.ClientHandle);
                 if (clientByClientHandle != null)
-                  str1 = clientByClientHandle.Station;
+                  ownerStation = clientByClientHandle.Station;
               }
             }
             catch
             {
             }
-            // Any exception above is swallowed, so the reply is whatever str1 held at that point,
-            // usually empty.
-            return retFunc(id, param, str1 ?? string.Empty);
+            // Any exception above is swallowed, so the reply is whatever ownerStation held at that
+            // point, usually empty.
+            return retFunc(id, param, ownerStation ?? string.Empty);
           // Despite the id, this adjusts the CWX Delay: steps of 10, absolute 0..2000. The reply
           // is empty when the radio has no CWX object.
           case "CWSPEED2":
-            string str4 = string.Empty;
-            CWX cwx1 = radio.GetCWX();
-            if (cwx1 != null)
+            string delayText = string.Empty;
+            CWX delayCwx = radio.GetCWX();
+            if (delayCwx != null)
             {
               if (!string.IsNullOrEmpty(param))
               {
-                string str2 = param;
-                switch (str2)
+                switch (param)
                 {
                   case "UP":
-                    cwx1.Delay = boundNumber(cwx1.Delay, 10, 10);
+                    delayCwx.Delay = boundNumber(delayCwx.Delay, 10, 10);
                     break;
                   case "DWN":
-                    cwx1.Delay = boundNumber(cwx1.Delay, -10, 10);
+                    delayCwx.Delay = boundNumber(delayCwx.Delay, -10, 10);
                     break;
                   default:
-                    int? nullable = this.IncrementCheck(param);
-                    if (nullable.HasValue)
+                    int? step = this.IncrementCheck(param);
+                    if (step.HasValue)
                     {
-                      cwx1.Delay = boundNumber(cwx1.Delay, nullable.Value, Math.Abs(nullable.Value));
+                      delayCwx.Delay = boundNumber(delayCwx.Delay, step.Value, Math.Abs(step.Value));
                       break;
                     }
-                    int num = RangeCheck(0, 2000, param);
-                    if (num >= 0)
-                      cwx1.Delay = num;
+                    int value = RangeCheck(0, 2000, param);
+                    if (value >= 0)
+                      delayCwx.Delay = value;
                     break;
                 }
               }
-              str4 = cwx1.Delay.ToString();
+              delayText = delayCwx.Delay.ToString();
             }
-            return retFunc(id, param, str4);
+            return retFunc(id, param, delayText);
           // Adjusts CWX Speed. UP and DWN change it by exactly 1 with no grid or clamp; absolute
           // values are taken in 5..100.
           case "CWSPEED3":
-            string str5 = string.Empty;
-            CWX cwx2 = radio.GetCWX();
-            if (cwx2 != null)
+            string speedText = string.Empty;
+            CWX speedCwx = radio.GetCWX();
+            if (speedCwx != null)
             {
               if (!string.IsNullOrEmpty(param))
               {
-                string str2 = param;
-                switch (str2)
+                switch (param)
                 {
                   case "UP":
-                    ++cwx2.Speed;
+                    ++speedCwx.Speed;
                     break;
                   case "DWN":
-                    --cwx2.Speed;
+                    --speedCwx.Speed;
                     break;
                   default:
-                    int? nullable = this.IncrementCheck(param);
-                    if (nullable.HasValue)
+                    int? step = this.IncrementCheck(param);
+                    if (step.HasValue)
                     {
-                      cwx2.Speed = boundNumber(cwx2.Speed, nullable.Value, Math.Abs(nullable.Value));
+                      speedCwx.Speed = boundNumber(speedCwx.Speed, step.Value, Math.Abs(step.Value));
                       break;
                     }
-                    int num = RangeCheck(5, 100, param);
-                    if (num >= 5)
-                      cwx2.Speed = num;
+                    int value = RangeCheck(5, 100, param);
+                    if (value >= 5)
+                      speedCwx.Speed = value;
                     break;
                 }
               }
-              str5 = cwx2.Speed.ToString();
+              speedText = speedCwx.Speed.ToString();
             }
-            return retFunc(id, param, str5);
+            return retFunc(id, param, speedText);
           case "CWQSKENABLED":
-            string str6 = string.Empty;
-            CWX cwx3 = radio.GetCWX();
-            if (cwx3 != null)
+            string qskText = string.Empty;
+            CWX qskCwx = radio.GetCWX();
+            if (qskCwx != null)
             {
               if (!string.IsNullOrEmpty(param))
               {
                 // Only integers are accepted here; the on and off strings that other toggles take
                 // would throw.
-                int num = Convert.ToInt32(param);
-                switch (num)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
-                    cwx3.QskEnabled = false;
+                    qskCwx.QskEnabled = false;
                     break;
                   case 1:
-                    cwx3.QskEnabled = true;
+                    qskCwx.QskEnabled = true;
                     break;
                   default:
-                    cwx3.QskEnabled = !cwx3.QskEnabled;
+                    qskCwx.QskEnabled = !qskCwx.QskEnabled;
                     break;
                 }
               }
-              str6 = cwx3.QskEnabled ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670);
+              qskText = qskCwx.QskEnabled ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670);
             }
-            return retFunc(id, param, str6);
+            return retFunc(id, param, qskText);
           case "CWMACRO":
-            string str7 = string.Empty;
-            CWX cwx4 = radio.GetCWX();
-            if (!string.IsNullOrEmpty(param) && cwx4 != null)
+            string macroText = string.Empty;
+            CWX macroCwx = radio.GetCWX();
+            if (!string.IsNullOrEmpty(param) && macroCwx != null)
             {
               try
               {
-                int num = Convert.ToInt32(param);
-                // Macros are numbered 1..12 by callers. GetMacro takes a zero-based slot, so num -
-                // 1 is used there, while SendMacro is given num. Example: param 3 reads slot 2 and
-                // sends macro 3.
-                if (num > 0 && num <= 12)
+                int macroNumber = Convert.ToInt32(param);
+                // Macros are numbered 1..12 by callers. GetMacro takes a zero-based slot, so
+                // macroNumber - 1 is used there, while SendMacro is given macroNumber. Example: param 3
+                // reads slot 2 and sends macro 3.
+                if (macroNumber > 0 && macroNumber <= 12)
                 {
                   // Macros are not sent while transmitting, and empty macros are not sent. Both
                   // cases give an audible beep and an empty reply.
                   if (radio.InterlockState != InterlockState.Transmitting)
                   {
                     string macro = null;
-                    cwx4.GetMacro(num - 1, out macro);
+                    macroCwx.GetMacro(macroNumber - 1, out macro);
                     if (!string.IsNullOrWhiteSpace(macro))
                     {
                       // The reply echoes the macro number only when the macro was actually sent.
-                      str7 = num.ToString();
-                      cwx4.SendMacro(num);
+                      macroText = macroNumber.ToString();
+                      macroCwx.SendMacro(macroNumber);
                     }
                     else
                       Console.Beep();
@@ -1438,7 +1394,7 @@ namespace FRStack.OWIN
               {
               }
             }
-            return retFunc(id, param, str7);
+            return retFunc(id, param, macroText);
           case "SPEECHPRC":
             if (!string.IsNullOrEmpty(param))
             {
@@ -1448,8 +1404,7 @@ namespace FRStack.OWIN
                 radio.SpeechProcessorEnable = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.SpeechProcessorEnable = false;
@@ -1463,13 +1418,11 @@ namespace FRStack.OWIN
                 }
               }
             }
-            string str9 = radio.SpeechProcessorEnable ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670);
-            return retFunc(id, param, str9);
+            return retFunc(id, param, radio.SpeechProcessorEnable ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
           case "SPEECHPRCLEVEL":
             if (!string.IsNullOrEmpty(param))
             {
-              string greql = param;
-              switch (greql)
+              switch (param)
               {
                 case "UP":
                   // The level range is 0..2. The property is unsigned, so DWN tests for non-zero
@@ -1510,8 +1463,7 @@ namespace FRStack.OWIN
                 radio.ATUMemoriesEnabled = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     radio.ATUMemoriesEnabled = false;
@@ -1533,9 +1485,7 @@ namespace FRStack.OWIN
               {
                 // ATU commands are matched after trimming and upper-casing. Unknown words, and
                 // exceptions from the ATU calls, are ignored and the status is still reported.
-                string upper = param.ToUpper().Trim();
-                string str = upper;
-                switch (str)
+                switch (param.ToUpper().Trim())
                 {
                   case "START":
                     radio.ATUTuneStart();
@@ -1582,19 +1532,19 @@ namespace FRStack.OWIN
             {
               try
               {
-                string str2 = string.Empty;
+                string matchedProfile = string.Empty;
                 // The profile is matched case-insensitively, and the list's own spelling is the
                 // one applied. An unknown name leaves the selection unchanged.
                 foreach (string profileGlobal in radio.ProfileGlobalList)
                 {
                   if (string.Compare(profileGlobal, param, true) == 0)
                   {
-                    str2 = profileGlobal;
+                    matchedProfile = profileGlobal;
                     break;
                   }
                 }
-                if (!string.IsNullOrEmpty(str2))
-                  radio.ProfileGlobalSelection = str2;
+                if (!string.IsNullOrEmpty(matchedProfile))
+                  radio.ProfileGlobalSelection = matchedProfile;
               }
               catch
               {
@@ -1606,20 +1556,20 @@ namespace FRStack.OWIN
             {
               try
               {
-                string str2 = param.Trim();
-                if (!string.IsNullOrEmpty(str2))
+                string command = param.Trim();
+                if (!string.IsNullOrEmpty(command))
                 {
-                  string str3 = str2;
+                  string profileName = command;
                   // One keyword re-saves the current selection and the other saves under a
                   // generated name. The generated name is a prefix character plus the time to the
                   // millisecond (HHmmssfff), so saves less than a millisecond apart, or on
                   // different days at the same time, can reuse a name. Any other text is saved
                   // under that text.
-                  if (string.Compare(StringTable.GetString(-648335119), str2, true) == 0)
-                    str3 = radio.ProfileGlobalSelection;
-                  else if (string.Compare(StringTable.GetString(-648335132), str2, true) == 0)
-                    str3 = string.Format("λ{0}", DateTime.Now.ToString("HHmmssfff"));
-                  radio.SaveGlobalProfile(str3);
+                  if (string.Compare(StringTable.GetString(-648335119), command, true) == 0)
+                    profileName = radio.ProfileGlobalSelection;
+                  else if (string.Compare(StringTable.GetString(-648335132), command, true) == 0)
+                    profileName = string.Format("λ{0}", DateTime.Now.ToString("HHmmssfff"));
+                  radio.SaveGlobalProfile(profileName);
                 }
               }
               catch
@@ -1632,17 +1582,17 @@ namespace FRStack.OWIN
             {
               try
               {
-                string str2 = string.Empty;
+                string matchedProfile = string.Empty;
                 foreach (string profileMic in radio.ProfileMICList)
                 {
                   if (string.Compare(profileMic, param, true) == 0)
                   {
-                    str2 = profileMic;
+                    matchedProfile = profileMic;
                     break;
                   }
                 }
-                if (!string.IsNullOrEmpty(str2))
-                  radio.ProfileMICSelection = str2;
+                if (!string.IsNullOrEmpty(matchedProfile))
+                  radio.ProfileMICSelection = matchedProfile;
               }
               catch
               {
@@ -1654,17 +1604,17 @@ namespace FRStack.OWIN
             {
               try
               {
-                string str2 = param.Trim();
-                if (!string.IsNullOrEmpty(str2))
+                string command = param.Trim();
+                if (!string.IsNullOrEmpty(command))
                 {
-                  string str3 = str2;
+                  string profileName = command;
                   // Same keyword rules as the global profile command, with a different prefix for
                   // generated names.
-                  if (string.Compare(StringTable.GetString(-648335119), str2, true) == 0)
-                    str3 = radio.ProfileMICSelection;
-                  else if (string.Compare(StringTable.GetString(-648335132), str2, true) == 0)
-                    str3 = string.Format("μ{0}", DateTime.Now.ToString("HHmmssfff"));
-                  radio.CreateMICProfile(str3);
+                  if (string.Compare(StringTable.GetString(-648335119), command, true) == 0)
+                    profileName = radio.ProfileMICSelection;
+                  else if (string.Compare(StringTable.GetString(-648335132), command, true) == 0)
+                    profileName = string.Format("μ{0}", DateTime.Now.ToString("HHmmssfff"));
+                  radio.CreateMICProfile(profileName);
                 }
               }
               catch
@@ -1677,17 +1627,17 @@ namespace FRStack.OWIN
             {
               try
               {
-                string str2 = string.Empty;
+                string matchedProfile = string.Empty;
                 foreach (string profileTx in radio.ProfileTXList)
                 {
                   if (string.Compare(profileTx, param, true) == 0)
                   {
-                    str2 = profileTx;
+                    matchedProfile = profileTx;
                     break;
                   }
                 }
-                if (!string.IsNullOrEmpty(str2))
-                  radio.ProfileTXSelection = str2;
+                if (!string.IsNullOrEmpty(matchedProfile))
+                  radio.ProfileTXSelection = matchedProfile;
               }
               catch
               {
@@ -1699,16 +1649,16 @@ namespace FRStack.OWIN
             {
               try
               {
-                string str2 = param.Trim();
-                if (!string.IsNullOrEmpty(str2))
+                string command = param.Trim();
+                if (!string.IsNullOrEmpty(command))
                 {
-                  string str3 = str2;
+                  string profileName = command;
                   // Same keyword rules, with the TX prefix.
-                  if (string.Compare(StringTable.GetString(-648335119), str2, true) == 0)
-                    str3 = radio.ProfileTXSelection;
-                  else if (string.Compare(StringTable.GetString(-648335132), str2, true) == 0)
-                    str3 = string.Format("τ{0}", DateTime.Now.ToString("HHmmssfff"));
-                  radio.CreateTXProfile(str3);
+                  if (string.Compare(StringTable.GetString(-648335119), command, true) == 0)
+                    profileName = radio.ProfileTXSelection;
+                  else if (string.Compare(StringTable.GetString(-648335132), command, true) == 0)
+                    profileName = string.Format("τ{0}", DateTime.Now.ToString("HHmmssfff"));
+                  radio.CreateTXProfile(profileName);
                 }
               }
               catch
@@ -1719,8 +1669,7 @@ namespace FRStack.OWIN
           case "TXFREQLOW":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.TXFilterLow = boundNumber(radio.TXFilterLow, 50, 50);
@@ -1729,18 +1678,18 @@ namespace FRStack.OWIN
                   radio.TXFilterLow = boundNumber(radio.TXFilterLow, -50, 50);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TXFilterLow = boundNumber(radio.TXFilterLow, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TXFilterLow = boundNumber(radio.TXFilterLow, step.Value, Math.Abs(step.Value));
                     break;
                   }
                   // Absolute TX filter edges are taken in 0..10000. Steps and alignment use 50.
                   // Low is not checked against high here.
-                  int num = RangeCheck(0, 10000, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 10000, param);
+                  if (value >= 0)
                   {
-                    radio.TXFilterLow = num;
+                    radio.TXFilterLow = value;
                     break;
                   }
                   break;
@@ -1750,8 +1699,7 @@ namespace FRStack.OWIN
           case "TXFREQHIGH":
             if (!string.IsNullOrEmpty(param))
             {
-              string str = param.ToUpper();
-              switch (str)
+              switch (param.ToUpper())
               {
                 case "UP":
                   radio.TXFilterHigh = boundNumber(radio.TXFilterHigh, 50, 50);
@@ -1760,16 +1708,16 @@ namespace FRStack.OWIN
                   radio.TXFilterHigh = boundNumber(radio.TXFilterHigh, -50, 50);
                   break;
                 default:
-                  int? nullable = this.IncrementCheck(param);
-                  if (nullable.HasValue)
+                  int? step = this.IncrementCheck(param);
+                  if (step.HasValue)
                   {
-                    radio.TXFilterHigh = boundNumber(radio.TXFilterHigh, nullable.Value, Math.Abs(nullable.Value));
+                    radio.TXFilterHigh = boundNumber(radio.TXFilterHigh, step.Value, Math.Abs(step.Value));
                     break;
                   }
-                  int num = RangeCheck(0, 10000, param);
-                  if (num >= 0)
+                  int value = RangeCheck(0, 10000, param);
+                  if (value >= 0)
                   {
-                    radio.TXFilterHigh = num;
+                    radio.TXFilterHigh = value;
                     break;
                   }
                   break;
@@ -1784,22 +1732,22 @@ namespace FRStack.OWIN
             {
               try
               {
-                string[] strArray = param.Split('-');
-                if (strArray != null && strArray.Length == 2)
+                string[] edges = param.Split('-');
+                if (edges != null && edges.Length == 2)
                 {
-                  int num1 = Convert.ToInt32(strArray[0]);
-                  int num2 = Convert.ToInt32(strArray[1]);
-                  if (num2 < num1)
+                  int low = Convert.ToInt32(edges[0]);
+                  int high = Convert.ToInt32(edges[1]);
+                  if (high < low)
                   {
-                    int num3 = num2;
-                    int num4 = num1;
-                    num1 = num3;
-                    num2 = num4;
+                    int newLow = high;
+                    int newHigh = low;
+                    low = newLow;
+                    high = newHigh;
                   }
-                  if (num2 - num1 >= 50)
+                  if (high - low >= 50)
                   {
-                    radio.TXFilterLow = num1;
-                    radio.TXFilterHigh = num2;
+                    radio.TXFilterLow = low;
+                    radio.TXFilterHigh = high;
                   }
                 }
               }
@@ -1816,58 +1764,56 @@ namespace FRStack.OWIN
           case "FILTERSHARPNESS":
             // Collects the reply for the recognised entries, in request order and joined by
             // commas.
-            StringBuilder qsyValues = new StringBuilder();
+            StringBuilder reply = new StringBuilder();
             if (!string.IsNullOrEmpty(param))
             {
               try
               {
-                string[] strArray = param.Split(',');
-                if (strArray != null && strArray.Length != 0)
+                string[] entries = param.Split(',');
+                if (entries != null && entries.Length != 0)
                 {
-                  foreach (string entry in strArray)
+                  foreach (string entry in entries)
                   {
                     // Each entry is "key-value" for numbers or "key?value" for on/off; a key alone
                     // only reports. Example: "cw-u,voiceauto?1" raises CW sharpness by one and
                     // turns voice auto on. Unknown keys are skipped and add nothing to the reply.
-                    string[] strArray2 = entry.Split('-', '?');
-                    if (strArray2 != null && strArray2.Length != 0)
+                    string[] parts = entry.Split('-', '?');
+                    if (parts != null && parts.Length != 0)
                     {
                       // A value is applied only when the split gives exactly two parts; with more
                       // parts the entry only reports.
-                      bool flag = strArray2.Length == 2;
-                      string upper = strArray2[0].ToUpper();
-                      string str2 = upper;
-                      switch (str2)
+                      bool hasValue = parts.Length == 2;
+                      switch (parts[0].ToUpper())
                       {
                         case "CWAUTO":
-                          if (flag)
-                            radio.FilterSharpnessCWAuto = boolCheck(strArray2[1], radio.FilterSharpnessCWAuto);
-                          qsyValues.AppendFormat(StringTable.GetString(-648329930), qsyValues.Length > 0 ? "," : string.Empty, radio.FilterSharpnessCWAuto ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
+                          if (hasValue)
+                            radio.FilterSharpnessCWAuto = boolCheck(parts[1], radio.FilterSharpnessCWAuto);
+                          reply.AppendFormat(StringTable.GetString(-648329930), reply.Length > 0 ? "," : string.Empty, radio.FilterSharpnessCWAuto ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
                           break;
                         case "CW":
-                          if (flag)
-                            radio.FilterSharpnessCW = intCheck(strArray2[1], radio.FilterSharpnessCW);
-                          qsyValues.AppendFormat(StringTable.GetString(-648329930), qsyValues.Length > 0 ? "," : string.Empty, radio.FilterSharpnessCW);
+                          if (hasValue)
+                            radio.FilterSharpnessCW = intCheck(parts[1], radio.FilterSharpnessCW);
+                          reply.AppendFormat(StringTable.GetString(-648329930), reply.Length > 0 ? "," : string.Empty, radio.FilterSharpnessCW);
                           break;
                         case "DIGITALAUTO":
-                          if (flag)
-                            radio.FilterSharpnessDigitalAuto = boolCheck(strArray2[1], radio.FilterSharpnessDigitalAuto);
-                          qsyValues.AppendFormat(StringTable.GetString(-648329930), qsyValues.Length > 0 ? "," : string.Empty, radio.FilterSharpnessDigitalAuto ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
+                          if (hasValue)
+                            radio.FilterSharpnessDigitalAuto = boolCheck(parts[1], radio.FilterSharpnessDigitalAuto);
+                          reply.AppendFormat(StringTable.GetString(-648329930), reply.Length > 0 ? "," : string.Empty, radio.FilterSharpnessDigitalAuto ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
                           break;
                         case "DIGITAL":
-                          if (flag)
-                            radio.FilterSharpnessDigital = intCheck(strArray2[1], radio.FilterSharpnessDigital);
-                          qsyValues.AppendFormat(StringTable.GetString(-648329930), qsyValues.Length > 0 ? "," : string.Empty, radio.FilterSharpnessDigital);
+                          if (hasValue)
+                            radio.FilterSharpnessDigital = intCheck(parts[1], radio.FilterSharpnessDigital);
+                          reply.AppendFormat(StringTable.GetString(-648329930), reply.Length > 0 ? "," : string.Empty, radio.FilterSharpnessDigital);
                           break;
                         case "VOICEAUTO":
-                          if (flag)
-                            radio.FilterSharpnessVoiceAuto = boolCheck(strArray2[1], radio.FilterSharpnessVoiceAuto);
-                          qsyValues.AppendFormat(StringTable.GetString(-648329930), qsyValues.Length > 0 ? "," : string.Empty, radio.FilterSharpnessVoiceAuto ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
+                          if (hasValue)
+                            radio.FilterSharpnessVoiceAuto = boolCheck(parts[1], radio.FilterSharpnessVoiceAuto);
+                          reply.AppendFormat(StringTable.GetString(-648329930), reply.Length > 0 ? "," : string.Empty, radio.FilterSharpnessVoiceAuto ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
                           break;
                         case "VOICE":
-                          if (flag)
-                            radio.FilterSharpnessVoice = intCheck(strArray2[1], radio.FilterSharpnessVoice);
-                          qsyValues.AppendFormat(StringTable.GetString(-648329930), qsyValues.Length > 0 ? "," : string.Empty, radio.FilterSharpnessVoice);
+                          if (hasValue)
+                            radio.FilterSharpnessVoice = intCheck(parts[1], radio.FilterSharpnessVoice);
+                          reply.AppendFormat(StringTable.GetString(-648329930), reply.Length > 0 ? "," : string.Empty, radio.FilterSharpnessVoice);
                           break;
                       }
                     }
@@ -1877,7 +1823,7 @@ namespace FRStack.OWIN
               catch
               {
               }
-              return retFunc(id, param, qsyValues.ToString());
+              return retFunc(id, param, reply.ToString());
             }
             // With no param, all six settings are reported in the same key and separator form the
             // request uses.
@@ -1904,10 +1850,10 @@ namespace FRStack.OWIN
                 // non-numeric index does nothing.
                 lock (spotsList)
                 {
-                  int result;
-                  if (int.TryParse(param.Substring(7), out result))
+                  int spotIndex;
+                  if (int.TryParse(param.Substring(7), out spotIndex))
                   {
-                    Spot spot = radio.SpotsList.Find(item => item.Index == result);
+                    Spot spot = radio.SpotsList.Find(item => item.Index == spotIndex);
                     if (spot != null)
                       spot.Remove();
                   }
@@ -1918,11 +1864,11 @@ namespace FRStack.OWIN
                 ImmutableList<Spot> spotsList = radio.SpotsList;
                 lock (spotsList)
                 {
-                  int result;
+                  int spotIndex;
                   // Same lookup after the 8-character "Trigger:" prefix.
-                  if (int.TryParse(param.Substring(8), out result))
+                  if (int.TryParse(param.Substring(8), out spotIndex))
                   {
-                    Spot spot = radio.SpotsList.Find(item => item.Index == result);
+                    Spot spot = radio.SpotsList.Find(item => item.Index == spotIndex);
                     if (spot != null)
                       spot.Trigger();
                   }
@@ -1941,8 +1887,7 @@ namespace FRStack.OWIN
                 Settings.Default.SliceTrackEnabled = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     Settings.Default.SliceTrackEnabled = false;
@@ -1956,8 +1901,7 @@ namespace FRStack.OWIN
                 }
               }
             }
-            string str10 = Settings.Default.SliceTrackEnabled ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670);
-            return retFunc(id, param, str10);
+            return retFunc(id, param, Settings.Default.SliceTrackEnabled ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
           case "TRACKSIDE":
             if (!string.IsNullOrEmpty(param))
             {
@@ -1967,8 +1911,7 @@ namespace FRStack.OWIN
                 Settings.Default.SliceTrackDirection = false;
               else
               {
-                int index = Convert.ToInt32(param);
-                switch (index)
+                switch (Convert.ToInt32(param))
                 {
                   case 0:
                     Settings.Default.SliceTrackDirection = false;
@@ -1982,8 +1925,7 @@ namespace FRStack.OWIN
                 }
               }
             }
-            string str11 = Settings.Default.SliceTrackDirection ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670);
-            return retFunc(id, param, str11);
+            return retFunc(id, param, Settings.Default.SliceTrackDirection ? StringTable.GetString(-648320662) : StringTable.GetString(-648330670));
           default:
             // Unknown ids get a fixed text reply rather than an error status.
             return retFunc(id, param, StringTable.GetString(-648335416));
@@ -2002,27 +1944,26 @@ namespace FRStack.OWIN
     /// </summary>
     private int? IncrementCheck(string sval)
     {
-      int? nullable = new int?();
+      int? step = new int?();
       try
       {
         // Only a leading sign or digit is tried, so words such as UP and DWN never reach Convert.
         // If a digit-led string fails to parse, the catch below leaves the result null.
         if (!string.IsNullOrEmpty(sval) && (sval[0] == '-' || sval[0] == '+' || char.IsDigit(sval[0])))
         {
-          int int32 = Convert.ToInt32(sval);
-          int num1 = Math.Abs(int32);
-          int num2 = num1;
+          int value = Convert.ToInt32(sval);
+          int magnitude = Math.Abs(value);
           // The allowed step sizes. A value such as 3 or 100 returns null and is then treated as
           // an absolute setting by the caller.
-          if (num2 == 1 || num2 == 2 || num2 == 5 || num2 == 10 || num2 == 20 || num2 == 25 || num2 == 50)
-            nullable = new int?(int32);
+          if (magnitude == 1 || magnitude == 2 || magnitude == 5 || magnitude == 10 || magnitude == 20 || magnitude == 25 || magnitude == 50)
+            step = new int?(value);
         }
       }
       catch
       {
         Debug.WriteLine($"{sval}, for inc value not correct.");
       }
-      return nullable;
+      return step;
     }
 
     /// <summary>
@@ -2033,18 +1974,18 @@ namespace FRStack.OWIN
     private int RangeCheck(int low, int high, string sval)
     {
       // The sentinel is set first, so a parse exception also yields low - 1.
-      int num = low - 1;
+      int value = low - 1;
       try
       {
-        num = Convert.ToInt32(sval);
-        if (num < low || num > high)
-          num = low - 1;
+        value = Convert.ToInt32(sval);
+        if (value < low || value > high)
+          value = low - 1;
       }
       catch
       {
         Debug.WriteLine($"{sval}, for range value {low}-{high} not correct.");
       }
-      return num;
+      return value;
     }
 
     /// <summary>
@@ -2057,11 +1998,11 @@ namespace FRStack.OWIN
     /// </summary>
     private int boundNumber(int num, int delta, int nmod)
     {
-      // C# remainder keeps the sign of num, so a negative num gives a negative num1 here.
-      int num1 = num % nmod;
+      // C# remainder keeps the sign of num, so a negative num gives a negative rem here.
+      int rem = num % nmod;
       // The on-grid branch divides and multiplies by nmod using integer division. With delta a
       // multiple of nmod, this returns num + delta unchanged.
-      return num1 == 0 ? (num + delta) / nmod * nmod : (delta > 0 ? num + nmod - num1 : num - num1);
+      return rem == 0 ? (num + delta) / nmod * nmod : (delta > 0 ? num + nmod - rem : num - rem);
     }
 
     /// <summary>
@@ -2111,10 +2052,10 @@ namespace FRStack.OWIN
           return origInt;
         if (char.IsLetter(val[0]))
         {
-          char qsyValue = val.ToLower()[0];
-          if (qsyValue == 'u')
+          char letter = val.ToLower()[0];
+          if (letter == 'u')
             return origInt + 1;
-          return qsyValue == 'd' ? origInt - 1 : origInt;
+          return letter == 'd' ? origInt - 1 : origInt;
         }
         // No range limit is applied here; the value goes to the radio property as parsed.
         return Convert.ToInt32(val);
