@@ -308,9 +308,9 @@ namespace FRStack.OWIN
                                     break;
 
                                 default:
-                                    bool a1 = char.IsDigit(param[0]);
-                                    bool a2 = param[0] == '.';
-                                    if (a1 || a2)
+                                    bool isDigit = char.IsDigit(param[0]);
+                                    bool isPoint = param[0] == '.';
+                                    if (isDigit || isPoint)
                                     {
                                         // Only the first character of param is used, so "14"
                                         // appends just "1".
@@ -2133,14 +2133,14 @@ namespace FRStack.OWIN
                     {
                         // An anonymous type is used as a mutable holder; each assignment replaces
                         // it with a new instance of the same shape.
-                        var iBoundClientHandle = new { iIndex = (int)-1 }; // target slice index
+                        var target = new { iIndex = -1 }; // target slice index
                         if (string.Compare(param, "<=", true) == 0)
                         {
                             // "<=" picks the entry just after s in SliceList order, wrapping to
                             // index 0 when s is last. The scan runs from the end and stops at s.
                             if (fradio.SliceList.Count >= 2)
                             {
-                                iBoundClientHandle = new { iIndex = 0 };
+                                target = new { iIndex = 0 };
                                 for (var iter = fradio.SliceList.Count - 1; iter >= 0; iter--)
                                 {
                                     var sx = fradio.SliceList[iter];
@@ -2148,7 +2148,7 @@ namespace FRStack.OWIN
                                     {
                                         break;
                                     }
-                                    iBoundClientHandle = new { iIndex = sx.Index };
+                                    target = new { iIndex = sx.Index };
                                 }
                             }
                         }
@@ -2165,15 +2165,15 @@ namespace FRStack.OWIN
                                     if (g != null)
                                     {
                                         var s1 = fradio.FindSliceByLetter(param, g.ClientHandle);
-                                        if (s1 != null) { iBoundClientHandle = new { iIndex = s1.Index }; }
+                                        if (s1 != null) { target = new { iIndex = s1.Index }; }
                                     }
                                 }
                                 else
                                 {
-                                    iBoundClientHandle = new { iIndex = Convert.ToInt32(param) };
-                                    if (fradio.SliceList.Where(sl => sl.Index == iBoundClientHandle.iIndex).FirstOrDefault() == null)
+                                    target = new { iIndex = Convert.ToInt32(param) };
+                                    if (fradio.SliceList.Where(sl => sl.Index == target.iIndex).FirstOrDefault() == null)
                                     {
-                                        iBoundClientHandle = new { iIndex = -1 }; // not found
+                                        target = new { iIndex = -1 }; // not found
                                     }
                                 }
                             }
@@ -2181,7 +2181,7 @@ namespace FRStack.OWIN
                             {
                             }
                         }
-                        if (iBoundClientHandle.iIndex >= 0 && iBoundClientHandle.iIndex != s.Index)
+                        if (target.iIndex >= 0 && target.iIndex != s.Index)
                         {
                             lock (fradio.SliceList)
                             {
@@ -2189,7 +2189,7 @@ namespace FRStack.OWIN
                                 // transmit flag and the two mute flags are swapped, while locks
                                 // are released so the settings can be applied.
                                 var sliceTwo = s;
-                                var sliceOne = fradio.SliceList.Where(sl => sl.Index == iBoundClientHandle.iIndex).FirstOrDefault();
+                                var sliceOne = fradio.SliceList.Where(sl => sl.Index == target.iIndex).FirstOrDefault();
                                 if (sliceOne != null && sliceTwo != null && sliceOne.IsReady && sliceTwo.IsReady)
                                 {
                                     var bs1Tx = sliceOne.IsTransmitSlice;
@@ -2230,7 +2230,7 @@ namespace FRStack.OWIN
                 case "SWAP":
                     if (!string.IsNullOrEmpty(param))
                     {
-                        var iBoundClientHandle = new { iIndex = (int)-1 }; // target slice index
+                        var target = new { iIndex = -1 }; // target slice index
                         {
                             try
                             {
@@ -2240,15 +2240,15 @@ namespace FRStack.OWIN
                                     if (g != null)
                                     {
                                         var s1 = fradio.FindSliceByLetter(param, g.ClientHandle);
-                                        if (s1 != null) { iBoundClientHandle = new { iIndex = s1.Index }; }
+                                        if (s1 != null) { target = new { iIndex = s1.Index }; }
                                     }
                                 }
                                 else
                                 {
-                                    iBoundClientHandle = new { iIndex = Convert.ToInt32(param) };
-                                    if (fradio.SliceList.Where(sl => sl.Index == iBoundClientHandle.iIndex).FirstOrDefault() == null)
+                                    target = new { iIndex = Convert.ToInt32(param) };
+                                    if (fradio.SliceList.Where(sl => sl.Index == target.iIndex).FirstOrDefault() == null)
                                     {
-                                        iBoundClientHandle = new { iIndex = -1 }; // not found
+                                        target = new { iIndex = -1 }; // not found
                                     }
                                 }
                             }
@@ -2256,12 +2256,12 @@ namespace FRStack.OWIN
                             {
                             }
                         }
-                        if (iBoundClientHandle.iIndex >= 0 && iBoundClientHandle.iIndex != s.Index)
+                        if (target.iIndex >= 0 && target.iIndex != s.Index)
                         {
                             lock (fradio.SliceList)
                             {
                                 var sliceTwo = s;
-                                var sliceOne = fradio.SliceList.Where(sl => sl.Index == iBoundClientHandle.iIndex).FirstOrDefault();
+                                var sliceOne = fradio.SliceList.Where(sl => sl.Index == target.iIndex).FirstOrDefault();
                                 if (sliceOne != null && sliceTwo.IsReady && sliceOne.IsReady)
                                 {
                                     var bs2Tx = sliceTwo.IsTransmitSlice;
@@ -2288,7 +2288,7 @@ namespace FRStack.OWIN
                 case "MOVE":
                     if (!string.IsNullOrEmpty(param))
                     {
-                        var iBoundClientHandle = new { iIndex = (int)-1 }; // target slice index
+                        var target = new { iIndex = -1 }; // target slice index
                         {
                             try
                             {
@@ -2298,15 +2298,15 @@ namespace FRStack.OWIN
                                     if (g != null)
                                     {
                                         var s1 = fradio.FindSliceByLetter(param, g.ClientHandle);
-                                        if (s1 != null) { iBoundClientHandle = new { iIndex = s1.Index }; }
+                                        if (s1 != null) { target = new { iIndex = s1.Index }; }
                                     }
                                 }
                                 else
                                 {
-                                    iBoundClientHandle = new { iIndex = Convert.ToInt32(param) };
-                                    if (fradio.SliceList.Where(sl => sl.Index == iBoundClientHandle.iIndex).FirstOrDefault() == null)
+                                    target = new { iIndex = Convert.ToInt32(param) };
+                                    if (fradio.SliceList.Where(sl => sl.Index == target.iIndex).FirstOrDefault() == null)
                                     {
-                                        iBoundClientHandle = new { iIndex = -1 }; // not found
+                                        target = new { iIndex = -1 }; // not found
                                     }
                                 }
                             }
@@ -2314,12 +2314,12 @@ namespace FRStack.OWIN
                             {
                             }
                         }
-                        if (iBoundClientHandle.iIndex >= 0 && iBoundClientHandle.iIndex != s.Index)
+                        if (target.iIndex >= 0 && target.iIndex != s.Index)
                         {
                             lock (fradio.SliceList)
                             {
                                 var sliceTwo = s;
-                                var sliceOne = fradio.SliceList.Where(sl => sl.Index == iBoundClientHandle.iIndex).FirstOrDefault();
+                                var sliceOne = fradio.SliceList.Where(sl => sl.Index == target.iIndex).FirstOrDefault();
                                 // sliceOne is not null-checked here; index existence was verified
                                 // during parsing, but a slice removed since then would throw.
                                 if (sliceTwo != null && sliceOne.IsReady && sliceTwo.IsReady)
