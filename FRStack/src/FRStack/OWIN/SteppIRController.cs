@@ -36,7 +36,7 @@ namespace FRStack.OWIN
     {
       if ((FRStackController.restLog?.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
       {
-        FRStackController.restLog.TraceEvent(TraceEventType.Verbose, 104, StringTable.GetString(-648333694), (object) DateTime.Now.ToString(StringTable.GetString(-648335467)), (object) id, (object) (param ?? string.Empty), (object) (retval ?? StringTable.GetString(-648335426)));
+        FRStackController.restLog.TraceEvent(TraceEventType.Verbose, 104, StringTable.GetString(-648333694), DateTime.Now.ToString(StringTable.GetString(-648335467)), id, param ?? string.Empty, retval ?? StringTable.GetString(-648335426));
       }
       return retval;
     }
@@ -153,9 +153,9 @@ namespace FRStack.OWIN
                   case "DOWN":
                   {
                     var f = SteppIR.Instance.StepFreq;
-                    var x = f % khzStep;
+                    var offset = f % khzStep;
                     // step always go to next multiple of 1000 if not on one already
-                    f -= x == 0 ? khzStep : x;
+                    f -= offset == 0 ? khzStep : offset;
                     SteppIR.Instance.setFreq(f);
                   }
                   break;

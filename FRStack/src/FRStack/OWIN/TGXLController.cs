@@ -22,7 +22,7 @@ namespace FRStack.OWIN
     {
       if ((FRStackController.restLog?.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
       {
-        FRStackController.restLog.TraceEvent(TraceEventType.Verbose, 103, StringTable.GetString(-648333942), (object) DateTime.Now.ToString(StringTable.GetString(-648335467)), (object) id, (object) (param ?? string.Empty), (object) (retval ?? StringTable.GetString(-648335426)));
+        FRStackController.restLog.TraceEvent(TraceEventType.Verbose, 103, StringTable.GetString(-648333942), DateTime.Now.ToString(StringTable.GetString(-648335467)), id, param ?? string.Empty, retval ?? StringTable.GetString(-648335426));
       }
       return retval;
     }
@@ -49,7 +49,7 @@ namespace FRStack.OWIN
         
         if (theTGXL != null && !string.IsNullOrEmpty(param))
         {
-          var idleTemp = Properties.Settings.Default.TgxlStatusPollRate;
+          var pollRate = Properties.Settings.Default.TgxlStatusPollRate;
           // Matching uses the uppercased id. Labels with lower-case letters, such as "SetBypass"
           // and "Instance", can never match here.
           switch (id.ToUpper())
@@ -60,7 +60,7 @@ namespace FRStack.OWIN
               {
                 case 1:
                   if (!theTGXL.Connected)
-                    theTGXL.Connect(idleTemp);
+                    theTGXL.Connect(pollRate);
                   break;
                 case 0:
                   if (theTGXL.Connected)
@@ -68,7 +68,7 @@ namespace FRStack.OWIN
                   break;
                 default:
                   if (!theTGXL.Connected)
-                    theTGXL.Connect(idleTemp);
+                    theTGXL.Connect(pollRate);
                   else
                     theTGXL.Disconnect();
                   break;

@@ -22,7 +22,7 @@ namespace FRStack.OWIN
     {
       if ((FRStackController.restLog?.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
       {
-        FRStackController.restLog.TraceEvent(TraceEventType.Verbose, 105, StringTable.GetString(-648334008), (object) DateTime.Now.ToString(StringTable.GetString(-648335467)), (object) (letter ?? StringTable.GetString(-648335482)), (object) id, (object) (param ?? string.Empty), (object) (retval ?? StringTable.GetString(-648335426)));
+        FRStackController.restLog.TraceEvent(TraceEventType.Verbose, 105, StringTable.GetString(-648334008), DateTime.Now.ToString(StringTable.GetString(-648335467)), letter ?? StringTable.GetString(-648335482), id, param ?? string.Empty, retval ?? StringTable.GetString(-648335426));
       }
       return retval;
     }
