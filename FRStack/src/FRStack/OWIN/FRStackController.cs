@@ -68,11 +68,11 @@ namespace FRStack.OWIN
                     case string _ when idup == StringTable.GetString(-648335728):
                         if (!string.IsNullOrEmpty(param))
                         {
-                            bool ac = false;
+                            bool autoConnect = false;
                             // An unparsable value leaves the setting unchanged; the reply is
                             // always the current value.
-                            if (bool.TryParse(param, out ac))
-                                Settings.Default.AutoConnect = ac;
+                            if (bool.TryParse(param, out autoConnect))
+                                Settings.Default.AutoConnect = autoConnect;
                         }
                         retobj = Settings.Default.AutoConnect.ToString();
                         break;
@@ -206,11 +206,11 @@ namespace FRStack.OWIN
                         // 0 to 3 are ignored, and the reply is always the stored value.
                         if (!string.IsNullOrEmpty(param) && param.Length > 0 && char.IsDigit(param[0]))
                         {
-                            int num = -1;
-                            int.TryParse(param.Substring(0, 1), out num);
-                            if (num >= 0 && num <= 3)
+                            int daxMode = -1;
+                            int.TryParse(param.Substring(0, 1), out daxMode);
+                            if (daxMode >= 0 && daxMode <= 3)
                             {
-                                Settings.Default.ModeSetsDax = num;
+                                Settings.Default.ModeSetsDax = daxMode;
                             }
                         }
 
@@ -221,7 +221,7 @@ namespace FRStack.OWIN
 
                         // Bank data is read on the UI thread, since the shared model is owned
                         // there; this blocks the request until the dispatcher runs the lambda.
-                        object o = Application.Current.Dispatcher.Invoke(() =>
+                        retobj = Application.Current.Dispatcher.Invoke(() =>
                         {
 
                             // A running counter for unnamed mode entries. It is only advanced when
@@ -287,7 +287,6 @@ namespace FRStack.OWIN
                                 scanBanks = scanbanks
                             };
                         });
-                        retobj = o;
 
                         break;
                     default:
