@@ -119,9 +119,9 @@ namespace FRStack
 
 		#region Context Menu Callbacks (Begin_GotFocus)
 
-		private void ResetSubmenu_SubmenuOpened(object a, RoutedEventArgs e)
+		private void ResetSubmenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			var mi = a as MenuItem;
+			var mi = sender as MenuItem;
 			// because juggling the type for the menu items back and forth,
 			// clear the whole thing and refresh
 			mi.Items.Clear();
@@ -130,12 +130,12 @@ namespace FRStack
 			e.Handled = true;
 		}
 
-		private void TunerGeniusMenu_SubmenuOpened(object a, RoutedEventArgs e)
+		private void TunerGeniusMenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			MenuItem mi = a as MenuItem;
+			MenuItem mi = sender as MenuItem;
 			Debug.WriteLine($"{mi.Header} got focus");
 			// ignore events routed from child menu items
-			if (a != e.Source)
+			if (sender != e.Source)
 				return;
 			// The list is rebuilt on each open so the connection state and bypass text are
 			// current.
@@ -204,13 +204,13 @@ namespace FRStack
 			e.Handled = true;
 		}
 
-		private void DebugSubmenu_SubmenuOpened(object a, RoutedEventArgs e)
+		private void DebugSubmenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			MenuItem mi = a as MenuItem;
+			MenuItem mi = sender as MenuItem;
 			Debug.WriteLine($"{mi.Header} lost focus");
 			e.Handled = true;
 			// ignore events routed from child menu items
-			if (a != e.Source)
+			if (sender != e.Source)
 				return;
 			mi.Items.Clear();
 			mi.Items.Add(new MenuItem());
@@ -246,7 +246,7 @@ namespace FRStack
 				slc.TXAnt = ant;
 		}
 
-		private void NumericInput_PreviewTextInput(object a, System.Windows.Input.TextCompositionEventArgs e)
+		private void NumericInput_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
 		{
 			var regex = new System.Text.RegularExpressions.Regex(@"[^0-9]+");
 			// A non-digit anywhere in the composed text rejects the whole input. Each chunk is
@@ -254,13 +254,13 @@ namespace FRStack
 			e.Handled = regex.IsMatch(e.Text);
 		}
 
-		private void FrequencyInput_PreviewTextInput(object a, System.Windows.Input.TextCompositionEventArgs e)
+		private void FrequencyInput_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
 		{
 			var regex = new System.Text.RegularExpressions.Regex(@"[^0-9.]+");
 			e.Handled = regex.IsMatch(e.Text);
 		}
 
-		private void EnterKeyAsTab_PreviewKeyDown(object a, KeyEventArgs e)
+		private void EnterKeyAsTab_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
 			// send a Tab down event
 			if (e.Key == Key.Return)
@@ -277,7 +277,7 @@ namespace FRStack
 
 		#region Additional matter
 
-		private void DisableStartOffset_Click(object a, RoutedEventArgs e)
+		private void DisableStartOffset_Click(object sender, RoutedEventArgs e)
 		{
 			if (fradio != null && fradio.InterlockState != InterlockState.Transmitting && fradio.StartOffsetEnabled == true)
 			{
@@ -288,9 +288,9 @@ namespace FRStack
 		#endregion
 		#region Mic menu
 
-		private void MicInputMenu_SubmenuOpened(object a, RoutedEventArgs e)
+		private void MicInputMenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			var mi = a as MenuItem;
+			var mi = sender as MenuItem;
 			mi.Items.Clear();
 
 			foreach (string item in connectedRadio.MicInputList)
@@ -383,9 +383,9 @@ namespace FRStack
 
 		#region Context Menu Callbacks
 
-		private void BandSubmenu_SubmenuOpened(object a, RoutedEventArgs e)
+		private void BandSubmenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			var mi = a as MenuItem;
+			var mi = sender as MenuItem;
 			mi.Items.Clear();
 			if (mi.DataContext is not BandFreqModeTime bandFreqMode)
 				return;
@@ -404,9 +404,9 @@ namespace FRStack
 			}
 		}
 
-		private void BandMenuItem_Click(object a, RoutedEventArgs e)
+		private void BandMenuItem_Click(object sender, RoutedEventArgs e)
 		{
-			var cm = a as MenuItem;
+			var cm = sender as MenuItem;
 
 			var favorite = cm.DataContext as BandFreqModeTime;
 

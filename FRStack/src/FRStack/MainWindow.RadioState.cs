@@ -31,7 +31,7 @@ namespace FRStack
     public partial class MainWindow : Window, INotifyPropertyChanged, IDisposable
     {
         // timer Tick
-        private void UpdateRadioState(object a, EventArgs e)
+        private void UpdateRadioState(object sender, EventArgs e)
         {
             // pollCounter toggles between 0 and 1, so the work gated on pollCounter == 0
             // (amplifier status) runs on every second tick. For example, 0 becomes 1, then 2 & 1 =
@@ -552,7 +552,7 @@ namespace FRStack
         }
 
 
-        private void OnRadioPropertyChanged(object a, System.ComponentModel.PropertyChangedEventArgs e)
+        private void OnRadioPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             string propertyName = e?.PropertyName;
             // High-frequency notifications are ignored before any logging or reflection runs.
@@ -567,15 +567,14 @@ namespace FRStack
 
             if (flexlibLog?.Switch.Level.HasFlag(SourceLevels.Information) == true)
             {
-                var x = a.GetType();
                 // The property is read by name through reflection for logging. This assumes the
                 // sender exposes a public property with that name.
-                var p = x.GetProperty(e.PropertyName);
-                var v = p.GetValue(a, null);
-                flexlibLog.TraceEvent(TraceEventType.Information, 502, $"property changed: {e.PropertyName} = {v}");
+                var property = sender.GetType().GetProperty(e.PropertyName);
+                var value = property.GetValue(sender, null);
+                flexlibLog.TraceEvent(TraceEventType.Information, 502, $"property changed: {e.PropertyName} = {value}");
             }
 
-            if (!(a is Radio rr)) return;
+            if (!(sender is Radio rr)) return;
             if (propertyName == "InterlockState") return;
             // A CWPitch change while not tuning is used as a signal to advance the tune state
             // machine: it ends a pending tune, or starts a restored tune once the interlock is
@@ -597,11 +596,11 @@ namespace FRStack
                         rr.TXTuneSet(true);
                     }
                 }
-                catch (Exception r)
+                catch (Exception ex)
                 {
                     // The message box is shown on the UI thread because this handler may run on a
                     // FlexLib thread.
-                    InvokeHelper.BeginInvokeIfNeeded(Dispatcher, () => Util.WpfHelpers.ThreadSpacedMessageBox(r.InnerException?.Message ?? r.Message));
+                    InvokeHelper.BeginInvokeIfNeeded(Dispatcher, () => Util.WpfHelpers.ThreadSpacedMessageBox(ex.InnerException?.Message ?? ex.Message));
                 }
             }
             else
@@ -610,7 +609,7 @@ namespace FRStack
                 {
                     SpotMenuStartChanged = true;
                 }
-                PropertyChangedDispatcher dispatcher = new PropertyChangedDispatcher { Owner = this, Sender = a, PropertyArgs = e };
+                PropertyChangedDispatcher dispatcher = new PropertyChangedDispatcher { Owner = this, Sender = sender, PropertyArgs = e };
                 InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(dispatcher.Dispatch));
             }
         }

@@ -32,7 +32,7 @@ using System;
         using System.Security.Cryptography.X509Certificates;
         
 public partial class MainWindow : Window, INotifyPropertyChanged, System.IDisposable, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
-private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
+private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient client)
         {
             if (fradio == null)
             {
@@ -40,7 +40,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             }
 
             // The client ID is read here, before the UI thread runs the removal.
-            String clientID = a.ClientID;
+            String clientID = client.ClientID;
 
             // Must be InvokeRequired to prevent "TargetInvocationException"
             InvokeHelper.BeginInvokeIfNeeded
@@ -48,7 +48,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             {
                 try
                 {
-                    guiClients.Remove(a);
+                    guiClients.Remove(client);
 
                     logger.trace("RadioWindow.guiClient On select client_removed on: " + clientID); 
                 }
@@ -60,7 +60,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             );
         }
 
-        private void OnGuiClientUpdated(Flex.Smoothlake.FlexLib.GUIClient a)
+        private void OnGuiClientUpdated(Flex.Smoothlake.FlexLib.GUIClient client)
         {
             if (fradio == null)
             {
@@ -68,7 +68,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             }
 
             // for some strange reason, we need to ignore empty or default stations!
-            if (string.IsNullOrEmpty(a.Station) || string.Compare(a.Station, global::StringTable.GetString(-648347180), true) == 0)
+            if (string.IsNullOrEmpty(client.Station) || string.Compare(client.Station, StringTable.GetString(-648347180), true) == 0)
             {
                 return;
             }
@@ -78,7 +78,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             InvokeHelper.BeginInvokeIfNeeded
             (Dispatcher, new Action(delegate
             {
-                AddGuiClient(a, null);
+                AddGuiClient(client, null);
             }
             ));
         }
@@ -87,7 +87,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// The handler object carries the client and the window, so the posted UI work does not
         /// depend on the state of the event thread.
         /// </summary>
-        private void OnGuiClientAdded(Flex.Smoothlake.FlexLib.GUIClient a)
+        private void OnGuiClientAdded(Flex.Smoothlake.FlexLib.GUIClient client)
         {
             if (fradio == null)
             {
@@ -95,13 +95,13 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             }
 
             // for some strange reason, we need to ignore empty or default stations!
-            if  (string.IsNullOrEmpty (a.Station) || string.Compare(a.Station, global::StringTable.GetString(-648347180), true) == 0)
+            if  (string.IsNullOrEmpty (client.Station) || string.Compare(client.Station, StringTable.GetString(-648347180), true) == 0)
             {
                 return;
             }
 
             ClientConnectedHandler handler = new ClientConnectedHandler();
-            handler.Client = a;
+            handler.Client = client;
             handler.Owner = this;
 
             // Must be InvokeRequired to prevent "TargetInvocationException"
@@ -113,7 +113,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// When the SPE amplifier is no longer valid, the view leaves that amplifier's tab (matched
         /// by its header text) and goes back to the first tab.
         /// </summary>
-        private void OnSpeInstancePropertyChanged(object a, PropertyChangedEventArgs e)
+        private void OnSpeInstancePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             bool apiversionsupported = SPEAmplifier.Instance.IsValid;
 
@@ -121,7 +121,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             {
                 var item = mainTabControl.SelectedItem as TabItem;
 
-                if (item != null && item.Header.ToString() == global::StringTable.GetString(-648347194))
+                if (item != null && item.Header.ToString() == StringTable.GetString(-648347194))
                 {
                     mainTabControl.SelectedIndex = 0;
                 }
@@ -134,63 +134,63 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 }
             }
 
-            NotifyPropertyChanged(global::StringTable.GetString(-648347144));
+            NotifyPropertyChanged(StringTable.GetString(-648347144));
         }
 
         /// <summary>
         /// Unsubscribing and then calling NotifyPropertyChanged for the RX or TX equalizer lets bound views refresh
         /// after a detach as well.
         /// </summary>
-        private void DetachEqualizer(Equalizer a)
+        private void DetachEqualizer(Equalizer equalizer)
         {
-            if (a != null)
+            if (equalizer != null)
             {
-                a.PropertyChanged -= OnEqualizerPropertyChanged;
+                equalizer.PropertyChanged -= OnEqualizerPropertyChanged;
 
-                if (a.EQ_select == EqualizerSelect.RX)
-                {
-                    NotifyPropertyChanged(global::StringTable.GetString(-648346638));
-                }
-
-                if (a.EQ_select == EqualizerSelect.TX)
-                {
-                    NotifyPropertyChanged(global::StringTable.GetString(-648346684));
-                }
-            }
-        }
-
-        private void AttachEqualizer(Equalizer a)
-        {
-            if (a != null)
-            {
-                a.PropertyChanged += OnEqualizerPropertyChanged;
-
-                if (a.EQ_select == EqualizerSelect.RX)
-                {
-                    NotifyPropertyChanged(global::StringTable.GetString(-648346638));
-                }
-
-                if (a.EQ_select == EqualizerSelect.TX)
-                {
-                    NotifyPropertyChanged(global::StringTable.GetString(-648346684));
-                }
-            }
-        }
-
-        private void OnEqualizerPropertyChanged(object a, PropertyChangedEventArgs e)
-        {
-            Equalizer equalizer = a as Equalizer;
-
-            if (equalizer != null && e.PropertyName == global::StringTable.GetString(-648347167))
-            {
                 if (equalizer.EQ_select == EqualizerSelect.RX)
                 {
-                    NotifyPropertyChanged(global::StringTable.GetString(-648346638));
+                    NotifyPropertyChanged(StringTable.GetString(-648346638));
                 }
 
                 if (equalizer.EQ_select == EqualizerSelect.TX)
                 {
-                    NotifyPropertyChanged(global::StringTable.GetString(-648346684));
+                    NotifyPropertyChanged(StringTable.GetString(-648346684));
+                }
+            }
+        }
+
+        private void AttachEqualizer(Equalizer equalizer)
+        {
+            if (equalizer != null)
+            {
+                equalizer.PropertyChanged += OnEqualizerPropertyChanged;
+
+                if (equalizer.EQ_select == EqualizerSelect.RX)
+                {
+                    NotifyPropertyChanged(StringTable.GetString(-648346638));
+                }
+
+                if (equalizer.EQ_select == EqualizerSelect.TX)
+                {
+                    NotifyPropertyChanged(StringTable.GetString(-648346684));
+                }
+            }
+        }
+
+        private void OnEqualizerPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            Equalizer equalizer = sender as Equalizer;
+
+            if (equalizer != null && e.PropertyName == StringTable.GetString(-648347167))
+            {
+                if (equalizer.EQ_select == EqualizerSelect.RX)
+                {
+                    NotifyPropertyChanged(StringTable.GetString(-648346638));
+                }
+
+                if (equalizer.EQ_select == EqualizerSelect.TX)
+                {
+                    NotifyPropertyChanged(StringTable.GetString(-648346684));
                 }
             }
         }
@@ -199,11 +199,11 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// Always drops the old subscription and then follows whatever amplifier the radio now
         /// reports as active. fradio is used without a null check here.
         /// </summary>
-        private void OnAmplifierRemoved(Amplifier a)
+        private void OnAmplifierRemoved(Amplifier amplifier)
         {
-            if (a != null && mainLog?.Switch.Level >= SourceLevels.Information)
+            if (amplifier != null && mainLog?.Switch.Level >= SourceLevels.Information)
             {
-                mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(global::StringTable.GetString(-648347248), a.Model, a.SerialNumber, a.IP, a.Port));
+                mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(StringTable.GetString(-648347248), amplifier.Model, amplifier.SerialNumber, amplifier.IP, amplifier.Port));
             }
 
             if (activeAmplifier != null)
@@ -224,7 +224,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// never attached twice. Otherwise it swaps the subscription to the radio's current active
         /// amplifier.
         /// </summary>
-        private void OnAmplifierAdded(Amplifier a)
+        private void OnAmplifierAdded(Amplifier amplifier)
         {
             if (activeAmplifier != null)
             {
@@ -241,7 +241,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             {
                 if (mainLog?.Switch.Level >= SourceLevels.Information)
                 {
-                    mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(global::StringTable.GetString(-648347218), a.Model, a.SerialNumber, a.IP, a.Port, a.Ant, a.State, a.IsOperate));
+                    mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(StringTable.GetString(-648347218), amplifier.Model, amplifier.SerialNumber, amplifier.IP, amplifier.Port, amplifier.Ant, amplifier.State, amplifier.IsOperate));
                 }
 
                 activeAmplifier = fradio.ActiveAmplifier;
@@ -256,12 +256,12 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// current power of 20 becomes 50 and a current power of 80 stays 80. With standby 50 and
         /// StandbyRFPower 30, the power becomes 30. In operate with OperateRFPower &gt; 0, the power is set to OperateRFPower.
         /// </summary>
-        private void OnAmplifierPropertyChanged(Object a, PropertyChangedEventArgs e)
+        private void OnAmplifierPropertyChanged(Object sender, PropertyChangedEventArgs e)
         {
-            if (activeAmplifier != null && fradio != null && e.PropertyName == global::StringTable.GetString(-648347271))
+            if (activeAmplifier != null && fradio != null && e.PropertyName == StringTable.GetString(-648347271))
             {
                 int RFPower = Properties.Settings.Default.PgxlRadioStandbyPower;
-                int PgxlRadioOperatePower = global::ConfigStore.Instance.StandbyRFPower;
+                int PgxlRadioOperatePower = ConfigStore.Instance.StandbyRFPower;
 
                 if (!activeAmplifier.IsOperate && (RFPower > 0 || PgxlRadioOperatePower > 0))
                 {
@@ -282,16 +282,16 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                         fradio.RFPower = CurrentRFPower;
                     }
                 }
-                else if (activeAmplifier.IsOperate && global::ConfigStore.Instance.OperateRFPower > 0)
+                else if (activeAmplifier.IsOperate && ConfigStore.Instance.OperateRFPower > 0)
                 {
-                    fradio.RFPower = global::ConfigStore.Instance.OperateRFPower;
+                    fradio.RFPower = ConfigStore.Instance.OperateRFPower;
                 }
                 
             }
 
             if (activeAmplifier != null && mainLog?.Switch.Level >= SourceLevels.Information)
             {
-                mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(global::StringTable.GetString(-648347287), activeAmplifier.Model, activeAmplifier.SerialNumber, activeAmplifier.IP, activeAmplifier.Port, activeAmplifier.Ant, activeAmplifier.State, activeAmplifier.IsOperate));
+                mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(StringTable.GetString(-648347287), activeAmplifier.Model, activeAmplifier.SerialNumber, activeAmplifier.IP, activeAmplifier.Port, activeAmplifier.Ant, activeAmplifier.State, activeAmplifier.IsOperate));
             }
         }
 
@@ -299,11 +299,11 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// The slice's handlers are detached right away, on the calling thread, so no further meter
         /// or property events arrive. The rest of the removal is posted to the UI dispatcher.
         /// </summary>
-        private void OnSliceRemoved(Slice a)
+        private void OnSliceRemoved(Slice slice)
         {
             SliceRemovedState state = new SliceRemovedState();
             state.Owner = this;
-            state.Slice = a;
+            state.Slice = slice;
 
             state.Slice.SMeterDataReady2 -= OnSMeterDataReady;
             state.Slice.PropertyChanged -= OnSliceSyncPropertyChanged;
@@ -311,20 +311,20 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(state.ApplySlice));
         }
 
-        private void OnSliceAdded(Slice a)
+        private void OnSliceAdded(Slice slice)
         {
-            a.SMeterDataReady2 += OnSMeterDataReady;
+            slice.SMeterDataReady2 += OnSMeterDataReady;
 
             // An RFGainHigh of 0 is taken to mean the gain range has not been fetched yet, so it
             // is requested.
-            if (a.Panadapter != null && a.Panadapter.RFGainHigh == 0)
+            if (slice.Panadapter != null && slice.Panadapter.RFGainHigh == 0)
             {
-                a.Panadapter.GetRFGainInfo();
+                slice.Panadapter.GetRFGainInfo();
             }
 
             RebuildSliceMatrix();
 
-            a.PropertyChanged += OnSliceSyncPropertyChanged;
+            slice.PropertyChanged += OnSliceSyncPropertyChanged;
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(ClearActiveSlice));
         }
@@ -334,14 +334,14 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// is posted to the UI thread. The index is copied into a local so the posted lambda
         /// captures a plain value rather than the slice.
         /// </summary>
-        private void OnSMeterDataReady(Slice a, Meter meter, float value)
+        private void OnSMeterDataReady(Slice slice, Meter meter, float value)
         {
             lock (SliceMeter)
             {
-                SliceMeter[a.Index] = value;
+                SliceMeter[slice.Index] = value;
             }
 
-            int index = a.Index;
+            int index = slice.Index;
 
             InvokeHelper.BeginInvokeIfNeeded(Dispatcher, new Action(() => UpdateMeterWidth(index, value)));
         }
@@ -518,32 +518,32 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         /// active. A null slice gives an index of -1, and the later a.ClientHandle call then
         /// throws, which the catch-all swallows.
         /// </summary>
-        private void RemoveSliceFreqs(Slice a)
+        private void RemoveSliceFreqs(Slice slice)
         {
-            int idx = a?.Index ?? -1;
+            int idx = slice?.Index ?? -1;
 
             try
             {
             
                 lock (WorkingFreqsLock)
                 {
-                    BandFreqModeTime foo = null;
+                    BandFreqModeTime entry = null;
                     var active = WorkingFreqs.Where(s => s.Index == idx).ToList();
 
                     if (active.Count > 0)
                     {
-                        foo = active[0];
+                        entry = active[0];
                     }
-                    if (foo != null)
+                    if (entry != null)
                     {
                         if (mainLog?.Switch.Level >= SourceLevels.Information)
                         {
-                            mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(global::StringTable.GetString(-648347073), foo.Index, foo.Letter, foo.ClientName));
+                            mainLog.TraceEvent(TraceEventType.Information, 501, String.Format(StringTable.GetString(-648347073), entry.Index, entry.Letter, entry.ClientName));
                         }
-                        WorkingFreqs.Remove(foo);
+                        WorkingFreqs.Remove(entry);
                     }
                 }
-                if (GetActiveSliceIndex(a.ClientHandle) < 0)
+                if (GetActiveSliceIndex(slice.ClientHandle) < 0)
                 {
                     SetActiveSlice(-1);
                 }
@@ -579,10 +579,10 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
             {
                 try
                 {
-                    global::RadioUdpSender.GetInstance().CloseClients();
-                    global::MeterBroadcaster.Instance().CloseSockets();
+                    RadioUdpSender.GetInstance().CloseClients();
+                    MeterBroadcaster.Instance().CloseSockets();
 
-                    global::MeterBroadcaster.Instance().fradio = null;
+                    MeterBroadcaster.Instance().fradio = null;
 
                     DeinitSpots();
 
@@ -604,8 +604,8 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
                     // Resets both amplifier power limits to 0. OnAmplifierPropertyChanged treats 0
                     // as "not set", so a later radio does not inherit this radio's limits.
-                    global::ConfigStore.Instance.OperateRFPower = 0;
-                    global::ConfigStore.Instance.StandbyRFPower = 0;
+                    ConfigStore.Instance.OperateRFPower = 0;
+                    ConfigStore.Instance.StandbyRFPower = 0;
                     fradio.MessageReceived -= LogMessage;
                     fradio.PropertyChanged -= OnRadioPropertyChanged;
                     fradio.MemoryAdded -= queueRadioMemoryCreation;
@@ -617,7 +617,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 catch (Exception ex)
                 {
                     if (mainLog != null)
-                        mainLog.TraceEvent(TraceEventType.Error, 500, global::StringTable.GetString(-648347343) + ex.Message);
+                        mainLog.TraceEvent(TraceEventType.Error, 500, StringTable.GetString(-648347343) + ex.Message);
                 }
 
                 // Child windows that are open drop their reference to the radio before fradio
@@ -647,13 +647,13 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 smartLinkWan?.RadioChooser?.ClearConnectedRadio();
             }
 
-            Title = global::StringTable.GetString(-648347436);
+            Title = StringTable.GetString(-648347436);
 
             if (mainLog != null)
-                mainLog.TraceEvent(TraceEventType.Information, 501, global::StringTable.GetString(-648347415) + Title);
+                mainLog.TraceEvent(TraceEventType.Information, 501, StringTable.GetString(-648347415) + Title);
                 
             SteppIR.CloseSIR();
-            NotifyPropertyChanged(global::StringTable.GetString(-648347144));
+            NotifyPropertyChanged(StringTable.GetString(-648347144));
         }
 
         private void OnAutoConnectMenuOpened(object sender, RoutedEventArgs e)
@@ -665,7 +665,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
 
         private void OnDisconnectClientClick(object sender, RoutedEventArgs e)
         {
-            global::MessageDialog mb = new global::MessageDialog();
+            MessageDialog mb = new MessageDialog();
 
             GUIClient guiClient1 = null, guiClient2 = null;
 
@@ -677,8 +677,8 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 guiClient1 = guiClients[0];
                 guiClient2 = guiClients[1];
 
-                var result = mb.Show(global::StringTable.GetString(-648318332) + guiClient1.Station
-                    + global::StringTable.GetString(-648318383) + guiClient2.Station, global::StringTable.GetString(-648318398),
+                var result = mb.Show(StringTable.GetString(-648318332) + guiClient1.Station
+                    + StringTable.GetString(-648318383) + guiClient2.Station, StringTable.GetString(-648318398),
                     MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
 
                 switch (result)
@@ -698,7 +698,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 {
                     // The handle text is built from a prefix string plus the client handle,
                     // formatted with a format string from the string table.
-                    string handle = global::StringTable.GetString(-648318348) + guiClient1.ClientHandle.ToString(global::StringTable.GetString(-648318357));
+                    string handle = StringTable.GetString(-648318348) + guiClient1.ClientHandle.ToString(StringTable.GetString(-648318357));
 
                     try
                     {
@@ -708,7 +708,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                     catch (Exception ex)
                     {
                         if (mainLog != null)
-                            mainLog.TraceEvent(TraceEventType.Error, 500, global::StringTable.GetString(-648347498) + handle + global::StringTable.GetString(-648347466) + ex.Message);
+                            mainLog.TraceEvent(TraceEventType.Error, 500, StringTable.GetString(-648347498) + handle + StringTable.GetString(-648347466) + ex.Message);
                     }
                 }
             }
@@ -720,7 +720,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 {
                     guiClient1 = guiClients[0];
                     
-                    if (mb.Show(global::StringTable.GetString(-648318367) + guiClient1.Station + global::StringTable.GetString(-648318460), global::StringTable.GetString(-648318398),
+                    if (mb.Show(StringTable.GetString(-648318367) + guiClient1.Station + StringTable.GetString(-648318460), StringTable.GetString(-648318398),
                         MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) != System.Windows.Forms.DialogResult.OK)
                         return;
                     
@@ -737,7 +737,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                         catch (Exception ex)
                         {
                             if (mainLog != null)
-                                mainLog.TraceEvent(TraceEventType.Error, 500, global::StringTable.GetString(-648347485) + ex.Message);
+                                mainLog.TraceEvent(TraceEventType.Error, 500, StringTable.GetString(-648347485) + ex.Message);
                         }
                     }
                 }
@@ -748,9 +748,9 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
         // Reboot Radio
         private void OnRebootRadioClick(object sender, RoutedEventArgs e)
         {
-            global::MessageDialog mb = new global::MessageDialog();
+            MessageDialog mb = new MessageDialog();
 
-            if (mb.Show(global::StringTable.GetString(-648347527), global::StringTable.GetString(-648318398),
+            if (mb.Show(StringTable.GetString(-648347527), StringTable.GetString(-648318398),
                 MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == System.Windows.Forms.DialogResult.Yes)
             {
                 // The timer is stopped while the radio reboots, and the local state is cleared
@@ -772,7 +772,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                     catch (Exception ex)
                     {
                         if (mainLog != null)
-                            mainLog.TraceEvent(TraceEventType.Error, 500, global::StringTable.GetString(-648347625) + ex.Message);
+                            mainLog.TraceEvent(TraceEventType.Error, 500, StringTable.GetString(-648347625) + ex.Message);
                     }
                 }
                 DisconnectRadio();
@@ -809,7 +809,7 @@ private void OnGuiClientRemoved(Flex.Smoothlake.FlexLib.GUIClient a)
                 catch (Exception ex)
                 {
                     if (mainLog != null)
-                        mainLog.TraceEvent(TraceEventType.Error, 500, global::StringTable.GetString(-648347591) + ex.Message);
+                        mainLog.TraceEvent(TraceEventType.Error, 500, StringTable.GetString(-648347591) + ex.Message);
                 }
             }
             StartPollTimer();
