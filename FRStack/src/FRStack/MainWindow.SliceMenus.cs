@@ -15,12 +15,12 @@ namespace FRStack
         // cached dynamic call sites used by the filter menu
         private static class CallSiteCache
         {
-            internal static CallSite<Func<CallSite, object, object>> ToStringSite;
-            internal static CallSite<Func<CallSite, Radio, object, object>> SetRadioSite;
-            internal static CallSite<Func<CallSite, object, Slice>> GetSliceSite;
-            internal static CallSite<Func<CallSite, object, object>> GetPropertySite;
-            internal static CallSite<Func<CallSite, object, object>> GetValueSite;
-            internal static CallSite<Action<CallSite, Slice, object, object>> SetSliceSite;
+            internal static CallSite<Func<CallSite, object, object>> IndexSite;
+            internal static CallSite<Func<CallSite, Radio, object, object>> FindSliceSite;
+            internal static CallSite<Func<CallSite, object, Slice>> ToSliceSite;
+            internal static CallSite<Func<CallSite, object, object>> FilterLowSite;
+            internal static CallSite<Func<CallSite, object, object>> FilterHighSite;
+            internal static CallSite<Action<CallSite, Slice, object, object>> UpdateFilterSite;
         }
 
         // tune the slice by one step per wheel notch
@@ -247,25 +247,25 @@ namespace FRStack
 
             // Each call site is built once on first use and then reused, so later clicks skip the
             // binder setup.
-            if (CallSiteCache.GetSliceSite == null)
-                CallSiteCache.GetSliceSite = CallSite<Func<CallSite, object, Slice>>.Create(
+            if (CallSiteCache.ToSliceSite == null)
+                CallSiteCache.ToSliceSite = CallSite<Func<CallSite, object, Slice>>.Create(
                     CSharpBinder.Convert(CSharpBinderFlags.None, typeof(Slice), typeof(MainWindow)));
-            if (CallSiteCache.SetRadioSite == null)
-                CallSiteCache.SetRadioSite = CallSite<Func<CallSite, Radio, object, object>>.Create(
+            if (CallSiteCache.FindSliceSite == null)
+                CallSiteCache.FindSliceSite = CallSite<Func<CallSite, Radio, object, object>>.Create(
                     CSharpBinder.InvokeMember(CSharpBinderFlags.None, StringTable.GetString(-648344637), null, typeof(MainWindow),
                         new[] { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
                                 CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) }));
-            if (CallSiteCache.ToStringSite == null)
-                CallSiteCache.ToStringSite = CallSite<Func<CallSite, object, object>>.Create(
+            if (CallSiteCache.IndexSite == null)
+                CallSiteCache.IndexSite = CallSite<Func<CallSite, object, object>>.Create(
                     CSharpBinder.GetMember(CSharpBinderFlags.None, StringTable.GetString(-648344596), typeof(MainWindow),
                         new[] { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) }));
 
             // The menu item's parameter is read dynamically: its index member becomes the lookup
             // key, the radio resolves it to an object, and that result is converted to a Slice; a
             // null result skips the update.
-            object index = CallSiteCache.ToStringSite.Target(CallSiteCache.ToStringSite, filter);
-            object found = CallSiteCache.SetRadioSite.Target(CallSiteCache.SetRadioSite, fradio, index);
-            Slice slice = CallSiteCache.GetSliceSite.Target(CallSiteCache.GetSliceSite, found);
+            object index = CallSiteCache.IndexSite.Target(CallSiteCache.IndexSite, filter);
+            object found = CallSiteCache.FindSliceSite.Target(CallSiteCache.FindSliceSite, fradio, index);
+            Slice slice = CallSiteCache.ToSliceSite.Target(CallSiteCache.ToSliceSite, found);
 
             if (slice != null)
             {
@@ -273,23 +273,23 @@ namespace FRStack
                 // land together relative to other code that locks the same slice.
                 lock (slice)
                 {
-                    if (CallSiteCache.SetSliceSite == null)
-                        CallSiteCache.SetSliceSite = CallSite<Action<CallSite, Slice, object, object>>.Create(
+                    if (CallSiteCache.UpdateFilterSite == null)
+                        CallSiteCache.UpdateFilterSite = CallSite<Action<CallSite, Slice, object, object>>.Create(
                             CSharpBinder.InvokeMember(CSharpBinderFlags.ResultDiscarded, StringTable.GetString(-648344606), null, typeof(MainWindow),
                                 new[] { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.UseCompileTimeType, null),
                                         CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null),
                                         CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) }));
-                    if (CallSiteCache.GetPropertySite == null)
-                        CallSiteCache.GetPropertySite = CallSite<Func<CallSite, object, object>>.Create(
+                    if (CallSiteCache.FilterLowSite == null)
+                        CallSiteCache.FilterLowSite = CallSite<Func<CallSite, object, object>>.Create(
                             CSharpBinder.GetMember(CSharpBinderFlags.None, StringTable.GetString(-648344689), typeof(MainWindow),
                                 new[] { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) }));
-                    object low = CallSiteCache.GetPropertySite.Target(CallSiteCache.GetPropertySite, filter);
-                    if (CallSiteCache.GetValueSite == null)
-                        CallSiteCache.GetValueSite = CallSite<Func<CallSite, object, object>>.Create(
+                    object low = CallSiteCache.FilterLowSite.Target(CallSiteCache.FilterLowSite, filter);
+                    if (CallSiteCache.FilterHighSite == null)
+                        CallSiteCache.FilterHighSite = CallSite<Func<CallSite, object, object>>.Create(
                             CSharpBinder.GetMember(CSharpBinderFlags.None, StringTable.GetString(-648344699), typeof(MainWindow),
                                 new[] { CSharpArgumentInfo.Create(CSharpArgumentInfoFlags.None, null) }));
-                    object high = CallSiteCache.GetValueSite.Target(CallSiteCache.GetValueSite, filter);
-                    CallSiteCache.SetSliceSite.Target(CallSiteCache.SetSliceSite, slice, low, high);
+                    object high = CallSiteCache.FilterHighSite.Target(CallSiteCache.FilterHighSite, filter);
+                    CallSiteCache.UpdateFilterSite.Target(CallSiteCache.UpdateFilterSite, slice, low, high);
                 }
             }
         }
