@@ -13,8 +13,7 @@ public sealed class VisualRectMapper
     public VisualRectMapper(Visual visual)
     {
         PresentationSource source = PresentationSource.FromVisual(visual);
-        bool flag = (source != null) && (source.CompositionTarget != null);
-        if (flag)
+        if ((source != null) && (source.CompositionTarget != null))
         {
             _matrix = source.CompositionTarget.TransformFromDevice;
             IsTransformReady = true;
