@@ -17,12 +17,12 @@ public sealed class TransferState
 
     public Stream ResponseStream;
 
-    public TransferState(DownloadForm wd)
+    public TransferState(DownloadForm form)
     {
         IsCancelled = false;
-        Request = wd;
+        Request = form;
         Buffer = new byte[1024];
-        FileStream = File.Create(wd.savedPath);
+        FileStream = File.Create(form.savedPath);
         PendingRequest = null;
         ResponseStream = null;
     }
