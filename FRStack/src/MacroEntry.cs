@@ -9,7 +9,7 @@ public sealed class MacroEntry : INotifyPropertyChanged
 {
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private CwxWindow               ApplicationScope    = default;
+    private CwxWindow               window              = default;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private int                     Index               = default;
 
@@ -20,9 +20,9 @@ public sealed class MacroEntry : INotifyPropertyChanged
     /// index is 1-based; the macro getter and setter read and write slot index - 1, so index 0
     /// would address slot -1.
     /// </summary>
-    public MacroEntry(CwxWindow ApplicationScope, int Index)
+    public MacroEntry(CwxWindow window, int Index)
     {
-        cwxwindow                               = ApplicationScope;
+        cwxwindow                               = window;
         index                                   = Index;
     }
 
@@ -44,9 +44,7 @@ public sealed class MacroEntry : INotifyPropertyChanged
         {
             // With no window or Cwx the property reads as an empty string, which lets bindings
             // show a blank field instead of null.
-            string __return = cwxwindow?.Cwx?.Macros[index - 1] ?? string.Empty;
-
-            return __return;
+            return cwxwindow?.Cwx?.Macros[index - 1] ?? string.Empty;
         }
         set
         {
@@ -79,10 +77,10 @@ public sealed class MacroEntry : INotifyPropertyChanged
     #region Getter/Setter
     private CwxWindow cwxwindow {
         get {
-            return ApplicationScope;
+            return window;
         }
         set {
-            ApplicationScope = value;
+            window = value;
         }
     }
     #endregion
