@@ -37,13 +37,13 @@ public static class RadioMemoryFormatter
     /// </summary>
     public static string ToDisplayString(this Memory mem)
     {
-        string tmp;
+        string display;
         try
         {
             // Repeater ID shows mem.Name, and the frequency field is left empty unless Freq is
             // positive. The repeater offset field appears only for non-simplex memories, and any
             // direction other than Simplex or Down prints as "Plus".
-            string s = string.Format("Group: {0}|DX Call: {1}|Repeater ID: {2}|" +
+            string summary = string.Format("Group: {0}|DX Call: {1}|Repeater ID: {2}|" +
                                          "Mem Freq: {3}|Mode: {4}|Tune Step: {5}|Offset Direction: {6}{7}|Tone Mode: {8}|Tone Value: {9}|" +
                                          "Squelch: {10}|Level: {11}|Filter: {12}|{13}",
                                                                     mem.Group, mem.Owner,
@@ -68,12 +68,12 @@ public static class RadioMemoryFormatter
                     modes = string.Format("|RTTY Mark: {0}|RTTY Offset: {1}", mem.RTTYMark, mem.RTTYShift);
                     break;
             }
-            tmp = s + modes;
+            display = summary + modes;
         }
         catch
         {
-            tmp = string.Empty;
+            display = string.Empty;
         }
-        return tmp;
+        return display;
     }
 }
