@@ -106,8 +106,7 @@ internal sealed class MemoryComparer : IComparer<Memory>
 
 	public int Compare(Memory x, Memory y)
 	{
-		int final = x.Index - y.Index;
-		return final;
+		return x.Index - y.Index;
 	}
 }
 
