@@ -10,7 +10,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
     private                     System.Windows.Forms.Button             btnOK;
     private                     System.Windows.Forms.Button             btnCancel;
     private                     System.Windows.Forms.Button             btnSkip;
-    private                     System.Windows.Forms.WebBrowser         wbsr;
+    private                     System.Windows.Forms.WebBrowser         changelogBrowser;
     private                     System.Windows.Forms.Label              lblUpdateErrorTitle;
     private                     System.Windows.Forms.Label              lblUpdateError;
     private                     System.Windows.Forms.Label              lblUpdateErrorSubtitle;
@@ -22,14 +22,14 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
 
     }
     /// <summary>
-    /// With sink true the title and labels keep their resource defaults and are not filled with
+    /// With reminderOnly true the title and labels keep their resource defaults and are not filled with
     /// version text.
     /// </summary>
-    public                      UpdateReminderForm(bool sink = false)
+    public                      UpdateReminderForm(bool reminderOnly = false)
     {
         InitializeComponent();
 
-        if (!sink)
+        if (!reminderOnly)
         {
             System.ComponentModel.ComponentResourceManager  resources = new System.ComponentModel.ComponentResourceManager(typeof(UpdateReminderForm));
             Text                                            = UpdateSettings.DialogTitle;
@@ -91,30 +91,30 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
 
         // If the time-span kind matches no case, the reminder is set to now, which fires almost at
         // once.
-        DateTime __reminder = DateTime.Now;
+        DateTime reminder = DateTime.Now;
 
         switch (UpdateSettings.RemindLaterTimeSpan)
         {
             case FRStack.AutoUpdater.RemindLaterFormat.Minutes:
             {
-                __reminder                          = DateTime.Now + TimeSpan.FromMinutes(UpdateSettings.RemindLaterAt);
+                reminder                            = DateTime.Now + TimeSpan.FromMinutes(UpdateSettings.RemindLaterAt);
                 break;
             }
             case FRStack.AutoUpdater.RemindLaterFormat.Hours:
             {
-                __reminder                          = DateTime.Now + TimeSpan.FromHours(UpdateSettings.RemindLaterAt);
+                reminder                            = DateTime.Now + TimeSpan.FromHours(UpdateSettings.RemindLaterAt);
                 break;
             }
             case FRStack.AutoUpdater.RemindLaterFormat.Days:
             {
-                __reminder                          = DateTime.Now + TimeSpan.FromDays(UpdateSettings.RemindLaterAt);
+                reminder                            = DateTime.Now + TimeSpan.FromDays(UpdateSettings.RemindLaterAt);
                 break;
             }
         }
 
-        FRStack.Properties.Settings.Default.AURemindLater = __reminder;
+        FRStack.Properties.Settings.Default.AURemindLater = reminder;
 
-        ScheduleReminder(__reminder);
+        ScheduleReminder(reminder);
     }
     protected override void Dispose(bool disposing)
     {
@@ -132,7 +132,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
     private void InitializeComponent()
     {
         System.ComponentModel.ComponentResourceManager  resources = new System.ComponentModel.ComponentResourceManager(typeof(UpdateReminderForm));
-        wbsr = new System.Windows.Forms.WebBrowser();
+        changelogBrowser = new System.Windows.Forms.WebBrowser();
         lblUpdateErrorTitle = new System.Windows.Forms.Label();
         lblUpdateErrorSubtitle = new System.Windows.Forms.Label();
         lblUpdateError = new System.Windows.Forms.Label();
@@ -143,24 +143,24 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         ((System.ComponentModel.ISupportInitialize)(this.pboxCaution)).BeginInit();
         SuspendLayout();
         // 
-        // wbsr
+        // changelogBrowser
         // 
-        wbsr.AllowWebBrowserDrop = false;
-        wbsr.IsWebBrowserContextMenuEnabled = false;
-        resources.ApplyResources(wbsr, "wbsr");
-        wbsr.Name = "wbsr";
-        wbsr.ScriptErrorsSuppressed = true;
-        wbsr.WebBrowserShortcutsEnabled = false;
-        wbsr.FileDownload += new System.EventHandler((s, e) =>
+        changelogBrowser.AllowWebBrowserDrop = false;
+        changelogBrowser.IsWebBrowserContextMenuEnabled = false;
+        resources.ApplyResources(changelogBrowser, "wbsr");
+        changelogBrowser.Name = "wbsr";
+        changelogBrowser.ScriptErrorsSuppressed = true;
+        changelogBrowser.WebBrowserShortcutsEnabled = false;
+        changelogBrowser.FileDownload += new System.EventHandler((s, e) =>
         {
             return;
         });
-        wbsr.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(WebBrowser_Navigated);
-        wbsr.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler((s, e) =>
+        changelogBrowser.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(WebBrowser_Navigated);
+        changelogBrowser.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler((s, e) =>
         {
             return;
         });
-        wbsr.NewWindow += new System.ComponentModel.CancelEventHandler((s, e) =>
+        changelogBrowser.NewWindow += new System.ComponentModel.CancelEventHandler((s, e) =>
         {
             return;
         });
@@ -228,7 +228,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         Controls.Add(lblUpdateError);
         Controls.Add(lblUpdateErrorSubtitle);
         Controls.Add(lblUpdateErrorTitle);
-        Controls.Add(wbsr);
+        Controls.Add(changelogBrowser);
         Controls.Add(btnOK);
         Controls.Add(btnSkip);
         Controls.Add(btnCancel);
@@ -236,7 +236,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         MaximizeBox = false;
         MinimizeBox = false;
         Name = "LastChance";
-        Load += new System.EventHandler(this.MetaCatcher_Load);
+        Load += new System.EventHandler(this.UpdateReminderForm_Load);
         ((System.ComponentModel.ISupportInitialize)(pboxCaution)).EndInit();
         ResumeLayout(false);
         PerformLayout();
@@ -251,17 +251,16 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         TimeSpan remind =  ((reminder) - DateTime.Now);
         double milliseconds = Math.Min(Math.Max(remind.TotalMilliseconds, 1), int.MaxValue);
 
-        System.Timers.Timer                     disappear                       = new System.Timers.Timer() { Interval = (int)milliseconds };
-        tmrTimer                                                                = disappear;
+        tmrTimer                                                                = new System.Timers.Timer() { Interval = (int)milliseconds };
 
-        tmrTimer.Elapsed                                                        += new System.Timers.ElapsedEventHandler(this.DisappearTimerEvent);
+        tmrTimer.Elapsed                                                        += new System.Timers.ElapsedEventHandler(this.ReminderTimerElapsed);
         tmrTimer.Start();
     }
     /// <summary>
     /// Runs on a thread-pool thread, not the UI thread. The timer is stopped so the check starts
     /// only once.
     /// </summary>
-    private void DisappearTimerEvent(object source, System.Timers.ElapsedEventArgs e)
+    private void ReminderTimerElapsed(object source, System.Timers.ElapsedEventArgs e)
     {
         tmrTimer.Stop();
         UpdateSettings.Start();
@@ -271,7 +270,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
     /// The changelog is fetched with no caching so that the latest notes are shown. If the request
     /// fails, the browser is left empty.
     /// </summary>
-    private void MetaCatcher_Load(object sender, EventArgs e)
+    private void UpdateReminderForm_Load(object sender, EventArgs e)
     {
         System.Net.WebRequest                   request = System.Net.WebRequest.Create(UpdateSettings.ChangelogURL);
         request.CachePolicy                     = new System.Net.Cache.HttpRequestCachePolicy(System.Net.Cache.HttpRequestCacheLevel.NoCacheNoStore);
@@ -288,7 +287,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         }
 
         System.IO.Stream                        reading = response.GetResponseStream();
-        wbsr.DocumentStream                     = reading;
+        changelogBrowser.DocumentStream         = reading;
     }
     private void WebBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
     {
