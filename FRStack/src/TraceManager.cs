@@ -53,11 +53,11 @@ public sealed class TraceManager
         // One event log listener instance is shared by every source below, so all their entries go
         // to the same event source name.
         EventLogTraceListener eventLogTracelistener = string.IsNullOrEmpty(ConfigurationManager.AppSettings["PortEventLogListenerUtilityLogs"]) || ConfigurationManager.AppSettings["PortEventLogListenerUtilityLogs"] == "OFF" ? null : new EventLogTraceListener("DAX Club N1MM TCP Client Open Port");
-        SourceLevels warning = SourceLevels.Warning;
+        SourceLevels level = SourceLevels.Warning;
         // An unparsable or missing level leaves the source at Warning (a failed TryParse sets Off,
         // so Warning is put back).
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelUtilityLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetCoreTrace(new TraceSource("DAXCLUB.COM", warning));
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelUtilityLogs"], true, out level)) level = SourceLevels.Warning;
+        SetCoreTrace(new TraceSource("DAXCLUB.COM", level));
 
         // Each source with a file setting gets its own TextWriterTraceListener; two settings
         // naming the same path would open that file twice.
@@ -76,9 +76,9 @@ public sealed class TraceManager
             GetCoreTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelMessageLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetNetworkTrace(new TraceSource("DAXClub.TcpMessage", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelMessageLogs"], true, out level)) level = SourceLevels.Warning;
+        SetNetworkTrace(new TraceSource("DAXClub.TcpMessage", level));
 
         if (ConfigurationManager.AppSettings["portOpenFileListenerMessageLogs"] != null)
         {
@@ -95,9 +95,9 @@ public sealed class TraceManager
             GetNetworkTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetProtocolTrace(new TraceSource("DaxClub.SliceData", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveLogs"], true, out level)) level = SourceLevels.Warning;
+        SetProtocolTrace(new TraceSource("DaxClub.SliceData", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerArchiveLogs"] != null)
         {
@@ -114,9 +114,9 @@ public sealed class TraceManager
             GetProtocolTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveToOneLine"], true, out warning)) warning = SourceLevels.Warning;
-        SetRadioTrace(new TraceSource("DAXClub.SliceDataOneLine", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelArchiveToOneLine"], true, out level)) level = SourceLevels.Warning;
+        SetRadioTrace(new TraceSource("DAXClub.SliceDataOneLine", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerArchiveOneLine"] != null)
         {
@@ -137,9 +137,9 @@ public sealed class TraceManager
         // governs library output.
         Radio.flexlibLog = GetRadioTrace();
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp1SettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetSliceTrace(new TraceSource("DAXClub.PowerAmp1Settings", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp1SettingsLogs"], true, out level)) level = SourceLevels.Warning;
+        SetSliceTrace(new TraceSource("DAXClub.PowerAmp1Settings", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPowerAmp1SettingsLogs"] != null)
         {
@@ -156,9 +156,9 @@ public sealed class TraceManager
             GetSliceTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp2SettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetPanadapterTrace(new TraceSource("DAXClub.PowerAmp2Settings", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPowerAmp2SettingsLogs"], true, out level)) level = SourceLevels.Warning;
+        SetPanadapterTrace(new TraceSource("DAXClub.PowerAmp2Settings", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPowerAmp2SettingsLogs"] != null)
         {
@@ -175,9 +175,9 @@ public sealed class TraceManager
             GetPanadapterTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelGateSettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetWaterfallTrace(new TraceSource("DAXClub.GateStatus", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelGateSettingsLogs"], true, out level)) level = SourceLevels.Warning;
+        SetWaterfallTrace(new TraceSource("DAXClub.GateStatus", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerGateSettingsLogs"] != null)
         {
@@ -194,9 +194,9 @@ public sealed class TraceManager
             GetWaterfallTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelHardwareSettingsLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetAudioTrace(new TraceSource("DAXClub.HardwareSettings", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelHardwareSettingsLogs"], true, out level)) level = SourceLevels.Warning;
+        SetAudioTrace(new TraceSource("DAXClub.HardwareSettings", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerHardwareSettingsLogs"] != null)
         {
@@ -213,9 +213,9 @@ public sealed class TraceManager
             GetAudioTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollingLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetMeterTrace(new TraceSource("DAXClub.Polling", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollingLogs"], true, out level)) level = SourceLevels.Warning;
+        SetMeterTrace(new TraceSource("DAXClub.Polling", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPollingLogs"] != null)
         {
@@ -232,9 +232,9 @@ public sealed class TraceManager
             GetMeterTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelVerboseLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetClientTrace(new TraceSource("DAXClub.Verbose", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelVerboseLogs"], true, out level)) level = SourceLevels.Warning;
+        SetClientTrace(new TraceSource("DAXClub.Verbose", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerVerboseLogs"] != null)
         {
@@ -251,9 +251,9 @@ public sealed class TraceManager
             GetClientTrace().Listeners.Add(consoleTracelistener);
         }
 
-        warning = SourceLevels.Warning;
-        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollerLogs"], true, out warning)) warning = SourceLevels.Warning;
-        SetApiTrace(new TraceSource("DAXClub.Poller", warning));
+        level = SourceLevels.Warning;
+        if (!Enum.TryParse<SourceLevels>(ConfigurationManager.AppSettings["PortOpenSourceTraceLevelPollerLogs"], true, out level)) level = SourceLevels.Warning;
+        SetApiTrace(new TraceSource("DAXClub.Poller", level));
 
         if (ConfigurationManager.AppSettings["PortOpenFileListenerPollerLogs"] != null)
         {
@@ -276,9 +276,9 @@ public sealed class TraceManager
         return _instance;
     }
 
-    protected static void SetInstance(TraceManager a)
+    protected static void SetInstance(TraceManager instance)
     {
-        _instance = a;
+        _instance = instance;
     }
 
     public TraceSource GetCoreTrace()
@@ -286,9 +286,9 @@ public sealed class TraceManager
         return _coreTrace;
     }
 
-    protected void SetCoreTrace(TraceSource a)
+    protected void SetCoreTrace(TraceSource source)
     {
-        _coreTrace = a;
+        _coreTrace = source;
     }
 
     public TraceSource GetNetworkTrace()
@@ -296,9 +296,9 @@ public sealed class TraceManager
         return _networkTrace;
     }
 
-    protected void SetNetworkTrace(TraceSource a)
+    protected void SetNetworkTrace(TraceSource source)
     {
-        _networkTrace = a;
+        _networkTrace = source;
     }
 
     public TraceSource GetProtocolTrace()
@@ -306,9 +306,9 @@ public sealed class TraceManager
         return _protocolTrace;
     }
 
-    protected void SetProtocolTrace(TraceSource a)
+    protected void SetProtocolTrace(TraceSource source)
     {
-        _protocolTrace = a;
+        _protocolTrace = source;
     }
 
     public TraceSource GetRadioTrace()
@@ -316,9 +316,9 @@ public sealed class TraceManager
         return _radioTrace;
     }
 
-    protected void SetRadioTrace(TraceSource a)
+    protected void SetRadioTrace(TraceSource source)
     {
-        _radioTrace = a;
+        _radioTrace = source;
     }
 
     public TraceSource GetSliceTrace()
@@ -326,9 +326,9 @@ public sealed class TraceManager
         return _sliceTrace;
     }
 
-    protected void SetSliceTrace(TraceSource a)
+    protected void SetSliceTrace(TraceSource source)
     {
-        _sliceTrace = a;
+        _sliceTrace = source;
     }
 
     public TraceSource GetPanadapterTrace()
@@ -336,9 +336,9 @@ public sealed class TraceManager
         return _panadapterTrace;
     }
 
-    protected void SetPanadapterTrace(TraceSource a)
+    protected void SetPanadapterTrace(TraceSource source)
     {
-        _panadapterTrace = a;
+        _panadapterTrace = source;
     }
 
     public TraceSource GetWaterfallTrace()
@@ -346,9 +346,9 @@ public sealed class TraceManager
         return _waterfallTrace;
     }
 
-    protected void SetWaterfallTrace(TraceSource a)
+    protected void SetWaterfallTrace(TraceSource source)
     {
-        _waterfallTrace = a;
+        _waterfallTrace = source;
     }
 
     public TraceSource GetAudioTrace()
@@ -356,9 +356,9 @@ public sealed class TraceManager
         return _audioTrace;
     }
 
-    protected void SetAudioTrace(TraceSource a)
+    protected void SetAudioTrace(TraceSource source)
     {
-        _audioTrace = a;
+        _audioTrace = source;
     }
 
     public TraceSource GetMeterTrace()
@@ -366,9 +366,9 @@ public sealed class TraceManager
         return _meterTrace;
     }
 
-    protected void SetMeterTrace(TraceSource a)
+    protected void SetMeterTrace(TraceSource source)
     {
-        _meterTrace = a;
+        _meterTrace = source;
     }
 
     public TraceSource GetClientTrace()
@@ -376,9 +376,9 @@ public sealed class TraceManager
         return _clientTrace;
     }
 
-    protected void SetClientTrace(TraceSource a)
+    protected void SetClientTrace(TraceSource source)
     {
-        _clientTrace = a;
+        _clientTrace = source;
     }
 
     public TraceSource GetApiTrace()
@@ -386,8 +386,8 @@ public sealed class TraceManager
         return _apiTrace;
     }
 
-    protected void SetApiTrace(TraceSource a)
+    protected void SetApiTrace(TraceSource source)
     {
-        _apiTrace = a;
+        _apiTrace = source;
     }
 }
