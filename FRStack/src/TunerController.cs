@@ -188,14 +188,14 @@ public sealed class TunerController : INotifyPropertyChanged
     /// tuner type. Returns false without touching Freqs when BandOrder is empty. Blocks for up to
     /// 750 ms in the SPE path.
     /// </summary>
-    public bool StartTuning(iTuningTypes TuningType, Radio _radio)
+    public bool StartTuning(iTuningTypes TuningType, Radio radio)
     {
         Finished = false;
         Cancelled = false;
         if (BandOrder.Count == 0) return false;
         BandStep = TuneStep = 0;
         TuneBand = null;
-        if (_radio.TransmitSlice == null)
+        if (radio.TransmitSlice == null)
         {
             StatusLog.Add("Unable to Find Transmit Slice");
             Cancelled = true;
@@ -214,7 +214,7 @@ public sealed class TunerController : INotifyPropertyChanged
                 return false;
             }
             // The radio's own tuner is bypassed so it does not act alongside the amplifier's.
-            _radio.ATUTuneBypass();
+            radio.ATUTuneBypass();
             Sleep(250);
             // If the amplifier is in operate, PressOperate is sent and followed by a wait.
             if (SPEAmplifier.Instance.Operate)
