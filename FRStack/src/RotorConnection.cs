@@ -13,9 +13,9 @@ public sealed class RotorConnection : ClientSession
     private TcpClient _tcpClient;
     private Thread _monitorThread;  // the one monitor that may run; an older one leaves
 
-    public RotorConnection(RotorSettings a)
+    public RotorConnection(RotorSettings settings)
     {
-        _rotor = a;
+        _rotor = settings;
     }
 
     public TcpClient GetClient()
@@ -23,9 +23,9 @@ public sealed class RotorConnection : ClientSession
         return _tcpClient;
     }
 
-    public void SetClient(TcpClient a)
+    public void SetClient(TcpClient client)
     {
-        _tcpClient = a;
+        _tcpClient = client;
     }
 
     /// <summary>
@@ -43,19 +43,19 @@ public sealed class RotorConnection : ClientSession
         {
             source.TraceEvent(TraceEventType.Error, 800, msg);
         }
-        bool num;
+        bool isNetworkFailure;
         // The range test relies on the numeric order of SocketError, so
         // NetworkDown..ConnectionReset covers the network-down, unreachable, reset-on-reboot,
         // aborted and reset codes.
         if (se >= SocketError.NetworkDown)
         {
-            num = (se > SocketError.ConnectionReset ? false : true);
+            isNetworkFailure = (se > SocketError.ConnectionReset ? false : true);
         }
         else
         {
-            num = false;
+            isNetworkFailure = false;
         }
-        if (num)
+        if (isNetworkFailure)
         {
             closeSocket();
         }
@@ -67,20 +67,20 @@ public sealed class RotorConnection : ClientSession
     /// </summary>
     protected override bool HasClient()
     {
-        bool flag;
+        bool hasClient;
         if (GetClient() == null || _rotor == null)
         {
-            flag = false;
+            hasClient = false;
         }
         else
         {
             if (GetClient() != null)
-                flag = true;
+                hasClient = true;
             else
-                flag = false;
+                hasClient = false;
 
         }
-        return flag;
+        return hasClient;
     }
 
     /// <summary>
@@ -89,17 +89,16 @@ public sealed class RotorConnection : ClientSession
     /// </summary>
     protected override bool IsActive()
     {
-        bool flag;
+        bool isActive;
         if (GetClient() == null || _rotor == null)
         {
-            flag = false;
+            isActive = false;
         }
         else
         {
-            bool flag1 = (!_rotor.enabled ? false : true);
-            flag = flag1;
+            isActive = (!_rotor.enabled ? false : true);
         }
-        return flag;
+        return isActive;
     }
 
     /// <summary>
@@ -120,16 +119,16 @@ public sealed class RotorConnection : ClientSession
                 Thread.Sleep(1000);
                 try
                 {
-                    TcpClient _tempTcpClient = this.GetClient();
+                    TcpClient client = this.GetClient();
                     // A client whose Socket was released is treated as lost, so the field is
                     // cleared before a fresh connection is tried.
-                    if (_tempTcpClient == null || _tempTcpClient.Client == null)
+                    if (client == null || client.Client == null)
                     {
                         this.SetClient(null);
-                        TcpClient tcpClient1 = this.tryConnect();
-                        if (tcpClient1 != null)
+                        TcpClient newClient = this.tryConnect();
+                        if (newClient != null)
                         {
-                            this.SetClient(tcpClient1);
+                            this.SetClient(newClient);
                             // Each new connection needs its own reader thread, since the old
                             // reader quits when its socket disconnects.
                             this.StartReceiving();
@@ -166,68 +165,67 @@ public sealed class RotorConnection : ClientSession
 
     protected void StartReceiving()
     {
-        TcpClient tcpClient1 = this.GetClient();
-        if (tcpClient1 != null)
+        TcpClient tcpClient = this.GetClient();
+        if (tcpClient != null)
         {
             // Reads one byte at a time and rebuilds replies; ten zero-byte reads in a row are
             // taken as a closed peer and end the loop.
-            Thread _slowLoopThread = new Thread(() =>
+            Thread readerThread = new Thread(() =>
             {
-                string str;
+                string reply;
                 byte[] tcpData;
-                string text = null;
+                string pending = null;
                 // Captures the socket once, so a later SetClient does not switch this thread to a
                 // different connection.
-                Socket client = tcpClient1.Client;
+                Socket client = tcpClient.Client;
                 tcpData = new byte[1];
-                int num1 = 0;
+                int emptyReads = 0;
                 while (_runComms != FastLoopStatus.OFF && client.Connected)
                 {
                     try
                     {
                         SocketError socketError = SocketError.Success;
-                        int num2 = client.Receive(tcpData, 0, tcpData.Length, SocketFlags.None, out socketError);
-                        if (num2 > 0)
+                        int received = client.Receive(tcpData, 0, tcpData.Length, SocketFlags.None, out socketError);
+                        if (received > 0)
                         {
-                            num1 = 0;
-                            string companionStr = Encoding.UTF8.GetString(tcpData, 0, num2);
+                            emptyReads = 0;
                             // Trimming per byte drops every whitespace character, so spaces and
                             // line breaks never reach the assembled reply.
-                            str = companionStr.Trim();
-                            if (str.Length == 0)
+                            reply = Encoding.UTF8.GetString(tcpData, 0, received).Trim();
+                            if (reply.Length == 0)
                             {
                                 continue;
                             }
-                            if (text != null)
+                            if (pending != null)
                             {
-                                str = text + str;
-                                text = null;
+                                reply = pending + reply;
+                                pending = null;
                             }
                             // Bytes are held until a ';' arrives or 20 characters pile up.
                             // Example: '1','2','3',';' arrive apart and are joined to "123;"
                             // before parsing.
-                            if (str.IndexOf(';') < 0 && str.Length < 20)
+                            if (reply.IndexOf(';') < 0 && reply.Length < 20)
                             {
-                                text = str;
-                                Debug.Print("\u25AD " + str + "\r");
+                                pending = reply;
+                                Debug.Print("\u25AD " + reply + "\r");
                                 continue;
                             }
                             else
                             {
-                                Debug.Print("\u25A0 " + str + "\r");
+                                Debug.Print("\u25A0 " + reply + "\r");
                             }
                             // Only a reply that starts with exactly three digits and a ';' is
                             // acted on; "042;" calls parseCommand(42), and any other assembled
                             // text is dropped after printing.
-                            if (str.Length > 3 && str[3] == ';' && char.IsDigit(str[0]) && char.IsDigit(str[1]) && char.IsDigit(str[2]))
+                            if (reply.Length > 3 && reply[3] == ';' && char.IsDigit(reply[0]) && char.IsDigit(reply[1]) && char.IsDigit(reply[2]))
                             {
-                                parseCommand(Convert.ToInt32(str.Substring(0, 3)));
+                                parseCommand(Convert.ToInt32(reply.Substring(0, 3)));
                             }
                         }
                         else
                         {
-                            num1++;
-                            if (num1 >= 10)
+                            emptyReads++;
+                            if (emptyReads >= 10)
                             {
                                 break;
                             }
@@ -247,7 +245,7 @@ public sealed class RotorConnection : ClientSession
                 IsBackground = true,
                 Priority = ThreadPriority.Normal
             };
-            _slowLoopThread.Start();
+            readerThread.Start();
         }
     }
 
@@ -301,10 +299,10 @@ public sealed class RotorConnection : ClientSession
         {
             return;
         }
-        TcpClient tcpClient1 = tryConnect();
-        if (tcpClient1 != null && tcpClient1.Connected)
+        TcpClient client = tryConnect();
+        if (client != null && client.Connected)
         {
-            SetClient(tcpClient1);
+            SetClient(client);
             StartMonitor();
             OnConnectionChanged();
         }
@@ -320,80 +318,79 @@ public sealed class RotorConnection : ClientSession
         {
             return null;
         }
-        int num;
-        string[] strArrays;
-        TcpClient tcpClient1 = null;
-        string relayServer = _rotor.rotorAddr;
+        int port;
+        string[] parts;
+        TcpClient client = null;
+        string rotorAddress = _rotor.rotorAddr;
 
-        if (relayServer != null)
+        if (rotorAddress != null)
         {
-            strArrays = relayServer.Split(':');
+            parts = rotorAddress.Split(':');
         }
         else
         {
-            strArrays = null;
+            parts = null;
         }
-        string[] strArrays1 = strArrays;
-        if (strArrays1 != null && strArrays1.Length != 0 && !string.IsNullOrEmpty(strArrays1[0]))
+        if (parts != null && parts.Length != 0 && !string.IsNullOrEmpty(parts[0]))
         {
-            num = 23;
-            if (strArrays1.Length == 2)
+            port = 23;
+            if (parts.Length == 2)
             {
-                int.TryParse(strArrays1[1], out num);
+                int.TryParse(parts[1], out port);
             }
-            TcpClient tcpClient2 = new TcpClient()
+            TcpClient newClient = new TcpClient()
             {
                 NoDelay = true,
                 ExclusiveAddressUse = false
             };
-            tcpClient1 = tcpClient2;
+            client = newClient;
             try
             {
-                tcpClient1.Connect(strArrays1[0], num);
+                client.Connect(parts[0], port);
                 TraceSource traceSource = ClientSession.traceSource;
                 if (traceSource != null)
                 {
-                    traceSource.TraceEvent(TraceEventType.Information, 800, string.Format("Radio attached to {0}:{1}.", strArrays1[0], num));
+                    traceSource.TraceEvent(TraceEventType.Information, 800, string.Format("Radio attached to {0}:{1}.", parts[0], port));
                 }
                 Thread.Sleep(100);
             }
             catch (SocketException socketException)
             {
-                tcpClient2.Close();
-                tcpClient1 = null;
-                TraceSource traceSource1 = ClientSession.traceSource;
-                if (traceSource1 != null)
+                newClient.Close();
+                client = null;
+                TraceSource traceSource = ClientSession.traceSource;
+                if (traceSource != null)
                 {
-                    traceSource1.TraceEvent(TraceEventType.Error, 800, "Cannot connect - lost radio or N1MM: " + socketException.Message);
+                    traceSource.TraceEvent(TraceEventType.Error, 800, "Cannot connect - lost radio or N1MM: " + socketException.Message);
                 }
-                bool num1;
+                bool isNetworkFailure;
                 // Compares the Winsock error code with 10050 to 10054, the same band
                 // LogSocketError tests through the SocketError enum.
-                if (socketException.ErrorCode >= 10050)
+                if (socketException.ErrorCode >= (int)SocketError.NetworkDown)
                 {
-                    num1 = (socketException.ErrorCode > 10054 ? false : true);
+                    isNetworkFailure = (socketException.ErrorCode > (int)SocketError.ConnectionReset ? false : true);
                 }
                 else
                 {
-                    num1 = false;
+                    isNetworkFailure = false;
                 }
-                if (num1)
+                if (isNetworkFailure)
                 {
                     closeSocket();
                 }
             }
             catch (Exception exception)
             {
-                tcpClient2.Close();
-                tcpClient1 = null;
-                TraceSource traceSource2 = ClientSession.traceSource;
-                if (traceSource2 != null)
+                newClient.Close();
+                client = null;
+                TraceSource traceSource = ClientSession.traceSource;
+                if (traceSource != null)
                 {
-                    traceSource2.TraceEvent(TraceEventType.Error, 800, "Cannot connect - lost radio or N1MM: " + exception.Message);
+                    traceSource.TraceEvent(TraceEventType.Error, 800, "Cannot connect - lost radio or N1MM: " + exception.Message);
                 }
             }
         }
-        return tcpClient1;
+        return client;
     }
 
     private void closeSocket()
@@ -415,25 +412,25 @@ public sealed class RotorConnection : ClientSession
         _runComms = FastLoopStatus.OFF;
         if (GetClient() != null)
         {
-            TcpClient temp = GetClient();
+            TcpClient oldClient = GetClient();
             // The field is cleared before closing, so other threads see no client while the old
             // one is being shut down.
             SetClient(null);
-            if (temp != null)
+            if (oldClient != null)
             {
                 TraceSource source = ClientSession.traceSource;
                 if (source != null)
                 {
-                    source.TraceEvent(TraceEventType.Information, 800, $"TCP session @ {reason} - disconnecting from {_rotor.rotorAddr} with {temp.Client?.RemoteEndPoint} to {temp.Client?.LocalEndPoint}.");
+                    source.TraceEvent(TraceEventType.Information, 800, $"TCP session @ {reason} - disconnecting from {_rotor.rotorAddr} with {oldClient.Client?.RemoteEndPoint} to {oldClient.Client?.LocalEndPoint}.");
                 }
                 try
                 {
-                    temp.Close();
+                    oldClient.Close();
                 }
                 catch
                 {
                 }
-                temp.Dispose();
+                oldClient.Dispose();
             }
             Thread.Sleep(100);
             OnConnectionChanged();
