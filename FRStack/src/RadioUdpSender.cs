@@ -239,13 +239,13 @@ public sealed class RadioUdpSender
             int rxFreqE6 = (int)Math.Floor(rxF * 100000d);
             int txFreqE6 = (int)Math.Floor(txF * 100000d);
 
-            string m = String.Format("M{0} {1} {2} {3}", sliceIndex, rxFreqE6, txFreqE6, mode);
+            string message = String.Format("M{0} {1} {2} {3}", sliceIndex, rxFreqE6, txFreqE6, mode);
 
-            byte[] sendBytes = Encoding.UTF8.GetBytes(m);
+            byte[] sendBytes = Encoding.UTF8.GetBytes(message);
 
             if (log != null && (log.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
             {
-                log.TraceEvent(TraceEventType.Verbose, 600, m);
+                log.TraceEvent(TraceEventType.Verbose, 600, message);
             }
 
             // Lock here... who knows who is listening
@@ -387,18 +387,18 @@ public sealed class RadioUdpSender
                 info.Expiry = DateTime.Now.AddSeconds(settings.UdpDelayResendSeconds);
             }
 
-            string m = String.Concat(
+            string message = String.Concat(
                 String.Format(StringTable.GetString(-648287114), station, sliceIndex, rxFreqE6, txFreqE6, mode, radioMox ? "u" : "d"),
                 ant <= 0 ? String.Empty : String.Format(StringTable.GetString(-648285268), ant),
                 String.Format(StringTable.GetString(-648285361), activeSlice),
                 String.Format(StringTable.GetString(-648285336), txSlice, mox ? "u" : "d"),
                 txSliceIndicator,
                 StringTable.GetString(-648285477));
-            byte[] sendBytes = Encoding.UTF8.GetBytes(m);
+            byte[] sendBytes = Encoding.UTF8.GetBytes(message);
 
             if (log != null && (log.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
             {
-                log.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 600, m);
+                log.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 600, message);
             }
 
             // Lock here... who knows who is listening
@@ -408,15 +408,15 @@ public sealed class RadioUdpSender
                 for (int i = 0; i < this.Clients.Length; i++)
                 {
                     UdpClient? udpClient = this.Clients[i];
-                    string setting = this.settings.UdpFilter[i];
+                    string filter = this.settings.UdpFilter[i];
 
                     // Each destination filter admits a slice by "*", by its zero-based index as
                     // text, or by containing the slice letter when the slice belongs to the bound
                     // client handle.
                     if (udpClient != null &&
-                            (setting == "*" // * == all slices
-                            || setting == slice.Index.ToString() // string match
-                            || (setting.IndexOf(slice.Letter) >= 0 && slice.ClientHandle == this.currentHandle)) // client handle
+                            (filter == "*" // * == all slices
+                            || filter == slice.Index.ToString() // string match
+                            || (filter.IndexOf(slice.Letter) >= 0 && slice.ClientHandle == this.currentHandle)) // client handle
                             )
                     {
                         udpClient.Send(sendBytes, sendBytes.Length);
