@@ -161,15 +161,15 @@ public static class BandStackExtensions
 	{
 		BandStack                               source                      = null;
 
-		BandDefinition                          ustmp                       = null;
+		BandDefinition                          band                        = null;
 
 		if (update != null)
 		{
-			ustmp                                                           = Bands.US_Bands.FindBandByFrequency(update.Frequency);
+			band                                                            = Bands.US_Bands.FindBandByFrequency(update.Frequency);
 
-			if (ustmp is not null)
+			if (band is not null)
 			{
-				source                                                      = @this.FindStackByName(ustmp.Name);
+				source                                                      = @this.FindStackByName(band.Name);
 
 				if (source is not null)
 				{
@@ -178,16 +178,16 @@ public static class BandStackExtensions
 			}
 		}
 
-		ustmp                                                               = Bands.US_Bands.FindBandByFrequency(bandstackobj.Frequency);
+		band                                                                = Bands.US_Bands.FindBandByFrequency(bandstackobj.Frequency);
 
-		if (ustmp is not null)
+		if (band is not null)
 		{
-			BandStack                               destination             = @this.FindStackByName(ustmp.Name);
+			BandStack                               destination             = @this.FindStackByName(band.Name);
 
 			if (destination is null)
 			{
 				destination                                                 = new BandStack();
-				destination                                                 .KeyValueInit(ustmp.Name, ustmp.SortOrder);
+				destination                                                 .KeyValueInit(band.Name, band.SortOrder);
 				destination.Stack.Add(bandstackobj);
 				@this.Add(destination);
 			}
@@ -201,27 +201,27 @@ public static class BandStackExtensions
 	/// Removes the first reference-equal match from the first MRU holding it, then drops that MRU
 	/// if it is now empty.
 	/// </summary>
-	public static void                          RemoveFrequencyFromMru(this SortedObservableCollection<BandStackMRU> @this, BandFreqMode o)
+	public static void                          RemoveFrequencyFromMru(this SortedObservableCollection<BandStackMRU> @this, BandFreqMode entry)
 	{
 		BandStackMRU outerparent                                            = null;
 
 		foreach (var outer in @this)
 		{
-			BandFreqMode innerparentnote                                    = null;
+			BandFreqMode match                                              = null;
 
 			foreach (var inner in outer.Stack)
 			{
 				// Reference comparison, so an equal copy of the same frequency is not matched.
-				if (inner == o)
+				if (inner == entry)
 				{
-					innerparentnote                                         = inner;
+					match                                                   = inner;
 					break;
 				}
 			}
 
-			if (innerparentnote != null)
+			if (match != null)
 			{
-				outer.Stack.Remove(innerparentnote);
+				outer.Stack.Remove(match);
 				outerparent                                                 = outer;
 				break;
 			}
@@ -232,36 +232,36 @@ public static class BandStackExtensions
 			@this.Remove(outerparent);
 		}
 	}
-	public static void                          RemoveFrequencyFromStacks(this SortedObservableCollection<BandStack>    @this, BandFreqMode o)
+	public static void                          RemoveFrequencyFromStacks(this SortedObservableCollection<BandStack>    @this, BandFreqMode entry)
 	{
 		BandStack                               outerparent                 = null;
 
 		foreach (var outer in @this)
 		{
-			BandFreqMode                        innerparentnote             = null;
+			BandFreqMode                        match                       = null;
 
 			foreach (var inner in outer.Stack)
 			{
-				if (inner == o)
+				if (inner == entry)
 				{
-					innerparentnote                                         = inner;
+					match                                                   = inner;
 					break;
 				}
 			}
 
-			if (innerparentnote is not null)
+			if (match is not null)
 			{
-				outer.Stack.Remove(innerparentnote);
+				outer.Stack.Remove(match);
 				outerparent                                                 = outer;
 				break;
 			}
 		}
 
-		// The empty check works only after o has been removed from the inner stack.
+		// The empty check works only after entry has been removed from the inner stack.
 		if (outerparent is not null && outerparent.Stack.Count == 0)
 		{
 			/// order of operation matters. 
-			/// must  remove(o) first.
+			/// must  remove(entry) first.
 
 			@this.Remove(outerparent);
 		}
@@ -334,7 +334,7 @@ public static class BandStackExtensions
 
 				// For DSTAR, FM, NFM, DFM and FDV, the FM branch runs instead of the noise, offset,
 				// RIT/XIT and AGC block.
-				bool                            runflag                     = string.Compare(@this.Mode, "DSTAR", ignoreCase: true) is 0 ||
+				bool                            isFmMode                    = string.Compare(@this.Mode, "DSTAR", ignoreCase: true) is 0 ||
 																			  string.Compare(@this.Mode,   "FM", ignoreCase: true) is 0 ||
 																			  string.Compare(@this.Mode,  "NFM", ignoreCase: true) is 0 ||
 																			  string.Compare(@this.Mode,  "DFM", ignoreCase: true) is 0 ||
@@ -356,8 +356,8 @@ public static class BandStackExtensions
 				if (@this.RxEqSet && @this.RxEqIsValid)
 				{
 					/// find the extant eq by type.
-					Equalizer                   slotrxq                     = slotObject.Radio.FindEqualizerByEQSelect(EqualizerSelect.RX);
-					@this.EqualizerLoad         (slotrxq);
+					Equalizer                   rxEqualizer                 = slotObject.Radio.FindEqualizerByEQSelect(EqualizerSelect.RX);
+					@this.EqualizerLoad         (rxEqualizer);
 				}
 
 				slotObject.RXAnt                                            = @this.RXAnt;
@@ -365,7 +365,7 @@ public static class BandStackExtensions
 				slotObject.LoopA                                            = @this.LoopA;
 				slotObject.LoopB                                            = @this.LoopB;
 
-				if (!runflag)
+				if (!isFmMode)
 				{
 					/// 'ANF':'NB/NR':'WNB'
 					slotObject.ANFLevel                                     = @this.ANFLevel;
