@@ -217,10 +217,8 @@ public sealed class FullDuplexSettings
 	public string ToSettingString()
 	{
 		// Field order must match Parse: Enabled, Ant1, Ant2, RxA, RxB, Wide.
-		string cn = string.Format(StringTable.GetString(-648339301),
+		return string.Format(StringTable.GetString(-648339301),
 			Enabled, Ant1, Ant2, RxA, RxB, Wide);
-
-		return cn;
 	}
 
 	public static FullDuplexSettings Parse(string s)
