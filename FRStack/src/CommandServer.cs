@@ -34,7 +34,7 @@ public sealed class CommandServer
     static CommandServer() => SetInstance(new CommandServer());
 
     protected CommandServer() =>
-        m_nPort = 7809;
+        m_nPort = DEFAULT_LISTEN_PORT;
 
     public static CommandServer GetInstance() =>
         m_objInstance;
@@ -336,11 +336,11 @@ public sealed class CommandServer
                     var match = Regex.Match(commStrings, @"(\d+)\s+(\d+)");
                     if (match.Success)
                     {
-                        double hz = long.Parse(match.Groups[1].Value) / 1000000.0;
+                        double freq = long.Parse(match.Groups[1].Value) / 1000000.0;
 
-                        if (slcA != null && hz > 0)
+                        if (slcA != null && freq > 0)
                         {
-                            slcA.Freq = hz;
+                            slcA.Freq = freq;
                         }
                     }
                 }
@@ -393,12 +393,12 @@ public sealed class CommandServer
         
         // Despite the names, both values come from slice frequencies converted back to whole
         // hertz; the RFGAIN query returns A and B joined by a comma, the XIT query returns only A.
-        string rfGain = Math.Floor((slcA?.Freq ?? 0) * 1000000).ToString(StringTable.GetString(-648322452));
-        if (!isRFgain) builder.Append(rfGain);
+        string hzA = Math.Floor((slcA?.Freq ?? 0) * 1000000).ToString(StringTable.GetString(-648322452));
+        if (!isRFgain) builder.Append(hzA);
         else
         {
-            string xIT = Math.Floor((slcB?.Freq ?? 0) * 1000000).ToString(StringTable.GetString(-648322452));
-            builder.Append($"{rfGain},{xIT}");
+            string hzB = Math.Floor((slcB?.Freq ?? 0) * 1000000).ToString(StringTable.GetString(-648322452));
+            builder.Append($"{hzA},{hzB}");
         }
     }
 
@@ -532,10 +532,10 @@ public sealed class CommandServer
             else return;
             // The edges are read from the preset after it applied the match, then written to both
             // slices so they stay in step.
-            int n = preset.FilterLow2;
-            int m = preset.FilterHigh2;
-            if (slcA != null) slcA.UpdateFilter(n, m);
-            if (slcB != null) slcB.UpdateFilter(n, m);
+            int low = preset.FilterLow2;
+            int high = preset.FilterHigh2;
+            if (slcA != null) slcA.UpdateFilter(low, high);
+            if (slcB != null) slcB.UpdateFilter(low, high);
         }
     }
 
@@ -645,12 +645,12 @@ public sealed class CommandServer
         return strFilterString;
     }
 
-    void WriteSliceFilter(string str, StringBuilder builder, Slice slcA, Slice slcB)
+    void WriteSliceFilter(string message, StringBuilder builder, Slice slcA, Slice slcB)
     {
-        int start = str.IndexOf(StringTable.GetString(-648322966));
+        int start = message.IndexOf(StringTable.GetString(-648322966));
         // The tag is the text between the two marker strings; if either is missing Substring
         // throws, which ends this client's thread.
-        string tag = str.Substring(start + 1, str.IndexOf(StringTable.GetString(-648322974)) - start - 1);
+        string tag = message.Substring(start + 1, message.IndexOf(StringTable.GetString(-648322974)) - start - 1);
         string result = string.Empty;
         string separator = StringTable.GetString(-648325956);
 
@@ -678,23 +678,23 @@ public sealed class CommandServer
         }
         else if (tag == StringTable.GetString(-648323060))
         {
-            var p = CreatePreset(StringTable.GetString(-648327503), null, null);
-            result = string.Join(separator, p.Filter0Str, p.Filter1Str, p.Filter2Str, p.Filter3Str, p.Filter4Str, p.Filter5Str, p.Filter6Str, p.Filter7Str, p.Filter8Str);
+            var preset = CreatePreset(StringTable.GetString(-648327503), null, null);
+            result = string.Join(separator, preset.Filter0Str, preset.Filter1Str, preset.Filter2Str, preset.Filter3Str, preset.Filter4Str, preset.Filter5Str, preset.Filter6Str, preset.Filter7Str, preset.Filter8Str);
         }
         else if (tag == StringTable.GetString(-648323011))
         {
-            var ep = CreatePreset(StringTable.GetString(-648327513), null, null);
-            result = string.Join(separator, ep.Filter0Str, ep.Filter1Str, ep.Filter2Str, ep.Filter3Str, ep.Filter4Str, ep.Filter5Str, ep.Filter6Str, ep.Filter7Str, ep.Filter8Str);
+            var preset = CreatePreset(StringTable.GetString(-648327513), null, null);
+            result = string.Join(separator, preset.Filter0Str, preset.Filter1Str, preset.Filter2Str, preset.Filter3Str, preset.Filter4Str, preset.Filter5Str, preset.Filter6Str, preset.Filter7Str, preset.Filter8Str);
         }
         else if (tag == StringTable.GetString(-648323025))
         {
-            var pn = CreatePreset(StringTable.GetString(-648328724), null, null);
-            result = string.Join(separator, pn.Filter0Str, pn.Filter1Str, pn.Filter2Str, pn.Filter3Str, pn.Filter4Str, pn.Filter5Str, pn.Filter6Str, pn.Filter7Str, pn.Filter8Str);
+            var preset = CreatePreset(StringTable.GetString(-648328724), null, null);
+            result = string.Join(separator, preset.Filter0Str, preset.Filter1Str, preset.Filter2Str, preset.Filter3Str, preset.Filter4Str, preset.Filter5Str, preset.Filter6Str, preset.Filter7Str, preset.Filter8Str);
         }
         else if (tag == StringTable.GetString(-648321057))
         {
-            var prne = CreatePreset(StringTable.GetString(-648328715), null, null);
-            result = string.Join(separator, prne.Filter0Str, prne.Filter1Str, prne.Filter2Str, prne.Filter3Str, prne.Filter4Str, prne.Filter5Str, prne.Filter6Str, prne.Filter7Str, prne.Filter8Str);
+            var preset = CreatePreset(StringTable.GetString(-648328715), null, null);
+            result = string.Join(separator, preset.Filter0Str, preset.Filter1Str, preset.Filter2Str, preset.Filter3Str, preset.Filter4Str, preset.Filter5Str, preset.Filter6Str, preset.Filter7Str, preset.Filter8Str);
         }
 
         builder.Append(result);
