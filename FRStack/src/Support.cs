@@ -110,20 +110,19 @@ public sealed class ShortcutEntry
 
     public override string ToString()
     {
-        string text = string.Format("{0}|{1}|{2}", Order, (int)SpotAction, Name);
-        return text;
+        return string.Format("{0}|{1}|{2}", Order, (int)SpotAction, Name);
     }
 
     public static ShortcutEntry ParseEntry(string s)
     {
-        var sp = s.Split('|');
-        if (sp.Length == 3)
+        var parts = s.Split('|');
+        if (parts.Length == 3)
         {
-            ShortcutEntry new_order = new ShortcutEntry();
-            new_order.Order      = Convert.ToInt32(sp[0]);
-            new_order.SpotAction = (ActionList)Convert.ToInt32(sp[1]);
-            new_order.Name       = sp[2];
-            return new_order;
+            ShortcutEntry entry = new ShortcutEntry();
+            entry.Order      = Convert.ToInt32(parts[0]);
+            entry.SpotAction = (ActionList)Convert.ToInt32(parts[1]);
+            entry.Name       = parts[2];
+            return entry;
         }
 
         return null;
@@ -132,17 +131,17 @@ public sealed class ShortcutEntry
     public static List<ShortcutEntry> ParseEntries(string s)
     {
         List<ShortcutEntry> list = new List<ShortcutEntry>();
-        var sp = s.Split('|');
-        ShortcutEntry new_order;
-        if (sp.Length > 0 && (sp.Length % 3) == 0)
+        var parts = s.Split('|');
+        ShortcutEntry entry;
+        if (parts.Length > 0 && (parts.Length % 3) == 0)
         {
-            for (int i = 0; i < sp.Length; )
+            for (int i = 0; i < parts.Length; )
             {
-                new_order           = new ShortcutEntry();
-                new_order.Order     = Convert.ToInt32(sp[i + 0]);
-                new_order.SpotAction = (ActionList)Convert.ToInt32(sp[i + 1]);
-                new_order.Name      = sp[i + 2];
-                list.Add(new_order);
+                entry               = new ShortcutEntry();
+                entry.Order         = Convert.ToInt32(parts[i + 0]);
+                entry.SpotAction = (ActionList)Convert.ToInt32(parts[i + 1]);
+                entry.Name          = parts[i + 2];
+                list.Add(entry);
                 i                   += 3;
             }
         }
@@ -236,14 +235,11 @@ public sealed class SerialRotorLink : ClientSession
        {
           Thread.Sleep(1000);
           SerialPort sp;
-          bool ok;
           SerialPort local_port;
-          bool start_ok;
           try
           {
              sp = GetSerialPort();
-             ok = sp != null;
-             if  (ok)
+             if  (sp != null)
              {
                 SendPing();
              }
@@ -251,8 +247,7 @@ public sealed class SerialRotorLink : ClientSession
              {
                 SetSerialPort(null);
                 local_port = FindRotorPort();
-                start_ok = local_port != null;
-                if  (start_ok)
+                if  (local_port != null)
                 {
                    SetSerialPort(local_port);
                    StartReaderThread();
@@ -278,7 +273,7 @@ public sealed class SerialRotorLink : ClientSession
 
        byte[]           buffer = new byte[1];
        StringBuilder    sb = null;
-       string           sErr;
+       string           sReply;
        int              emptyReadCount = 0;
        int              cbRead;
        String           sIn;
@@ -292,32 +287,32 @@ public sealed class SerialRotorLink : ClientSession
              {
                 emptyReadCount = 0;
                 sIn = Encoding.UTF8.GetString(buffer, 0, cbRead);
-                sErr = sIn.Trim();
-                if  (sErr.Length == 0)
+                sReply = sIn.Trim();
+                if  (sReply.Length == 0)
                 {
                    continue;
                 }
 
                 if  (sb != null)
                 {
-                   sErr = sb.ToString() + sErr;
+                   sReply = sb.ToString() + sReply;
                    sb   = null;
                 }
 
-                if  (! (sErr.IndexOf(';') >= 0))
+                if  (! (sReply.IndexOf(';') >= 0))
                 {
-                   if  (sErr.Length < 20)
+                   if  (sReply.Length < 20)
                    {
-                      sb = new StringBuilder(sErr);
-                      Debug.Print("SerialPortMgr::_serialMonitorIn_1 Incomplete Data: " + sErr + "");
+                      sb = new StringBuilder(sReply);
+                      Debug.Print("SerialPortMgr::_serialMonitorIn_1 Incomplete Data: " + sReply + "");
                       continue;
                    }
                 }
 
-                Debug.Print("SerialPortMgr::_serialMonitorIn_1 Read: " + sErr + "");
-                if  (sErr.Length > 3 && sErr[3] == ';' && char.IsDigit(sErr[0]) && char.IsDigit(sErr[1]) && char.IsDigit(sErr[2]))
+                Debug.Print("SerialPortMgr::_serialMonitorIn_1 Read: " + sReply + "");
+                if  (sReply.Length > 3 && sReply[3] == ';' && char.IsDigit(sReply[0]) && char.IsDigit(sReply[1]) && char.IsDigit(sReply[2]))
                 {
-                   parseCommand(Convert.ToInt32(sErr.Substring(0, 3)));
+                   parseCommand(Convert.ToInt32(sReply.Substring(0, 3)));
                 }
              }
              else
@@ -485,8 +480,7 @@ public sealed class RotorSettings
             try
             {
                 string json_file_path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "rotor.json");
-                var data = File.ReadAllText(json_file_path);
-                s = data;
+                s = File.ReadAllText(json_file_path);
             }
             catch { }
         }
@@ -496,9 +490,9 @@ public sealed class RotorSettings
         { 
             try
             {
-                RotorSettings tmp = JsonConvert.DeserializeObject<RotorSettings>(s);
-                if (tmp != null)
-                    rot = tmp;
+                RotorSettings loaded = JsonConvert.DeserializeObject<RotorSettings>(s);
+                if (loaded != null)
+                    rot = loaded;
             }
             catch (Exception x)
             {
@@ -562,8 +556,7 @@ public sealed class RotorSettings
         if (string.IsNullOrEmpty(rotorAddr))
             throw new ApplicationException("Rotor Settings Requires rotorAddress");
 
-        string json = JsonConvert.SerializeObject(this);
-        return json;
+        return JsonConvert.SerializeObject(this);
     }
     #endregion
 }
@@ -752,8 +745,7 @@ public sealed class ClientSocket : WebSocketConnection
     {
         string result = Encoding.UTF8.GetString(message.Array, message.Offset, message.Count);
         byte[] data = Encoding.UTF8.GetBytes(result);
-        Task task = Task.FromResult(string.Empty);
-        return task;
+        return Task.FromResult(string.Empty);
     }
 
     public override void OnOpen()
@@ -850,9 +842,7 @@ public sealed class MeterViewModel : MeterItem
       
         get
         {
-            bool amps = MeterWin.mainWindow?.HasAmplifiers ?? false;
-
-            return amps;
+            return MeterWin.mainWindow?.HasAmplifiers ?? false;
         }
     }
     #endregion
@@ -995,8 +985,7 @@ public class MeterItem : INotifyPropertyChanged
 
     public void RaisePropertyChanged(string name)
     {
-        PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
-        propertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
     #endregion
 
@@ -1052,8 +1041,7 @@ public struct BoundsRect
 
     public override string ToString()
     {
-        string text = string.Format("{0},{1},{2},{3}", X(), Y(), Width(), Height());
-        return text;
+        return string.Format("{0},{1},{2},{3}", X(), Y(), Width(), Height());
     }
 
     private readonly double _X;
