@@ -891,10 +891,10 @@ public sealed class RadioFilterViewModel : FRStack.Model.BandFreqMode
     /// Format 3 switches to kHz at 1000 Hz, and format 4 switches at 10000 Hz. Any other format
     /// gives "Error". Example: 2700 gives "2.7k" with format 3 and "2700" with format 4.
     /// </summary>
-    private static string PassbandToText(double f, int s)
+    private static string PassbandToText(double f, int format)
     {
         string retVal = String.Empty;
-        switch (s)
+        switch (format)
         {
             case 3:
                 if (Math.Abs(f) < 1000)
@@ -904,8 +904,7 @@ public sealed class RadioFilterViewModel : FRStack.Model.BandFreqMode
                 }
                 else
                 {
-                    double df = f / 1000;
-                    retVal = df.ToString("0.0", CultureInfo.InvariantCulture) + "k";
+                    retVal = (f / 1000).ToString("0.0", CultureInfo.InvariantCulture) + "k";
                 }
                 break;
             case 4:
