@@ -9,7 +9,7 @@ using System.Net;
 public sealed class TransferState
 {
     public bool IsCancelled;
-    public DownloadForm Request; public Stream FileStream;
+    public DownloadForm Form; public Stream FileStream;
     public byte[] Buffer;
     public WebRequest PendingRequest;
 
@@ -20,7 +20,7 @@ public sealed class TransferState
     public TransferState(DownloadForm form)
     {
         IsCancelled = false;
-        Request = form;
+        Form = form;
         Buffer = new byte[1024];
         FileStream = File.Create(form.savedPath);
         PendingRequest = null;

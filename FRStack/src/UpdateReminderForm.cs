@@ -34,7 +34,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
             System.ComponentModel.ComponentResourceManager  resources = new System.ComponentModel.ComponentResourceManager(typeof(UpdateReminderForm));
             Text                                            = UpdateSettings.DialogTitle;
             lblUpdateErrorTitle.Text                        = String.Format(resources.GetString("$this.lblUpdateErrorTitle.Text", System.Globalization.CultureInfo.CurrentCulture), UpdateSettings.AppTitle);
-            lblUpdateErrorSubtitle.Text                     = String.Format(resources.GetString("$this.lblUpdateErrorSubtitle.Text", System.Globalization.CultureInfo.CurrentCulture), UpdateSettings.AppTitle, UpdateSettings.CurrentVersion, UpdateSettings.InstalledVersion);
+            lblUpdateErrorSubtitle.Text                     = String.Format(resources.GetString("$this.lblUpdateErrorSubtitle.Text", System.Globalization.CultureInfo.CurrentCulture), UpdateSettings.AppTitle, UpdateSettings.LatestVersion, UpdateSettings.InstalledVersion);
         }
     }
     public sealed override string Text
@@ -86,7 +86,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         }
 
         // Records which version the reminder applies to and clears any earlier skip.
-        FRStack.Properties.Settings.Default.AUVersion   = UpdateSettings.CurrentVersion.ToString();
+        FRStack.Properties.Settings.Default.AUVersion   = UpdateSettings.LatestVersion.ToString();
         FRStack.Properties.Settings.Default.AUSkip      = false;
 
         // If the time-span kind matches no case, the reminder is set to now, which fires almost at
@@ -214,7 +214,7 @@ internal sealed class UpdateReminderForm : System.Windows.Forms.Form
         btnSkip.UseVisualStyleBackColor = true;
         btnSkip.Click += new System.EventHandler((s, e) =>
         {
-            FRStack.Properties.Settings.Default.AUVersion = UpdateSettings.CurrentVersion.ToString();
+            FRStack.Properties.Settings.Default.AUVersion = UpdateSettings.LatestVersion.ToString();
             FRStack.Properties.Settings.Default.AUSkip = true;
         });
         // 

@@ -35,7 +35,7 @@ public static class UpdateSettings
 
     public static Version InstalledVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
-    public static Version CurrentVersion;
+    public static Version LatestVersion;
 
     public static string DownloadURL;
 
@@ -73,7 +73,7 @@ public static class UpdateSettings
                 doc.LoadXml(client.DownloadString(AppCastURL));
             }
             XmlElement item = doc["item"];
-            CurrentVersion = new Version(item["version"].InnerText.Trim());
+            LatestVersion = new Version(item["version"].InnerText.Trim());
             DownloadURL = item["url"].InnerText.Trim();
             ChangelogURL = item["changelog"].InnerText.Trim();
         }
@@ -83,10 +83,10 @@ public static class UpdateSettings
             return;
         }
 
-        if (CurrentVersion <= InstalledVersion)
+        if (LatestVersion <= InstalledVersion)
             return;
 
-        if (Settings.Default.AUVersion == CurrentVersion.ToString())
+        if (Settings.Default.AUVersion == LatestVersion.ToString())
         {
             if (Settings.Default.AUSkip)
                 return;
