@@ -202,19 +202,19 @@ public sealed class MeterBroadcaster
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
                             value = 0;
                         }
-                        Single single = ((float)(System.Math.Round(value, 1)));
+                        Single swr = ((float)(System.Math.Round(value, 1)));
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            single = 0;
+                            swr = 0;
                             swrFilter.ListInit();
                         }
                         else {
-                            single = swrFilter.ListUpdate(single);
+                            swr = swrFilter.ListUpdate(swr);
                         }
                         // An SWR of 2.5 or more raises the high flag. This is checked after
                         // smoothing, so a single spike will not set it.
-                        meter.meterHigh = (single >= 2.5F);
+                        meter.meterHigh = (swr >= 2.5F);
                         meter.meterLow = false;
-                        meter.Value = ((single < 1.0F) ? string.Empty : string.Format(StringTable.GetString(-648342676), single));
+                        meter.Value = ((swr < 1.0F) ? string.Empty : string.Format(StringTable.GetString(-648342676), swr));
                     }
                 }
             }
@@ -231,25 +231,25 @@ public sealed class MeterBroadcaster
                 lock ((list)) {
                     if ((list.Count > 3)) {
                         MeterItem meter = list[3];
-                        Single single = ((float)(System.Math.Round(value, 1)));
-                        if ((single < 0)) {
-                            single = 0;
+                        Single power = ((float)(System.Math.Round(value, 1)));
+                        if ((power < 0)) {
+                            power = 0;
                         }
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            single = 0;
+                            power = 0;
                         }
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            single = 0;
+                            power = 0;
                             reflectedFilter.ListInit();
                         }
                         else {
-                            single = reflectedFilter.ListUpdate(single);
+                            power = reflectedFilter.ListUpdate(power);
                         }
                         // Reflected power of 20 or more raises the high flag. Negative readings
                         // are clamped to 0 first.
-                        meter.meterHigh = (single >= 20F);
+                        meter.meterHigh = (power >= 20F);
                         meter.meterLow = false;
-                        meter.Value = string.Format(StringTable.GetString(-648342676), single);
+                        meter.Value = string.Format(StringTable.GetString(-648342676), power);
                     }
                 }
             }
@@ -266,26 +266,26 @@ public sealed class MeterBroadcaster
                 lock ((list)) {
                     if ((list.Count > 2)) {
                         MeterItem meter = list[2];
-                        Single single = ((float)(System.Math.Round(value, 1)));
-                        if ((single < 0)) {
-                            single = 0;
+                        Single power = ((float)(System.Math.Round(value, 1)));
+                        if ((power < 0)) {
+                            power = 0;
                         }
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            single = 0;
+                            power = 0;
                             forwardFilter.ListInit();
                         }
                         else {
                             // Forward power is capped at 120 before smoothing, and 120 is also the
                             // high limit. A capped reading therefore raises the high flag once the
                             // average reaches it.
-                            if ((single > 120)) {
-                                single = 120;
+                            if ((power > 120)) {
+                                power = 120;
                             }
-                            single = forwardFilter.ListUpdate(single);
+                            power = forwardFilter.ListUpdate(power);
                         }
-                        meter.meterHigh = (single >= 120F);
+                        meter.meterHigh = (power >= 120F);
                         meter.meterLow = false;
-                        meter.Value = string.Format(StringTable.GetString(-648342676), single);
+                        meter.Value = string.Format(StringTable.GetString(-648342676), power);
                     }
                 }
             }
@@ -315,8 +315,8 @@ public sealed class MeterBroadcaster
                         meter = list[10];
                         meter.meterHigh = celsius.meterHigh;
                         meter.meterLow = celsius.meterLow;
-                        Single single = ((value * 9f / 5F) + 32);
-                        meter.Value = string.Format(StringTable.GetString(-648342766), single);
+                        Single fahrenheit = ((value * 9f / 5F) + 32);
+                        meter.Value = string.Format(StringTable.GetString(-648342766), fahrenheit);
                     }
                 }
             }
@@ -362,8 +362,8 @@ public sealed class MeterBroadcaster
                         meter = list[9];
                         meter.meterHigh = celsius.meterHigh;
                         meter.meterLow = celsius.meterLow;
-                        Single single = ((value * 9f / 5F) + 32);
-                        meter.Value = string.Format(StringTable.GetString(-648342766), single);
+                        Single fahrenheit = ((value * 9f / 5F) + 32);
+                        meter.Value = string.Format(StringTable.GetString(-648342766), fahrenheit);
                     }
                 }
             }
@@ -384,11 +384,11 @@ public sealed class MeterBroadcaster
                         MeterItem meter = list[6];
                         // Current is rounded to whole units before smoothing. It is flagged high
                         // at 60 or more.
-                        Single single = ((float)(System.Math.Round(value, 0)));
-                        single = ampCurrentFilter.ListUpdate(single);
-                        meter.meterHigh = (single >= 60F);
+                        Single current = ((float)(System.Math.Round(value, 0)));
+                        current = ampCurrentFilter.ListUpdate(current);
+                        meter.meterHigh = (current >= 60F);
                         meter.meterLow = false;
-                        meter.Value = string.Format(StringTable.GetString(-648342780), single);
+                        meter.Value = string.Format(StringTable.GetString(-648342780), current);
                     }
                 }
             }
@@ -400,20 +400,20 @@ public sealed class MeterBroadcaster
     /// 10^(-20/20) = 0.1 and an SWR of 1.1 / 0.9 ≈ 1.22. At 0 dB the magnitude is exactly 1, which
     /// would divide by zero, so 0 is returned instead.
     /// </summary>
-    private double ReturnLossToSwr(double SWR)
+    private double ReturnLossToSwr(double returnLoss)
     {
-        double gainmag = System.Math.Pow(10, (-SWR / 20));
-        double dbm;
+        double gainmag = System.Math.Pow(10, (-returnLoss / 20));
+        double swr;
         // When the magnitude is exactly 1, 0 is returned instead of dividing by zero.
         // OnAmpSwrDataReady shows any value below 1.0 as an empty string.
         if ((gainmag == 1)) {
-            dbm = 0;
+            swr = 0;
         }
         else {
-            dbm = ((1 + gainmag) 
+            swr = ((1 + gainmag) 
                         / (1 - gainmag));
         }
-        return dbm;
+        return swr;
     }
 
     /// <summary>
@@ -425,30 +425,30 @@ public sealed class MeterBroadcaster
                 Meter sender, 
                 System.Single value)
     {
-        double dbm = value;
+        double ratio = value;
         List<MeterItem> list = meters;
         if ((!((list == null) 
                     || (value == Single.NaN 
                         || fradio == null)))) {
             {
-                dbm = ReturnLossToSwr(value);
+                ratio = ReturnLossToSwr(value);
                 lock ((list)) {
                     if (list.Count > 7) {
                         MeterItem meter = list[7];
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            dbm = 0;
+                            ratio = 0;
                         }
-                        Single single = ((float)(System.Math.Round(dbm, 1)));
+                        Single swr = ((float)(System.Math.Round(ratio, 1)));
                         if ((fradio.InterlockState != InterlockState.Transmitting)) {
-                            single = 0;
+                            swr = 0;
                             ampSwrFilter.ListInit();
                         }
                         else {
-                            single = ampSwrFilter.ListUpdate(single);
+                            swr = ampSwrFilter.ListUpdate(swr);
                         }
-                        meter.meterHigh = (single >= 2.5F);
+                        meter.meterHigh = (swr >= 2.5F);
                         meter.meterLow = false;
-                        meter.Value = ((single < 1.0F) ? string.Empty : string.Format(StringTable.GetString(-648342676), single));
+                        meter.Value = ((swr < 1.0F) ? string.Empty : string.Format(StringTable.GetString(-648342676), swr));
                     }
                 }
             }
@@ -464,7 +464,7 @@ public sealed class MeterBroadcaster
                 Meter sender, 
                 System.Single value)
     {
-        double dbm = value;
+        double watts = value;
         List<MeterItem> list = meters;
         if ((!((list == null) 
                     || (value == Single.NaN 
@@ -473,11 +473,11 @@ public sealed class MeterBroadcaster
                 lock ((list)) {
                     if ((list.Count > 5)) {
                         MeterItem meter = list[5];
-                        Single single = 0f;
-                        dbm = 0f;
+                        Single power = 0f;
+                        watts = 0f;
                         // The limit is derived from the meter's own High rather than a fixed
                         // number, so the high flag follows whatever range the amplifier reports.
-                        Single singlemax = ((float)((sender.Units == MeterUnits.Dbm)
+                        Single highLimit = ((float)((sender.Units == MeterUnits.Dbm)
                                         ? System.Math.Pow(10, ((sender.High - 30) 
                                                         / 10))
                                         : sender.High));
@@ -488,17 +488,17 @@ public sealed class MeterBroadcaster
                         }
                         else {
                             if ((value > sender.Low)) {
-                                dbm = ((sender.Units == MeterUnits.Dbm)
+                                watts = ((sender.Units == MeterUnits.Dbm)
                                             ? System.Math.Pow(10, ((value - 30) 
                                                             / 10))
                                             : value);
                             }
-                            single = ((float)(System.Math.Round(dbm, 0)));
-                            single = ampPowerFilter.ListUpdate(single);
+                            power = ((float)(System.Math.Round(watts, 0)));
+                            power = ampPowerFilter.ListUpdate(power);
                         }
-                        meter.meterHigh = (single >= singlemax);
+                        meter.meterHigh = (power >= highLimit);
                         meter.meterLow = false;
-                        meter.Value = string.Format(StringTable.GetString(-648342780), single);
+                        meter.Value = string.Format(StringTable.GetString(-648342780), power);
                     }
                 }
             }
@@ -787,17 +787,17 @@ public sealed class MeterBroadcaster
         station = null;
     }
 
-    public void SendDatagram(System.String cat)
+    public void SendDatagram(System.String json)
     {
         if (UdpClients == null) {
             return;
         }
         try {
-            if (!String.IsNullOrEmpty(cat)) {
-                byte[] sendBytes = Encoding.UTF8.GetBytes(cat);
+            if (!String.IsNullOrEmpty(json)) {
+                byte[] sendBytes = Encoding.UTF8.GetBytes(json);
 
                 if (trace?.Switch.Level.HasFlag(SourceLevels.Verbose) == true) {
-                    trace.TraceEvent(TraceEventType.Verbose, 700, cat);
+                    trace.TraceEvent(TraceEventType.Verbose, 700, json);
                 }
 
                 foreach(UdpClient udpc in UdpClients) {
@@ -890,18 +890,18 @@ public sealed class MeterBroadcaster
         return null;
     }
 
-    public void SendPayload(System.String cat)
+    public void SendPayload(System.String json)
     {
 
         if ((UdpClients == null || settings.pollDirection == false)) {
             return;
         }
         try {
-            if (!String.IsNullOrEmpty(cat)) {
-                byte[] sendBytes = Encoding.UTF8.GetBytes(cat);
+            if (!String.IsNullOrEmpty(json)) {
+                byte[] sendBytes = Encoding.UTF8.GetBytes(json);
 
                 if (trace?.Switch.Level.HasFlag(SourceLevels.Verbose) == true) {
-                    trace.TraceEvent(TraceEventType.Verbose, 700, cat);
+                    trace.TraceEvent(TraceEventType.Verbose, 700, json);
                 }
 
                 foreach (UdpClient udpc in UdpClients) {
