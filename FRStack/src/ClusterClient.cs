@@ -11,7 +11,7 @@ using Flex.Smoothlake.FlexLib;
 
 public sealed class ClusterClient
 {
-    private Dictionary<int, ConcurrentQueue<string>> _queue;
+    private Dictionary<int, ConcurrentQueue<string>> _outputQueues;
     private TcpClient[] _clients;
     private SpotsTelnetConfig _settings;
     private SpotStore _spotStore;
@@ -19,10 +19,10 @@ public sealed class ClusterClient
     private Byte _clientsEnabled=0;
     private int _keepAliveRun;  // the run number of the keep-alive loop that may go on
 
-    private static DateTime _lastKeepAliveSent;
+    private static DateTime _lastActivity;
     public static Object SyncRoot;
     private static readonly TraceSource _trace;
-    private static ClusterClient _spotsManager;
+    private static ClusterClient _instance;
 
     /// <summary>
     /// The static constructor creates the single instance and loads settings before any static
@@ -44,12 +44,12 @@ public sealed class ClusterClient
     #region ACCESSORS
     public Dictionary<int, ConcurrentQueue<string>> GetOutputQueues()
     {
-        return _queue;
+        return _outputQueues;
     }
 
     public void SetOutputQueues(Dictionary<int, ConcurrentQueue<string>> value)
     {
-        _queue = value;
+        _outputQueues = value;
     }
 
     public TcpClient[] GetConnections()
@@ -83,22 +83,22 @@ public sealed class ClusterClient
 
     public static DateTime GetLastActivity()
     {
-        return _lastKeepAliveSent;
+        return _lastActivity;
     }
 
     public static void SetLastActivity(DateTime value)
     {
-        _lastKeepAliveSent = value;
+        _lastActivity = value;
     }
 
     public static ClusterClient GetInstance()
     {
-        return _spotsManager;
+        return _instance;
     }
 
     private static void SetInstance(ClusterClient value)
     {
-        _spotsManager = value;
+        _instance = value;
     }
     #endregion
 
@@ -179,7 +179,7 @@ public sealed class ClusterClient
         lock (_spots)
         {
             string[] keys = _spots.Keys.ToArray();
-            List<ClusterSpot> datas = new List<ClusterSpot>();
+            List<ClusterSpot> inRange = new List<ClusterSpot>();
             foreach (string key in keys)
             {
                 ClusterSpot data = _spots[key];
@@ -189,11 +189,11 @@ public sealed class ClusterClient
                 }
                 else if (data.GetFrequency() >= freqMin && data.GetFrequency() <= freqMax)
                 {
-                    datas.Add(data);
+                    inRange.Add(data);
                     _spots.Remove(key);
                 }
             }
-            spots = datas.ToArray();
+            spots = inRange.ToArray();
         }
 
         return spots;
@@ -212,9 +212,7 @@ public sealed class ClusterClient
     {
         var limit = GetInstance()._settings?.spotLimit;
 
-        int p = limit ?? 0;
-
-        return p;
+        return limit ?? 0;
     }
 
     /// <summary>
@@ -223,18 +221,14 @@ public sealed class ClusterClient
     /// <returns></returns>
     public static bool HasConnections()
     {
-        bool bInit = GetInstance().IsConnected();
-
-        return bInit;
+        return GetInstance().IsConnected();
     }
 
     
 
     public static bool HasEnabledServers()
     {
-        bool bIniti = GetInstance().IsAnyServerEnabled();
-
-        return bIniti;
+        return GetInstance().IsAnyServerEnabled();
     }
 
     public static void ConnectIfEnabled()
@@ -263,7 +257,7 @@ public sealed class ClusterClient
 
     public static void PublishSpots(Radio radio)
     {
-        ClusterSpot[] datas;
+        ClusterSpot[] inRange;
 
         if (GetInstance().GetConnections() == null || radio == null || !radio.Connected)
             return;
@@ -280,11 +274,11 @@ public sealed class ClusterClient
             // The visible range is centre ± half the bandwidth, e.g. centre 14.100 with bandwidth
             // 0.200 covers 14.000 to 14.200.
             double delta = pan.Bandwidth / 2;
-            datas = GetInstance().TakeSpotsInRange(pan.CenterFreq - delta, pan.CenterFreq + delta);
-            if (datas == null || datas.Length == 0)
+            inRange = GetInstance().TakeSpotsInRange(pan.CenterFreq - delta, pan.CenterFreq + delta);
+            if (inRange == null || inRange.Length == 0)
                 continue;
 
-            foreach (ClusterSpot spot in datas)
+            foreach (ClusterSpot spot in inRange)
             {
                 bool bSpotExist = false;
                 // The radio-side key is the upper-case callsign, "_", and the frequency, compared
@@ -382,7 +376,7 @@ public sealed class ClusterClient
             ConnectionStartup(i);
         }
 
-        var listenThread = new Thread(StartListenLoop)
+        var listenThread = new Thread(KeepAliveLoop)
         {
             Name = "Telnet Spots ManagerInit Thread",
             IsBackground = true,
@@ -414,11 +408,11 @@ public sealed class ClusterClient
     /// send resets the timer, so with regular traffic no keep-alive is sent. A loop whose run
     /// number is no longer the latest (Connect was called again while it slept) leaves.
     /// </summary>
-    private static void StartListenLoop(object o)
+    private static void KeepAliveLoop(object run)
     {
         DateTime lastLoop;
 
-        while (GetInstance()._clientsEnabled != 0 && (int)o == GetInstance()._keepAliveRun)
+        while (GetInstance()._clientsEnabled != 0 && (int)run == GetInstance()._keepAliveRun)
         {
             Thread.Sleep(2000);
             lastLoop = DateTime.Now;
@@ -472,9 +466,9 @@ public sealed class ClusterClient
     /// One thread per open link, started with the link's index. It reads, handles login, and parses
     /// spots until Disconnect clears _clientsEnabled or the socket drops.
     /// </summary>
-    private static void ListenLoop(object o)
+    private static void ListenLoop(object boxedIndex)
     {
-        int index = (int)o;
+        int index = (int)boxedIndex;
 
         TcpClient client = GetInstance().GetConnections()[index];
         Socket conn = client.Client;
@@ -499,37 +493,37 @@ public sealed class ClusterClient
                     nbConsecutiveZeros = 0;
                     // Timer-WD, we did hear from the hardware..
 
-                    string cmd = Encoding.UTF8.GetString(bytes, 0, count);
+                    string received = Encoding.UTF8.GetString(bytes, 0, count);
 
                     // Line endings are reduced to '\n' before splitting. CRLF is replaced first so
                     // it does not become two breaks; lone CRs are then treated as breaks too.
-                    cmd = cmd.Replace(Environment.NewLine, "\n").Replace('\r', '\n');
+                    received = received.Replace(Environment.NewLine, "\n").Replace('\r', '\n');
 
                     // The fragment carried over from the previous read goes in front, so prompt
                     // and spot checks below see the joined text.
                     if (rxString != null)
                     {
-                        cmd = rxString + cmd;
+                        received = rxString + received;
                         rxString = null;
                     }
 
                     // A chunk containing "whoami" closes this link and ends its thread. The
                     // keep-alive loop later finds the slot null and reconnects it.
-                    if (cmd.IndexOf("whoami", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                    if (received.IndexOf("whoami", StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         GetInstance().CloseConnection(index);
                         break;
                     }
-                    else if (!foundCall && !((cmd.IndexOf("Enter your callsign:", StringComparison.InvariantCultureIgnoreCase) < 0)))
+                    else if (!foundCall && !((received.IndexOf("Enter your callsign:", StringComparison.InvariantCultureIgnoreCase) < 0)))
                     {
                         // If the callsign prompt ended with a newline, every later line sent on
                         // this link gets an extra "\n" after the normal line ending.
-                        if (cmd.EndsWith("\n"))
+                        if (received.EndsWith("\n"))
                             userIdSent = true;
 
                         try
                         {
-                            GetInstance().SendCallsign(index, cmd, userIdSent);
+                            GetInstance().SendCallsign(index, received, userIdSent);
                             foundCall = true;
                             firstCommandSent = true;
                         }
@@ -544,12 +538,12 @@ public sealed class ClusterClient
 
                         continue;
                     }
-                    else if (!foundCall && !(cmd.IndexOf("login:", System.StringComparison.InvariantCultureIgnoreCase) < 0))
+                    else if (!foundCall && !(received.IndexOf("login:", System.StringComparison.InvariantCultureIgnoreCase) < 0))
                     {
                         userIdSent = true;
                         try
                         {
-                            GetInstance().SendCallsign(index, cmd, userIdSent);
+                            GetInstance().SendCallsign(index, received, userIdSent);
                             foundCall = true;
                             firstCommandSent = true;
                         }
@@ -585,13 +579,13 @@ public sealed class ClusterClient
                     bool endsWithLinefeed = false;
                     string[] spotlines;
 
-                    if (cmd.EndsWith("\n"))
+                    if (received.EndsWith("\n"))
                     {
                         endsWithLinefeed = true;
-                        spotlines = cmd.Split('\n');
+                        spotlines = received.Split('\n');
                     }
                     else
-                        spotlines = cmd.Split('\n');
+                        spotlines = received.Split('\n');
 
                     //Traitement des spots reçus
                     int length = spotlines.Length;
@@ -657,7 +651,7 @@ public sealed class ClusterClient
         // to 3 directly.
         TcpClient[] clients = new TcpClient[4];
 
-        int nb = 0;
+        int connected = 0;
         for (var index = 0; index < _settings.urls.Length; index++)
         {
             clients[index] = SetupTcpChannel(index);
@@ -667,7 +661,7 @@ public sealed class ClusterClient
             GetOutputQueues().Add(index, new ConcurrentQueue<string>());
             if (clients[index] != null && clients[index].Connected)
             {
-                nb++;
+                connected++;
             }
         }
 
@@ -675,7 +669,7 @@ public sealed class ClusterClient
         // Si au moins une cnx est active alors
         // creation des threads
         //
-        if (nb > 0)
+        if (connected > 0)
         {
             SetConnections(clients);
             ConnectionStartup();
@@ -683,13 +677,13 @@ public sealed class ClusterClient
         }
     }
 
-    private TcpClient SetupTcpChannel(int client)
+    private TcpClient SetupTcpChannel(int index)
     {
-        if (!_settings.enabled[client])
+        if (!_settings.enabled[index])
             return null;
 
         TcpClient newConnection = null;
-        string url = _settings.urls[client];
+        string url = _settings.urls[index];
         string[] items = url?.Split(':');
 
         if (items != null && items.Length > 0 && !string.IsNullOrEmpty(items[0]))
@@ -707,7 +701,7 @@ public sealed class ClusterClient
 
                 _trace?.TraceEvent(TraceEventType.Information,
                     800,
-                    $"Telnet Spots Client {client + 1} Connected at {items[0]}:{port}.");
+                    $"Telnet Spots Client {index + 1} Connected at {items[0]}:{port}.");
 
                 // Short pause after connecting before the link is used.
                 Thread.Sleep(100);
@@ -717,7 +711,7 @@ public sealed class ClusterClient
                 // A failed connect is logged only and returns null. The keep-alive loop will try
                 // this slot again later.
                 newConnection = null;
-                HandleError($"Telnet Spots Client {client + 1} cound not connect: {eConn.Message}", -1, SocketError.Success);
+                HandleError($"Telnet Spots Client {index + 1} cound not connect: {eConn.Message}", -1, SocketError.Success);
             }
         }
 
@@ -795,21 +789,21 @@ public sealed class ClusterClient
     #region COMM TELNET
 
     // Envois du callsign
-    private void SendCallsign(int index, string cmd, bool userIdSent)
+    private void SendCallsign(int index, string prompt, bool userIdSent)
     {
-        string instance = string.Empty;
+        string ssidSuffix = string.Empty;
 
         // A positive SSID is appended to the callsign, e.g. callsign "F1ABC" with ssids[i] = 3
         // gives "F1ABC-3". Zero or a missing entry sends the bare callsign.
         if (_settings.ssids != null && _settings.ssids.Length > index && _settings.ssids[index] > 0)
-            instance = $"-{_settings.ssids[index]}";
+            ssidSuffix = $"-{_settings.ssids[index]}";
 
-        GetOutputQueues()[index]?.Enqueue(_settings.callsign + instance);
+        GetOutputQueues()[index]?.Enqueue(_settings.callsign + ssidSuffix);
 
-        string logLine = _settings.callsign + instance + Environment.NewLine + (userIdSent ? "\n" : string.Empty);
+        string logLine = _settings.callsign + ssidSuffix + Environment.NewLine + (userIdSent ? "\n" : string.Empty);
         if ((_trace.Switch.Level & SourceLevels.Verbose) == SourceLevels.Verbose)
         {
-            TraceVerbose($"Client->Send({index + 1}): telnet_id[{cmd}]");
+            TraceVerbose($"Client->Send({index + 1}): telnet_id[{prompt}]");
             TraceVerbose($"Client{index + 1}->Send: user[{logLine}]");
         }
 
@@ -918,15 +912,15 @@ public sealed class ClusterClient
         _trace?.TraceEvent(TraceEventType.Verbose, 800, message);
     }
 
-    public void HandleError(string message, int client, SocketError socketError )
+    public void HandleError(string message, int index, SocketError socketError )
     {
         _trace?.TraceEvent(TraceEventType.Error, 800, message);
 
         // Only socket errors from NetworkDown through ConnectionReset close the link, and only
         // when a real client index is given. Callers pass -1 for errors that should just be
         // logged.
-        if(client>=0 && socketError>=SocketError.NetworkDown && socketError <= SocketError.ConnectionReset)
-            CloseConnection(client);
+        if(index>=0 && socketError>=SocketError.NetworkDown && socketError <= SocketError.ConnectionReset)
+            CloseConnection(index);
     }
 
     // Permet de mettre a jour ou ajouter un spot dans la liste des spots recus
