@@ -123,53 +123,53 @@ public sealed class ClusterSpot
 
         if (!string.IsNullOrEmpty(spotComment))
         {
-            string                  kcomparison         = spotComment.ToLower();
+            string                  lowerComment        = spotComment.ToLower();
 
-            if (kcomparison.Contains(StringTable.GetString(-648290242)) ||
-                kcomparison.Contains(StringTable.GetString(-648290252)) ||
-                kcomparison.Contains(StringTable.GetString(-648290262)) ||
-                kcomparison.Contains(StringTable.GetString(-648290272)) ||
-                kcomparison.Contains(StringTable.GetString(-648288298)) ||
-                kcomparison.Contains(StringTable.GetString(-648288309)))
+            if (lowerComment.Contains(StringTable.GetString(-648290242)) ||
+                lowerComment.Contains(StringTable.GetString(-648290252)) ||
+                lowerComment.Contains(StringTable.GetString(-648290262)) ||
+                lowerComment.Contains(StringTable.GetString(-648290272)) ||
+                lowerComment.Contains(StringTable.GetString(-648288298)) ||
+                lowerComment.Contains(StringTable.GetString(-648288309)))
             {
                 modenote                                = "DIGU";
                 digitalnote                             = true;
                 specialnote                             = true;
             }
-            else if (kcomparison.Contains(StringTable.GetString(-648288257)))
+            else if (lowerComment.Contains(StringTable.GetString(-648288257)))
             {
                 modenote                                = "RTTY";
                 specialnote                             = true;
             }
-            else if (kcomparison.EndsWith(StringTable.GetString(-648288268)) ||
-                     kcomparison.StartsWith(StringTable.GetString(-648288278)) ||
-                     kcomparison.Contains(StringTable.GetString(-648288288)) ||
-                     kcomparison.Contains(StringTable.GetString(-648288363)))
+            else if (lowerComment.EndsWith(StringTable.GetString(-648288268)) ||
+                     lowerComment.StartsWith(StringTable.GetString(-648288278)) ||
+                     lowerComment.Contains(StringTable.GetString(-648288288)) ||
+                     lowerComment.Contains(StringTable.GetString(-648288363)))
             {
                 modenote                                = StringTable.GetString(-648328715);
                 specialnote                             = true;
             }
-            else if (kcomparison.EndsWith(StringTable.GetString(-648288375)) ||
-                     kcomparison.StartsWith(StringTable.GetString(-648288321)) ||
-                     kcomparison.Contains(StringTable.GetString(-648288331)))
+            else if (lowerComment.EndsWith(StringTable.GetString(-648288375)) ||
+                     lowerComment.StartsWith(StringTable.GetString(-648288321)) ||
+                     lowerComment.Contains(StringTable.GetString(-648288331)))
             {
                 modenote                                = StringTable.GetString(-648327513);
             }
         }
 
-        SpotStore.ModeMatch         __return            = null;
+        SpotStore.ModeMatch         result              = null;
 
         // If no keyword matched, or the comment is empty, the mode comes from the spot store's
         // frequency lookup, which may return null.
         if (modenote == null)
         {
-            __return                                    = ClusterClient.GetInstance().GetSpotStore().FindByFrequency(spotFrequency);
+            result                                      = ClusterClient.GetInstance().GetSpotStore().FindByFrequency(spotFrequency);
         }
         else
         {
             string                  modecolor           = ClusterClient.GetInstance().GetSpotStore().GetModeColor(modenote);
 
-            __return                                    = new SpotStore.ModeMatch()
+            result                                      = new SpotStore.ModeMatch()
             {
                 mode                                    = modenote,
                 scolor                                  = modecolor,
@@ -178,7 +178,7 @@ public sealed class ClusterSpot
             };
         }
 
-        return __return;
+        return result;
     }
     public string GetSpotter()
     {
