@@ -99,14 +99,14 @@ namespace FRStack.Plots
 		/// </summary>
 		bool removeThenAdd(LineSeries ls, PlotDateItem pdi)
 		{
-			if (ls.ItemsSource is not List<PlotDateItem> plumbs)
+			if (ls.ItemsSource is not List<PlotDateItem> points)
 				return false;
 
 			double limit = ampXAxis.AbsoluteMinimum;
-			while (plumbs.Count > 0 && (DateTimeAxis.ToDouble(plumbs[0].X) < limit))
-				plumbs.RemoveAt(0);
+			while (points.Count > 0 && (DateTimeAxis.ToDouble(points[0].X) < limit))
+				points.RemoveAt(0);
 
-			plumbs?.Add(pdi);
+			points?.Add(pdi);
 
 			return true;
 		}
@@ -124,50 +124,50 @@ namespace FRStack.Plots
 
 		public PlotModel RadioMeterPlots(bool sampledata = false)
 		{
-			var endate = DateTime.Now.AddMinutes(-minutesSpan);
+			var sampleStart = DateTime.Now.AddMinutes(-minutesSpan);
 			// Sample data starts minutesSpan minutes before now, so the window end is pulled back
 			// by the same span to keep it in view. Each call with sampledata moves it back again.
 			if (sampledata)
 				maxTimeValue = maxTimeValue.AddMinutes(-minutesSpan);
 
-			var ppm = RadioMeterPlot();
+			var model = RadioMeterPlot();
 
 			// Start and end positions are fractions of the plot height, with 0 at the bottom and 1
 			// at the top. The five Y axes stack in bands with small gaps: power on top, voltage at
 			// the bottom.
-			radioPower = radioPowerAxis(ppm, .810, 1);
+			radioPower = radioPowerAxis(model, .810, 1);
 			if (sampledata)
-				radioSampleData(radioPower, endate, 100);
+				radioSampleData(radioPower, sampleStart, 100);
 			else
 				radioPower.ItemsSource = new List<PlotDateItem>();
 
-			radioPowerRef = radioPowerRefAxis(ppm, .61, .79);
+			radioPowerRef = radioPowerRefAxis(model, .61, .79);
 			if (sampledata)
-				radioSampleData(radioPowerRef, endate, 20);
+				radioSampleData(radioPowerRef, sampleStart, 20);
 			else
 				radioPowerRef.ItemsSource = new List<PlotDateItem>();
 
-			radioSwr = radioSwrAxis(ppm, .41, .59);
+			radioSwr = radioSwrAxis(model, .41, .59);
 			if (sampledata)
-				radioSampleData(radioSwr, endate, 5, 1);
+				radioSampleData(radioSwr, sampleStart, 5, 1);
 			else
 				radioSwr.ItemsSource = new List<PlotDateItem>();
 
-			radioTemp = radioTempAxis(ppm, .21, .39);
+			radioTemp = radioTempAxis(model, .21, .39);
 			if (sampledata)
-				radioSampleData(radioTemp, endate, 170, 32);
+				radioSampleData(radioTemp, sampleStart, 170, 32);
 			else
 				radioTemp.ItemsSource = new List<PlotDateItem>();
 
-			radioVolt = radioVoltAxis(ppm, 0, .19);
+			radioVolt = radioVoltAxis(model, 0, .19);
 			if (sampledata)
-				radioSampleData(radioVolt, endate, 15, 12);
+				radioSampleData(radioVolt, sampleStart, 15, 12);
 			else
 				radioVolt.ItemsSource = new List<PlotDateItem>();
 
-			radioModel = ppm;
+			radioModel = model;
 
-			return ppm;
+			return model;
 		}
 
 		/// <summary>
@@ -204,7 +204,7 @@ namespace FRStack.Plots
 			return now;
 		}
 
-		public void RadioPlotValues(DateTime dtn)
+		public void RadioPlotValues(DateTime time)
 		{
 			bool modified = false;
 			double fwdpwr=0, refpwr=0, swr=0, temp=0, volt = 0;
@@ -236,11 +236,11 @@ namespace FRStack.Plots
 			if (volt < 0)
 				volt = 0;
 
-			modified |= removeThenAdd(radioPower, new PlotDateItem() { X = dtn, Y = fwdpwr });
-			modified |= removeThenAdd(radioPowerRef, new PlotDateItem() { X = dtn, Y = refpwr });
-			modified |= removeThenAdd(radioSwr, new PlotDateItem() { X = dtn, Y = swr });
-			modified |= removeThenAdd(radioTemp, new PlotDateItem() { X = dtn, Y = temp });
-			modified |= removeThenAdd(radioVolt, new PlotDateItem() { X = dtn, Y = volt });
+			modified |= removeThenAdd(radioPower, new PlotDateItem() { X = time, Y = fwdpwr });
+			modified |= removeThenAdd(radioPowerRef, new PlotDateItem() { X = time, Y = refpwr });
+			modified |= removeThenAdd(radioSwr, new PlotDateItem() { X = time, Y = swr });
+			modified |= removeThenAdd(radioTemp, new PlotDateItem() { X = time, Y = temp });
+			modified |= removeThenAdd(radioVolt, new PlotDateItem() { X = time, Y = volt });
 
 			// InvalidatePlot(true) makes OxyPlot re-read the item sources. It is skipped when no
 			// series accepted a point.
@@ -489,17 +489,17 @@ namespace FRStack.Plots
 			return ls;
 		}
 
-		void radioSampleData(LineSeries ls, DateTime dt, int maxv = 100, int minv = 0)
+		void radioSampleData(LineSeries ls, DateTime start, int maxv = 100, int minv = 0)
 		{
-			var ppi = new List<PlotDateItem>();
+			var points = new List<PlotDateItem>();
 			// Seeded from the series title, so each series gets its own sequence. The upper bound
 			// of Next is exclusive, so values run from minv to maxv - 1.
-			var dr = new Random(ls.Title.GetHashCode());
+			var random = new Random(ls.Title.GetHashCode());
 			// One point per second over minutesSpan minutes, which is 300 points for a 5-minute
 			// span.
 			for (int i = 0; i < (minutesSpan * 60); i++)
-				ppi.Add(new PlotDateItem() { X = dt.AddSeconds(i), Y = dr.Next(minv, maxv) });
-			ls.ItemsSource = ppi;
+				points.Add(new PlotDateItem() { X = start.AddSeconds(i), Y = random.Next(minv, maxv) });
+			ls.ItemsSource = points;
 		}
 
 		private void _fradio_SWRDataReady(float data)
@@ -514,14 +514,14 @@ namespace FRStack.Plots
 					{
 						data = 0f;
 					}
-						float d2 = (float)Math.Round(data, 1);
+						float swr = (float)Math.Round(data, 1);
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
-						d2 = 0;
+						swr = 0;
 						swrhold.ListInit();
 					}
 					else
-						d2 = swrhold.ListUpdate(d2);
+						swr = swrhold.ListUpdate(swr);
 				}
 			}
 		}
@@ -532,18 +532,18 @@ namespace FRStack.Plots
 			{
 				lock (refpowerhold)
 				{
-					float f = (float)Math.Round(data, 1);
-					if (f < 0)
-						f = 0;
+					float power = (float)Math.Round(data, 1);
+					if (power < 0)
+						power = 0;
 					if (fradio.InterlockState != InterlockState.Transmitting)
-						f = 0;
+						power = 0;
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
-						f = 0;
+						power = 0;
 						refpowerhold.ListInit();
 					}
 					else
-						f = refpowerhold.ListUpdate(f);
+						power = refpowerhold.ListUpdate(power);
 				}
 			}
 		}
@@ -554,16 +554,16 @@ namespace FRStack.Plots
 			{
 				lock (fwdpowerhold)
 				{
-					float fr = (float)Math.Round(data, 1);
-					if (fr < 0)
-						fr = 0;
+					float power = (float)Math.Round(data, 1);
+					if (power < 0)
+						power = 0;
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
-						fr = 0;
+						power = 0;
 						fwdpowerhold.ListInit();
 					}
 					else
-						fr = fwdpowerhold.ListUpdate(fr);
+						power = fwdpowerhold.ListUpdate(power);
 				}
 			}
 		}
@@ -577,8 +577,8 @@ namespace FRStack.Plots
 					// The unit is applied when the reading arrives, so stored values keep the unit
 					// in force at that time. Temperature is recorded whether or not the radio is
 					// transmitting.
-					var fdeg = useF ? (float)CtoF(data) : data;
-					temphold.ListUpdate(fdeg);
+					var temperature = useF ? (float)CtoF(data) : data;
+					temphold.ListUpdate(temperature);
 				}
 			}
 		}
@@ -614,29 +614,29 @@ namespace FRStack.Plots
 
 		public PlotModel AmpMeterPlots()
 		{
-			var endate = DateTime.Now.AddMinutes(-minutesSpan);
+			var sampleStart = DateTime.Now.AddMinutes(-minutesSpan);
 
-			var ppm = AmpMeterPlot();
+			var model = AmpMeterPlot();
 
 			// Four stacked bands, with power on top and current at the bottom.
-			ampPower = ampPowerAxis(ppm, .670, 1);
+			ampPower = ampPowerAxis(model, .670, 1);
 			ampPower.ItemsSource = new List<PlotDateItem>();
 
-			ampSwr = ampSwrAxis(ppm, .450, .650);
+			ampSwr = ampSwrAxis(model, .450, .650);
 			ampSwr.ItemsSource = new List<PlotDateItem>();
 
-			ampTemp = ampTempAxis(ppm, .230, .430);
+			ampTemp = ampTempAxis(model, .230, .430);
 			ampTemp.ItemsSource = new List<PlotDateItem>();
 
-			ampAmp = ampAmpAxis(ppm, 0, .210);
+			ampAmp = ampAmpAxis(model, 0, .210);
 			ampAmp.ItemsSource = new List<PlotDateItem>();
 
-			ampModel = ppm;
+			ampModel = model;
 
-			return ppm;
+			return model;
 		}
 
-		public void AmpPlotValues(DateTime dtn)
+		public void AmpPlotValues(DateTime time)
 		{
 			bool modified = false;
 			double power=0, swr=0, temp=0, amp=0;
@@ -662,10 +662,10 @@ namespace FRStack.Plots
 			if (amp < 0)
 				amp = 0;
 
-			modified |= removeThenAdd(ampPower, new PlotDateItem() { X = dtn, Y = power });
-			modified |= removeThenAdd(ampSwr, new PlotDateItem() { X = dtn, Y = swr });
-			modified |= removeThenAdd(ampTemp, new PlotDateItem() { X = dtn, Y = temp });
-			modified |= removeThenAdd(ampAmp, new PlotDateItem() { X = dtn, Y = amp });
+			modified |= removeThenAdd(ampPower, new PlotDateItem() { X = time, Y = power });
+			modified |= removeThenAdd(ampSwr, new PlotDateItem() { X = time, Y = swr });
+			modified |= removeThenAdd(ampTemp, new PlotDateItem() { X = time, Y = temp });
+			modified |= removeThenAdd(ampAmp, new PlotDateItem() { X = time, Y = amp });
 
 			if (modified)
 				ampModel.InvalidatePlot(true);
@@ -949,40 +949,40 @@ namespace FRStack.Plots
 					// dBm readings are turned into watts with 10^((dBm - 30) / 10), so 60 dBm
 					// gives 1000 W and 30 dBm gives 1 W. Readings in other units are used as they
 					// come.
-					double r = meter.Units == MeterUnits.dBm ? Math.Pow(10, (double)((data - 30) / 10f)) : data;
-					var dr = (float)Math.Round(r, 0);
-					if (dr < 0)
-						dr = 0;
+					double watts = meter.Units == MeterUnits.dBm ? Math.Pow(10, (double)((data - 30) / 10f)) : data;
+					var power = (float)Math.Round(watts, 0);
+					if (power < 0)
+						power = 0;
 					// The transmit state comes from the radio, not the amplifier.
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
-						dr = 0;
+						power = 0;
 						ampPowerHold.ListInit();
 					}
 					else
-						dr = ampPowerHold.ListUpdate(dr);
+						power = ampPowerHold.ListUpdate(power);
 				}
 			}
 		}
 
-		void amp_SWRDataReady(Meter meter, float data2)
+		void amp_SWRDataReady(Meter meter, float data)
 		{
-			if (!float.IsNaN(data2))
+			if (!float.IsNaN(data))
 			{
 				// The conversion reads no shared state, so it runs before the lock is taken.
-				var d = ConvertReturnLossToSWR(data2);
+				var ratio = ConvertReturnLossToSWR(data);
 				lock (ampSwrHold)
 				{
 					if (fradio.InterlockState != InterlockState.Transmitting)
-						d = 0;
-					var dr = (float)Math.Round(d, 1);
+						ratio = 0;
+					var swr = (float)Math.Round(ratio, 1);
 					if (fradio.InterlockState != InterlockState.Transmitting)
 					{
-						dr = 0;
+						swr = 0;
 						ampSwrHold.ListInit();
 					}
 					else
-						dr = ampSwrHold.ListUpdate(dr);
+						swr = ampSwrHold.ListUpdate(swr);
 				}
 			}
 		}
@@ -1016,8 +1016,8 @@ namespace FRStack.Plots
 			{
 				lock (ampTempHold)
 				{
-					var fdeg = useF ? (float)CtoF(data) : data;
-					ampTempHold.ListUpdate(fdeg);
+					var temperature = useF ? (float)CtoF(data) : data;
+					ampTempHold.ListUpdate(temperature);
 				}
 			}
 		}
@@ -1030,8 +1030,8 @@ namespace FRStack.Plots
 				{
 					// Current is rounded to whole units. Like temperature and voltage, it is
 					// recorded whether or not the radio is transmitting.
-					var f = (float)Math.Round(data, 0);
-					ampAmpHold.ListUpdate(f);
+					var current = (float)Math.Round(data, 0);
+					ampAmpHold.ListUpdate(current);
 				}
 			}
 		}
@@ -1058,13 +1058,13 @@ namespace FRStack.Plots
 				la.AbsoluteMinimum = min;
 				la.ExtraGridlines = new double[] { min, max };
 			}
-			if (ampModel?.Axes.Where(x => x.Key == "yLTMP").FirstOrDefault() is LinearAxis a)
+			if (ampModel?.Axes.Where(x => x.Key == "yLTMP").FirstOrDefault() is LinearAxis ampAxis)
 			{
-				a.Minimum = min;
-				a.Maximum = max;
-				a.AbsoluteMaximum = max;
-				a.AbsoluteMinimum = min;
-				a.ExtraGridlines = new double[] { min, max };
+				ampAxis.Minimum = min;
+				ampAxis.Maximum = max;
+				ampAxis.AbsoluteMaximum = max;
+				ampAxis.AbsoluteMinimum = min;
+				ampAxis.ExtraGridlines = new double[] { min, max };
 			}
 		}
 		protected virtual void Dispose(bool disposing)
