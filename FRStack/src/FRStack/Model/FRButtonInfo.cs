@@ -58,34 +58,34 @@ namespace FRStack.Model
         /// </summary>
         public static void LoadButtonStyles()
         {
-            StyleConfig ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonStyle );
-            ButtonFontSize = ce.FontSize;
-            ButtonForeBrush = new SolidColorBrush( ce.ForeColor );
-            ButtonBackBrush = new SolidColorBrush( ce.BackColor );
+            StyleConfig style = StyleConfig.Lookup( Properties.Settings.Default.ButtonStyle );
+            ButtonFontSize = style.FontSize;
+            ButtonForeBrush = new SolidColorBrush( style.ForeColor );
+            ButtonBackBrush = new SolidColorBrush( style.BackColor );
 
             // The per-mode styles supply only their back colour. Font size and fore colour for
             // every mode button come from ButtonStyle above.
-            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonSsbStyle );
-            ButtonSsbBackBrush = new SolidColorBrush( ce.BackColor );
+            style = StyleConfig.Lookup( Properties.Settings.Default.ButtonSsbStyle );
+            ButtonSsbBackBrush = new SolidColorBrush( style.BackColor );
 
-            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonCwStyle );
-            ButtonCwBackBrush = new SolidColorBrush( ce.BackColor );
+            style = StyleConfig.Lookup( Properties.Settings.Default.ButtonCwStyle );
+            ButtonCwBackBrush = new SolidColorBrush( style.BackColor );
 
-            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonDvStyle );
-            ButtonDvBackBrush = new SolidColorBrush( ce.BackColor );
+            style = StyleConfig.Lookup( Properties.Settings.Default.ButtonDvStyle );
+            ButtonDvBackBrush = new SolidColorBrush( style.BackColor );
 
-            ce = StyleConfig.Lookup( Properties.Settings.Default.ButtonDigStyle );
-            ButtonDigBackBrush = new SolidColorBrush( ce.BackColor );
+            style = StyleConfig.Lookup( Properties.Settings.Default.ButtonDigStyle );
+            ButtonDigBackBrush = new SolidColorBrush( style.BackColor );
 
             // The scan-skip colour is fixed and is not read from any saved style.
             ScanSkipBackBrush = new SolidColorBrush( Colors.DarkGray );
 
             // Favorite buttons take their own font size and fore colour, independent of
             // ButtonStyle.
-            ce = StyleConfig.Lookup( Properties.Settings.Default.FavoriteStyle );
-            FavoriteFontSize = ce.FontSize;
-            FavoriteForeBrush = new SolidColorBrush( ce.ForeColor );
-            FavoriteBackBrush = new SolidColorBrush( ce.BackColor );
+            style = StyleConfig.Lookup( Properties.Settings.Default.FavoriteStyle );
+            FavoriteFontSize = style.FontSize;
+            FavoriteForeBrush = new SolidColorBrush( style.ForeColor );
+            FavoriteBackBrush = new SolidColorBrush( style.BackColor );
         }
     }
 }
