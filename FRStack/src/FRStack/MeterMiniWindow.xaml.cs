@@ -24,12 +24,12 @@ namespace FRStack
     /// Each filter smooths one meter's readings while transmitting; ListInit clears it so a new
     /// transmission doesn't start from the last one's values.
     /// </summary>
-    private SmoothFilter _lastSWRListLock = new SmoothFilter(0.8f, 8);
-    private SmoothFilter _lastPRfListLock = new SmoothFilter(0.8f, 8);
-    private SmoothFilter _lastRfListLock = new SmoothFilter(0.8f, 8);
-    private SmoothFilter _lastFANListLock = new SmoothFilter(0.8f, 8);
-    private SmoothFilter _lastSwrListLock = new SmoothFilter(0.8f, 8);
-    private SmoothFilter _lastFwdPowerListLock = new SmoothFilter(0.8f, 8);
+    private SmoothFilter _swrFilter = new SmoothFilter(0.8f, 8);
+    private SmoothFilter _reflectedPowerFilter = new SmoothFilter(0.8f, 8);
+    private SmoothFilter _forwardPowerFilter = new SmoothFilter(0.8f, 8);
+    private SmoothFilter _ampCurrentFilter = new SmoothFilter(0.8f, 8);
+    private SmoothFilter _ampSwrFilter = new SmoothFilter(0.8f, 8);
+    private SmoothFilter _ampForwardPowerFilter = new SmoothFilter(0.8f, 8);
 
     /// <summary>
     /// The saved position is applied here, before the window is shown, so it opens at its previous
@@ -63,8 +63,7 @@ namespace FRStack
     {
       get
       {
-        MainWindow wnd = (MainWindow)MainWindow.Instance;
-        return wnd;
+        return MainWindow.Instance;
       }
     }
 
@@ -147,25 +146,25 @@ namespace FRStack
       if (this.fradio != null && this.fradio.ActiveAmplifier != null)
       {
         amp = this.fradio.ActiveAmplifier;
-        Meter meter2 = amp.FindMeterByName("AMP FWD PWR");
-        if (meter2 != null)
+        Meter meter = amp.FindMeterByName("AMP FWD PWR");
+        if (meter != null)
         {
-          meter2.DataReady += Amp_FWD_PWR_DataReady;
+          meter.DataReady += Amp_FWD_PWR_DataReady;
         }
-        meter2 = amp.FindMeterByName("AMP SWR");
-        if (meter2 != null)
+        meter = amp.FindMeterByName("AMP SWR");
+        if (meter != null)
         {
-          meter2.DataReady += Amp_SWR_DataReady;
+          meter.DataReady += Amp_SWR_DataReady;
         }
-        meter2 = amp.FindMeterByName("AMP FAN");
-        if (meter2 != null)
+        meter = amp.FindMeterByName("AMP FAN");
+        if (meter != null)
         {
-          meter2.DataReady += Amp_TEMP_DataReady;
+          meter.DataReady += Amp_TEMP_DataReady;
         }
-        meter2 = amp.FindMeterByName("AMP AMP");
-        if (meter2 != null)
+        meter = amp.FindMeterByName("AMP AMP");
+        if (meter != null)
         {
-          meter2.DataReady += Amp_AMP_DataReady;
+          meter.DataReady += Amp_AMP_DataReady;
         }
       }
       // Hide them now!
@@ -191,47 +190,47 @@ namespace FRStack
     /// </summary>
     public bool IsForwardPower
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 1) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.PowerFwd) != 0); }
     }
 
     public bool IsReflectedPower
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 2) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.PowerRev) != 0); }
     }
 
     public bool IsSWR
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 4) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.SWR) != 0); }
     }
 
     public bool IsPATemp
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 8) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.PATemp) != 0); }
     }
 
     public bool IsVolts
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 16) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.Volts) != 0); }
     }
 
     public bool IsAmpForwardPower
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 32) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.AmpPowerFwd) != 0); }
     }
 
     public bool IsAmpSWR
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 64) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.AmpSWR) != 0); }
     }
 
     public bool IsAmpTemp
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 128) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.AmpTemp) != 0); }
     }
 
     public bool IsAmpAmp
     {
-      get { return ((FRStack.Properties.Settings.Default.MiniMeters & 256) != 0); }
+      get { return ((FRStack.Properties.Settings.Default.MiniMeters & (int)MeterViewModel.MeterTypes.AmpAmp) != 0); }
     }
 
     public bool MeterTransparent
@@ -309,7 +308,7 @@ namespace FRStack
           // that order must stay fixed.
           if (meters.Count > 4)
           {
-            meter = (MeterViewModel)meters[4];
+            meter = meters[4];
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
               db = 0;
@@ -320,11 +319,11 @@ namespace FRStack
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
               val = 0;
-              _lastSWRListLock.ListInit();
+              _swrFilter.ListInit();
             }
             else
             {
-              val = _lastSWRListLock.ListUpdate(val);
+              val = _swrFilter.ListUpdate(val);
             }
             meter.meterHigh = (val >= 2.5f);
             meter.meterLow = false;
@@ -336,11 +335,11 @@ namespace FRStack
             else
             {
               // The bar covers SWR 1 to 3 across the full width and is capped above that. For
-              // example, SWR 2.0 gives vv=1, 1/2, which is half of 110 = 55.
-              float vv = val - 1;
-              float temp = vv / Math.Max(2f, vv);
+              // example, SWR 2.0 gives excess=1, 1/2, which is half of 110 = 55.
+              float excess = val - 1;
+              float fraction = excess / Math.Max(2f, excess);
               // The width is kept 10 below the border's 120 so the bar stays inside it.
-              meter.BarWidth = temp * (BarMaxWidth - 10);
+              meter.BarWidth = fraction * (BarMaxWidth - 10);
             }
             meter.Value = (val < 1 ? "---" : String.Format("{0:F1}", val));
           }
@@ -360,7 +359,7 @@ namespace FRStack
         {
           if (meters.Count > 3)
           {
-            meter = (MeterViewModel)meters[3];
+            meter = meters[3];
             value = (float)Math.Round(db, 1);
             if (value < 0.0f)
             {
@@ -375,11 +374,11 @@ namespace FRStack
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
               value = 0;
-              _lastPRfListLock.ListInit();
+              _reflectedPowerFilter.ListInit();
             }
             else
             {
-              value = _lastPRfListLock.ListUpdate(value);
+              value = _reflectedPowerFilter.ListUpdate(value);
             }
 
             meter.meterHigh = (value >= 20);
@@ -404,7 +403,7 @@ namespace FRStack
         {
           if (meters.Count > 2)
           {
-            meter = (MeterViewModel)meters[2];
+            meter = meters[2];
             value = (float)Math.Round(db, 1);
             if (value < 0.0f)
             {
@@ -414,11 +413,11 @@ namespace FRStack
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
               value = 0;
-              _lastRfListLock.ListInit();
+              _forwardPowerFilter.ListInit();
             }
             else
             {
-              value = _lastRfListLock.ListUpdate(value);
+              value = _forwardPowerFilter.ListUpdate(value);
             }
 
             // The bar is full at 100 W, but it only turns red at 120 W.
@@ -435,7 +434,7 @@ namespace FRStack
     {
       var meters = _meters;
       MeterViewModel meter;
-      float f;
+      float displayed;
 
       if (meters != null && db != float.NaN)
       {
@@ -443,15 +442,15 @@ namespace FRStack
         { 
           if (meters.Count > 1)
           {
-            meter = (MeterViewModel)meters[1];
+            meter = meters[1];
 
             meter.meterHigh = (db >= 90);
             meter.meterLow = (db <= 0);
             // The bar and thresholds use Celsius whatever the display unit is, so 90 °C turns red
             // even when 194 °F is shown.
-            f = TempUnitInF ? (db * 9 / 5) + 32 : db;
+            displayed = TempUnitInF ? (db * 9 / 5) + 32 : db;
             meter.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
-            meter.Value = "" + String.Format("{0:F1}", f);
+            meter.Value = "" + String.Format("{0:F1}", displayed);
 
           }
         }
@@ -469,7 +468,7 @@ namespace FRStack
         { 
           if (meters.Count > 0)
           {
-            meter = (MeterViewModel)meters[0];
+            meter = meters[0];
             meter.meterHigh = (db >= 15);
             meter.meterLow = (db <= 12);
             // The scale is 0 to 20 V, so 13.8 V gives 13.8/20 × 110 ≈ 75.9.
@@ -484,7 +483,7 @@ namespace FRStack
     private void Amp_TEMP_DataReady(Meter meter, float db)
     {
       var meters = _meters;
-      MeterViewModel meter1;
+      MeterViewModel viewModel;
 
       if (meters != null && db != float.NaN)
       {
@@ -492,12 +491,12 @@ namespace FRStack
         {
           if (meters.Count > 8)
           {
-            meter1 = (MeterViewModel)meters[8];
-            meter1.meterHigh = (db >= 90);
-            meter1.meterLow = (db <= 0);
-            var f = TempUnitInF ? (db * 9 / 5) + 32 : db;
-            meter1.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
-            meter1.Value = "" + String.Format("{0:F1}", f);
+            viewModel = meters[8];
+            viewModel.meterHigh = (db >= 90);
+            viewModel.meterLow = (db <= 0);
+            var displayed = TempUnitInF ? (db * 9 / 5) + 32 : db;
+            viewModel.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
+            viewModel.Value = "" + String.Format("{0:F1}", displayed);
           }
         }
       }
@@ -507,7 +506,7 @@ namespace FRStack
     {
       var meters = _meters;
       float val;
-      MeterViewModel meter1;
+      MeterViewModel viewModel;
 
       if (meters != null && db != float.NaN)
       {
@@ -515,16 +514,16 @@ namespace FRStack
         {
           if (meters.Count > 6)
           {
-            meter1 = (MeterViewModel)meters[6];
+            viewModel = meters[6];
             // Amplifier current is smoothed all the time, not only while transmitting, and its
             // filter is never reset.
             val = (float)Math.Round(db, 0);
-            val = _lastFANListLock.ListUpdate(val);
-            meter1.meterHigh = (val >= 60);
-            meter1.meterLow = false;
+            val = _ampCurrentFilter.ListUpdate(val);
+            viewModel.meterHigh = (val >= 60);
+            viewModel.meterLow = false;
             // The scale is 0 to 70, with red from 60; 35 gives half the width, 55.
-            meter1.BarWidth = ((val / Math.Max(70, val)) * (BarMaxWidth - 10));
-            meter1.Value = "" + String.Format("{0}", val);
+            viewModel.BarWidth = ((val / Math.Max(70, val)) * (BarMaxWidth - 10));
+            viewModel.Value = "" + String.Format("{0}", val);
 
           }
         }
@@ -538,7 +537,7 @@ namespace FRStack
     /// </summary>
     private double DbToSwr(double db)
     {
-      double rho = (double)(Math.Pow(10.0, (-db / 20.0)));
+      double rho = Math.Pow(10.0, (-db / 20.0));
       double swr;
       if (rho == 1.0)
         swr = 0.0;
@@ -551,49 +550,49 @@ namespace FRStack
     {
       var meters = _meters;
       float val;
-      MeterViewModel meter1;
-      double d;
+      MeterViewModel viewModel;
+      double swr;
 
       if (meters != null && db != float.NaN)
       {
-        d = DbToSwr(db);
+        swr = DbToSwr(db);
 
         lock (meters)
         {
           if (meters.Count > 7)
           {
-            meter1 = (MeterViewModel)meters[7];
+            viewModel = meters[7];
 
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
-              d = 0.0f;
+              swr = 0.0f;
             }
 
-            val = (float)Math.Round(d, 1);
+            val = (float)Math.Round(swr, 1);
 
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
               val = 0;
-              _lastSwrListLock.ListInit();
+              _ampSwrFilter.ListInit();
             }
             else
             {
-              val = _lastSwrListLock.ListUpdate(val);
+              val = _ampSwrFilter.ListUpdate(val);
             }
 
-            meter1.meterHigh = (val >= 2.5f);
-            meter1.meterLow = false;
+            viewModel.meterHigh = (val >= 2.5f);
+            viewModel.meterLow = false;
             if (val < 1)
             {
-              meter1.BarWidth = 0;
+              viewModel.BarWidth = 0;
             }
             else
             {
-              float vv = val - 1;
-              float temp = vv / Math.Max(2f, vv);
-              meter1.BarWidth = temp * (BarMaxWidth - 10);
+              float excess = val - 1;
+              float fraction = excess / Math.Max(2f, excess);
+              viewModel.BarWidth = fraction * (BarMaxWidth - 10);
             }
-            meter1.Value = (val < 1 ? "---" : String.Format("{0:F1}", val));
+            viewModel.Value = (val < 1 ? "---" : String.Format("{0:F1}", val));
           }
         }
       }
@@ -603,7 +602,7 @@ namespace FRStack
     {
       var meters = _meters;
       float val;
-      MeterViewModel meter1;
+      MeterViewModel viewModel;
 
       if (meters != null && db != float.NaN)
       {
@@ -611,11 +610,11 @@ namespace FRStack
         {
           if (meters.Count > 5)
           {
-            meter1 = (MeterViewModel)meters[5];
+            viewModel = meters[5];
             // Readings in dBm are converted to watts with W = 10^((dBm-30)/10); 60 dBm gives 1000
             // W.
-            double f = meter.Units == MeterUnits.Dbm ? Math.Pow(10, (db - 30) / 10) : db;
-            val = (float)Math.Round(f, 0);
+            double watts = meter.Units == MeterUnits.Dbm ? Math.Pow(10, (db - 30) / 10) : db;
+            val = (float)Math.Round(watts, 0);
             if (val < 0)
             {
               val = 0;
@@ -624,18 +623,18 @@ namespace FRStack
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
               val = 0;
-              _lastFwdPowerListLock.ListInit();
+              _ampForwardPowerFilter.ListInit();
             }
             else
             {
-              val = _lastFwdPowerListLock.ListUpdate(val);
+              val = _ampForwardPowerFilter.ListUpdate(val);
             }
 
-            meter1.meterHigh = (val >= 2000);
-            meter1.meterLow = false;
+            viewModel.meterHigh = (val >= 2000);
+            viewModel.meterLow = false;
             // The scale is 0 to 2000 W, full and red from 2000 W.
-            meter1.BarWidth = ((val / Math.Max(2000, val)) * (BarMaxWidth - 10));
-            meter1.Value = String.Format("{0}", val);
+            viewModel.BarWidth = ((val / Math.Max(2000, val)) * (BarMaxWidth - 10));
+            viewModel.Value = String.Format("{0}", val);
           }
         }
       }
@@ -859,31 +858,31 @@ namespace FRStack
       meter.IsVisible = !meter.IsVisible;
       switch (value)
       {
-        case 1:
+        case (int)MeterViewModel.MeterTypes.PowerFwd:
           NotifyPropertyChanged("IsForwardPower");
           break;
-        case 2:
+        case (int)MeterViewModel.MeterTypes.PowerRev:
           NotifyPropertyChanged("IsReflectedPower");
           break;
-        case 4:
+        case (int)MeterViewModel.MeterTypes.SWR:
           NotifyPropertyChanged("IsSWR");
           break;
-        case 8:
+        case (int)MeterViewModel.MeterTypes.PATemp:
           NotifyPropertyChanged("IsPATemp");
           break;
-        case 16:
+        case (int)MeterViewModel.MeterTypes.Volts:
           NotifyPropertyChanged("IsVolts");
           break;
-        case 32:
+        case (int)MeterViewModel.MeterTypes.AmpPowerFwd:
           NotifyPropertyChanged("IsAmpForwardPower");
           break;
-        case 64:
+        case (int)MeterViewModel.MeterTypes.AmpSWR:
           NotifyPropertyChanged("IsAmpSWR");
           break;
-        case 128:
+        case (int)MeterViewModel.MeterTypes.AmpTemp:
           NotifyPropertyChanged("IsAmpTemp");
           break;
-        case 256:
+        case (int)MeterViewModel.MeterTypes.AmpAmp:
           NotifyPropertyChanged("IsAmpAmp");
           break;
       }
