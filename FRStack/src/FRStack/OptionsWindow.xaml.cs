@@ -60,7 +60,7 @@ namespace FRStack
             {
                 // Each Index is the value saved as MainTabIndex through SelectedValuePath. The
                 // numbers must follow the tab order of the main window.
-                var rtn = new[]
+                return new[]
                 {
                     new BandInfo
                     {
@@ -108,8 +108,6 @@ namespace FRStack
                         Index = 8
                     }
                 };
-
-                return rtn;
             }
         }
 
@@ -175,13 +173,13 @@ namespace FRStack
 
             // An empty stored port is shown as "None" so that it matches the first ComPorts entry,
             // and the save turns "None" back into an empty string.
-            var pp = Properties.Settings.Default.SPEComPort;
-            if (string.IsNullOrEmpty(pp))
+            var spePort = Properties.Settings.Default.SPEComPort;
+            if (string.IsNullOrEmpty(spePort))
             {
-                pp = "None";
+                spePort = "None";
             }
 
-            SpeComPortCombo.SelectedValue = pp;
+            SpeComPortCombo.SelectedValue = spePort;
 
             // Tunegenius Options
             RcatXaccTuneDisableCheck.IsChecked = Properties.Settings.Default.RCATXACCTuneDisable;
@@ -207,8 +205,7 @@ namespace FRStack
             // The two custom functions are only loaded when the setting splits into exactly two
             // parts. Any other count leaves both boxes empty, and the save below then writes back
             // ",".
-            var wantFunc = funct != null && funct.Length == 2;
-            if (wantFunc)
+            if (funct != null && funct.Length == 2)
             {
                 CustomFunction1Box.Text = funct[0];
                 CustomFunction2Box.Text = funct[1];
@@ -220,7 +217,7 @@ namespace FRStack
                 var useTx = false;
                 var whichPin = ComPortPins[0];
                 var moxStr = Properties.Settings.Default.MoxDsr;
-                var bothStr = "0";
+                var delayStr = "0";
                 if (string.IsNullOrEmpty(moxStr))
                 {
                     moxStr = ComPorts[0];
@@ -233,8 +230,7 @@ namespace FRStack
                     var items = moxStr.Split('|');
                     if (items.Length >= 2)
                     {
-                        var wantTx = items[1] == StringTable.GetString(-648317772);
-                        if (wantTx)
+                        if (items[1] == StringTable.GetString(-648317772))
                         {
                             useTx = true;
                         }
@@ -247,7 +243,7 @@ namespace FRStack
 
                     if (items.Length == 4)
                     {
-                        bothStr = items[3];
+                        delayStr = items[3];
                     }
 
                     moxStr = items[0];
@@ -257,7 +253,7 @@ namespace FRStack
                 MoxDsrSecondCombo.SelectedValue = whichPin;
 
                 MoxDsrThirdCombo.SelectedIndex = useTx ? 0 : 1;
-                MoxDsrTextBox.Text = bothStr;
+                MoxDsrTextBox.Text = delayStr;
             }
             catch
             {
@@ -269,8 +265,7 @@ namespace FRStack
 
             // SteppIR configuration
             var steppConfig = SteppIR.ParseConfig();
-            var wantSteppConfig = steppConfig != null;
-            if (wantSteppConfig)
+            if (steppConfig != null)
             {
                 SteppIrBaudCombo.SelectedValue = steppConfig.getBaudRate().ToString();
                 SteppIrStopBitsCombo.SelectedValue = steppConfig.getStopBits().ToString();
@@ -394,21 +389,21 @@ namespace FRStack
                 // rejected without touching settings. A parse or conversion failure further down
                 // leaves earlier assignments in memory, but Save() is never reached, and the
                 // window stays open with the message shown.
-                var fs = int.Parse(MaxBandFreqBox.Text);
-                var fs1 = int.Parse(MaxBandMemoryBox.Text);
+                var maxBandFreq = int.Parse(MaxBandFreqBox.Text);
+                var maxBandMemory = int.Parse(MaxBandMemoryBox.Text);
 
-                if ((fs < 4) || (fs > 10))
+                if ((maxBandFreq < 4) || (maxBandFreq > 10))
                 {
                     throw new ApplicationException("Buttons can only be between 4 and 10 pixels in height");
                 }
 
-                if ((fs1 < 4) || (fs1 > 50))
+                if ((maxBandMemory < 4) || (maxBandMemory > 50))
                 {
                     throw new ApplicationException("Favorites can only be between 4 and 50 pixels in height");
                 }
 
-                var x = int.Parse(ToolTipMsBox.Text);
-                if ((x < 0) || (x > 30000))
+                var toolTipMs = int.Parse(ToolTipMsBox.Text);
+                if ((toolTipMs < 0) || (toolTipMs > 30000))
                 {
                     throw new ApplicationException("Tooltip time can only be between 0 and 30,000 milliseconds");
                 }
@@ -448,9 +443,9 @@ namespace FRStack
                 Properties.Settings.Default.ButtonDvStyle = ButtonDvStyle.ToString();
                 Properties.Settings.Default.ButtonDigStyle = ButtonDigStyle.ToString();
 
-                Properties.Settings.Default.MaxBandFreq = fs;
-                Properties.Settings.Default.MaxBandMemory = fs1;
-                Properties.Settings.Default.ToolTipMS = x;
+                Properties.Settings.Default.MaxBandFreq = maxBandFreq;
+                Properties.Settings.Default.MaxBandMemory = maxBandMemory;
+                Properties.Settings.Default.ToolTipMS = toolTipMs;
 
                 // get the Mox DSR setup
                 var dsrStr = MoxDsrCombo.SelectedValue as string;
@@ -624,15 +619,15 @@ namespace FRStack
                 Properties.Settings.Default.FDXProtect = fdx.ToSettingString();
 
                 // make a UdpConfig instance and serialize it to a property
-                var pi = new UdpConfig();
-                pi.enabled = new[]
+                var udp = new UdpConfig();
+                udp.enabled = new[]
                 {
                     UdpEnabled1Check.IsChecked.GetValueOrDefault(),
                     UdpEnabled2Check.IsChecked.GetValueOrDefault(),
                     UdpEnabled3Check.IsChecked.GetValueOrDefault(),
                     UdpEnabled4Check.IsChecked.GetValueOrDefault()
                 };
-                pi.networkAddress = new[]
+                udp.networkAddress = new[]
                 {
                     string.IsNullOrEmpty(UdpAddress1Box.Text)
                         ? IPAddress.Loopback
@@ -647,48 +642,48 @@ namespace FRStack
                         ? IPAddress.Loopback
                         : IPAddress.Parse(UdpAddress4Box.Text)
                 };
-                pi.networkPort = new[]
+                udp.networkPort = new[]
                 {
                     string.IsNullOrEmpty(UdpPort1Box.Text) ? 0 : int.Parse(UdpPort1Box.Text),
                     string.IsNullOrEmpty(UdpPort2Box.Text) ? 0 : int.Parse(UdpPort2Box.Text),
                     string.IsNullOrEmpty(UdpPort3Box.Text) ? 0 : int.Parse(UdpPort3Box.Text),
                     string.IsNullOrEmpty(UdpPort4Box.Text) ? 0 : int.Parse(UdpPort4Box.Text)
                 };
-                pi.networkFormat = new[]
+                udp.networkFormat = new[]
                 {
                     UdpTarget1Combo.SelectedItem as string,
                     UdpTarget2Combo.SelectedItem as string,
                     UdpTarget3Combo.SelectedItem as string,
                     UdpTarget4Combo.SelectedItem as string
                 };
-                pi.onlyWhenFocused = UdpLogCheck.IsChecked.GetValueOrDefault();
+                udp.onlyWhenFocused = UdpLogCheck.IsChecked.GetValueOrDefault();
                 // Unlike the ports, an empty send-count box has no fallback and makes int.Parse
                 // throw.
-                pi.sendCount = int.Parse(UdpCountBox.Text);
-                Properties.Settings.Default.UDPSettings = pi.ToString();
+                udp.sendCount = int.Parse(UdpCountBox.Text);
+                Properties.Settings.Default.UDPSettings = udp.ToString();
 
-                var pim = new BroadcastSettings();
+                var meterBroadcast = new BroadcastSettings();
 
                 // The meter settings use one-element arrays, and the load side reads only element
                 // 0.
-                pim.enabledMeter = new[]
+                meterBroadcast.enabledMeter = new[]
                 {
                     MeterEnabledCheck.IsChecked.GetValueOrDefault()
                 };
-                pim.networkAddress = new[]
+                meterBroadcast.networkAddress = new[]
                 {
                     string.IsNullOrEmpty(MeterAddressBox.Text)
                         ? IPAddress.Loopback
                         : IPAddress.Parse(MeterAddressBox.Text)
                 };
-                pim.networkPort = new[]
+                meterBroadcast.networkPort = new[]
                 {
                     string.IsNullOrEmpty(MeterPortBox.Text) ? 0 : int.Parse(MeterPortBox.Text)
                 };
 
-                pim.pollDirection =
+                meterBroadcast.pollDirection =
                     MeterLogCheck.IsChecked.GetValueOrDefault();
-                Properties.Settings.Default.UDPMeterSettings = pim.ToString();
+                Properties.Settings.Default.UDPMeterSettings = meterBroadcast.ToString();
 
                 // several options
                 Properties.Settings.Default.ModeSetsDax = (DaxBit2Check.IsChecked.GetValueOrDefault() ? 2 : 0) + (DaxBit1Check.IsChecked.GetValueOrDefault() ? 1 : 0);
@@ -744,12 +739,12 @@ namespace FRStack
 
                 // Starts at 30, but TryParse sets its out value to 0 when it fails, so a failed
                 // parse stores 0.
-                var ii = 30;
-                int.TryParse(SpotPruneMinBox.Text, out ii);
-                opt.pruneMin = ii;
-                ii = 30;
-                int.TryParse(SpotLifeBox.Text, out ii);
-                opt.spotLife = ii;
+                var parsed = 30;
+                int.TryParse(SpotPruneMinBox.Text, out parsed);
+                opt.pruneMin = parsed;
+                parsed = 30;
+                int.TryParse(SpotLifeBox.Text, out parsed);
+                opt.spotLife = parsed;
                 Properties.Settings.Default.SpotsTelnetSettings = opt.ToString();
 
                 // final
@@ -764,14 +759,14 @@ namespace FRStack
         }
 
         // covert the text to a time in a safe range
-        private int ConvertTimeout(string p)
+        private int ConvertTimeout(string text)
         {
             // A value that cannot be converted gives 60. Anything else is clamped to 5..86400
             // seconds, so "3" becomes 5 and "100000" becomes 86400.
             var rtn = 60;
             try
             {
-                rtn = Convert.ToInt32(p);
+                rtn = Convert.ToInt32(text);
                 if (rtn < 5)
                 {
                     rtn = 5;
@@ -790,9 +785,9 @@ namespace FRStack
         }
 
         // pack an ARGB color into an int
-        private uint ConvertColorToDecimal(Color? p)
+        private uint ConvertColorToDecimal(Color? color)
         {
-            if (!p.HasValue)
+            if (!color.HasValue)
             {
                 // With no colour picked, this returns uint.MaxValue, which ConvertDecimalToColor
                 // reads back as opaque white (255,255,255,255).
@@ -802,16 +797,15 @@ namespace FRStack
             // Packs the colour as 0xAARRGGBB, so opaque red (A=255, R=255, G=0, B=0) becomes
             // 0xFFFF0000 = 4294901760. Shifting A by 24 as an int can go negative, but the cast to
             // uint keeps the same bits.
-            return (uint) ((p.Value.A << 24) + (p.Value.R << 16) + (p.Value.G << 8) + p.Value.B);
+            return (uint) ((color.Value.A << 24) + (color.Value.R << 16) + (color.Value.G << 8) + color.Value.B);
         }
 
         // reverse that packing
-        private Color ConvertDecimalToColor(uint i)
+        private Color ConvertDecimalToColor(uint argb)
         {
             // Reverses ConvertColorToDecimal. Each byte cast keeps only the low 8 bits of its
             // shift, so 0xFFFF0000 gives A=255, R=255, G=0, B=0.
-            var rtn = Color.FromArgb((byte) (i >> 24), (byte) (i >> 16), (byte) (i >> 8), (byte) i);
-            return rtn;
+            return Color.FromArgb((byte) (argb >> 24), (byte) (argb >> 16), (byte) (argb >> 8), (byte) argb);
         }
 
         private void OnbtnFontUpSpin(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
