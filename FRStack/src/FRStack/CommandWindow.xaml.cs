@@ -94,13 +94,13 @@ namespace FRStack
             if (!string.IsNullOrEmpty(Settings.Default.CommandPosition) &&
                 !Settings.Default.CommandPosition.StartsWith("~"))
             {
-                string[] e = Settings.Default.CommandPosition.Split(',');
-                if (e.Length == 4)
+                string[] values = Settings.Default.CommandPosition.Split(',');
+                if (values.Length == 4)
                 {
-                    this.Left = Convert.ToDouble(e[0], System.Globalization.NumberFormatInfo.InvariantInfo);
-                    this.Top = Convert.ToDouble(e[1], System.Globalization.NumberFormatInfo.InvariantInfo);
-                    this.Width = Convert.ToDouble(e[2], System.Globalization.NumberFormatInfo.InvariantInfo);
-                    this.Height = Convert.ToDouble(e[3], System.Globalization.NumberFormatInfo.InvariantInfo);
+                    this.Left = Convert.ToDouble(values[0], System.Globalization.NumberFormatInfo.InvariantInfo);
+                    this.Top = Convert.ToDouble(values[1], System.Globalization.NumberFormatInfo.InvariantInfo);
+                    this.Width = Convert.ToDouble(values[2], System.Globalization.NumberFormatInfo.InvariantInfo);
+                    this.Height = Convert.ToDouble(values[3], System.Globalization.NumberFormatInfo.InvariantInfo);
                 }
             }
         }
@@ -180,8 +180,7 @@ namespace FRStack
         private void CreateSliceLayout_Click(object sender, RoutedEventArgs e)
         {
             // The alert appears only when SliceSaveMenuItem returns true.
-            bool done = mainWindow.SliceSaveMenuItem(sender, false);
-            if (done)
+            if (mainWindow.SliceSaveMenuItem(sender, false))
             {
                 AlertNoSlice(false);
             }
@@ -293,24 +292,24 @@ namespace FRStack
                 return;
 
             //increment or decrement frequency
-            int c, scale = Convert.ToInt32(label.Content as string);
+            int step, scale = Convert.ToInt32(label.Content as string);
             // The label's magnitude is bucketed into one of five step sizes, so a label of 75
             // steps by 50 and 1000 steps by 500. A label that is not a number makes
             // Convert.ToInt32 throw.
-            c = Math.Abs(scale);
-            if (c < 50)
-                c = 10;
-            else if (c < 100)
-                c = 50;
-            else if (c < 200)
-                c = 100;
-            else if (c < 300)
-                c = 250;
+            step = Math.Abs(scale);
+            if (step < 50)
+                step = 10;
+            else if (step < 100)
+                step = 50;
+            else if (step < 200)
+                step = 100;
+            else if (step < 300)
+                step = 250;
             else
-                c = 500;
+                step = 500;
 
             // The sign of the label picks the direction, so "-100" steps down by 100 Hz.
-            scale = scale < 0 ? -c : c;               // apply sign
+            scale = scale < 0 ? -step : step;               // apply sign
 
             int selIdx = mainWindow.GetActiveSliceIndex(uint.MaxValue);
             if (selIdx >= 0)
@@ -319,24 +318,24 @@ namespace FRStack
                 // found and updated.
                 lock (fradio.SliceList)
                 {
-                    IEnumerable<Slice> eq = fradio.SliceList.Where(x => x.Index == selIdx);
-                    if (eq.Count() > 0)
+                    IEnumerable<Slice> matches = fradio.SliceList.Where(x => x.Index == selIdx);
+                    if (matches.Count() > 0)
                     {
-                        Slice q = eq.First();
+                        Slice slice = matches.First();
                         // A slice that is not ready is left unchanged.
-                        if (q != null && q.IsReady)
+                        if (slice != null && slice.IsReady)
                         {
                             // Freq is in MHz; working in whole hertz keeps the step and the
                             // rounding exact. For example, 14.074123 MHz becomes 14074123 Hz
                             // before the step is added.
-                            int val = (int)(q.Freq * 1e6) + scale;
+                            int val = (int)(slice.Freq * 1e6) + scale;
 
                             // quantize slice frequency: a step up rounds down to the grid, a step
                             // down rounds up to it, so each lands on the next grid point.
-                            val += scale < 0 ? (c - val % c) % c : -(val % c);
+                            val += scale < 0 ? (step - val % step) % step : -(val % step);
 
                             // copy back into slice
-                            q.Freq = val / 1e6;
+                            slice.Freq = val / 1e6;
                         }
                     }
                 }
