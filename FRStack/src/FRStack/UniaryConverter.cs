@@ -23,42 +23,42 @@ namespace FRStack
         static readonly List<string> binarySigns = new List<string> { "+", "-", "*", "/", "%", "==" };
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string test = parameter as string;
+            string expression = parameter as string;
             // "#VALUE#" is replaced by value.ToString() before any parsing, so the bound value
             // takes part in the expression as plain text.
-            test = test.Replace("#VALUE#", value.ToString());
+            expression = expression.Replace("#VALUE#", value.ToString());
             // The prefix check ignores case; "bool?" is exactly five characters, so Substring(5)
             // removes it whole.
-            bool ifEnumAsBool = test.StartsWith("bool?",true, null);
+            bool ifEnumAsBool = expression.StartsWith("bool?",true, null);
             bool ifEnumAsDouble = false;
             if (ifEnumAsBool)
             {                
-                test = test.Substring(5);
+                expression = expression.Substring(5);
             }
             else
             {
-                ifEnumAsDouble = test.StartsWith("double?",true,  null);
+                ifEnumAsDouble = expression.StartsWith("double?",true,  null);
 
                 if (ifEnumAsDouble)
                 {
-                    test = test.Substring(7);
+                    expression = expression.Substring(7);
                 }
             }
             
             // After any prefix is removed, exactly one '?' must remain, or the conversion throws
             // InvalidCastException.
-            string[] s1 = test.Split('?');
+            string[] conditionAndResults = expression.Split('?');
 
-            if (s1.Length != 2)
+            if (conditionAndResults.Length != 2)
             {
                 throw new InvalidCastException();
             }
             // Spaces are removed so that the token lengths below line up with positions in the
             // condition text.
-            s1[0] = s1[0].Replace(" ", string.Empty);
+            conditionAndResults[0] = conditionAndResults[0].Replace(" ", string.Empty);
             // A single part is read as a literal true/false. Two parts are compared. A
             // two-character operator such as "==" splits into three parts and is rejected.
-            string[] tests = s1[0].Split('<', '>', '=', '!');
+            string[] tests = conditionAndResults[0].Split('<', '>', '=', '!');
 
             if (tests.Length < 1 || tests.Length > 2)
             {
@@ -66,9 +66,9 @@ namespace FRStack
             }
 
             // The branch text needs exactly one ':', so neither result can contain a colon.
-            string[] s2 = s1[1].Split(':');
+            string[] results = conditionAndResults[1].Split(':');
 
-            if (s2.Length != 2)
+            if (results.Length != 2)
             {
                 throw new InvalidCastException();
             }
@@ -86,10 +86,10 @@ namespace FRStack
                 double value1 = GetBinaryResult(tests[0]);
                 double value2 = GetBinaryResult(tests[1]);
                 // The comparison character is the one right after the left operand in the
-                // space-free condition, e.g. "3+2<10" gives left "3+2" of length 3, so s1[0][3]
-                // is '<'.
-                char test2 = s1[0][tests[0].Length];
-                switch (test2)
+                // space-free condition, e.g. "3+2<10" gives left "3+2" of length 3, so
+                // conditionAndResults[0][3] is '<'.
+                char comparison = conditionAndResults[0][tests[0].Length];
+                switch (comparison)
                 {
                     case '<':
                         boolValue = value1 < value2;
@@ -109,25 +109,25 @@ namespace FRStack
 
             // The result text is trimmed before any type conversion, so "a ? 1 : 0" yields "1" or
             // "0" without spaces.
-            string argument = boolValue ? s2[0].Trim() : s2[1].Trim();
-            object value0;
+            string argument = boolValue ? results[0].Trim() : results[1].Trim();
+            object result;
             if (ifEnumAsBool)
             {                
-                value0 = System.Convert.ToBoolean(argument);
+                result = System.Convert.ToBoolean(argument);
             }
             else if(ifEnumAsDouble)
             {
                 
 
                 // Invariant culture is used so that "0.5" parses the same under any UI culture.
-                value0 = System.Convert.ToDouble(argument, global::System.Globalization.NumberFormatInfo.InvariantInfo);
+                result = System.Convert.ToDouble(argument, System.Globalization.NumberFormatInfo.InvariantInfo);
             }
             else
             {
-                value0 = argument;
+                result = argument;
             }
 
-            return value0;
+            return result;
         }
         /// <summary>
         /// Collects every number in the expression first, then folds operators into them left to
