@@ -51,7 +51,7 @@ namespace FRStack
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
 			bool  AsBool   = false;
-			bool  AsNull   = false;
+			bool  AsNotBool = false;
 			bool  AsInt    = false;
 			bool  AsPos    = false;
 
@@ -76,7 +76,7 @@ namespace FRStack
 			}
 			else if( stringFormula.StartsWith( "!BOOL:", true, null ) )
 			{
-				AsNull = true;
+				AsNotBool = true;
 				stringFormula = stringFormula.Substring( 6 );
 			}
 			else if( stringFormula.StartsWith( "INT:", true, null ) )
@@ -122,7 +122,7 @@ namespace FRStack
 				// Any non-zero result is true.
 				retValue = System.Convert.ToBoolean( operands[0] );
 			}
-			else if( AsNull == true )
+			else if( AsNotBool == true )
 			{
 				retValue = !System.Convert.ToBoolean( operands[0] );
 			}
