@@ -52,26 +52,26 @@ namespace FRStack.STEPPIR
             bool useRTS, useDTROnOpen;
 
             public string getPortName() => portName;
-            public void setPortName(string a) => portName = a;
+            public void setPortName(string value) => portName = value;
             public int getBaudRate() => baudRate;
-            public void setBaudRate(int a) => baudRate = a;
+            public void setBaudRate(int value) => baudRate = value;
             public Parity getParity() => parity;
-            public void setParity(Parity a) => parity = a;
+            public void setParity(Parity value) => parity = value;
             public StopBits getStopBits() => stopBits;
-            public void setStopBits(StopBits a) => stopBits = a;
+            public void setStopBits(StopBits value) => stopBits = value;
             /// <summary>Index of None, XOnXOff, RequestToSend, RequestToSendXOnXOff.</summary>
             public int getHandshake() => handshake;
-            public void setHandshake(int a) => handshake = a;
+            public void setHandshake(int value) => handshake = value;
             public bool getUseRTS() => useRTS;
-            public void setUseRTS(bool a) => useRTS = a;
+            public void setUseRTS(bool value) => useRTS = value;
             public bool getUseDTROnOpen() => useDTROnOpen;
-            public void setUseDTROnOpen(bool a) => useDTROnOpen = a;
+            public void setUseDTROnOpen(bool value) => useDTROnOpen = value;
             /// <summary>0 = 8 data bits, 1 = 7.</summary>
             public int getDataBits() => dataBits;
-            public void setDataBits(int a) => dataBits = a;
+            public void setDataBits(int value) => dataBits = value;
             /// <summary>0, 1, 2 = 0, 50, 100 ms after each command.</summary>
             public int getDelayBetweenCommands() => delayBetweenCommands;
-            public void setDelayBetweenCommands(int a) => delayBetweenCommands = a;
+            public void setDelayBetweenCommands(int value) => delayBetweenCommands = value;
         }
 
         /// <summary>port,baud,parity,stop bits,handshake,RTS,DTR,data bits,delay - e.g. COM3,9600,None,One,0,True,False,0,0</summary>
@@ -81,18 +81,18 @@ namespace FRStack.STEPPIR
         /// <summary>The config from SteppIRComPort, or null when none is set.</summary>
         public static SteppIrConfig ParseConfig()
         {
-            var f = (Settings.Default.SteppIRComPort ?? string.Empty).Split(',');
-            if (f.Length != 9 || f[0].Length == 0) return null;
+            var fields = (Settings.Default.SteppIRComPort ?? string.Empty).Split(',');
+            if (fields.Length != 9 || fields[0].Length == 0) return null;
             var c = new SteppIrConfig();
-            c.setPortName(f[0]);
-            c.setBaudRate(int.Parse(f[1], CultureInfo.InvariantCulture));
-            c.setParity((Parity)Enum.Parse(typeof(Parity), f[2]));
-            c.setStopBits((StopBits)Enum.Parse(typeof(StopBits), f[3]));
-            c.setHandshake(int.Parse(f[4], CultureInfo.InvariantCulture));
-            c.setUseRTS(bool.Parse(f[5]));
-            c.setUseDTROnOpen(bool.Parse(f[6]));
-            c.setDataBits(int.Parse(f[7], CultureInfo.InvariantCulture));
-            c.setDelayBetweenCommands(int.Parse(f[8], CultureInfo.InvariantCulture));
+            c.setPortName(fields[0]);
+            c.setBaudRate(int.Parse(fields[1], CultureInfo.InvariantCulture));
+            c.setParity((Parity)Enum.Parse(typeof(Parity), fields[2]));
+            c.setStopBits((StopBits)Enum.Parse(typeof(StopBits), fields[3]));
+            c.setHandshake(int.Parse(fields[4], CultureInfo.InvariantCulture));
+            c.setUseRTS(bool.Parse(fields[5]));
+            c.setUseDTROnOpen(bool.Parse(fields[6]));
+            c.setDataBits(int.Parse(fields[7], CultureInfo.InvariantCulture));
+            c.setDelayBetweenCommands(int.Parse(fields[8], CultureInfo.InvariantCulture));
             return c;
         }
 
