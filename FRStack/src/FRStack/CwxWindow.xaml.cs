@@ -208,12 +208,12 @@ namespace FRStack
                 // then focus goes back to the command box.
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    KeyEventArgs a = new KeyEventArgs(Keyboard.PrimaryDevice,
+                    KeyEventArgs tabKeyDown = new KeyEventArgs(Keyboard.PrimaryDevice,
                                                                                         Keyboard.PrimaryDevice.ActiveSource, 0, System.Windows.Input.Key.Tab)
                     {
                         RoutedEvent = Keyboard.KeyDownEvent
                     };
-                    InputManager.Current.ProcessInput(a);
+                    InputManager.Current.ProcessInput(tabKeyDown);
                     commandTextBox.Focus();
                 }));
             }

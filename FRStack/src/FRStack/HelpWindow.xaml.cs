@@ -7,10 +7,10 @@ namespace FRStack
     {
         private int window_id = 0;
 
-        public HelpWindow(int i=0)
+        public HelpWindow(int windowId=0)
         {
             InitializeComponent();
-            this.window_id = i;
+            this.window_id = windowId;
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)

@@ -97,11 +97,11 @@ namespace FRStack
         public ObservableCollection<BandFreqMode> GetStackListItems() { return peerMemories; }
 
         private ObservableCollection<BandFreqMode> peerMemories;
-        public void SetStackListItems(ObservableCollection<BandFreqMode> s)
+        public void SetStackListItems(ObservableCollection<BandFreqMode> items)
         {
-            if (peerMemories != s)
+            if (peerMemories != items)
             {
-                peerMemories = s;
+                peerMemories = items;
                 // The name raised here is "PeerDataContext", so listeners must watch that name to
                 // see changes to the MRU list.
                 NotifyPropertyChanged("PeerDataContext");
