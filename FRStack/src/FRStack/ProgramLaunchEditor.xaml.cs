@@ -291,14 +291,14 @@ namespace FRStack
             MenuItem mit = sender as MenuItem;
             // The prefix and the port name are joined with no space between them. For example,
             // "rigctl -m 1 -r " with COM3 gives "rigctl -m 1 -r COM3".
-            string s = (int)mit.CommandParameter == 1 ? "RigCtrl " : "rigctl -m 1 -r ";
+            string prefix = (int)mit.CommandParameter == 1 ? "RigCtrl " : "rigctl -m 1 -r ";
 
             ProgramLaunch pl = new ProgramLaunch();
             // For example, COM3 with parameter 1 gives the name "Generic Program - (Port: COM3)
             // RigCtrl ".
-            pl.Name = string.Format("Generic Program - (Port: {0}) {1}", mit.Header, s);
+            pl.Name = string.Format("Generic Program - (Port: {0}) {1}", mit.Header, prefix);
             pl.GlobalProfile = string.Empty;
-            pl.Arguments = string.Format("{0}{1}", s, mit.Header);
+            pl.Arguments = string.Format("{0}{1}", prefix, mit.Header);
             pl.Filename = "rigctl.exe";
             pl.IsMenu = true;
             pl.ShowName = "";
