@@ -291,7 +291,7 @@ namespace FRStack
 
     #region Meterng
     // SWR METER
-    private void _fradio_SWRDataReady(float db)
+    private void _fradio_SWRDataReady(float swr)
     {
       // The field is copied to a local so that a window closing on another thread, which sets it
       // to null, can't null it partway through the handler.
@@ -299,7 +299,7 @@ namespace FRStack
       float val;
       MeterViewModel meter;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && swr != float.NaN)
       {
         lock (meters)
         {
@@ -311,9 +311,9 @@ namespace FRStack
             meter = meters[4];
             if (_fradio.InterlockState != InterlockState.Transmitting)
             {
-              db = 0;
+              swr = 0;
             }
-            val = (float)Math.Round(db, 1);
+            val = (float)Math.Round(swr, 1);
             // When not transmitting, the reading is shown as 0 and the filter is reset, so
             // smoothing only covers a single transmission.
             if (_fradio.InterlockState != InterlockState.Transmitting)
@@ -347,20 +347,20 @@ namespace FRStack
       }
     }
 
-    private void _fradio_ReflectedPowerDataReady(float db)
+    private void _fradio_ReflectedPowerDataReady(float watts)
     {
       var meters = _meters;
       MeterViewModel meter;
       float value;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && watts != float.NaN)
       {
         lock (meters)
         {
           if (meters.Count > 3)
           {
             meter = meters[3];
-            value = (float)Math.Round(db, 1);
+            value = (float)Math.Round(watts, 1);
             if (value < 0.0f)
             {
               value = 0.0f;
@@ -391,20 +391,20 @@ namespace FRStack
       }
     }
 
-    private void _fradio_ForwardPowerDataReady(float db)
+    private void _fradio_ForwardPowerDataReady(float watts)
     {
       var meters = _meters;
       MeterViewModel meter;
       float value;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && watts != float.NaN)
       {
         lock (meters)
         {
           if (meters.Count > 2)
           {
             meter = meters[2];
-            value = (float)Math.Round(db, 1);
+            value = (float)Math.Round(watts, 1);
             if (value < 0.0f)
             {
               value = 0.0f;
@@ -430,13 +430,13 @@ namespace FRStack
       }
     }
 
-    private void _fradio_PATempDataReady(float db)
+    private void _fradio_PATempDataReady(float celsius)
     {
       var meters = _meters;
       MeterViewModel meter;
       float displayed;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && celsius != float.NaN)
       {
         lock (meters)
         { 
@@ -444,12 +444,12 @@ namespace FRStack
           {
             meter = meters[1];
 
-            meter.meterHigh = (db >= 90);
-            meter.meterLow = (db <= 0);
+            meter.meterHigh = (celsius >= 90);
+            meter.meterLow = (celsius <= 0);
             // The bar and thresholds use Celsius whatever the display unit is, so 90 °C turns red
             // even when 194 °F is shown.
-            displayed = TempUnitInF ? (db * 9 / 5) + 32 : db;
-            meter.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
+            displayed = TempUnitInF ? (celsius * 9 / 5) + 32 : celsius;
+            meter.BarWidth = (celsius / Math.Max(100, celsius)) * (BarMaxWidth - 10);
             meter.Value = "" + String.Format("{0:F1}", displayed);
 
           }
@@ -457,58 +457,58 @@ namespace FRStack
       }
     }
 
-    private void _fradio_VoltsDataReady(float db)
+    private void _fradio_VoltsDataReady(float volts)
     {
       var meters = _meters;
       MeterViewModel meter;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && volts != float.NaN)
       {
         lock (meters)
         { 
           if (meters.Count > 0)
           {
             meter = meters[0];
-            meter.meterHigh = (db >= 15);
-            meter.meterLow = (db <= 12);
+            meter.meterHigh = (volts >= 15);
+            meter.meterLow = (volts <= 12);
             // The scale is 0 to 20 V, so 13.8 V gives 13.8/20 × 110 ≈ 75.9.
-            meter.BarWidth = ((db / Math.Max(20, db)) * (BarMaxWidth - 10));
-            meter.Value = "" + String.Format("{0:F1}", db);
+            meter.BarWidth = ((volts / Math.Max(20, volts)) * (BarMaxWidth - 10));
+            meter.Value = "" + String.Format("{0:F1}", volts);
           }
         }
       }
     }
 
     // AMP METERS
-    private void Amp_TEMP_DataReady(Meter meter, float db)
+    private void Amp_TEMP_DataReady(Meter meter, float celsius)
     {
       var meters = _meters;
       MeterViewModel viewModel;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && celsius != float.NaN)
       {
         lock (meters)
         {
           if (meters.Count > 8)
           {
             viewModel = meters[8];
-            viewModel.meterHigh = (db >= 90);
-            viewModel.meterLow = (db <= 0);
-            var displayed = TempUnitInF ? (db * 9 / 5) + 32 : db;
-            viewModel.BarWidth = (db / Math.Max(100, db)) * (BarMaxWidth - 10);
+            viewModel.meterHigh = (celsius >= 90);
+            viewModel.meterLow = (celsius <= 0);
+            var displayed = TempUnitInF ? (celsius * 9 / 5) + 32 : celsius;
+            viewModel.BarWidth = (celsius / Math.Max(100, celsius)) * (BarMaxWidth - 10);
             viewModel.Value = "" + String.Format("{0:F1}", displayed);
           }
         }
       }
     }
 
-    private void Amp_AMP_DataReady(Meter meter, float db)
+    private void Amp_AMP_DataReady(Meter meter, float ampCurrent)
     {
       var meters = _meters;
       float val;
       MeterViewModel viewModel;
 
-      if (meters != null && db != float.NaN)
+      if (meters != null && ampCurrent != float.NaN)
       {
         lock (meters)
         {
@@ -517,7 +517,7 @@ namespace FRStack
             viewModel = meters[6];
             // Amplifier current is smoothed all the time, not only while transmitting, and its
             // filter is never reset.
-            val = (float)Math.Round(db, 0);
+            val = (float)Math.Round(ampCurrent, 0);
             val = _ampCurrentFilter.ListUpdate(val);
             viewModel.meterHigh = (val >= 60);
             viewModel.meterLow = false;
