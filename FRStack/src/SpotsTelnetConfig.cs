@@ -2,8 +2,7 @@ using Newtonsoft.Json;
 
 /// <summary>
 /// DX-cluster telnet settings (four servers), stored as JSON in Settings.SpotsTelnetSettings.
-/// ClusterClient reads applyModes/excludeDigital/excludeSpecial/spotLimit, the Options window
-/// writes them as showHex/markFavorites/onlyTones/style; each pair is one value.
+/// The Options window writes them and ClusterClient reads them.
 /// </summary>
 public sealed class SpotsTelnetConfig
 {
@@ -20,11 +19,6 @@ public sealed class SpotsTelnetConfig
     public bool excludeSpecial;
     public int spotLimit;
 
-    [JsonIgnore] public bool showHex { get => applyModes; set => applyModes = value; }
-    [JsonIgnore] public bool markFavorites { get => excludeDigital; set => excludeDigital = value; }
-    [JsonIgnore] public bool onlyTones { get => excludeSpecial; set => excludeSpecial = value; }
-    [JsonIgnore] public int style { get => spotLimit; set => spotLimit = value; }
-
     /// <summary>
     /// An empty setting gives the defaults: no server enabled.
     /// </summary>
@@ -32,8 +26,6 @@ public sealed class SpotsTelnetConfig
     {
         return (string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<SpotsTelnetConfig>(json)) ?? new SpotsTelnetConfig();
     }
-
-    public static SpotsTelnetConfig fromString(string json) => LoadSettings(json);
 
     public override string ToString() => JsonConvert.SerializeObject(this);
 }

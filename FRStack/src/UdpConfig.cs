@@ -3,8 +3,7 @@ using Newtonsoft.Json;
 
 /// <summary>
 /// Settings of the UDP slice-status sender for four destinations, stored as JSON in
-/// Settings.UDPSettings. RadioUdpSender reads the Udp* names, the Options window writes the
-/// lower-case names; each pair is one value.
+/// Settings.UDPSettings. The Options window writes them and RadioUdpSender reads them.
 /// </summary>
 public sealed class UdpConfig
 {
@@ -15,13 +14,6 @@ public sealed class UdpConfig
     public bool TxSliceMarker;
     public double UdpDelayResendSeconds = 10;
 
-    [JsonIgnore] public bool[] enabled { get => UdpEnabled; set => UdpEnabled = value; }
-    [JsonIgnore] public IPAddress[] networkAddress { get => UdpAddress; set => UdpAddress = value; }
-    [JsonIgnore] public int[] networkPort { get => UdpPort; set => UdpPort = value; }
-    [JsonIgnore] public string[] networkFormat { get => UdpFilter; set => UdpFilter = value; }
-    [JsonIgnore] public bool onlyWhenFocused { get => TxSliceMarker; set => TxSliceMarker = value; }
-    [JsonIgnore] public int sendCount { get => (int)UdpDelayResendSeconds; set => UdpDelayResendSeconds = value; }
-
     /// <summary>
     /// An empty setting gives the defaults: all destinations off.
     /// </summary>
@@ -29,8 +21,6 @@ public sealed class UdpConfig
     {
         return (string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<UdpConfig>(json, JsonConfig.jsonSettings)) ?? new UdpConfig();
     }
-
-    public static UdpConfig getInstance(string json) => FromJson(json);
 
     public override string ToString() => JsonConvert.SerializeObject(this, JsonConfig.jsonSettings);
 }

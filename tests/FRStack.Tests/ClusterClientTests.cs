@@ -26,8 +26,8 @@ namespace FRStack.Tests
                 var config = new SpotsTelnetConfig
                 {
                     callsign = "N0TEST",
-                    showHex = true,
-                    markFavorites = true,
+                    applyModes = true,
+                    excludeDigital = true,
                     enabled = new[] { true, false, false, false },
                     urls = new[] { "127.0.0.1:" + ((IPEndPoint)cluster.LocalEndpoint).Port, "", "", "" },
                     ssids = new[] { 2, 0, 0, 0 },

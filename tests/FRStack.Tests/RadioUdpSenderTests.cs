@@ -17,12 +17,12 @@ namespace FRStack.Tests
                 // Saved the way the Options window saves it.
                 var config = new UdpConfig
                 {
-                    enabled = new[] { true, false, false, false },
-                    networkAddress = new[] { IPAddress.Loopback, IPAddress.Loopback, IPAddress.Loopback, IPAddress.Loopback },
-                    networkPort = new[] { StandInRadio.Port(rx), 0, 0, 0 },
-                    networkFormat = new[] { "*", "*", "*", "*" },
-                    onlyWhenFocused = true,
-                    sendCount = 20
+                    UdpEnabled = new[] { true, false, false, false },
+                    UdpAddress = new[] { IPAddress.Loopback, IPAddress.Loopback, IPAddress.Loopback, IPAddress.Loopback },
+                    UdpPort = new[] { StandInRadio.Port(rx), 0, 0, 0 },
+                    UdpFilter = new[] { "*", "*", "*", "*" },
+                    TxSliceMarker = true,
+                    UdpDelayResendSeconds = 20
                 };
                 StandInRadio.SetSetting("UDPSettings", config.ToString());
                 RadioUdpSender.GetInstance().ReloadSettings();

@@ -310,25 +310,25 @@ namespace FRStack
             FdxWideCheck.IsChecked = fdx.Wide;
 
             // UDP Sending Configuration
-            var udp = UdpConfig.getInstance(Properties.Settings.Default.UDPSettings);
-            UdpEnabled1Check.IsChecked = udp.enabled[0];
-            UdpAddress1Box.Text = udp.networkAddress[0].ToString();
-            UdpPort1Box.Text = udp.networkPort[0].ToString();
-            UdpTarget1Combo.SelectedItem = udp.networkFormat[0];
-            UdpEnabled2Check.IsChecked = udp.enabled[1];
-            UdpAddress2Box.Text = udp.networkAddress[1].ToString();
-            UdpPort2Box.Text = udp.networkPort[1].ToString();
-            UdpTarget2Combo.SelectedItem = udp.networkFormat[1];
-            UdpEnabled3Check.IsChecked = udp.enabled[2];
-            UdpAddress3Box.Text = udp.networkAddress[2].ToString();
-            UdpPort3Box.Text = udp.networkPort[2].ToString();
-            UdpTarget3Combo.SelectedItem = udp.networkFormat[2];
-            UdpEnabled4Check.IsChecked = udp.enabled[3];
-            UdpAddress4Box.Text = udp.networkAddress[3].ToString();
-            UdpPort4Box.Text = udp.networkPort[3].ToString();
-            UdpTarget4Combo.SelectedItem = udp.networkFormat[3];
-            UdpLogCheck.IsChecked = udp.onlyWhenFocused;
-            UdpCountBox.Text = udp.sendCount.ToString();
+            var udp = UdpConfig.FromJson(Properties.Settings.Default.UDPSettings);
+            UdpEnabled1Check.IsChecked = udp.UdpEnabled[0];
+            UdpAddress1Box.Text = udp.UdpAddress[0].ToString();
+            UdpPort1Box.Text = udp.UdpPort[0].ToString();
+            UdpTarget1Combo.SelectedItem = udp.UdpFilter[0];
+            UdpEnabled2Check.IsChecked = udp.UdpEnabled[1];
+            UdpAddress2Box.Text = udp.UdpAddress[1].ToString();
+            UdpPort2Box.Text = udp.UdpPort[1].ToString();
+            UdpTarget2Combo.SelectedItem = udp.UdpFilter[1];
+            UdpEnabled3Check.IsChecked = udp.UdpEnabled[2];
+            UdpAddress3Box.Text = udp.UdpAddress[2].ToString();
+            UdpPort3Box.Text = udp.UdpPort[2].ToString();
+            UdpTarget3Combo.SelectedItem = udp.UdpFilter[2];
+            UdpEnabled4Check.IsChecked = udp.UdpEnabled[3];
+            UdpAddress4Box.Text = udp.UdpAddress[3].ToString();
+            UdpPort4Box.Text = udp.UdpPort[3].ToString();
+            UdpTarget4Combo.SelectedItem = udp.UdpFilter[3];
+            UdpLogCheck.IsChecked = udp.TxSliceMarker;
+            UdpCountBox.Text = ((int)udp.UdpDelayResendSeconds).ToString();
 
             // UDP Meter Sending Configuration
             var meter = BroadcastSettings.getInstance(Properties.Settings.Default.UDPMeterSettings);
@@ -338,16 +338,16 @@ namespace FRStack
             MeterLogCheck.IsChecked = meter.pollDirection;
 
             // service configurations
-            var telnet = SpotsTelnetConfig.fromString(Properties.Settings.Default.SpotsTelnetSettings);
+            var telnet = SpotsTelnetConfig.LoadSettings(Properties.Settings.Default.SpotsTelnetSettings);
             TelnetCallsignBox.Text = telnet.callsign;
-            TelnetEnabledCheck.IsChecked = telnet.showHex;
-            SpotsCheck.IsChecked = telnet.markFavorites;
-            SpotsLockCheck.IsChecked = telnet.onlyTones;
+            TelnetEnabledCheck.IsChecked = telnet.applyModes;
+            SpotsCheck.IsChecked = telnet.excludeDigital;
+            SpotsLockCheck.IsChecked = telnet.excludeSpecial;
             TelnetInitStringBox.Text = telnet.initString;
-            TelnetModeCombo.SelectedIndex = telnet.style;
-            // The mode combo is only editable while the telnet-enabled box (showHex) is checked.
+            TelnetModeCombo.SelectedIndex = telnet.spotLimit;
+            // The mode combo is only editable while the telnet-enabled box (applyModes) is checked.
             // OnbtnAutoFormatClick keeps the two in step after load.
-            if (!telnet.showHex)
+            if (!telnet.applyModes)
             {
                 TelnetModeCombo.IsEnabled = false;
             }
@@ -370,7 +370,7 @@ namespace FRStack
             SpotLifeBox.Text = telnet.spotLife.ToString();
 
             // lock or unlock the spots check box
-            if (telnet.onlyTones)
+            if (telnet.excludeSpecial)
             {
                 OnbtnAutoFormatChecked(this, new RoutedEventArgs());
             }
@@ -620,14 +620,14 @@ namespace FRStack
 
                 // make a UdpConfig instance and serialize it to a property
                 var udp = new UdpConfig();
-                udp.enabled = new[]
+                udp.UdpEnabled = new[]
                 {
                     UdpEnabled1Check.IsChecked.GetValueOrDefault(),
                     UdpEnabled2Check.IsChecked.GetValueOrDefault(),
                     UdpEnabled3Check.IsChecked.GetValueOrDefault(),
                     UdpEnabled4Check.IsChecked.GetValueOrDefault()
                 };
-                udp.networkAddress = new[]
+                udp.UdpAddress = new[]
                 {
                     string.IsNullOrEmpty(UdpAddress1Box.Text)
                         ? IPAddress.Loopback
@@ -642,24 +642,24 @@ namespace FRStack
                         ? IPAddress.Loopback
                         : IPAddress.Parse(UdpAddress4Box.Text)
                 };
-                udp.networkPort = new[]
+                udp.UdpPort = new[]
                 {
                     string.IsNullOrEmpty(UdpPort1Box.Text) ? 0 : int.Parse(UdpPort1Box.Text),
                     string.IsNullOrEmpty(UdpPort2Box.Text) ? 0 : int.Parse(UdpPort2Box.Text),
                     string.IsNullOrEmpty(UdpPort3Box.Text) ? 0 : int.Parse(UdpPort3Box.Text),
                     string.IsNullOrEmpty(UdpPort4Box.Text) ? 0 : int.Parse(UdpPort4Box.Text)
                 };
-                udp.networkFormat = new[]
+                udp.UdpFilter = new[]
                 {
                     UdpTarget1Combo.SelectedItem as string,
                     UdpTarget2Combo.SelectedItem as string,
                     UdpTarget3Combo.SelectedItem as string,
                     UdpTarget4Combo.SelectedItem as string
                 };
-                udp.onlyWhenFocused = UdpLogCheck.IsChecked.GetValueOrDefault();
+                udp.TxSliceMarker = UdpLogCheck.IsChecked.GetValueOrDefault();
                 // Unlike the ports, an empty send-count box has no fallback and makes int.Parse
                 // throw.
-                udp.sendCount = int.Parse(UdpCountBox.Text);
+                udp.UdpDelayResendSeconds = int.Parse(UdpCountBox.Text);
                 Properties.Settings.Default.UDPSettings = udp.ToString();
 
                 var meterBroadcast = new BroadcastSettings();
@@ -694,10 +694,10 @@ namespace FRStack
                 var opt = new SpotsTelnetConfig
                 {
                     callsign = TelnetCallsignBox.Text,
-                    showHex = TelnetEnabledCheck.IsChecked.GetValueOrDefault(),
-                    markFavorites = SpotsCheck.IsChecked.GetValueOrDefault(),
-                    onlyTones = SpotsLockCheck.IsChecked.GetValueOrDefault(),
-                    style = TelnetModeCombo.SelectedIndex,
+                    applyModes = TelnetEnabledCheck.IsChecked.GetValueOrDefault(),
+                    excludeDigital = SpotsCheck.IsChecked.GetValueOrDefault(),
+                    excludeSpecial = SpotsLockCheck.IsChecked.GetValueOrDefault(),
+                    spotLimit = TelnetModeCombo.SelectedIndex,
                     initString = TelnetInitStringBox.Text,
                     backcolor = "#B3D9ECFF",
                     enabled = new[]
