@@ -20,9 +20,9 @@ namespace FRStack
             {
                 string lower = arg.ToLowerInvariant();
                 if (lower.StartsWith("/port:") || lower.StartsWith("-port:"))
-                    startInf.SetConfigPath(arg.Substring(6));
+                    startInf.SetWebPort(arg.Substring(6));
                 else if (lower.StartsWith("/stack:") || lower.StartsWith("-stack:"))
-                    startInf.SetStartupSource(arg.Substring(7));
+                    startInf.SetBandStackFile(arg.Substring(7));
                 else if (lower == "/hotkeys" || lower == "-hotkeys")
                     startInf.Hotkeys = true;
                 else if (lower == "/min" || lower == "-min")

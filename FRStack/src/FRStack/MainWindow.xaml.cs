@@ -519,12 +519,12 @@ namespace FRStack
                 System.IO.Directory.CreateDirectory(bandstackFolder);
             }
 
-            bandstackpath = Path.Combine(bandstackFolder, startInf.GetStartupSource());
+            bandstackpath = Path.Combine(bandstackFolder, startInf.GetBandStackFile());
 
             // When the startup source names a bandstack file that doesn't exist yet, the user may
             // copy the default-named bandstack into it, so a new profile starts from existing
             // stacks. This is never offered when the startup source is the default name itself.
-            if (!System.IO.File.Exists(bandstackpath) && string.Compare(startInf.GetStartupSource(), StringTable.GetString(-648317393), true) != 0)
+            if (!System.IO.File.Exists(bandstackpath) && string.Compare(startInf.GetBandStackFile(), StringTable.GetString(-648317393), true) != 0)
             {
                 var oldbandstack = Path.Combine(bandstackFolder, StringTable.GetString(-648317393));
 
@@ -532,7 +532,7 @@ namespace FRStack
                 {
                     MessageDialog messageWindow = new MessageDialog();
 
-                    var result_ = messageWindow.Show(StringTable.GetString(-648317478) + startInf.GetStartupSource() + StringTable.GetString(-648317495), StringTable.GetString(-648317505), MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    var result_ = messageWindow.Show(StringTable.GetString(-648317478) + startInf.GetBandStackFile() + StringTable.GetString(-648317495), StringTable.GetString(-648317505), MessageBoxButton.YesNo, MessageBoxImage.Question);
 
 
                     if (result_ == System.Windows.Forms.DialogResult.Yes)

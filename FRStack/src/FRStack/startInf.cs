@@ -9,11 +9,11 @@ namespace FRStack
     public sealed class startInf
     {
         /// <summary>
-        /// The startup source defaults to "respondTab" until a caller overrides it.
+        /// The band-stack file name defaults to "respondTab" until a caller overrides it.
         /// </summary>
         static startInf()
         {
-            SetStartupSource("respondTab");
+            SetBandStackFile("respondTab");
         }
 
         private static string appName;
@@ -38,15 +38,15 @@ namespace FRStack
             appPath = value;
         }
 
-        private static string configPath;
-        public static string GetConfigPath()
+        private static string webPort;
+        public static string GetWebPort()
         {
-            return configPath;
+            return webPort;
         }
 
-        public static void SetConfigPath(string value)
+        public static void SetWebPort(string value)
         {
-            configPath = value;
+            webPort = value;
         }
 
         /// <summary>
@@ -65,15 +65,15 @@ namespace FRStack
             launchArguments = value;
         }
 
-        private static string startupSource;
-        public static string GetStartupSource()
+        private static string bandStackFile;
+        public static string GetBandStackFile()
         {
-            return startupSource;
+            return bandStackFile;
         }
 
-        public static void SetStartupSource(string value)
+        public static void SetBandStackFile(string value)
         {
-            startupSource = value;
+            bandStackFile = value;
         }
 
         /// <summary>

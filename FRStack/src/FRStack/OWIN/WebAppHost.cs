@@ -38,10 +38,10 @@ namespace FRStack.OWIN
             var szPort = ConfigurationManager.AppSettings["webport"];
 
             // use the startup configuration value entered to override config file 
-            bool startConfigEntered = !string.IsNullOrEmpty(startInf.GetConfigPath());
+            bool startConfigEntered = !string.IsNullOrEmpty(startInf.GetWebPort());
             if (startConfigEntered)
             {
-                szPort = startInf.GetConfigPath();
+                szPort = startInf.GetWebPort();
             }
 
             try
