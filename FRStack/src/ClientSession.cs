@@ -61,11 +61,11 @@ public abstract class ClientSession
 
     /// <summary>
     /// Heartbeat: asks the rotor for its heading (DCU-1 "AI1"); the "NNN;" reply goes to
-    /// parseCommand.
+    /// SetHeading.
     /// </summary>
     protected void SendPing() => Send("AI1");
 
-    protected void parseCommand(int heading) => Heading = heading;
+    protected void SetHeading(int heading) => Heading = heading;
 
     protected void TraceMessage(string message) => traceSource?.TraceEvent(TraceEventType.Information, 800, message);
 

@@ -7,9 +7,9 @@ namespace FRStack.Views
     /// Debug switch: while set, MeterBroadcaster also shows each S-meter JSON message in the
     /// DataDumpForm.
     /// </summary>
-    public static class WinKeyerV2
+    public static class DataDumpSwitch
     {
-        public static bool _DumpInfoMessages;
+        public static bool DumpInfoMessages;
     }
 
     /// <summary>

@@ -935,7 +935,7 @@ public sealed class MeterBroadcaster
 
             json = JsonConvert.SerializeObject(sMeterInfo);
 
-            if (WinKeyerV2._DumpInfoMessages == true) DataDumpForm.GetWindow().EmitMessage(json);
+            if (DataDumpSwitch.DumpInfoMessages == true) DataDumpForm.GetWindow().EmitMessage(json);
 	
             return json;
 

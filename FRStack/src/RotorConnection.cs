@@ -215,11 +215,11 @@ public sealed class RotorConnection : ClientSession
                                 Debug.Print("\u25A0 " + reply + "\r");
                             }
                             // Only a reply that starts with exactly three digits and a ';' is
-                            // acted on; "042;" calls parseCommand(42), and any other assembled
+                            // acted on; "042;" calls SetHeading(42), and any other assembled
                             // text is dropped after printing.
                             if (reply.Length > 3 && reply[3] == ';' && char.IsDigit(reply[0]) && char.IsDigit(reply[1]) && char.IsDigit(reply[2]))
                             {
-                                parseCommand(Convert.ToInt32(reply.Substring(0, 3)));
+                                SetHeading(Convert.ToInt32(reply.Substring(0, 3)));
                             }
                         }
                         else

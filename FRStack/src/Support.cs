@@ -312,7 +312,7 @@ public sealed class SerialRotorLink : ClientSession
                 Debug.Print("SerialPortMgr::_serialMonitorIn_1 Read: " + sReply + "");
                 if  (sReply.Length > 3 && sReply[3] == ';' && char.IsDigit(sReply[0]) && char.IsDigit(sReply[1]) && char.IsDigit(sReply[2]))
                 {
-                   parseCommand(Convert.ToInt32(sReply.Substring(0, 3)));
+                   SetHeading(Convert.ToInt32(sReply.Substring(0, 3)));
                 }
              }
              else
