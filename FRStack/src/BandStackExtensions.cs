@@ -34,7 +34,7 @@ public static class BandStackExtensions
 	/// outside every band changes nothing and returns false.
 	/// </summary>
 	public static bool                          UpdateMruFrequency
-				  (this SortedObservableCollection<BandStackMRU> @this, BandFreqMode item, int sliceid, double panwidth)
+				  (this SortedObservableCollection<BandStackMRU> @this, BandFreqMode item, int maxEntries, double panwidth)
 	{
 		bool                                    __return                    = false;
 
@@ -52,12 +52,12 @@ public static class BandStackExtensions
 			{
 				stackmru                                                    = new BandStackMRU();
 				stackmru                                                    .KeyValueInit(us.Name, us.SortOrder);
-				__return                                                    = stackmru.OverwriteIfNotWriteProtected(item, sliceid, panwidth, false);
+				__return                                                    = stackmru.OverwriteIfNotWriteProtected(item, maxEntries, panwidth, false);
 				@this.Add(stackmru);
 			}
 			else
 			{
-				__return                                                    = stackmru.OverwriteIfNotWriteProtected(item, sliceid, panwidth, false);
+				__return                                                    = stackmru.OverwriteIfNotWriteProtected(item, maxEntries, panwidth, false);
 			}
 		}
 
@@ -68,7 +68,7 @@ public static class BandStackExtensions
 	/// frequency only) and the caller's write-protect flag is passed through.
 	/// </summary>
 	public static bool                          UpdateStackFrequency
-				  (this SortedObservableCollection<BandStack> @this, BandFreqMode item, int sliceid, bool writeprotect)
+				  (this SortedObservableCollection<BandStack> @this, BandFreqMode item, int maxEntries, bool writeprotect)
 	{
 		bool                                    __return                    = false;
 
@@ -84,12 +84,12 @@ public static class BandStackExtensions
 			{
 				stack                                                       = new BandStack();
 				stack                                                       .KeyValueInit(us.Name, us.SortOrder);
-				__return                                                    = stack.OverwriteIfNotWriteProtected(item, sliceid, panwidth : 0.0, writeprotect);
+				__return                                                    = stack.OverwriteIfNotWriteProtected(item, maxEntries, panwidth : 0.0, writeprotect);
 				@this.Add(stack);
 			}
 			else
 			{
-				__return                                                    = stack.OverwriteIfNotWriteProtected(item, sliceid,  panwidth : 0.0, writeprotect);
+				__return                                                    = stack.OverwriteIfNotWriteProtected(item, maxEntries,  panwidth : 0.0, writeprotect);
 			}
 		}
 
@@ -100,7 +100,7 @@ public static class BandStackExtensions
 	/// 0 becomes "Slice #1". Entries are always written write-protected.
 	/// </summary>
 	public static bool                          AddOrUpdateStack
-				  (this SortedObservableCollection<BandStack> @this, int sortorder, BandFreqMode item, int sliceid, string desc)
+				  (this SortedObservableCollection<BandStack> @this, int sortorder, BandFreqMode item, int maxEntries, string desc)
 	{
 		bool                                    __return                    = true;
 
@@ -116,7 +116,7 @@ public static class BandStackExtensions
 				stack.Desc								                    = desc;
 			}
 
-			__return								                        = stack.OverwriteIfNotWriteProtected(item, sliceid, panwidth : 0.0, writeprotect : true);
+			__return								                        = stack.OverwriteIfNotWriteProtected(item, maxEntries, panwidth : 0.0, writeprotect : true);
 			@this.Add(stack);
 		}
 		else
@@ -130,7 +130,7 @@ public static class BandStackExtensions
 				}
 			}
 
-			__return								                        = stack.OverwriteIfNotWriteProtected(item, sliceid, panwidth : 0.0, writeprotect : true);
+			__return								                        = stack.OverwriteIfNotWriteProtected(item, maxEntries, panwidth : 0.0, writeprotect : true);
 		}
 
 		return __return;

@@ -27,10 +27,10 @@ namespace FRStack.Model
         /// <summary>
         /// Stores a copy of item, write-protected as asked. It replaces the entry within panwidth MHz
         /// of item's frequency (the match window; 0 = the same frequency) or, when the stack already
-        /// holds sliceid entries (the most it may hold), the nearest entry. Returns false, changing
+        /// holds maxEntries entries (the most it may hold), the nearest entry. Returns false, changing
         /// nothing, when that entry is write-protected or every entry of a full stack is.
         /// </summary>
-        public bool OverwriteIfNotWriteProtected(BandFreqMode item, int sliceid, double panwidth, bool writeprotect)
+        public bool OverwriteIfNotWriteProtected(BandFreqMode item, int maxEntries, double panwidth, bool writeprotect)
         {
             BandFreqMode target = null;
             foreach (BandFreqMode entry in Stack)
@@ -44,7 +44,7 @@ namespace FRStack.Model
                 }
             }
 
-            if (target == null && Stack.Count >= sliceid)
+            if (target == null && Stack.Count >= maxEntries)
             {
                 foreach (BandFreqMode entry in Stack)
                 {
