@@ -46,33 +46,33 @@ namespace UsbRelay
             string port = args[1].Trim();
             try
             {
-                using (SerialPort portName = new SerialPort(port, 9600, Parity.None, 8, StopBits.One))
+                using (SerialPort serialPort = new SerialPort(port, 9600, Parity.None, 8, StopBits.One))
                 {
-                    portName.Open();
+                    serialPort.Open();
                     if (toggle)
                     {
                         // Pulse sequence: force off, pause 50 ms, switch on, hold 1000 ms, then
                         // switch off, so the relay always ends off.
-                        portName.Write(b_off, 0, b_off.Length);
+                        serialPort.Write(b_off, 0, b_off.Length);
                         Thread.Sleep(50);
-                        portName.Write(b_on, 0, b_on.Length);
+                        serialPort.Write(b_on, 0, b_on.Length);
                         Thread.Sleep(1000);
-                        portName.Write(b_off, 0, b_off.Length);
+                        serialPort.Write(b_off, 0, b_off.Length);
                         Console.WriteLine("Relay on " + args[1] + " toggled");
                     }
                     else
                     {
                         if (state)
                         {
-                            portName.Write(b_on, 0, b_on.Length);
+                            serialPort.Write(b_on, 0, b_on.Length);
                         }
                         else
                         {
-                            portName.Write(b_off, 0, b_off.Length);
+                            serialPort.Write(b_off, 0, b_off.Length);
                         }
                         Console.WriteLine("Relay on " + args[1]+" set "+args[0]);
                     }
-                    portName.Close();
+                    serialPort.Close();
                 }
             }
             catch (Exception ex)
